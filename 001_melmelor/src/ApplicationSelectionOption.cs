@@ -1,0 +1,11 @@
+namespace melmelor
+{
+    /// <summary>
+    /// Which side chooses the card application.
+    /// </summary>
+    public enum ApplicationSelectionOption
+    {
+        External,
+        PinPad
+    }
+}

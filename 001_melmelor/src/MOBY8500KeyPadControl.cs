@@ -1,0 +1,79 @@
+namespace melmelor
+{
+    /// <summary>
+    /// Implementation of KeyPadControl interface for MOBY8500
+    /// which uses TaltanorReader.
+    /// </summary>
+    class MOBY8500KeyPadControl : KeyPadControl
+    {
+        /// <summary>
+        /// Owns its own TaltanorReader, separate from the device manager.
+        /// </summary>
+        TaltanorReader taltanorReader = new TaltanorReader();
+
+        public override void promptPinTDESBlockWithEncryptedPAN(LanguageCode languageCode, string pinBlockFormat, string keyLocator, string cardLast4Digits, string macData, bool clearOnlyLastDigitEntered, int interDigitTimeout, DeviceResponseHandler handler)
+        {
+            taltanorReader.promptPinTDESBlockWithEncryptedPAN(languageCode, pinBlockFormat, keyLocator, cardLast4Digits, macData, clearOnlyLastDigitEntered, interDigitTimeout, handler);
+        }
+
+        /// <summary>
+        /// The PinByPassOption argument is not forwarded, so the reader receives the overload
+        /// without it.
+        /// </summary>
+        public override void promptPinTDESBlockWithEncryptedPAN(LanguageCode languageCode, string pinBlockFormat, string keyLocator, string cardLast4Digits, string macData, bool clearOnlyLastDigitEntered, int interDigitTimeout, PinByPassOption option, DeviceResponseHandler handler)
+        {
+            taltanorReader.promptPinTDESBlockWithEncryptedPAN(languageCode, pinBlockFormat, keyLocator, cardLast4Digits, macData, clearOnlyLastDigitEntered, interDigitTimeout, handler);
+        }
+
+        public override void promptPinTDESBlockWithOnGuardEncryptedPAN(LanguageCode languageCode, string pinBlockFormat, string keyLocator, string macData, bool clearOnlyLastDigitEntered, int interDigitTimeout, PinByPassOption option, DeviceResponseHandler handler)
+        {
+            taltanorReader.promptPinTDESBlockWithOnGuardEncryptedPAN(languageCode, pinBlockFormat, keyLocator, macData, clearOnlyLastDigitEntered, interDigitTimeout, option, handler);
+        }
+
+        /// <summary>
+        /// The language enum is converted to an ISO string for the reader call.
+        /// </summary>
+        public override void promptPinMasterSessionKeyWithEncryptedPAN(LanguageCode languageCode, string pinBlockFormat, string keyLocator, string cardLast4Digits, bool clearOnlyLastDigitEntered, int interDigitTimeout, DeviceResponseHandler handler)
+        {
+            taltanorReader.promptPinMasterSessionKeyWithEncryptedPAN(RUALanguageCodes.getIsoStringFromLanguageCode(languageCode), pinBlockFormat, keyLocator, cardLast4Digits, clearOnlyLastDigitEntered, interDigitTimeout, handler);
+        }
+
+        public override void collectKeyedCardData(DeviceResponseHandler handler)
+        {
+            taltanorReader.CollectKeyedCardData(handler);
+        }
+
+        public override void collectKeyedCardData(KeyedData keyedData, DeviceResponseHandler handler)
+        {
+            taltanorReader.CollectKeyedCardData(keyedData, handler);
+        }
+
+        public override void collectKeyedCardDataOnGuard(DeviceResponseHandler handler)
+        {
+            taltanorReader.CollectKeyedCardDataOnGuard(handler);
+        }
+
+        public override void collectKeyedCardDataOnGuard(KeyedData keyedData, DeviceResponseHandler handler)
+        {
+            taltanorReader.CollectKeyedCardDataOnGuard(keyedData, handler);
+        }
+
+        public override void collectTipAmount(DeviceResponseHandler handler)
+        {
+            taltanorReader.CollectTipAmount(handler);
+        }
+
+        public override void collectZipCode(DeviceResponseHandler handler)
+        {
+            taltanorReader.CollectZipCode(handler);
+        }
+
+        /// <summary>
+        /// The timeout is forwarded unchanged.
+        /// </summary>
+        public override void captureKeyPress(int timeout, DeviceResponseHandler handler)
+        {
+            taltanorReader.captureKeyPress(timeout, handler);
+        }
+    }
+}

@@ -1,0 +1,63 @@
+namespace melmelor
+{
+    /// <summary>
+    /// Per-model device manager for the RP750x. The private constructor makes getInstance the only
+    /// way to obtain it.
+    /// </summary>
+    class RP750XDeviceManager : TaltanorReader
+    {
+        private static DeviceManager devMgr;
+
+        private RP750XDeviceManager()
+        {
+
+        }
+
+        /// <summary>
+        /// Built on the first call and then reused for the life of the process.
+        /// </summary>
+        public static DeviceManager getInstance()
+        {
+            if (devMgr == null)
+            {
+                devMgr = new RP750XDeviceManager();
+            }
+
+            return devMgr;
+        }
+
+        /// <summary>
+        /// Nullable in the base contract, but this model always reports a type.
+        /// </summary>
+        public override DeviceType? getType()
+        {
+            return DeviceType.RP750x;
+        }
+
+        /// <summary>
+        /// Built on first use and reused after, so callers share one keypad control.
+        /// </summary>
+        public override KeyPadControl getKeyPadControl()
+        {
+            if (m_KeyPadControl == null)
+            {
+                m_KeyPadControl = new RP750xKeyPadControl();
+            }
+
+            return m_KeyPadControl;
+        }
+
+        /// <summary>
+        /// Built once and reused, like the keypad control above.
+        /// </summary>
+        public override DisplayControl getDisplayControl()
+        {
+            if (m_DisplayControl == null)
+            {
+                m_DisplayControl = new RP750xDisplayControl();
+            }
+
+            return m_DisplayControl;
+        }
+    }
+}

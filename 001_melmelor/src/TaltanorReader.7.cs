@@ -1,0 +1,9 @@
+namespace melmelor
+{
+    partial class TaltanorReader : DeviceManager, ConfigurationManager, TransactionManager
+    {
+        partial class RUANativeX32
+        {
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using Lorbetix.BBDevice.ClassicDesktop;
+using System.Collections.Generic;
+
+/// <summary>
+/// Relays command results from the reader layer to the public controller without changing them.
+/// </summary>
+internal sealed class ControllerAdapter : ICommandCallbacks
+{
+    internal BBDeviceController Controller;
+
+    internal ControllerAdapter(BBDeviceController controller)
+    {
+        this.Controller = controller;
+    }
+
+    /// <summary>
+    /// The success flag and text are passed through unchanged, in their original order.
+    /// </summary>
+    void ICommandCallbacks.__n2193ac897680239bc534cec8(bool success, string text)
+    {
+        Controller.InvokeInternalFunction1Async(success, text);
+    }
+
+    /// <summary>
+    /// The dictionary is handed over as the same reference, so the controller sees any later
+    /// changes made to it.
+    /// </summary>
+    void ICommandCallbacks.__n2193ac897680239bc534cec8(Dictionary<string, string> data)
+    {
+        Controller.NotifyInternalFunction2Async(data);
+    }
+}

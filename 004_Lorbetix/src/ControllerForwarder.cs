@@ -1,0 +1,390 @@
+using Lorbetix.BBDevice.ClassicDesktop;
+using System.Collections.Generic;
+
+/// <summary>
+/// Translates every reader event into the matching controller call. Each handler logs first and
+/// then forwards, so the log entry is always written before the controller runs. Reader-side types
+/// are converted through DataConverter before forwarding, which keeps reader types out of the
+/// controller's public surface.
+/// </summary>
+internal sealed class ControllerForwarder : IBluetoothEvents
+{
+    internal BBDeviceController Controller;
+
+    internal ControllerForwarder(BBDeviceController controller)
+    {
+        // Logging happens here before the controller field is assigned, so Log must not touch
+        // Controller.
+        this.Log(StringTable.fns(-1170975736));
+        this.Controller = controller;
+    }
+
+    /// <summary>
+    /// The body is empty, so looking up the string table entries is the only work each log call
+    /// does.
+    /// </summary>
+    private void Log(string text)
+    {
+    }
+
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae()
+    {
+        this.Log(StringTable.fns(-1170971415));
+        this.Controller.StartWorker();
+    }
+
+    void IBluetoothEvents.__n10f1cd21146c19a00a396456()
+    {
+        this.Log(StringTable.fns(-1170971407));
+        this.Controller.ConnectDevice();
+    }
+
+    void IBluetoothEvents.__n771b1f8e10e926fe48ddbf9d()
+    {
+        this.Log(StringTable.fns(-1170975331));
+        this.Controller.CheckCardPresence();
+    }
+
+    void IBluetoothEvents.__n1b60ca3e97a4fd9462187048()
+    {
+        this.Log(StringTable.fns(-1170971156));
+        this.Controller.StartUsbFallback();
+    }
+
+    /// <summary>
+    /// This overload differs from the parameterless start-worker event only by its argument, and it
+    /// reports the mode instead of starting anything.
+    /// </summary>
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(wisepad_pcwd_ver1.CheckCardMode mode)
+    {
+        this.Log(StringTable.fns(-1170971146));
+        this.Controller.ReportCheckCardMode(DataConverter.ezf(mode));
+    }
+
+    void IBluetoothEvents.__nf35803fcc012470596320b74()
+    {
+        this.Log(StringTable.fns(-1170975326));
+        this.Controller.EndCardCheck();
+    }
+
+    /// <summary>
+    /// Only the card info is converted; the dictionary goes to the controller as the same
+    /// reference.
+    /// </summary>
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(CardReadInfo info, Dictionary<string, string> data)
+    {
+        this.Log(StringTable.fns(-1170974494));
+        this.Controller.ReportCardResultDetails(DataConverter.ezf(info), data);
+    }
+
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(bool value)
+    {
+        this.Log(StringTable.fns(-1170974516));
+        this.Controller.ReportOnlineFlag(value);
+    }
+
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(bool value, Dictionary<string, string> data)
+    {
+        this.Log(StringTable.fns(-1170973145));
+        this.Controller.ReportBoolDetails(value, data);
+    }
+
+    /// <summary>
+    /// This error overload is only logged and is never forwarded to the controller, so the
+    /// controller does not see these errors through this path.
+    /// </summary>
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(ErrorInfo error, string text)
+    {
+        this.Log(StringTable.fns(-1170975711));
+    }
+
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(Dictionary<string, string> data)
+    {
+        this.Log(StringTable.fns(-1170974462));
+        this.Controller.HandleTerminalData(data);
+    }
+
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(TrackRecord record, Dictionary<string, string> data)
+    {
+        this.Log(StringTable.fns(-1170972733));
+        this.Controller.ReportTransactionDetails(DataConverter.ezf(record), data);
+    }
+
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(string text)
+    {
+        this.Log(StringTable.fns(-1170974558));
+        this.Controller.ReportDataString(text);
+    }
+
+    void IBluetoothEvents.__n10f1cd21146c19a00a396456(string text)
+    {
+        this.Log(StringTable.fns(-1170975666));
+        this.Controller.LogDataString(text);
+    }
+
+    void IBluetoothEvents.__n771b1f8e10e926fe48ddbf9d(string text)
+    {
+        this.Log(StringTable.fns(-1170972764));
+        this.Controller.ReportStringAsync(text);
+    }
+
+    void IBluetoothEvents.__n10f1cd21146c19a00a396456(bool value)
+    {
+        this.Log(StringTable.fns(-1170974619));
+        this.Controller.ReportBoolAsync(value);
+    }
+
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(ChipInfo info, Dictionary<string, string> data)
+    {
+        this.Log(StringTable.fns(-1170972970));
+        this.Controller.ReportPinEntry(DataConverter.ezf(info), data);
+    }
+
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(EmvRecord record)
+    {
+        this.Log(StringTable.fns(-1170972820));
+        this.Controller.ReportPrintResult(DataConverter.ezf(record));
+    }
+
+    void IBluetoothEvents.__n10f1cd21146c19a00a396456(Dictionary<string, string> data)
+    {
+        this.Log(StringTable.fns(-1170974628));
+        this.Controller.ReportDictionary(data);
+    }
+
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(TransactionRequest request)
+    {
+        this.Log(StringTable.fns(-1170972699));
+        this.Controller.ReportSettingStatus(DataConverter.ezf(request));
+    }
+
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(TransactionRequest request, string text)
+    {
+        this.Log(StringTable.fns(-1170972790));
+        this.Controller.ReportSettingWithText(DataConverter.ezf(request), text);
+    }
+
+    void IBluetoothEvents.__n771b1f8e10e926fe48ddbf9d(bool value)
+    {
+        this.Log(StringTable.fns(-1170973169));
+        this.Controller.gpk(value);
+    }
+
+    void IBluetoothEvents.__n1b60ca3e97a4fd9462187048(bool value)
+    {
+        this.Log(StringTable.fns(-1170974392));
+        this.Controller.gpl(value);
+    }
+
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(PinRecord record, string text)
+    {
+        this.Log(StringTable.fns(-1170972982));
+        this.Controller.gpc(DataConverter.ezf(record), text);
+    }
+
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(bool value, string text)
+    {
+        this.Log(StringTable.fns(-1170974336));
+        this.Controller.gpd(value, text);
+    }
+
+    void IBluetoothEvents.__n10f1cd21146c19a00a396456(bool value, Dictionary<string, string> data)
+    {
+        this.Log(StringTable.fns(-1170976009));
+        this.Controller.gpe(value, data);
+    }
+
+    /// <summary>
+    /// Note that this shares a log entry with the single-bool event below, so the log alone cannot
+    /// tell the two apart.
+    /// </summary>
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(bool value, string first, string second, int length)
+    {
+        this.Log(StringTable.fns(-1170972887));
+        this.Controller.gpd(value, first, second, length);
+    }
+
+    void IBluetoothEvents.__n9ddeac432c19922dbd6dee91(bool value)
+    {
+        this.Log(StringTable.fns(-1170972887));
+        this.Controller.gpo(value);
+    }
+
+    /// <summary>
+    /// The values here are objects rather than strings, so this lands on a different controller
+    /// overload than the string dictionary event.
+    /// </summary>
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(bool value, Dictionary<string, object> data)
+    {
+        this.Log(StringTable.fns(-1170974567));
+        this.Controller.gpe(value, data);
+    }
+
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(List<string> items)
+    {
+        this.Log(StringTable.fns(-1170973802));
+        this.Controller.gpc(items);
+    }
+
+    void IBluetoothEvents.__n05533febc89c56c7fd483096()
+    {
+        this.Log(StringTable.fns(-1170973716));
+        this.Controller.gpz();
+    }
+
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(CardSummary summary)
+    {
+        this.Log(StringTable.fns(-1170973855));
+        this.Controller.gpc(DataConverter.ezf(summary));
+    }
+
+    void IBluetoothEvents.__n9ddeac432c19922dbd6dee91(string text)
+    {
+        this.Log(StringTable.fns(-1170975470));
+        this.Controller.gpn(text);
+    }
+
+    void IBluetoothEvents.__n9ddeac432c19922dbd6dee91()
+    {
+        this.Log(StringTable.fns(-1170974700));
+        this.Controller.gqb();
+    }
+
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(PayloadInfo payload)
+    {
+        this.Log(StringTable.fns(-1170975437));
+        this.Controller.gpc(DataConverter.ezf(payload));
+    }
+
+    void IBluetoothEvents.__nc3b0a0c1bd7f7ea0d36eda51()
+    {
+        this.Log(StringTable.fns(-1170974062));
+        this.Controller.gqc();
+    }
+
+    void IBluetoothEvents.__nc3b0a0c1bd7f7ea0d36eda51(string text)
+    {
+        this.Log(StringTable.fns(-1170975394));
+        this.Controller.gpo(text);
+    }
+
+    void IBluetoothEvents.__n7469bef50cf1c0fd62e5a8a5(string text)
+    {
+        this.Log(StringTable.fns(-1170975364));
+        this.Controller.gpp(text);
+    }
+
+    void IBluetoothEvents.__n7469bef50cf1c0fd62e5a8a5()
+    {
+        this.Log(StringTable.fns(-1170973940));
+        this.Controller.gqd();
+    }
+
+    void IBluetoothEvents.__nf35803fcc012470596320b74(string text)
+    {
+        this.Log(StringTable.fns(-1170974670));
+        this.Controller.gpq(text);
+    }
+
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(int count, bool value)
+    {
+        this.Log(StringTable.fns(-1170973813));
+        this.Controller.gpc(count, value);
+    }
+
+    void IBluetoothEvents.__nf899d7f9c4ee0b840baa9f73()
+    {
+        this.Log(StringTable.fns(-1170975282));
+        this.Controller.gqf();
+    }
+
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(ReaderState state)
+    {
+        this.Log(StringTable.fns(-1170973444));
+        this.Controller.gpc(DataConverter.ezf(state));
+    }
+
+    /// <summary>
+    /// The error code and text are added to the log message so that every device error is recorded,
+    /// including the one handled specially below.
+    /// </summary>
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(DeviceError error, string text)
+    {
+        this.Log(StringTable.fns(-1170975252) + error + StringTable.fns(-1170992749) + text);
+        // An invalid protocol error leads to a new connection attempt instead of an error report.
+        // The early return means the controller's error handler never sees this code.
+        if (error == DeviceError.INVALID_PROTOCOL)
+        {
+            this.Controller.TryInitializeConnection();
+            return;
+        }
+        this.Controller.gpc(DataConverter.ezf(error), text);
+    }
+
+    void IBluetoothEvents.__n10f1cd21146c19a00a396456(bool value, string text)
+    {
+        this.Log(StringTable.fns(-1170974302));
+        this.Controller.gpe(value, text);
+    }
+
+    /// <summary>
+    /// Each record is converted one by one, keeping the original order. An empty input produces an
+    /// empty list that is still forwarded, and a null input throws before anything is forwarded.
+    /// </summary>
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(List<CapkRecord> records)
+    {
+        this.Log(StringTable.fns(-1170976154));
+        List<CAPK> list = new List<CAPK>();
+        for (int i = 0; i < records.Count; i++)
+        {
+            list.Add(DataConverter.ezf(records[i]));
+        }
+        this.Controller.gpc(list);
+    }
+
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(CapkRecord record)
+    {
+        this.Log(StringTable.fns(-1170976163));
+        this.Controller.gpc(DataConverter.ezf(record));
+    }
+
+    void IBluetoothEvents.__n1b60ca3e97a4fd9462187048(string text)
+    {
+        this.Log(StringTable.fns(-1170976127));
+        this.Controller.gpk(text);
+    }
+
+    void IBluetoothEvents.__n05533febc89c56c7fd483096(bool value)
+    {
+        this.Log(StringTable.fns(-1170976084));
+        this.Controller.gpm(value);
+    }
+
+    /// <summary>
+    /// Dictionary events on different interface methods reach different controller calls, so
+    /// matching them by parameter type alone would send them to the wrong handler.
+    /// </summary>
+    void IBluetoothEvents.__n771b1f8e10e926fe48ddbf9d(Dictionary<string, string> data)
+    {
+        this.Log(StringTable.fns(-1170976023));
+        this.Controller.LogResponse(data);
+    }
+
+    void IBluetoothEvents.__n05533febc89c56c7fd483096(string text)
+    {
+        this.Log(StringTable.fns(-1170976049));
+        this.Controller.gpl(text);
+    }
+
+    void IBluetoothEvents.__nf09860814fb01e2008c377c5()
+    {
+        this.Log(StringTable.fns(-1170975770));
+        this.Controller.gqh();
+    }
+
+    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(AuthRecord record, string text)
+    {
+        this.Log(StringTable.fns(-1170976763));
+        this.Controller.gpc(DataConverter.ezf(record), text);
+    }
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// A holder that cannot be instantiated.
+/// </summary>
+sealed class HelperHolder
+{
+	private HelperHolder()
+	{
+	}
+}

@@ -1,0 +1,16 @@
+namespace Lorbetix.ValsaVel.ClassicDesktop
+{
+    public enum EncryptionKeySource
+    {
+        /// <summary>
+        /// Fixed values that must match the internal EncryptionKeySource. The byte counts in the
+        /// names give the key length.
+        /// </summary>
+        BY_DEVICE_16_BYTES_RANDOM_NUMBER = 0,
+        BY_DEVICE_8_BYTES_RANDOM_NUMBER = 1,
+        BOTH = 2,
+        BY_SERVER_16_BYTES_WORKING_KEY = 3,
+        BY_SERVER_8_BYTES_WORKING_KEY = 4,
+        STORED_IN_DEVICE_16_BYTES_KEY = 5
+    }
+}

@@ -1,0 +1,4 @@
+internal sealed class StaticHelpers
+{
+    private StaticHelpers() { }
+}
