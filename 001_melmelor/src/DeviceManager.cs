@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using bravilio;
 using static melmelor.DeviceManager;
 
 namespace melmelor

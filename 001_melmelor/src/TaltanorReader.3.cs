@@ -117,7 +117,7 @@ namespace melmelor
             var proxy = nativeDeviceResponseHandler.Attach(devResp);
             Task.Run(() =>
             {
-                this.nativepromptPinTDESBlockWithEncryptedPANwithPinByPass(languageCode, pinBlockFormat,
+                nativepromptPinTDESBlockWithEncryptedPANwithPinByPass(languageCode, pinBlockFormat,
                 keyLocator, cardLast4Digits, macData, clearOnlyLastDigitEntered, interDigitTimeout, option, proxy.onProgressCallbackDel, proxy.onResponseCallbackDel);
             });
         }
@@ -128,7 +128,7 @@ namespace melmelor
             var proxy = nativeDeviceResponseHandler.Attach(devResp);
             Task.Run(() =>
             {
-                this.nativePromptPinTDESBlockWithOnGuardEncryptedPAN(languageCode, pinBlockFormat,
+                nativePromptPinTDESBlockWithOnGuardEncryptedPAN(languageCode, pinBlockFormat,
                 keyLocator, macData, clearOnlyLastDigitEntered, interDigitTimeout, option, proxy.onProgressCallbackDel, proxy.onResponseCallbackDel);
             });
         }

@@ -1,5 +1,4 @@
 using System;
-using roamreader;
 using System.Runtime.InteropServices;
 using Newtonsoft.Json;
 using static melmelor.TaltanorReader;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using melmelor;
+using melmelor.dtos;
 using static melmelor.MelmeLor;
 namespace melmelor
 {
@@ -117,7 +118,7 @@ namespace melmelor
                 }
                 else if (parameter == Parameter.KeyMappingInfo)
                 {
-                    Key key = MelmeLor.Key.getKeyMapInfoFrmJson(pValue);
+                    Key key = Key.getKeyMapInfoFrmJson(pValue);
                     response.Add(parameter, key);
                 }
                 else if (parameter == Parameter.IsDeviceCharging)
@@ -128,7 +129,7 @@ namespace melmelor
                 }
                 else if (parameter == Parameter.CardInsertionStatus)
                 {
-                    MelmeLor.CardInsertionStatus result = MelmeLor.CardInsertionStatus.Unknown;
+                    CardInsertionStatus result = CardInsertionStatus.Unknown;
                     // An unparsable value leaves result at Unknown, because TryParse writes the
                     // default and the false return is ignored. The default is enum value 0, not
                     // necessarily Unknown.
@@ -137,7 +138,7 @@ namespace melmelor
                 }
                 else if (parameter == Parameter.VASData)
                 {
-                    VasData vasData = MelmeLor.VasData.getVasDataFrmJson(pValue);
+                    VasData vasData = VasData.getVasDataFrmJson(pValue);
                     response.Add(parameter, vasData);
                 }
                 else if (parameter == Parameter.DeviceInfo)
