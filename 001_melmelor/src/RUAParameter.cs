@@ -460,6 +460,27 @@ namespace melmelor
                 RUAParameter.roam_addParameter(Parameter.IAPStatus, (long)0);
                 RUAParameter.roam_addParameter(Parameter.DOLData, (long)0);
                 RUAParameter.roam_addParameter(Parameter.ResponseData, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMV_REQUEST_TRANSACTION_AMOUNT, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMV_REQUEST_CASH_BACK_AMOUNT, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMV_REQUEST_GOODS_AND_SERVICES_AMOUNT, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMVDATA_REQUEST_APPSELECTION, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMV_REQUEST_GET_DATA, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMV_REQUEST_EMV_CDA_DATA, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMVDATA_REQUEST_ALLOW_PARTIAL_AID, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMV_REQUEST_MK_PAN_PIN_KSN, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMV_REQUEST_ACQUIRER_REFERENCE, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMV_REQUEST_DATE_IN_EMV_FORMAT, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMVDATA_REQUEST_MAX_TAC_IAC_DENIAL, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMV_REQUEST_INPUT_DATA_OFFSET, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMVDATA_REQUEST_MAX_TRANS_AMOUNT, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMV_REQUEST_ALLOW_CASH_AFTER_PIN, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMV_REQUEST_PARTIAL_ONLINE_DOL, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMV_REQUEST_CONTACTLESS_TAGS_TO_POST_TO_TRANS_DATA, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMV_REQUEST_ONLINE_RESPONSE_DATA, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMV_REQUEST_ISSUER_RESPONSE, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMV_REQUEST_OPTIONAL_ISSUER_DATA, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMV_REQUEST_REVOCATION_LIST_SOURCE, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EMV_REQUEST_REVOCATION_LIST_LOCATION, (long)0);
             }
         }
 

@@ -743,7 +743,10 @@ namespace melmelor {
         MOBY8500,
         RP45USB,
         MOBY5500,
-        MOBY6500
+        MOBY6500,
+        DEVICE_TYPE_MOBY45_BLE_USB_4_2,
+        DEVICE_TYPE_MOBY45_USB,
+        DEVICE_TYPE_MOBY_WIFI
     }
 
     /// <summary>
