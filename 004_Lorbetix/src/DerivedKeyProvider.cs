@@ -1,3 +1,5 @@
+using ByteDecoder = MessageCodec;
+
 /// <summary>
 /// Supplies a key through the base class's derivation contract, built from the two bytes handed to
 /// its constructor.

@@ -6,6 +6,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using wisepad_pcwd_ver1;
+using TransactionType3 = Lorbetix.ValsaVel.ClassicDesktop.TransactionType;
 
 
 internal sealed class MessageCodec {
@@ -1039,5 +1040,12 @@ internal sealed class MessageCodec {
         catch (Exception _) {
         }
         return digest;
+    }
+    /// <summary>
+    /// The bytes of a bare reply packet (DerivedKeyProvider): the command byte, then the status
+    /// byte. ByteDecoder is this class under the name the wisepad packets use.
+    /// </summary>
+    internal static byte[] fbv(byte command, byte status) {
+        return new byte[] { command, status };
     }
 }

@@ -7,7 +7,10 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using almelor;
-using ClassicDesktop = Lorbetix.BBDevice.ClassicDesktop;
+using ClassicDesktop = Lorbetix.ValsaVel.ClassicDesktop;
+using CapkEntry = CapkRecord;
+using CurrencyCharacterInfo = Lorbetix.ValsaVel.ClassicDesktop.CurrencyCharacter;
+using KeyType = Lorbetix.ValsaVel.ClassicDesktop.EncryptionKeyUsage;
 
 /// <summary>
 /// Maps a currency code, as 4 hex digits, to the number of decimal places used in its amount
@@ -2009,7 +2012,7 @@ internal sealed class TlvCodec2 {
                 EncryptionPaddingMethod paddingMethod = (EncryptionPaddingMethod)padding;
 
                 switch (paddingMethod) {
-                case EncryptionPaddingMethod.NONE:
+                case EncryptionPaddingMethod.ZERO_PADDING:
                     hex += "01";
                     break;
 
@@ -2889,7 +2892,7 @@ internal sealed class TlvCodec2 {
     /// Blocks the calling thread for the whole delay.
     /// </summary>
     internal static void Sleep (Int32 milliseconds) {
-        var tasks = new List<Task> { TaskEx.Delay (milliseconds) };
+        var tasks = new List<Task> { Task.Delay (milliseconds) };
         Task.WaitAll (tasks.ToArray ());
     }
 

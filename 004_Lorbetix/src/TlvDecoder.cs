@@ -1,3 +1,5 @@
+using TlvEntry = TlvNode;
+
 internal sealed class TlvDecoder
 {
     public TlvDecoder()

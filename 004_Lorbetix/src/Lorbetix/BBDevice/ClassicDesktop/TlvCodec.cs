@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using cg = global::TlvNode;
 
 namespace Lorbetix.BBDevice.ClassicDesktop
 {

@@ -8,6 +8,7 @@ namespace Lorbetix.ValsaVel.ClassicDesktop
         UNKNOWN,                    // Unknown reason
         APP_RESET_DEVICE,           // App sends command to reset device
         FIRMWARE_SELF_TEST,
-        RECOVERY_ATTEMPT
+        RECOVERY_ATTEMPT,
+        DEVICE_RESET
     }
 }

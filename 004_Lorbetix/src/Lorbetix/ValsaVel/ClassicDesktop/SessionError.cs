@@ -8,6 +8,7 @@ namespace Lorbetix.ValsaVel.ClassicDesktop
         FIRMWARE_NOT_SUPPORTED,
         INVALID_SESSION,
         INVALID_VENDOR_TOKEN,
-        SESSION_NOT_INITIALIZED
+        SESSION_NOT_INITIALIZED,
+        OK
     }
 }

@@ -5,6 +5,6 @@ namespace Lorbetix.ValsaVel.ClassicDesktop
         /// <summary>
         /// Selects how much VAS data is exchanged.
         /// </summary>
-        URL, FULL
+        URL, FULL, SERVER
     }
 }

@@ -1,0 +1,2 @@
+// The test project reaches the library's internal classes.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]

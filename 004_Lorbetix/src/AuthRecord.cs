@@ -1,0 +1,7 @@
+/// <summary>
+/// An authorisation result. The members are those its callers use.
+/// </summary>
+internal enum AuthRecord
+{
+    CONFIRMED
+}

@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+using Lorbetix.ValsaVel.ClassicDesktop;
+
+/// <summary>
+/// The reader's code for each currency character: axx for the currency-characters field, axy for
+/// the 3-byte currency symbol field. The device's codes are not in the tree; until they are, each
+/// character stands for its position in CurrencyCharacter.
+/// </summary>
+internal static class ByteTables
+{
+    internal static readonly Dictionary<CurrencyCharacter, byte> axx = ByPosition();
+    internal static readonly Dictionary<CurrencyCharacter, byte> axy = ByPosition();
+
+    private static Dictionary<CurrencyCharacter, byte> ByPosition()
+    {
+        Dictionary<CurrencyCharacter, byte> table = new Dictionary<CurrencyCharacter, byte>();
+        foreach (CurrencyCharacter character in Enum.GetValues(typeof(CurrencyCharacter)))
+        {
+            table[character] = (byte)character;
+        }
+        return table;
+    }
+}

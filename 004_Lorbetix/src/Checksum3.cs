@@ -1,0 +1,25 @@
+/// <summary>
+/// The check byte of the HID reports and of the encrypted card data: 85 minus the byte sum,
+/// modulo 256, as UsbHidSession.CalculateChecksum computes it. ChecksumCalculator.fbs is the same
+/// check under the wisepad name.
+/// </summary>
+internal static class Checksum3
+{
+    internal static byte eew(byte[] data)
+    {
+        int sum = 0;
+        foreach (byte b in data)
+        {
+            sum += b;
+        }
+        return (byte)((85 - sum) & 255);
+    }
+}
+
+internal static class ChecksumCalculator
+{
+    internal static byte fbs(byte[] data)
+    {
+        return Checksum3.eew(data);
+    }
+}

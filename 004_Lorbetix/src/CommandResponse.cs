@@ -1,0 +1,41 @@
+/// <summary>
+/// The outcome of building one command field: a result code and the field text (the TLV, or the
+/// error message). bil() reads the code, bil(code) and bil(text) set them, hds() reads the text.
+/// Success and Failure are the names CardReaderController reads OK and ERROR under.
+/// </summary>
+internal sealed class CommandResponse
+{
+    internal enum ResultCode
+    {
+        NONE, OK, ERROR, Success = OK, Failure = ERROR
+    }
+
+    private ResultCode code;
+    private string text;
+
+    internal CommandResponse(ResultCode code, string text)
+    {
+        this.code = code;
+        this.text = text;
+    }
+
+    internal ResultCode bil()
+    {
+        return code;
+    }
+
+    internal void bil(ResultCode code)
+    {
+        this.code = code;
+    }
+
+    internal void bil(string text)
+    {
+        this.text = text;
+    }
+
+    internal string hds()
+    {
+        return text;
+    }
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// A security level. The members are those its callers use.
+/// </summary>
+internal enum SecurityLevel
+{
+    LOW,
+    MEDIUM,
+    HIGH
+}
