@@ -189,8 +189,8 @@ internal static class RetailMacCipher
     }
 
     /// <summary>
-    /// The exact inverse of ComputeRetailMac: decrypt with key1, encrypt with key2, then decrypt
-    /// with key3, using the same key split rules.
+    /// The exact inverse of ComputeRetailMac: decrypt with key3, encrypt with key2, then decrypt
+    /// with key1, using the same key split rules.
     /// </summary>
     internal static bool DecryptWithTripleDes(byte[] source, byte[] key, out byte[] dest)
     {
@@ -213,12 +213,12 @@ internal static class RetailMacCipher
 
         // Decrypt the data.
         byte[] sourceDest;
-        TripleDesCore.Decrypt(source, key1, out sourceDest);
+        TripleDesCore.Decrypt(source, key3, out sourceDest);
         
         byte[] destSource;
         TripleDesCore.Encrypt(sourceDest, key2, out destSource);
         
-        TripleDesCore.Decrypt(destSource, key3, out dest);
+        TripleDesCore.Decrypt(destSource, key1, out dest);
         
         return true;
     }
