@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ByteDecoder = MessageCodec;
 
 /// <summary>
 /// Parses one reader frame into card fields. After any error report, the fields parsed so far stay

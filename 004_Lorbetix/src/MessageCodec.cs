@@ -1042,10 +1042,20 @@ internal sealed class MessageCodec {
         return digest;
     }
     /// <summary>
-    /// The bytes of a bare reply packet (DerivedKeyProvider): the command byte, then the status
-    /// byte. ByteDecoder is this class under the name the wisepad packets use.
+    /// ByteDecoder is this class under the name the wisepad code uses: fbv is HexToBytes,
+    /// BytesToText or ByteToHex by its argument, and with two bytes gives the bytes of a bare reply
+    /// packet (DerivedKeyProvider), the command byte, then the status byte.
     /// </summary>
     internal static byte[] fbv(byte command, byte status) {
         return new byte[] { command, status };
+    }
+    internal static byte[] fbv(string hex) {
+        return HexToBytes(hex);
+    }
+    internal static string fbv(byte[] data) {
+        return BytesToText(data);
+    }
+    internal static string fbv(byte value) {
+        return ByteToHex(value);
     }
 }

@@ -229,7 +229,7 @@ internal sealed class PacketDecoder
                     var encrypted = new byte[data.Length - 8];
                     System.Array.Copy((System.Array)data, 7, (System.Array)encrypted, 0, encrypted.Length);
                     byte[] outData = new byte[encrypted.Length];
-                    ok.ext (encrypted, ByteConverter.btf (StringTable.fns (-1170939473)), out outData);
+                    RetailMacCipher.DecryptWithTripleDes (encrypted, ByteConverter.btf (StringTable.fns (-1170939473)), out outData);
                     for (int j = 8; j < outData.Length; j++) {
                         outData [j] = (byte)(outData[j] ^ encrypted[j - 8]);
                     }

@@ -134,5 +134,19 @@ namespace Tests.Lorbetix
             Assert.False(nodes[0].afj);
             Assert.Equal("01", nodes[0].afi);
         }
+
+        [Fact]
+        public void ACaKeyChecksumIsSha1OverRidIndexModulusAndExponentAndARecordNeedsFixedFieldSizes()
+        {
+            var record = new CapkRecord { Rid = "A000000003", Index = "01", HashAlgorithm = "01", Modulus = "C0FFEE1234", Exponent = "03", ExpiryDate = "2512" };
+            record.Checksum = TlvCodec2.ComputeKeyDigest(record);
+            Assert.Equal("59D228CC576045F7C14038BD2066CF577F38976B", record.Checksum);
+            Assert.Equal(Rendered(record.Checksum), MessageCodec.ComputeSha1Digest(record));
+            Assert.True(MessageCodec.IsValidCardRecord(record));
+            Assert.True(TlvCodec2.IsValidKeySet(record));
+            record.Exponent = "0103";
+            Assert.False(MessageCodec.IsValidCardRecord(record));
+            Assert.False(TlvCodec2.IsValidKeySet(record));
+        }
     }
 }
