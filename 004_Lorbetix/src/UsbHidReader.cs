@@ -593,7 +593,7 @@ sealed class UsbHidReader : ReaderBase
                     ReadData(1000);
                 }
             }
-            await TaskEx.Delay(100);
+            await Task.Delay(100);
         }
     }
 }
