@@ -306,6 +306,10 @@ namespace melmelor
                 RUAParameter.roam_addParameter(Parameter.ForceOnlinePIN, (long)14647856);
                 RUAParameter.roam_addParameter(Parameter.EnableContactlessPINBypass, (long)14647857);
                 RUAParameter.roam_addParameter(Parameter.FirmwareVersionString, (long)0);
+                RUAParameter.roam_addParameter(Parameter.EncryptedEMVData, (long)0);
+                RUAParameter.roam_addParameter(Parameter.Unknown, (long)0);
+                RUAParameter.roam_addParameter(Parameter.OutcomeParameterSet, (long)0);
+                RUAParameter.roam_addParameter(Parameter.FirmwareChecksum, (long)0);
                 RUAParameter.roam_addParameter(Parameter.TipAmount, (long)0);
                 RUAParameter.roam_addParameter(Parameter.ZipCode, (long)0);
                 RUAParameter.roam_addParameter(Parameter.EnableUSQuickChipMode, (long)14647858);

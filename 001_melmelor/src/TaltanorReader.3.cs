@@ -296,7 +296,7 @@ namespace melmelor
             var proxy = nativeDeviceResponseHandler.Attach(devResp);
             Task.Run(() =>
             {
-                nativeShowMenuOptions(menuTitle, menuOptions, charset, menuOptions.Count, proxy.onProgressCallbackDel, proxy.onResponseCallbackDel);
+                nativeShowMenuOptions(menuTitle, menuOptions.ToArray(), charset, menuOptions.Count, proxy.onProgressCallbackDel, proxy.onResponseCallbackDel);
             });
         }
         public override void enableFirmwareUpdateMode(DeviceResponseHandler devResp)

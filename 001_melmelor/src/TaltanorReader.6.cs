@@ -205,7 +205,7 @@ namespace melmelor
                 string text, onProgressCallbackDel cbFunction, onResponseCallbackDel cbFunction1);
             [DllImport("RUANative_x32.dll", CallingConvention = CallingConvention.StdCall)]
             public static extern void nativeShowMenuOptions(
-                string menuTitle, List<string> menuOptions, DisplayTextCharset charset, int size,
+                string menuTitle, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPStr, SizeParamIndex = 3)] string[] menuOptions, DisplayTextCharset charset, int size,
                 onProgressCallbackDel cbFunction, onResponseCallbackDel cbFunction1);
             [DllImport("RUANative_x32.dll", CallingConvention = CallingConvention.StdCall)]
             public static extern void nativeEnableFirmwareUpdateMode(onProgressCallbackDel cbFunction, onResponseCallbackDel cbFunction1);

@@ -244,12 +244,12 @@ namespace melmelor
             public static extern void nativeWriteText(int row, int column, DisplayTextCharset charset, string text, DeviceManager.onProgressCallbackDel cbFunction, DeviceManager.onResponseCallbackDel cbFunction1);
 
             /// <summary>
-            /// A generic List&lt;string&gt; is passed straight to native code here. Any change to
+            /// The options go to native code as an array of ANSI string pointers. Any change to
             /// this parameter's type alters what the native side receives. The size argument is
-            /// passed separately from the list.
+            /// passed separately from the array.
             /// </summary>
             [DllImport("RUANative_x64.dll", CallingConvention = CallingConvention.StdCall)]
-            public static extern void nativeShowMenuOptions(string menuTitle, List<string> menuOptions, DisplayTextCharset charset, int size, DeviceManager.onProgressCallbackDel cbFunction, DeviceManager.onResponseCallbackDel cbFunction1);
+            public static extern void nativeShowMenuOptions(string menuTitle, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPStr, SizeParamIndex = 3)] string[] menuOptions, DisplayTextCharset charset, int size, DeviceManager.onProgressCallbackDel cbFunction, DeviceManager.onResponseCallbackDel cbFunction1);
 
             [DllImport("RUANative_x64.dll", CallingConvention = CallingConvention.StdCall)]
             public static extern void nativeEnableFirmwareUpdateMode(DeviceManager.onProgressCallbackDel cbFunction, DeviceManager.onResponseCallbackDel cbFunction1);

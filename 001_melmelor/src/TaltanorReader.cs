@@ -766,10 +766,10 @@ namespace melmelor
         }
 
         /// <summary>
-        /// The menu options are passed as a managed List of strings. size is forwarded separately
-        /// and is not derived from the list here, so keep it consistent with the option count.
+        /// The menu options are passed as a string array. size is forwarded separately and is not
+        /// derived from the array here, so keep it consistent with the option count.
         /// </summary>
-        protected static void nativeShowMenuOptions(String menuTitle, [In] System.Collections.Generic.List<string> menuOptions, DisplayTextCharset charset, int size, onProgressCallbackDel cbFunction, onResponseCallbackDel cbFunction1)
+        protected static void nativeShowMenuOptions(String menuTitle, [In] string[] menuOptions, DisplayTextCharset charset, int size, onProgressCallbackDel cbFunction, onResponseCallbackDel cbFunction1)
         {
 
             if (Environment.Is64BitProcess)

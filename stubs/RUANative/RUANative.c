@@ -29,6 +29,7 @@
  *                            default "1234")
  * Firmware/UNS files are text: one "fileName,fileVersion,intdate" line per file in the package.
  */
+#define _GNU_SOURCE
 #include <ctype.h>
 #include <pthread.h>
 #include <stdarg.h>
@@ -36,6 +37,7 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <strings.h>
 #include <unistd.h>
 
 #define EXPORT __attribute__((visibility("default")))
@@ -81,7 +83,7 @@ static struct {
     /* the transaction: pending = waiting for the card */
     int pending, stage, cardType; const char *cancelReason;
     char amount[16], currency[8], date[8], time[8], txType[4], country[8];
-} S = { .lock = PTHREAD_MUTEX_INITIALIZER, .deviceType = 6, .beep = {0, 0, 0}, .contactless = 1,
+} S = { .lock = PTHREAD_RECURSIVE_MUTEX_INITIALIZER_NP, .deviceType = 6, .beep = {0, 0, 0}, .contactless = 1,
         .fw = {"1.0.0", "1.0.0", "1.0.0"}, .led = {1, 1, 1, 1},
         .files = {{"boot.bin", "1.00", 20240101}, {"ctrl.bin", "1.00", 20240101}}, .fileCount = 2 };
 
@@ -1447,7 +1449,7 @@ static void *wait_for_card(void *arg)
         if (S.cardType == SWIPE) S.swipes++;
         else if (S.cardType == CONTACTLESS) S.taps++;
         else S.insertions++;
-        S.card[S.cardType == CONTACTLESS ? 2 : 0] = S.cardType != SWIPE;
+        if (S.cardType == CONTACT || S.cardType == QUICKCHIP) S.card[0] = 1;
         put_card(&r, S.cardType);
     }
     int type = S.cardType;
