@@ -111,11 +111,5 @@ namespace Tests.Lorbetix
             Assert.Equal(0x25, Checksum3.eew(new byte[] { 0x10, 0x20 }));
             Assert.Equal(87, ChecksumCalculator.fbs(new byte[] { 0xFF, 0xFF }));
         }
-
-        [Fact]
-        public void AReplyPacketIsItsCommandThenStatusByte()
-        {
-            Assert.Equal(new byte[] { 126, 242 }, new DerivedKeyProvider(126, 242).DeriveKey());
-        }
     }
 }

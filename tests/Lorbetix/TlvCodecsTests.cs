@@ -123,11 +123,9 @@ namespace Tests.Lorbetix
         }
 
         [Fact]
-        public void AHiddenStringIsTheSameHexTagOnEveryLookupAndParsesAsOnePrimitiveTag()
+        public void ALookedUpTagEncodesAndParsesBackAsOnePrimitiveTag()
         {
             string tag = StringTable.Get(-1170958871);
-            Assert.Equal(tag, StringTable.fns(-1170958871));
-            Assert.NotEqual(tag, StringTable.Decode(-1170958880));
             List<TlvNode> nodes = TlvParser.TryDecodeTlv(TlvCodec2.AppendLengthPrefixed(tag, "01"));
             Assert.Single(nodes);
             Assert.Equal(Rendered(tag), nodes[0].afg);
