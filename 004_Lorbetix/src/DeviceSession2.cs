@@ -1952,9 +1952,6 @@ internal sealed partial class DeviceSession2 {
         this.isAborted = true;
         this.frameSender.aov();
     }
-    internal static Dictionary<string, string> ParseKeyValues(string arg0) {
-        return TlvDecoder.BuildFieldMap(arg0);
-    }
     /// <summary>
     /// Keeps only entries whose upper-cased tag is in the fixed list and joins tag, length and
     /// value in their original order. Returns an empty string when nothing matches.
