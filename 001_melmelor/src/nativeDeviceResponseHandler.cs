@@ -81,6 +81,9 @@ namespace melmelor
         /// <param name="responseMap">dll -> cs#</param>
         public virtual void onNativeResponse(IntPtr responseMap, int data_size)
         {
+            // One map per callback: a handler that sends its next command from onResponse, on this
+            // same wrapper, can get that answer on another thread before this callback returns.
+            Dictionary<Parameter, object> response = new Dictionary<Parameter, object>();
             // data_size counts pointers, with keys and values alternating. For example, 4 means
             // two pairs, at indexes 0/1 and 2/3. An odd count reads past the copied array on the
             // last key.
@@ -163,13 +166,11 @@ namespace melmelor
                 }
 
             }
-            // Without a handler the parsed entries stay in the map and build up into the next
-            // callback.
+            // Without a handler the parsed entries are dropped.
             if (this.responseHandler != null)
             {
                 responseHandler.onResponse(response);
-                // Cleared before Detach so a later callback on this wrapper starts from an empty
-                // map.
+                // Cleared once the handler has consumed it.
                 response.Clear();
                 // Detaching after one response makes each wrapper single-use.
                 Detach(responseHandler);

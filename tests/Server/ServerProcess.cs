@@ -41,6 +41,8 @@ namespace Tests.Server
                 RedirectStandardError = true,
             };
             psi.EnvironmentVariables["RUA_USB_DEVICES"] = UsbDir;
+            // The simulated customer presents the card after 2 s, so a cpm can be cancelled or orphaned while it waits.
+            psi.EnvironmentVariables["RUANATIVE_CARD_DELAY_MS"] = "2000";
             process = Process.Start(psi);
             process.OutputDataReceived += (s, e) => { };
             process.ErrorDataReceived += (s, e) => { };
@@ -72,9 +74,14 @@ namespace Tests.Server
             Directory.Delete(Path.Combine(UsbDir, "1-1"), true);
         }
 
-        public string Log()
+        public string LogPath
         {
-            string path = Path.Combine(Dir, "rua_server_" + DateTime.Now.ToString("yyyy-MM-dd") + ".log");
+            get { return Path.Combine(Dir, "rua_server_" + DateTime.Now.ToString("yyyy-MM-dd") + ".log"); }
+        }
+
+        public string Log(string name = null)
+        {
+            string path = name == null ? LogPath : Path.Combine(Dir, name);
             if (!File.Exists(path)) return "";
             using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (StreamReader r = new StreamReader(fs)) return r.ReadToEnd();
