@@ -28,9 +28,10 @@ namespace Tests.Server
         {
             UsbDir = Path.Combine(Dir, "usb");
             Directory.CreateDirectory(UsbDir);
+            // The program and its assemblies only: no log of an earlier run from that folder.
             foreach (string file in Directory.GetFiles(BuildDir()))
             {
-                File.Copy(file, Path.Combine(Dir, Path.GetFileName(file)));
+                if (file.EndsWith(".exe") || file.EndsWith(".dll") || file.EndsWith(".config")) File.Copy(file, Path.Combine(Dir, Path.GetFileName(file)));
             }
             PlugReader();
             ProcessStartInfo psi = new ProcessStartInfo("mono", "rua_server.exe --cid off")
