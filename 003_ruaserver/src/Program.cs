@@ -5,6 +5,8 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Newtonsoft.Json;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
 namespace rua_server {
 	// Groups raw CID lines (DATE/TIME/NAME/NMBR) with their framing RINGs
 	// into one "call". NAME is given a short grace period after NMBR

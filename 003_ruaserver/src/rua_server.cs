@@ -782,10 +782,12 @@ namespace rua_server
                 // Relaunch ourselves without a console window.
                 var forwardedArgs = args.Where(a => !string.Equals(a, "--noconsole", StringComparison.OrdinalIgnoreCase));
                 string exePath = Process.GetCurrentProcess().MainModule.FileName;
+                // Under Mono the process is the runtime itself, so the program is handed to it again.
+                string programArg = Type.GetType("Mono.Runtime") != null ? QuoteIfNeeded(System.Reflection.Assembly.GetEntryAssembly().Location) + " " : "";
                 Process.Start(new ProcessStartInfo
                 {
                     FileName = exePath,
-                    Arguments = string.Join(" ", forwardedArgs.Select(QuoteIfNeeded)),
+                    Arguments = programArg + string.Join(" ", forwardedArgs.Select(QuoteIfNeeded)),
                     UseShellExecute = false,
                     CreateNoWindow = true,
                     WindowStyle = ProcessWindowStyle.Hidden,
@@ -1030,15 +1032,16 @@ namespace rua_server
 
             public override void WriteLine(string value)
             {
-                first.WriteLine(value);
-                // The second writer is written only after the first returns. An exception from the
-                // first means the second gets nothing.
+                // The second writer is written only after the first returns. A console that nobody
+                // reads any more (the --noconsole relaunch under Mono) fails the write; the second
+                // writer still gets the line.
+                try { first.WriteLine(value); } catch (IOException) { }
                 second.WriteLine(value);
             }
 
             public override void Write(char value)
             {
-                first.Write(value);
+                try { first.Write(value); } catch (IOException) { }
                 second.Write(value);
             }
         }
