@@ -162,11 +162,12 @@ namespace melmelor
                     case DeviceType.MOBY8500:
                         return MOBY8500DeviceManager.getInstance();
                     case DeviceType.RP45BT:
-                    case DeviceType.DEVICE_TYPE_MOBY45_BLE_USB_4_2:
                         return RP45BTDeviceManager.getInstance();
                     case DeviceType.RP45USB:
-                    case DeviceType.DEVICE_TYPE_MOBY45_USB:
                         return RP45USBDeviceManager.getInstance();
+                    case DeviceType.DEVICE_TYPE_MOBY45_BLE_USB_4_2:
+                    case DeviceType.DEVICE_TYPE_MOBY45_USB:
+                        return MOBY45DeviceManager.getInstance(deviceType);
                     case DeviceType.MOBY5500:
                         return MOBY5500DeviceManager.getInstance();
                     case DeviceType.MOBY6500:
