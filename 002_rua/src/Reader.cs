@@ -219,9 +219,9 @@ namespace rua
 									.Replace("\n", "")
 									.Replace("\\n", "");
 				// SerializeObject writes the RawTags value as an escaped JSON string. Dropping the
-				// quotes around its braces turns it into a nested object, which only works while
-				// RawTags is directly followed by ResponseData.
-				payload = payload.Replace("\"RawTags\":\"{", "\"RawTags\":{").Replace("}\",\"ResponseData\"", "},\"ResponseData\"");
+				// quotes around its braces and unescaping its quotes turns it into a nested object,
+				// which only works while RawTags is directly followed by ResponseData.
+				payload = System.Text.RegularExpressions.Regex.Replace(payload, "\"RawTags\":\"(\\{.*?\\})\",\"ResponseData\"", m => "\"RawTags\":" + m.Groups[1].Value.Replace("\\\"", "\"") + ",\"ResponseData\"");
 				if (deviceInfoData != null && deviceInfoData.ContainsKey("InterfaceDeviceSerialNumber")) {
 					// The serial is added only when the device-info response held
 					// InterfaceDeviceSerialNumber and the payload starts with the

@@ -626,7 +626,7 @@ EXPORT void nativeGetBatteryInfo(P_cb P, R_cb R)
     put(&r, "IsDeviceCharging", "%s", usb ? "True" : "False");
     put(&r, "BatteryInfoStatus", "%s", usb ? "Charging" : "Discharging");
     put(&r, "BatteryInfoPowerType", "%s", usb ? "USB" : "Battery");
-    put(&r, "BatteryInfoCapacity", "%d", 1500 * level / 100);
+    put(&r, "BatteryInfoCapacity", "%d", level);
     put(&r, "BatteryInfoCapacityLevel", "%d", level);
     put(&r, "BatteryInfoCycles", "%u", S.connects);
     put(&r, "BatteryInfoTemperature", "%d", 25 + level / 25);

@@ -55,6 +55,8 @@ namespace Tests.Server
                 string reply = c.ReadUntil("OnGotCardDataCB", 15000);
                 Assert.Contains("\"ResponseType\":\"" + cardType + "\"", reply);
                 Assert.Contains(lastStep, reply);
+                Newtonsoft.Json.Linq.JObject payload = Newtonsoft.Json.Linq.JObject.Parse(reply.Substring("OnGotCardDataCB".Length));
+                Assert.All(payload.SelectTokens("$..RawTags"), t => Assert.Equal(Newtonsoft.Json.Linq.JTokenType.Object, t.Type));
             }
         }
 
