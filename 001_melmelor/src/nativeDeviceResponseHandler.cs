@@ -49,11 +49,6 @@ namespace melmelor
         public System.Collections.Generic.List<Object> additionalObjects = new System.Collections.Generic.List<object>();
 
 
-        /// <summary>
-        /// The map is built across the pair loop and cleared only after a handler has consumed it.
-        /// </summary>
-        private Dictionary<Parameter, object> response = new Dictionary<Parameter, object>();
-
         public DeviceManager.onProgressCallbackDel onProgressCallbackDel;
 
         public DeviceManager.onResponseCallbackDel onResponseCallbackDel;
