@@ -1,12 +1,333 @@
+using System.Collections.Generic;
+using System.IO;
+
 /// <summary>
-/// The BBDevice engine (session manager). It is not in the tree yet; a later issue brings it. Until
-/// then this holds only the member the built files call: fqz, the engine's error report, which
-/// writes the report to the Logger until the engine routes it to the device callbacks.
+/// The BBDevice engine, the facade's session manager. It owns the CardReaderController, opens its
+/// transport on one channel (USB HID, a Bluetooth port or the audio jack), sends each command
+/// through the controller's builders, and reports through IDeviceCallbacks; a raw command's reply
+/// goes to ICommandCallbacks. Its error reports (fqz, Notify, ReportError, getLog) all reach
+/// IDeviceCallbacks.onLog, or the Logger while no callbacks are set.
 /// </summary>
-internal sealed partial class AudioHost
+internal sealed class AudioHost
 {
+    private static SessionMode sessionMode = SessionMode.EMV_SRED;
+    /// <summary>
+    /// The settings of the current connection, with the reader it reaches.
+    /// </summary>
+    internal readonly ConnectionSettings fqy = new ConnectionSettings();
+    internal IDeviceCallbacks Callbacks;
+    internal ICommandCallbacks CommandCallbacks;
+    private readonly CardReaderController controller;
+    private readonly SessionManager manager = new SessionManager();
+    private ConnectionState link = ConnectionState.Disconnected;
+    private bool active;
+
+    internal AudioHost()
+    {
+        controller = new CardReaderController(this);
+    }
+
+    internal static SessionMode getSessionMode()
+    {
+        return sessionMode;
+    }
+
+    internal static SessionMode hkv()
+    {
+        return sessionMode;
+    }
+
+    internal void SetDeviceCallbacks(IDeviceCallbacks callbacks)
+    {
+        Callbacks = callbacks;
+    }
+
+    internal void SetCommandCallbacks(ICommandCallbacks callbacks)
+    {
+        CommandCallbacks = callbacks;
+    }
+
+    /// <summary>
+    /// Whether the facade routes its commands here; the engine answers either way.
+    /// </summary>
+    internal void SetActive(bool isActive)
+    {
+        active = isActive;
+    }
+
+    #region Connection
+
+    /// <summary>
+    /// The device path names the reader the facade found; the transport finds it again itself.
+    /// </summary>
+    internal void StartUsbDevice(string path)
+    {
+        Open(ConnectionState.Usb, null);
+    }
+
+    internal void DetectUsbDevice()
+    {
+        Open(ConnectionState.Usb, null);
+    }
+
+    internal void AttachPort(JALDAZO.BluetoothPort port)
+    {
+        Open(ConnectionState.Serial, port);
+    }
+
+    /// <summary>
+    /// The audio jack: a transport of neither USB nor Bluetooth kind.
+    /// </summary>
+    internal void StartAudio()
+    {
+        Open(ConnectionState.Connected, null);
+    }
+
+    private void Open(ConnectionState kind, JALDAZO.BluetoothPort port)
+    {
+        link = kind;
+        controller.CreateTransport(kind, new MemoryStream(), new MemoryStream(), new MemoryStream(), fqy.hdc(),
+            new CommandOptions(), fqy, false, null, new Dictionary<string, string>(), port, manager);
+        controller.StartTransport();
+        if (controller.GetConnectionState() != ConnectionState.Connected)
+        {
+            controller.ReleaseTransport(ConnectionState.Disconnected);
+            fqz(LogLevel.NotConnected, string.Empty);
+        }
+    }
+
+    internal void Stop()
+    {
+        controller.ReleaseTransport(controller.GetConnectionState());
+    }
+
+    internal void Disconnect()
+    {
+        ConnectionState was = link;
+        link = ConnectionState.Disconnected;
+        if (was == ConnectionState.Usb && Callbacks != null)
+        {
+            Callbacks.onUsbDisconnected();
+        }
+    }
+
+    internal void InitHid()
+    {
+        Stop();
+        Disconnect();
+    }
+
+    /// <summary>
+    /// The kind of link the transport was opened on.
+    /// </summary>
+    internal ConnectionState hkz()
+    {
+        return link;
+    }
+
+    internal ConnectionState getConnectionState()
+    {
+        return controller.GetConnectionState();
+    }
+
+    /// <summary>
+    /// Whether the reader can take a command now.
+    /// </summary>
+    internal bool hld()
+    {
+        return controller.GetConnectionState() == ConnectionState.Connected;
+    }
+
+    /// <summary>
+    /// What follows a command the reader could not take.
+    /// </summary>
+    internal void fsc()
+    {
+        fqz(LogLevel.NotConnected, string.Empty);
+    }
+
+    /// <summary>
+    /// The USB session has started.
+    /// </summary>
+    internal void frm()
+    {
+        if (Callbacks != null)
+        {
+            Callbacks.onReturnConnectResult(true);
+        }
+    }
+
+    #endregion Connection
+
+    #region Reports
+
     internal void fqz(LogLevel level, string message)
     {
-        Logger.WriteLog(string.Concat(level, " ", message));
+        if (Callbacks != null)
+        {
+            Callbacks.onLog(level, message);
+        }
+        else
+        {
+            Logger.WriteLog(string.Concat(level, " ", message));
+        }
     }
+
+    internal void Notify(LogLevel level, string message)
+    {
+        fqz(level, message);
+    }
+
+    internal void ReportError(LogLevel level, string message)
+    {
+        fqz(level, message);
+    }
+
+    internal void getLog(LogLevel level, string message)
+    {
+        fqz(level, message);
+    }
+
+    internal void fqz(ErrorCode error)
+    {
+        getLog(error, string.Empty);
+    }
+
+    internal void getLog(ErrorCode error)
+    {
+        getLog(error, string.Empty);
+    }
+
+    internal void getLog(ErrorCode error, string message)
+    {
+        if (Callbacks != null)
+        {
+            Callbacks.onError(error, message);
+        }
+    }
+
+    /// <summary>
+    /// The statuses the reader gave for a run of entries, each reported with its entry number.
+    /// </summary>
+    internal void fqz(Dictionary<int, string> statuses)
+    {
+        foreach (KeyValuePair<int, string> status in statuses)
+        {
+            fqz(LogLevel.DEBUG, string.Concat(status.Key, " ", status.Value));
+        }
+    }
+
+    internal void Notify(CardInfo info)
+    {
+        if (Callbacks != null)
+        {
+            Callbacks.onReturnCardInfo(info);
+        }
+    }
+
+    internal void printLog(string message)
+    {
+        Logger.WriteLog(message);
+    }
+
+    /// <summary>
+    /// The audio output has changed its sample rate.
+    /// </summary>
+    internal void fqz(AudioStream stream)
+    {
+        printLog(string.Concat(stream.hex()));
+    }
+
+    /// <summary>
+    /// The audio output has played out.
+    /// </summary>
+    internal void hkx()
+    {
+        printLog(string.Empty);
+    }
+
+    #endregion Reports
+
+    #region Commands
+
+    internal void GetDeviceInfo()
+    {
+        controller.StartCardRequest();
+    }
+
+    internal void GetDeviceInfoFields(List<string> keys)
+    {
+        controller.SendTags(keys);
+    }
+
+    internal void QueryStatus()
+    {
+        controller.SendQueryStatus();
+    }
+
+    internal void ResetDevice()
+    {
+        controller.SendResetRequest();
+    }
+
+    /// <summary>
+    /// The reader's check-card builder asks for a swiped card, whatever the options.
+    /// </summary>
+    internal void CheckCard(Dictionary<string, object> data)
+    {
+        controller.SendSwipeCardMode();
+    }
+
+    internal void CancelCheckCard()
+    {
+        controller.SendCancelRequest();
+    }
+
+    internal void StartEmv(Dictionary<string, object> request)
+    {
+        controller.ProcessRequest(request);
+    }
+
+    internal void SelectApplication(int index)
+    {
+        controller.SendIndexCommand(index);
+    }
+
+    internal void SendOnlineProcessResult(string tlv)
+    {
+        controller.SendHexPayload(tlv);
+    }
+
+    internal void SendFinalConfirmResult(bool isConfirmed)
+    {
+        controller.SendToggleOption(isConfirmed ? 1 : 0);
+    }
+
+    /// <summary>
+    /// The time goes out as six two-digit numbers, YYMMDDhhmmss.
+    /// </summary>
+    internal void SendTerminalTime(string terminalTime)
+    {
+        controller.SendHexBlock(terminalTime);
+    }
+
+    internal void PowerOffIcc()
+    {
+        controller.SendPowerOff();
+    }
+
+    internal void CloseSession()
+    {
+        controller.SendEndSession();
+    }
+
+    /// <summary>
+    /// A whole reader frame as hex; its reply reaches ICommandCallbacks.
+    /// </summary>
+    internal void SendCommand(string command)
+    {
+        controller.SendRawData(command);
+    }
+
+    #endregion Commands
 }

@@ -13,6 +13,8 @@ internal sealed class CapkRecord
     internal string Checksum = string.Empty;
     internal string ExpiryDate = string.Empty;
 
+    internal string KeyIndex { get { return Index; } set { Index = value; } }
+    internal string KeyType { get { return HashAlgorithm; } set { HashAlgorithm = value; } }
     internal string fco { get { return HashAlgorithm; } set { HashAlgorithm = value; } }
     internal string fcp { get { return Rid; } set { Rid = value; } }
     internal string fcq { get { return Index; } set { Index = value; } }

@@ -10,7 +10,7 @@ internal sealed partial class CardReaderController
     // Sends a command with the given channel and optional data.
     internal void SendRaw(byte[] command, byte channel, byte[] data)
     {
-        bvp(StringTable.fns(-1170953397));
+        Log(StringTable.fns(-1170953397));
 
         // CurrentMessage is set before the lock is taken, so SendCode can resend this message even
         // when no transport is attached.
@@ -29,7 +29,7 @@ internal sealed partial class CardReaderController
     // Sends a command with the given channel and no data.
     internal void SendRaw(byte[] command, byte channel)
     {
-        bvp(StringTable.fns(-1170953397));
+        Log(StringTable.fns(-1170953397));
 
         SendRaw(command, channel, null);
     }
@@ -37,7 +37,7 @@ internal sealed partial class CardReaderController
     // Resends the current message on the given channel until the resend limit is reached.
     internal void SendCode(byte code)
     {
-        bvp(StringTable.fns(-1170953378));
+        Log(StringTable.fns(-1170953378));
 
         // Once SendCount reaches MaxSendCount no more retries go out; an error is reported
         // instead, and which error depends on the channel code.
@@ -111,7 +111,7 @@ internal sealed partial class CardReaderController
     // Starts the handshake with a short padding block.
     internal bool StartHandshake()
     {
-        bvp(StringTable.fns(-1170953361));
+        Log(StringTable.fns(-1170953361));
 
         if (!Session.hld())
         {
@@ -162,7 +162,7 @@ internal sealed partial class CardReaderController
     // Starts the handshake with a padding block that fills the transport's buffer.
     internal bool StartLongHandshake()
     {
-        bvp(StringTable.fns(-1170953355));
+        Log(StringTable.fns(-1170953355));
 
         if (!Session.hld())
         {
@@ -233,7 +233,7 @@ internal sealed partial class CardReaderController
     // Sends the name, value and check of the current key entry.
     internal void SendEntryTriple()
     {
-        bvp(StringTable.fns(-1170953309));
+        Log(StringTable.fns(-1170953309));
 
         lock (syncLock)
         {
@@ -249,11 +249,11 @@ internal sealed partial class CardReaderController
                 return;
             }
 
-            // EntryIndex must be a valid index into KeyNames, KeyValues and buy at once; the three
+            // EntryIndex must be a valid index into KeyNames, KeyValues and KeyDescriptions at once; the three
             // arrays are read in parallel.
             string name = KeyNames[EntryIndex];
             string keyValue = KeyValues[EntryIndex];
-            string check = buy[EntryIndex];
+            string check = KeyDescriptions[EntryIndex];
 
             string data = string.Empty;
             // Each value is hex, so its byte length is its string length divided by two; the three
@@ -271,7 +271,7 @@ internal sealed partial class CardReaderController
     // Sends the next entry, or reports the collected status messages when all are sent.
     internal void SendNextEntry()
     {
-        bvp(StringTable.fns(-1170953280));
+        Log(StringTable.fns(-1170953280));
 
         // Once every entry is sent, or there are none, the collected status messages are reported
         // and nothing more is sent. This check comes before the transport check, so the final
@@ -350,7 +350,7 @@ internal sealed partial class CardReaderController
     // Sends a reset request with an empty value.
     internal void RequestReset()
     {
-        bvp(StringTable.fns(-1170953238));
+        Log(StringTable.fns(-1170953238));
 
         lock (syncLock)
         {
@@ -371,7 +371,7 @@ internal sealed partial class CardReaderController
 
     internal void FinishSession()
     {
-        bvp(StringTable.fns(-1170953229));
+        Log(StringTable.fns(-1170953229));
 
         // The transport is closed and the audio state is finished only when AudioConfig.foc is
         // set; otherwise this call only logs.
@@ -385,7 +385,7 @@ internal sealed partial class CardReaderController
     // Requests the reader's identity.
     internal void RequestIdentity()
     {
-        bvp(StringTable.fns(-1170954214));
+        Log(StringTable.fns(-1170954214));
 
         lock (syncLock)
         {
@@ -425,14 +425,14 @@ internal sealed partial class CardReaderController
 
     internal void RunLoader()
     {
-        bvp(StringTable.fns(-1170954206));
+        Log(StringTable.fns(-1170954206));
 
         new CardCommandSender(Session, this, transport).SendRequest();
     }
 
     internal void RunSync()
     {
-        bvp(StringTable.fns(-1170954175));
+        Log(StringTable.fns(-1170954175));
 
         new Saver(Session, this, transport).fpf();
     }
@@ -440,7 +440,7 @@ internal sealed partial class CardReaderController
     // Requests the reader's version.
     internal void RequestVersion()
     {
-        bvp(StringTable.fns(-1170954154));
+        Log(StringTable.fns(-1170954154));
 
         lock (syncLock)
         {
@@ -478,7 +478,7 @@ internal sealed partial class CardReaderController
 
     internal void SendDeviceName()
     {
-        bvp(StringTable.fns(-1170954122));
+        Log(StringTable.fns(-1170954122));
 
         lock (syncLock)
         {
@@ -499,7 +499,7 @@ internal sealed partial class CardReaderController
     // Encodes the given options and sends them to the reader.
     internal void LoadSlotTable(Dictionary<string, object> options)
     {
-        bvp(StringTable.fns(-1170954082));
+        Log(StringTable.fns(-1170954082));
 
         lock (syncLock)
         {
@@ -753,7 +753,7 @@ internal sealed partial class CardReaderController
 
     internal void RequestSettings()
     {
-        bvp(StringTable.fns(-1170954016));
+        Log(StringTable.fns(-1170954016));
 
         lock (syncLock)
         {
@@ -778,21 +778,21 @@ internal sealed partial class CardReaderController
 
     internal void RunExport()
     {
-        bvp(StringTable.fns(-1170953984));
+        Log(StringTable.fns(-1170953984));
 
         new Exporter(Session, this, transport).afd();
     }
 
     internal void RunImport(Dictionary<string, object> options)
     {
-        bvp(StringTable.fns(-1170953939));
+        Log(StringTable.fns(-1170953939));
 
         new Importer(Session, this, transport).axz(options);
     }
 
     internal void RunRefresh()
     {
-        bvp(StringTable.fns(-1170953933));
+        Log(StringTable.fns(-1170953933));
 
         new Refresher(Session, this, transport).cwq();
     }
@@ -801,7 +801,7 @@ internal sealed partial class CardReaderController
     {
         lock (syncLock)
         {
-            bvp(StringTable.fns(-1170953889));
+            Log(StringTable.fns(-1170953889));
 
             if (!CanSend())
             {
@@ -824,14 +824,14 @@ internal sealed partial class CardReaderController
 
     internal void RunFill(Dictionary<string, object> options)
     {
-        bvp(StringTable.fns(-1170953881));
+        Log(StringTable.fns(-1170953881));
 
         new Filler(Session, this, transport).bih(options);
     }
 
     internal void RunBind(Dictionary<string, object> options)
     {
-        bvp(StringTable.fns(-1170953852));
+        Log(StringTable.fns(-1170953852));
 
         new Binder(Session, this, transport).edb(options);
     }
@@ -839,7 +839,7 @@ internal sealed partial class CardReaderController
     // Encodes the profile options, including the encryption parameters and data block, and sends them.
     internal void SendProfile(Dictionary<string, object> profile)
     {
-        bvp(StringTable.fns(-1170953810));
+        Log(StringTable.fns(-1170953810));
 
         lock (syncLock)
         {
@@ -955,7 +955,7 @@ internal sealed partial class CardReaderController
     // Encodes the limit options and sends them.
     internal void SendLimits(Dictionary<string, object> limits)
     {
-        bvp(StringTable.fns(-1170952696));
+        Log(StringTable.fns(-1170952696));
 
         lock (syncLock)
         {
@@ -1191,7 +1191,7 @@ internal sealed partial class CardReaderController
             // On a serial connection, the lock request carries a value and ResumeFlag becomes 1;
             // on other connections it goes with no data and ResumeFlag 0. PendingItems is cleared
             // on both paths.
-            if (hfh() == ConnectionState.Serial)
+            if (GetConnectionState() == ConnectionState.Serial)
             {
                 ResumeFlag = 1;
                 PendingItems = null;
@@ -1212,7 +1212,7 @@ internal sealed partial class CardReaderController
     // Requests all known tags.
     internal void SendFullConfig()
     {
-        bvp(StringTable.fns(-1170952546));
+        Log(StringTable.fns(-1170952546));
 
         lock (syncLock)
         {

@@ -263,7 +263,7 @@ internal sealed partial class CardReaderController
     {
         // The call is logged before the lock is taken, so it is recorded even when CanSend refuses
         // the command.
-        this.LogCall(StringTable.Get(-1170952451));
+        this.Log(StringTable.Get(-1170952451));
         lock (this.syncLock)
         {
             if (!this.CanSend())
@@ -281,7 +281,7 @@ internal sealed partial class CardReaderController
 
     internal void EnableSwipeMode()
     {
-        this.LogCall(StringTable.Get(-1170952446));
+        this.Log(StringTable.Get(-1170952446));
         lock (this.syncLock)
         {
             if (!this.CanSend())
@@ -700,7 +700,7 @@ internal sealed partial class CardReaderController
 
     internal void SendDeviceLabel()
     {
-        this.LogCall(StringTable.Get(-1170952384));
+        this.Log(StringTable.Get(-1170952384));
         lock (this.syncLock)
         {
             if (!this.CanSend())
@@ -725,7 +725,7 @@ internal sealed partial class CardReaderController
 
     internal void SendSwipeCardMode()
     {
-        this.LogCall(StringTable.Get(-1170952367));
+        this.Log(StringTable.Get(-1170952367));
         lock (this.syncLock)
         {
             if (!this.CanSend())
@@ -957,7 +957,7 @@ internal sealed partial class CardReaderController
 
     internal void SendProfile(Dictionary<string, string> options)
     {
-        this.LogCall(StringTable.Get(-1170952322));
+        this.Log(StringTable.Get(-1170952322));
         lock (this.syncLock)
         {
             if (!this.CanSend())
@@ -1129,7 +1129,7 @@ internal sealed partial class CardReaderController
 
     internal void SendReferenceNumber(string hex)
     {
-        this.LogCall(StringTable.Get(-1170952273) + hex);
+        this.Log(StringTable.Get(-1170952273) + hex);
         lock (this.syncLock)
         {
             if (!this.CanSend())
@@ -1166,7 +1166,7 @@ internal sealed partial class CardReaderController
 
     internal void StartSignedRequest()
     {
-        this.LogCall(StringTable.Get(-1170953207));
+        this.Log(StringTable.Get(-1170953207));
         lock (this.syncLock)
         {
             if (!this.CanSend())
@@ -1204,7 +1204,7 @@ internal sealed partial class CardReaderController
 
     internal void SendTransactionDetails(Dictionary<string, object> options)
     {
-        this.LogCall(StringTable.Get(-1170953188));
+        this.Log(StringTable.Get(-1170953188));
         lock (this.syncLock)
         {
             if (!this.CanSend())
@@ -1534,7 +1534,7 @@ internal sealed partial class CardReaderController
 
     internal void SendClearRequest()
     {
-        this.LogCall(StringTable.Get(-1170955400));
+        this.Log(StringTable.Get(-1170955400));
         lock (this.syncLock)
         {
             if (!this.CanSend())
@@ -1592,7 +1592,7 @@ internal sealed partial class CardReaderController
 
     internal void SendPollRequest()
     {
-        this.LogCall(StringTable.Get(-1170955380));
+        this.Log(StringTable.Get(-1170955380));
         lock (this.syncLock)
         {
             if (!this.CanSend())
@@ -1650,7 +1650,7 @@ internal sealed partial class CardReaderController
 
     internal void ShowReadyScreen()
     {
-        this.LogCall(StringTable.Get(-1170955375));
+        this.Log(StringTable.Get(-1170955375));
         // This checks the transport directly instead of taking the lock and calling CanSend, and
         // it reports NotStarted or NotConnected itself.
         if (transport == null)

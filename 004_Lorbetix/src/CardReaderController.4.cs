@@ -1,9 +1,11 @@
+using CapkEntry = CapkRecord;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Lorbetix.ValsaVel.ClassicDesktop;
+using Lorbetix.BBDevice.ClassicDesktop;
 
 internal sealed partial class CardReaderController {
 
@@ -14,7 +16,7 @@ internal sealed partial class CardReaderController {
     /// </summary>
     internal void InjectKey (String tag)
     {
-      logDebug ("BBDC.f_getICCTags: -->");
+      Log ("BBDC.f_getICCTags: -->");
       lock (syncLock) {
         if (!CanSend ())
           return;
@@ -56,7 +58,7 @@ internal sealed partial class CardReaderController {
     /// </summary>
     internal void SendTlv (String template)
     {
-      logDebug ("BBDC.f_setPinBlockTemplate: -->");
+      Log ("BBDC.f_setPinBlockTemplate: -->");
       lock (syncLock) {
         if (!CanSend ()) return;
         if (template.Length == 0 || template.Length % 2 != 0) {
@@ -177,7 +179,7 @@ internal sealed partial class CardReaderController {
     /// </summary>
     internal void SendAmount (int _day)
     {
-      logDebug ("BBDC.f_setESN: -->");
+      Log ("BBDC.f_setESN: -->");
       lock (syncLock) {
         if (!CanSend ())
           return;
@@ -230,7 +232,7 @@ internal sealed partial class CardReaderController {
     /// </summary>
     internal void SendPaymentFields (Dictionary<String, Object> orderInfo)
     {
-      logDebug ("BBDC.f_getVASData: -->");
+      Log ("BBDC.f_getVASData: -->");
       lock (syncLock) {
         if (!CanSend ()) return;
         Object obj;
@@ -288,7 +290,7 @@ internal sealed partial class CardReaderController {
     /// </summary>
     internal void SendEnableFlag (bool encrypt)
     {
-      logDebug ("BBDC.f_setMsgEncryption: -->");
+      Log ("BBDC.f_setMsgEncryption: -->");
       lock (syncLock) {
         if (!CanSend ()) return;
 
@@ -315,7 +317,7 @@ internal sealed partial class CardReaderController {
     /// </summary>
     internal void SendEnableFlagWithValue (bool encrypt, String ksn)
     {
-      logDebug ("BBDC.f_setMsgEncryption: -->");
+      Log ("BBDC.f_setMsgEncryption: -->");
       lock (syncLock) {
         if (!CanSend ())
           return;
@@ -368,7 +370,7 @@ internal sealed partial class CardReaderController {
     /// </summary>
     internal void SendIdentifier (String workingKSN)
     {
-      logDebug ("BBDC.f_enableVASCollectMode: -->");
+      Log ("BBDC.f_enableVASCollectMode: -->");
       lock (syncLock) {
         if (!CanSend ()) return;
         if (workingKSN == null)
@@ -421,7 +423,7 @@ internal sealed partial class CardReaderController {
     /// </summary>
     internal void SendPrefixedValue (String input)
     {
-      logDebug ("BBDC.f_sendCDCVM: -->");
+      Log ("BBDC.f_sendCDCVM: -->");
       lock (syncLock) {
         if (!CanSend ()) return;
         if (!IsReady ()) return;
@@ -473,7 +475,7 @@ internal sealed partial class CardReaderController {
     /// </summary>
     internal void SendAsciiBytes (String text)
     {
-      logDebug (StringTable.Get (-1170955879));
+      Log (StringTable.Get (-1170955879));
       lock (syncLock) {
         if (!CanSend ()) return;
         // If the text is null or does not match the pattern, the failure is logged and RunSync is
@@ -630,7 +632,7 @@ internal sealed partial class CardReaderController {
     /// </summary>
     internal void SendHexBlock (String block)
     {
-      logDebug (StringTable.Get (-1170954703));
+      Log (StringTable.Get (-1170954703));
       lock (syncLock) {
         if (!CanSend ()) return;
         if (block.Length != 12) {
@@ -663,7 +665,7 @@ internal sealed partial class CardReaderController {
 
     internal void SendEnabledState (bool enable)
     {
-      logDebug (StringTable.Get (-1170954664));
+      Log (StringTable.Get (-1170954664));
       lock (syncLock) {
         if (!CanSend ()) return;
         string str_data = string.Empty;
@@ -699,7 +701,7 @@ internal sealed partial class CardReaderController {
     /// </summary>
     internal void BeginSession (String name)
     {
-      logDebug (StringTable.Get (-1170954651));
+      Log (StringTable.Get (-1170954651));
       if (!CanSend ()) return;
       if (transport.getConnectionState () != ConnectionState.CONNECTED) {
         Session.getLog (LogLevel.NOT_CONNECTED, string.Empty);
@@ -714,7 +716,7 @@ internal sealed partial class CardReaderController {
 
     internal void StartBackgroundTask ()
     {
-      logDebug (StringTable.Get (-1170954613));
+      Log (StringTable.Get (-1170954613));
       if (!CanSend ()) return;
       if (transport.getConnectionState () != ConnectionState.CONNECTED) {
         Session.getLog (LogLevel.NOT_CONNECTED, string.Empty);
@@ -731,13 +733,13 @@ internal sealed partial class CardReaderController {
 
     internal void ProcessRequest (Dictionary<String, Object> orderInfo)
     {
-      logDebug (StringTable.Get (-1170954605));
+      Log (StringTable.Get (-1170954605));
       new TransactionRequest2 (Session, this, transport).SendTransactionData (orderInfo);
     }
 
     internal void SendCancelCommand ()
     {
-      logDebug (StringTable.Get (-1170954590));
+      Log (StringTable.Get (-1170954590));
       lock (syncLock) {
         if (!CanSend ()) return;
         if (!IsReady ()) return;
@@ -841,7 +843,7 @@ internal sealed partial class CardReaderController {
               }
               // SERVER protocol mode needs a non-empty url, and the check comes before the
               // merchant ID is encoded.
-              if (vasMerchantConfig.protocolMode == almelor.VASProtocolMode.SERVER) {
+              if (vasMerchantConfig.protocolMode == VASProtocolMode.SERVER) {
                 if (vasMerchantConfig.url == null ||
                   StringUtil.EqualsText (vasMerchantConfig.url, string.Empty)) {
                   Session.getLog (LogLevel.INVALID_FORMAT, StringTable.Get (-1170954425));
@@ -920,7 +922,7 @@ internal sealed partial class CardReaderController {
     /// </summary>
     internal void SendCardData (Dictionary<String, Object> orderInfo)
     {
-      logDebug (StringTable.Get (-1170954300));
+      Log (StringTable.Get (-1170954300));
       lock (syncLock) {
         if (!CanSend ()) return;
         if (!IsReady ()) return;

@@ -809,10 +809,10 @@ internal sealed partial class CardReaderController
 			{
 				KeyValues[n] = list2[n];
 			}
-			EntryData = new string[list3.Count];
+			Entries = new string[list3.Count];
 			for (int num = 0; num < list3.Count; num++)
 			{
-				EntryData[num] = list3[num];
+				Entries[num] = list3[num];
 			}
 			StatusMessages = new Dictionary<int, string>();
 			// isInitialized is set only after the first send has been issued.

@@ -1,3 +1,4 @@
+using CapkEntry = CapkRecord;
 using System; 
 using System.Collections.Generic; 
 using System.IO; 
@@ -184,7 +185,7 @@ internal sealed partial class CardReaderController
             // instead, so a split reply is dropped rather than joined with the next one.
             if(packet.Length < payloadLength + 6) 
             { 
-                SendControl(Channel.Resend); 
+                SendCode(Channel.Resend); 
             } 
             else 
             { 
@@ -252,7 +253,7 @@ internal sealed partial class CardReaderController
                     { 
                         // The reader asked for a resend, so the data channel is signalled back to
                         // it.
-                        SendControl(Channel.Data);
+                        SendCode(Channel.Data);
                     } 
                     else if(message.GetChannel() == Channel.Unsupported) 
                     { 
@@ -401,13 +402,13 @@ internal sealed partial class CardReaderController
                 } 
                 else 
                 { 
-                    SendControl(Channel.Resend);
+                    SendCode(Channel.Resend);
                 }
             } 
         } 
         else 
         {
-            SendControl(Channel.Resend);
+            SendCode(Channel.Resend);
         }
     }
 }

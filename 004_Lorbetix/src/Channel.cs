@@ -17,7 +17,7 @@ internal static class Channel
     internal static readonly byte Timeout = Code(13008);
     internal static readonly byte Unsupported = Code(13009);
 
-    private static byte Code(int key)
+    internal static byte Code(int key)
     {
         byte[] bytes = MessageCodec.HexToBytes(StringTable.GetString(key));
         return bytes[bytes.Length - 1];

@@ -1,8 +1,9 @@
 /// <summary>
-/// The card status of a reader reply. The members are those its callers use.
+/// The card status of a reader reply, the status byte of its frame. The members are those its
+/// callers use; 0 reports nothing about the card.
 /// </summary>
 internal enum ResponseStatus
 {
-    CardInserted,
-    NoCard
+    CardInserted = 1,
+    NoCard = 2
 }

@@ -18,6 +18,14 @@ internal sealed class TlvNode : IComparable<TlvNode>
     /// <summary>
     /// Marks the item as not found: it keeps its tag and loses length, value and children.
     /// </summary>
+    /// <summary>
+    /// The value hex, or null for a node that afl() marked as not found.
+    /// </summary>
+    internal string Value
+    {
+        get { return afh.Length == 0 ? null : afi; }
+    }
+
     internal void afl()
     {
         afh = string.Empty;

@@ -24,11 +24,11 @@ internal sealed class TransactionRequest2 : CommandBase
     {
         // Holds the shared reader lock for the whole build and send, so the static state on
         // CardReaderController changed at the end cannot interleave with another command.
-        lock (ReaderLock.bub)
+        lock (ReaderLock.syncLock)
         {
-            // Nothing is built or sent unless ReaderLock.hfi() returns true. When it returns false
+            // Nothing is built or sent unless ReaderLock.CanSend() returns true. When it returns false
             // the method returns quietly and logs nothing.
-            if (ReaderLock.hfi())
+            if (ReaderLock.CanSend())
             {
                 string str1;
                 object obj;

@@ -1,0 +1,40 @@
+/// <summary>
+/// The audio-jack settings and the audio session flags: foi is the input sample rate, foj the
+/// channel count handed to the resampler, fok and fol the leading and trailing padding in
+/// milliseconds of output, foc is true while an audio session is open.
+/// </summary>
+internal static class AudioConfig
+{
+    internal static double foi = 44100.0;
+    internal static int foj = 1;
+    internal static int fok = 0;
+    internal static int fol = 0;
+    internal static bool foc;
+    internal static bool IsRunning;
+    internal static string SessionName;
+    internal static bool DisplayReady;
+
+    /// <summary>
+    /// Ends the audio session.
+    /// </summary>
+    internal static void fow()
+    {
+        foc = false;
+        IsRunning = false;
+    }
+
+    /// <summary>
+    /// Marks the named session as running and the audio session as open.
+    /// </summary>
+    internal static void Begin(string name)
+    {
+        SessionName = name;
+        IsRunning = true;
+        foc = true;
+    }
+
+    internal static void SetDisplayReady(bool ready)
+    {
+        DisplayReady = ready;
+    }
+}

@@ -1,0 +1,12 @@
+/// <summary>
+/// The settings of the engine's current connection; hdc() gives the reader it reaches.
+/// </summary>
+internal sealed class ConnectionSettings
+{
+    internal readonly DeviceInfo Device = new DeviceInfo();
+
+    internal DeviceInfo hdc()
+    {
+        return Device;
+    }
+}

@@ -1,0 +1,19 @@
+/// <summary>
+/// What the engine knows of the connected reader, from its device-info replies: hjj() its
+/// firmware version and fck() its model name, empty until a reply gives them.
+/// </summary>
+internal sealed class DeviceInfo
+{
+    internal string FirmwareVersion = string.Empty;
+    internal string Model = string.Empty;
+
+    internal string hjj()
+    {
+        return FirmwareVersion;
+    }
+
+    internal string fck()
+    {
+        return Model;
+    }
+}

@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// What the engine (AudioHost) reports to its user. CallbackAdapter implements these as its public
+/// methods of the same names; the members are those the engine raises.
+/// </summary>
+internal interface IDeviceCallbacks
+{
+    void onLog(LogLevel level, string message);
+
+    void onError(ErrorCode error, string message);
+
+    void onReturnCardInfo(CardInfo info);
+
+    void onReturnConnectResult(bool success);
+
+    void onUsbDisconnected();
+
+    void onReturnDeviceInfo(Dictionary<string, string> _object);
+
+    void onReceiveMsgCheckCard(almelor.CheckCardMode mode);
+
+    void onReturnCheckCardResult(DataRecord result, Dictionary<string, string> data);
+
+    void onCancelCheckCardResult(bool _isNoResponseFromDevice);
+
+    void onReceiveMsgSelectApplication(List<string> applications, bool flag);
+
+    void onReceiveMsgRequestOnlineProcess();
+
+    void onReceiveMsgRequestFinalConfirm();
+
+    void onReturnTransactionResult(TransactionData result);
+
+    void onBatchData(Dictionary<string, string> tlv);
+}

@@ -1,0 +1,15 @@
+/// <summary>
+/// Asks the reader for its status (CardReaderController.RunRefresh).
+/// </summary>
+internal sealed class Refresher : CommandBase
+{
+    internal Refresher(AudioHost audioHost, CardReaderController controller, AudioSink audioSink)
+        : base(audioHost, controller, audioSink)
+    {
+    }
+
+    internal void cwq()
+    {
+        SendFields(CommandCodes.QueryStatus);
+    }
+}

@@ -1,0 +1,348 @@
+// Stand-in for the card reader itself: a simulated reader kept in memory, fed whole host messages
+// by a transport stand-in (stubs/UsbHid) and answering through a callback, sometimes later from a
+// timer (card events). Every reply is computed from the request and the reader's state.
+// Frames, both ways: [cmd][status][channel][len hi][len lo][BER-TLV, len bytes][lrc], lrc = XOR of
+// all bytes before it. Requests come on channel 0x49 (0x4B: the same request sent again); replies
+// go out with status 0 on channel 0x4B. Settings (environment variables):
+//   LORBETIX_CARD_DELAY_MS  how long after CheckCard the card is presented, in ms (default 300).
+//   LORBETIX_CARD_PAN       the card number (default 4761739001010119).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Threading;
+
+namespace SimulatedReaders
+{
+    public sealed class TlvReader
+    {
+        private const byte Data = 0x4B, Resend = 0x4C, Busy = 0x4D;   // channels (requests: Primary 0x49)
+
+        private static readonly byte CheckCard = Cmd(12010), Cancel = Cmd(12007), StartEmv = Cmd(12092),
+            IndexCommand = Cmd(12065), OnlineResult = Cmd(12098), ToggleOn = Cmd(12081), ToggleOff = Cmd(12080);
+
+        private static readonly string T85 = Tag(85), Tdom = Tag(1003), T88 = Tag(88), T89 = Tag(89),
+            T90 = Tag(90), T110 = Tag(110), T119 = Tag(119), T37 = Tag(37), T387 = Tag(387), T388 = Tag(388);
+
+        private static readonly byte[] Empty = new byte[0];
+
+        private enum Stage { None, SelectApp, Online, Confirm }
+
+        private readonly Action<byte[]> send;
+        private readonly object gate = new object();
+        private Timer cardTimer;            // the pending card event of a CheckCard, if any
+        private Stage stage;                // where the EMV dialogue stands
+        private byte[] amount;
+        private string[] labels;
+        private string label;
+        private bool hostApproved;
+        private byte[] lastRequest, lastReply;
+
+        public TlvReader(Action<byte[]> send)
+        {
+            this.send = send;
+        }
+
+        /// <summary>Takes one whole host message; the replies go out through send.</summary>
+        public void Receive(byte[] message)
+        {
+            if (message == null || message.Length <= 5)
+                return;
+            int len = message[3] << 8 | message[4];
+            if (message.Length < len + 6)
+                return;
+            lock (gate)
+            {
+                if (Lrc(message, len + 5) != message[len + 5])
+                {
+                    send(Frame(message[0], Resend, Empty));
+                    return;
+                }
+                byte channel = message[2];
+                byte[] request = new byte[len + 1];
+                request[0] = message[0];
+                Array.Copy(message, 5, request, 1, len);
+                // The host asking for the last reply again, or sending the last request again.
+                if (channel == Resend || channel == Data && lastReply != null && Same(request, lastRequest))
+                {
+                    if (lastReply != null)
+                        send(lastReply);
+                    return;
+                }
+                lastRequest = request;
+                byte[] tlv = new byte[len];
+                Array.Copy(request, 1, tlv, 0, len);
+                Handle(message[0], tlv);
+            }
+        }
+
+        private void Handle(byte cmd, byte[] tlv)
+        {
+            List<KeyValuePair<string, byte[]>> fields = ParseTlv(tlv) ?? new List<KeyValuePair<string, byte[]>>();
+            if (cmd == CheckCard)
+            {
+                byte[] m = Find(fields, T88);
+                byte mode = m != null && m.Length > 0 ? m[0] : (byte)0;
+                StopCard();
+                Send(Frame(CheckCard, Data, Field(T88, new[] { mode })));
+                Timer timer = null;
+                timer = new Timer(_ =>
+                {
+                    lock (gate)
+                    {
+                        if (cardTimer != timer)
+                            return;
+                        StopCard();
+                        Send(Frame(CheckCard, Data, CardResult(mode)));
+                    }
+                });
+                cardTimer = timer;
+                timer.Change(EnvInt("LORBETIX_CARD_DELAY_MS", 300), Timeout.Infinite);
+            }
+            else if (cmd == Cancel)
+            {
+                StopCard();
+                Send(Frame(Cancel, Data, Empty));
+            }
+            else if (cmd == StartEmv && stage == Stage.None)
+            {
+                amount = Find(fields, T37) ?? new byte[6];
+                string pan = Pan();
+                string last4 = pan.Substring(Math.Max(0, pan.Length - 4));
+                labels = new[] { "CREDIT " + last4, "DEBIT " + last4 };
+                stage = Stage.SelectApp;
+                Send(Frame(IndexCommand, Data, Concat(Field(T388, Ascii(labels[0])), Field(T388, Ascii(labels[1])))));
+            }
+            else if (cmd == IndexCommand && stage == Stage.SelectApp)
+            {
+                int index = 0;
+                foreach (byte b in Find(fields, T387) ?? Empty)
+                    index = index << 8 | b;
+                label = labels[Math.Max(0, Math.Min(index, labels.Length - 1))];
+                stage = Stage.Online;
+                Send(Frame(OnlineResult, Data, Concat(Field(T37, amount), Field(T388, Ascii(label)))));
+            }
+            else if (cmd == OnlineResult && stage == Stage.Online)
+            {
+                hostApproved = HasApproval(tlv, 0);
+                stage = Stage.Confirm;
+                Send(Frame(ToggleOn, Data, Empty));
+            }
+            else if (cmd == ToggleOn && stage == Stage.Confirm || cmd == ToggleOff && stage != Stage.None)
+            {
+                bool even = amount.Length > 0 && (amount[amount.Length - 1] & 1) == 0;
+                byte result = cmd == ToggleOff ? (byte)17 : hostApproved && even ? (byte)0 : (byte)2;
+                stage = Stage.None;
+                Send(Frame(StartEmv, Data, Concat(Field(T89, new[] { result }), Field(T37, amount), Field(T90, Ascii(Pan())))));
+            }
+            else if (cmd == StartEmv || cmd == IndexCommand || cmd == OnlineResult || cmd == ToggleOn || cmd == ToggleOff)
+            {
+                Send(Frame(cmd, Busy, Empty));   // out of dialogue order
+            }
+            else
+            {
+                // Any other command: each tag listed in a T85 or Tdom field, with a value made from
+                // the tag; no tag list makes a plain acknowledgement.
+                MemoryStream reply = new MemoryStream();
+                foreach (KeyValuePair<string, byte[]> f in fields)
+                {
+                    if (f.Key != T85 && f.Key != Tdom)
+                        continue;
+                    int p = 0;
+                    string tag;
+                    while ((tag = ReadTag(f.Value, ref p)) != null)
+                    {
+                        byte[] field = Field(tag, Ascii("V" + tag.Substring(Math.Max(0, tag.Length - 4))));
+                        reply.Write(field, 0, field.Length);
+                    }
+                }
+                Send(Frame(cmd, Data, reply.ToArray()));
+            }
+        }
+
+        /// <summary>The card event: T89 result byte, then the card's fields.</summary>
+        private static byte[] CardResult(byte mode)
+        {
+            if (mode == 8 || mode == 9)
+                return Field(T89, new[] { mode });
+            byte[] pan = Field(T90, Ascii(Pan()));
+            if ((mode & 1) != 0)
+                return Concat(Field(T89, new byte[] { 4 }), pan, Field(T110, Ascii("TEST/CARD")),
+                    Field(T119, Ascii(DateTime.Now.AddYears(2).ToString("yyMM"))));
+            if ((mode & 2) != 0)
+                return Concat(Field(T89, new byte[] { 1 }), pan);
+            if ((mode & 4) != 0)
+                return Concat(Field(T89, new byte[] { 7 }), pan);
+            return Field(T89, new byte[] { 0 });
+        }
+
+        /// <summary>Whether an EMV tag 8A holding "00" sits anywhere in the TLV, nested or not.</summary>
+        private static bool HasApproval(byte[] tlv, int depth)
+        {
+            List<KeyValuePair<string, byte[]>> nodes = depth < 4 ? ParseTlv(tlv) : null;
+            if (nodes == null)
+                return false;
+            foreach (KeyValuePair<string, byte[]> n in nodes)
+            {
+                if (n.Key == "8A" && n.Value.Length == 2 && n.Value[0] == 0x30 && n.Value[1] == 0x30)
+                    return true;
+                if (n.Value.Length > 0 && HasApproval(n.Value, depth + 1))
+                    return true;
+            }
+            return false;
+        }
+
+        private void StopCard()
+        {
+            if (cardTimer != null)
+                cardTimer.Dispose();
+            cardTimer = null;
+        }
+
+        private void Send(byte[] frame)
+        {
+            lastReply = frame;
+            send(frame);
+        }
+
+        private static byte[] Frame(byte cmd, byte channel, byte[] tlv)
+        {
+            byte[] f = new byte[tlv.Length + 6];
+            f[0] = cmd;
+            f[2] = channel;
+            f[3] = (byte)(tlv.Length >> 8);
+            f[4] = (byte)tlv.Length;
+            Array.Copy(tlv, 0, f, 5, tlv.Length);
+            f[f.Length - 1] = Lrc(f, f.Length - 1);
+            return f;
+        }
+
+        private static byte Lrc(byte[] b, int count)
+        {
+            byte lrc = 0;
+            for (int i = 0; i < count; i++)
+                lrc ^= b[i];
+            return lrc;
+        }
+
+        // The same rule as the host's StringTable stand-in: "DF", then the key's 32 bits in five
+        // 7-bit groups (shift 28 down to 0), bit 8 set on all but the last, as uppercase hex.
+        private static string Tag(int key)
+        {
+            uint bits = (uint)key;
+            StringBuilder text = new StringBuilder("DF", 12);
+            for (int shift = 28; shift >= 0; shift -= 7)
+                text.Append((((bits >> shift) & 0x7F) | (shift > 0 ? 0x80u : 0u)).ToString("X2"));
+            return text.ToString();
+        }
+
+        private static byte Cmd(int key)
+        {
+            return (byte)(key & 0x7F);
+        }
+
+        /// <summary>Top-level BER-TLV nodes (tag as uppercase hex, value), or null if malformed.</summary>
+        private static List<KeyValuePair<string, byte[]>> ParseTlv(byte[] b)
+        {
+            List<KeyValuePair<string, byte[]>> nodes = new List<KeyValuePair<string, byte[]>>();
+            int p = 0;
+            while (p < b.Length)
+            {
+                string tag = ReadTag(b, ref p);
+                if (tag == null || p >= b.Length)
+                    return null;
+                int len = b[p++];
+                if (len >= 0x80)
+                {
+                    int n = len & 0x7F;
+                    if (n == 0 || n > 2 || p + n > b.Length)
+                        return null;
+                    for (len = 0; n > 0; n--)
+                        len = len << 8 | b[p++];
+                }
+                if (p + len > b.Length)
+                    return null;
+                byte[] value = new byte[len];
+                Array.Copy(b, p, value, 0, len);
+                p += len;
+                nodes.Add(new KeyValuePair<string, byte[]>(tag, value));
+            }
+            return nodes;
+        }
+
+        /// <summary>One BER tag at p as uppercase hex (null at the end or if cut short).</summary>
+        private static string ReadTag(byte[] b, ref int p)
+        {
+            int start = p;
+            if (p >= b.Length)
+                return null;
+            if ((b[p++] & 0x1F) == 0x1F)
+            {
+                do
+                {
+                    if (p >= b.Length)
+                        return null;
+                } while ((b[p++] & 0x80) != 0);
+            }
+            return BitConverter.ToString(b, start, p - start).Replace("-", "");
+        }
+
+        private static byte[] Field(string tag, byte[] value)
+        {
+            MemoryStream f = new MemoryStream();
+            for (int i = 0; i < tag.Length; i += 2)
+                f.WriteByte(Convert.ToByte(tag.Substring(i, 2), 16));
+            if (value.Length >= 0x100)
+                f.Write(new byte[] { 0x82, (byte)(value.Length >> 8), (byte)value.Length }, 0, 3);
+            else if (value.Length >= 0x80)
+                f.Write(new byte[] { 0x81, (byte)value.Length }, 0, 2);
+            else
+                f.WriteByte((byte)value.Length);
+            f.Write(value, 0, value.Length);
+            return f.ToArray();
+        }
+
+        private static byte[] Find(List<KeyValuePair<string, byte[]>> fields, string tag)
+        {
+            foreach (KeyValuePair<string, byte[]> f in fields)
+                if (f.Key == tag)
+                    return f.Value;
+            return null;
+        }
+
+        private static byte[] Concat(params byte[][] parts)
+        {
+            MemoryStream all = new MemoryStream();
+            foreach (byte[] part in parts)
+                all.Write(part, 0, part.Length);
+            return all.ToArray();
+        }
+
+        private static bool Same(byte[] a, byte[] b)
+        {
+            if (a == null || b == null || a.Length != b.Length)
+                return false;
+            for (int i = 0; i < a.Length; i++)
+                if (a[i] != b[i])
+                    return false;
+            return true;
+        }
+
+        private static byte[] Ascii(string s)
+        {
+            return Encoding.ASCII.GetBytes(s);
+        }
+
+        private static string Pan()
+        {
+            string pan = Environment.GetEnvironmentVariable("LORBETIX_CARD_PAN");
+            return string.IsNullOrEmpty(pan) ? "4761739001010119" : pan;
+        }
+
+        private static int EnvInt(string name, int fallback)
+        {
+            int value;
+            return int.TryParse(Environment.GetEnvironmentVariable(name), out value) && value >= 0 ? value : fallback;
+        }
+    }
+}

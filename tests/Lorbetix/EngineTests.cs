@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using Xunit;
+
+namespace Tests.Lorbetix
+{
+    /// <summary>
+    /// The BBDevice engine (AudioHost) as the facade drives it, against the usb_hid stand-in and the
+    /// simulated reader behind it.
+    /// </summary>
+    [Collection("UsbHid")]
+    public class EngineTests : IDisposable
+    {
+        private readonly Recorder events = new Recorder();
+        private readonly AudioHost host = new AudioHost();
+
+        public EngineTests()
+        {
+            Environment.SetEnvironmentVariable("LORBETIX_USB_DEVICES",
+                StringTable.fns(-1170986364) + ":" + StringTable.fns(-1170986357));
+            host.SetDeviceCallbacks(events);
+            host.DetectUsbDevice();
+            Assert.Equal("connected True", events.Next());
+        }
+
+        public void Dispose()
+        {
+            host.Stop();
+            host.Disconnect();
+        }
+
+        [Fact]
+        public void DeviceInfoAnswersEachRequestedTag()
+        {
+            host.GetDeviceInfo();
+            string info = events.Next();
+            Assert.StartsWith("deviceInfo ", info);
+            Assert.Contains(CardReaderController.Parsed(ResourceKeys.LookupText51) + "=", info);
+            Assert.Contains(CardReaderController.Parsed(ResourceKeys.LookupText368) + "=", info);
+        }
+
+        [Fact]
+        public void CheckCardWaitsThenGivesTheSwipedCard()
+        {
+            host.CheckCard(new Dictionary<string, object>());
+            Assert.Equal("waiting SWIPE", events.Next());
+            string result = events.Next();
+            Assert.StartsWith("checkCard MSR ", result);
+            Assert.Contains(BitConverter.ToString(System.Text.Encoding.ASCII.GetBytes("4761739001010119")), result);
+        }
+
+        [Fact]
+        public void CancelCheckCardDropsTheCard()
+        {
+            host.CheckCard(new Dictionary<string, object>());
+            Assert.Equal("waiting SWIPE", events.Next());
+            host.CancelCheckCard();
+            Assert.Equal("cancelCheckCard False", events.Next());
+            Assert.Equal("nothing", events.Next(1000));
+        }
+
+        [Theory]
+        [InlineData("000000001234", true, "APPROVED")]
+        [InlineData("000000001235", true, "DECLINED")]
+        [InlineData("000000001234", false, "CANCELED")]
+        public void EmvRunEndsWithTheResultTheAmountGives(string amount, bool confirm, string expected)
+        {
+            host.StartEmv(new Dictionary<string, object> { { StringTable.fns(-1170988262), amount } });
+            Assert.StartsWith("selectApplication ", events.Next());
+            host.SelectApplication(1);
+            Assert.Equal("onlineProcess", events.Next());
+            host.SendOnlineProcessResult("8A023030");
+            Assert.Equal("finalConfirm", events.Next());
+            host.SendFinalConfirmResult(confirm);
+            Assert.Equal("transaction " + expected, events.Next());
+            Assert.Contains(CardReaderController.Parsed(ResourceKeys.LookupText37) + "=" + CardReaderController.Parsed(amount), events.Next());
+        }
+
+        internal sealed class Recorder : IDeviceCallbacks
+        {
+            private readonly BlockingCollection<string> seen = new BlockingCollection<string>();
+
+            internal string Next(int timeoutMs = 5000)
+            {
+                string item;
+                return seen.TryTake(out item, timeoutMs) ? item : "nothing";
+            }
+
+            private static string Text(Dictionary<string, string> map)
+            {
+                return string.Join(",", System.Linq.Enumerable.Select(map, e => e.Key + "=" + e.Value));
+            }
+
+            public void onLog(LogLevel level, string message) { seen.Add("log " + level); }
+            public void onError(ErrorCode error, string message) { seen.Add("error " + error); }
+            public void onReturnCardInfo(CardInfo info) { }
+            public void onReturnConnectResult(bool success) { seen.Add("connected " + success); }
+            public void onUsbDisconnected() { }
+            public void onReturnDeviceInfo(Dictionary<string, string> data) { seen.Add("deviceInfo " + Text(data)); }
+            public void onReceiveMsgCheckCard(almelor.CheckCardMode mode) { seen.Add("waiting " + mode); }
+            public void onReturnCheckCardResult(DataRecord result, Dictionary<string, string> data) { seen.Add("checkCard " + result + " " + Text(data)); }
+            public void onCancelCheckCardResult(bool noResponse) { seen.Add("cancelCheckCard " + noResponse); }
+            public void onReceiveMsgSelectApplication(List<string> applications, bool flag) { seen.Add("selectApplication " + string.Join("|", applications)); }
+            public void onReceiveMsgRequestOnlineProcess() { seen.Add("onlineProcess"); }
+            public void onReceiveMsgRequestFinalConfirm() { seen.Add("finalConfirm"); }
+            public void onReturnTransactionResult(TransactionData result) { seen.Add("transaction " + result); }
+            public void onBatchData(Dictionary<string, string> tlv) { seen.Add("batch " + Text(tlv)); }
+        }
+    }
+}
