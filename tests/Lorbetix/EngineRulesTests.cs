@@ -49,6 +49,31 @@ namespace Tests.Lorbetix
         }
 
         [Fact]
+        public void AudioJackPlaysEachFrameOut()
+        {
+            string output = System.IO.Path.GetTempFileName();
+            Environment.SetEnvironmentVariable("LORBETIX_AUDIO_OUT", output);
+            AudioHost host = new AudioHost();
+            host.StartAudio();
+            try
+            {
+                host.GetDeviceInfo();
+                long played = 0;
+                for (int i = 0; i < 40 && played == 0; i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                    played = new System.IO.FileInfo(output).Length;
+                }
+                Assert.True(played > 0);
+            }
+            finally
+            {
+                host.Stop();
+                Environment.SetEnvironmentVariable("LORBETIX_AUDIO_OUT", null);
+            }
+        }
+
+        [Fact]
         public void FeatureReportReaderCarriesASplitReply()
         {
             Environment.SetEnvironmentVariable("LORBETIX_USB_DEVICES",
