@@ -38,13 +38,14 @@ internal sealed partial class CardReaderController
         if (TlvParser2.Matches(command, CommandCodes.CheckCard))
         {
             string mode = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText88));
+            int code = mode == null ? 0 : Convert.ToByte(mode, 16);
             if (result != null)
             {
                 callbacks.onReturnCheckCardResult((DataRecord)Convert.ToByte(result, 16), fields);
             }
-            else if (mode != null && Convert.ToByte(mode, 16) >= 1 && Convert.ToByte(mode, 16) <= ModesByCode.Length)
+            else if (code >= 1 && code <= ModesByCode.Length)
             {
-                callbacks.onReceiveMsgCheckCard(ModesByCode[Convert.ToByte(mode, 16) - 1]);
+                callbacks.onReceiveMsgCheckCard(ModesByCode[code - 1]);
             }
         }
         else if (TlvParser2.Matches(command, CommandCodes.Cancel))

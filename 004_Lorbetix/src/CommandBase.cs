@@ -33,7 +33,7 @@ internal abstract class CommandBase
             string payload = string.Empty;
             for (int i = 0; i + 1 < tagsAndTexts.Length; i += 2)
             {
-                string value = TlvCodec2.BytesToHex(System.Text.Encoding.UTF8.GetBytes(tagsAndTexts[i + 1] ?? string.Empty));
+                string value = TlvCodec2.Utf8StringToHex(tagsAndTexts[i + 1]);
                 payload = payload + tagsAndTexts[i] + TlvCodec2.EncodeLength(value.Length / 2) + value;
             }
             CardReaderController.SendCount = 0;
