@@ -6,6 +6,10 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using Lorbetix.BBDevice.ClassicDesktop;
+using ByteDecoder = MessageCodec;
+using LinkMode = Lorbetix.ValsaVel.ClassicDesktop.ConnectionMode;
+using TransactionType3 = Lorbetix.ValsaVel.ClassicDesktop.TransactionType;
 
 internal sealed partial class PaymentTerminal
 {
@@ -2909,7 +2913,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		Dictionary<string, string> parsed = TlvCodec.beh(tags);
+		Dictionary<string, string> parsed = TlvCodec.ToDictionary(tags);
 
 		if (parsed.Count > 1)
 		{
@@ -3176,7 +3180,7 @@ internal sealed partial class PaymentTerminal
 			value = StringTable.fns(-1170984096) + value;
 		}
 
-		return hex + tag + TlvCodec.beg(value.Length / 2) + value;
+		return hex + tag + TlvCodec.EncodeLength(value.Length / 2) + value;
 	}
 
 	/// <summary>
@@ -3569,7 +3573,7 @@ internal sealed partial class PaymentTerminal
 
 	internal static Dictionary<string, string> DecodeTagMap(string data)
 	{
-		return TlvCodec.beg(data);
+		return TlvCodec.ToNamedDictionary(data);
 	}
 
 	private sealed partial class DisplayArgs

@@ -122,13 +122,23 @@ internal static class KeyValueHelper
 
 internal static class DictionaryHelper
 {
-    internal static void eua(Dictionary<string, string> map, string key, string value)
+    internal static void eua<T>(Dictionary<string, T> map, string key, T value)
     {
         StringUtil.foz(map, key, value);
+    }
+
+    internal static T eua<T>(Dictionary<string, T> map, string key)
+    {
+        return StringUtil.foz(map, key);
     }
 
     internal static string eua(string text, int start, int end)
     {
         return StringUtil.foz(text, start, end);
+    }
+
+    internal static bool eua(string first, string second)
+    {
+        return StringUtil.AreEqual(first, second);
     }
 }

@@ -16,7 +16,7 @@ namespace SimulatedReaders
 {
     public sealed class TlvReader
     {
-        private const byte Data = 0x4B, Resend = 0x4C, Busy = 0x4D;   // channels (requests: Primary 0x49)
+        internal const byte Data = 0x4B, Resend = 0x4C, Busy = 0x4D;   // channels (requests: Primary 0x49)
 
         private static readonly byte CheckCard = Cmd(12010), Cancel = Cmd(12007), StartEmv = Cmd(12092),
             IndexCommand = Cmd(12065), OnlineResult = Cmd(12098), ToggleOn = Cmd(12081), ToggleOff = Cmd(12080);
@@ -177,7 +177,7 @@ namespace SimulatedReaders
         }
 
         /// <summary>Whether an EMV tag 8A holding "00" sits anywhere in the TLV, nested or not.</summary>
-        private static bool HasApproval(byte[] tlv, int depth)
+        internal static bool HasApproval(byte[] tlv, int depth)
         {
             List<KeyValuePair<string, byte[]>> nodes = depth < 4 ? ParseTlv(tlv) : null;
             if (nodes == null)
@@ -205,7 +205,7 @@ namespace SimulatedReaders
             send(frame);
         }
 
-        private static byte[] Frame(byte cmd, byte channel, byte[] tlv)
+        internal static byte[] Frame(byte cmd, byte channel, byte[] tlv)
         {
             byte[] f = new byte[tlv.Length + 6];
             f[0] = cmd;
@@ -242,7 +242,7 @@ namespace SimulatedReaders
         }
 
         /// <summary>Top-level BER-TLV nodes (tag as uppercase hex, value), or null if malformed.</summary>
-        private static List<KeyValuePair<string, byte[]>> ParseTlv(byte[] b)
+        internal static List<KeyValuePair<string, byte[]>> ParseTlv(byte[] b)
         {
             List<KeyValuePair<string, byte[]>> nodes = new List<KeyValuePair<string, byte[]>>();
             int p = 0;
@@ -287,7 +287,7 @@ namespace SimulatedReaders
             return BitConverter.ToString(b, start, p - start).Replace("-", "");
         }
 
-        private static byte[] Field(string tag, byte[] value)
+        internal static byte[] Field(string tag, byte[] value)
         {
             MemoryStream f = new MemoryStream();
             for (int i = 0; i < tag.Length; i += 2)
@@ -302,7 +302,7 @@ namespace SimulatedReaders
             return f.ToArray();
         }
 
-        private static byte[] Find(List<KeyValuePair<string, byte[]>> fields, string tag)
+        internal static byte[] Find(List<KeyValuePair<string, byte[]>> fields, string tag)
         {
             foreach (KeyValuePair<string, byte[]> f in fields)
                 if (f.Key == tag)
@@ -310,7 +310,7 @@ namespace SimulatedReaders
             return null;
         }
 
-        private static byte[] Concat(params byte[][] parts)
+        internal static byte[] Concat(params byte[][] parts)
         {
             MemoryStream all = new MemoryStream();
             foreach (byte[] part in parts)
@@ -328,18 +328,18 @@ namespace SimulatedReaders
             return true;
         }
 
-        private static byte[] Ascii(string s)
+        internal static byte[] Ascii(string s)
         {
             return Encoding.ASCII.GetBytes(s);
         }
 
-        private static string Pan()
+        internal static string Pan()
         {
             string pan = Environment.GetEnvironmentVariable("LORBETIX_CARD_PAN");
             return string.IsNullOrEmpty(pan) ? "4761739001010119" : pan;
         }
 
-        private static int EnvInt(string name, int fallback)
+        internal static int EnvInt(string name, int fallback)
         {
             int value;
             return int.TryParse(Environment.GetEnvironmentVariable(name), out value) && value >= 0 ? value : fallback;

@@ -1,10 +1,11 @@
 // Stand-in for LORBETIX_USB_HID, the outside USB HID library behind 004_Lorbetix's UsbHidReader.
 // No real device: each listed (VID, PID) pair is one simulated card reader
-// (SimulatedReaders.TlvReader, stubs/Reader), made on first open and kept for the whole process.
+// (SimulatedReaders.LegacyReader, which also speaks TlvReader's protocol, stubs/Reader), made on first open and kept for the whole process.
 // Only the members UsbHidReader calls. Settings (environment variables):
 //   LORBETIX_USB_DEVICES  the devices plugged in: "VID:PID" entries separated by ';', compared with
 //                         the caller's strings case-insensitively. Unset or empty: no device.
-//   LORBETIX_CARD_DELAY_MS, LORBETIX_CARD_PAN  read by the simulated reader (see TlvReader.cs).
+//   LORBETIX_CARD_DELAY_MS, LORBETIX_CARD_PAN, LORBETIX_READER_PROTOCOL  read by the simulated
+//                         reader (see TlvReader.cs, LegacyReader.cs).
 // Report envelope, host side: [ID][ctl hi][ctl lo][len hi][len lo][payload][chk], chk = XOR of the
 // bytes between ID and chk; ctl bits 7-4 last index, 3-0 current index of a message's reports.
 // Device side: input reports [0x06][envelope], 64 bytes; feature reports [0x03][1][envelope] (or
@@ -228,14 +229,14 @@ namespace LORBETIX_USB_HID
         private sealed class Device
         {
             public readonly object Gate = new object();
-            public readonly TlvReader Reader;
+            public readonly LegacyReader Reader;
             public readonly List<byte> Inbound = new List<byte>();
             public int InboundIndex;
             private readonly Queue<Pending> queue = new Queue<Pending>();
 
             public Device()
             {
-                Reader = new TlvReader(message => { lock (Gate) Add(new Pending { Data = message }); });
+                Reader = new LegacyReader(message => { lock (Gate) Add(new Pending { Data = message }); });
             }
 
             public bool HasPending

@@ -13,9 +13,11 @@ namespace Tests.Lorbetix
     /// back through ToDictionary. The separator that the parsers strip from BitConverter's hex is a
     /// hidden string, so hex fields keep BitConverter's dashes (Dashed); PacketDecoder's keys and its
     /// masked-PAN filler are hidden strings too and are named through the lookup. Fields that the
-    /// parsers cut out of dashed hex by digit count are left unchecked. Error reports go to the
-    /// Logger until the engines come, so the tests read them from its file.
+    /// parsers cut out of dashed hex by digit count are left unchecked. FrameParser reports its errors to
+    /// PaymentTerminal's listener; PacketDecoder's go to the Logger until the emvswipe engine comes, so
+    /// the tests read them from its file.
     /// </summary>
+    [Collection("UsbHid")]
     public class CardDataTests
     {
         private static readonly string LogPath = Path.GetTempPath() + "privateOfflineLog.txt";
@@ -56,7 +58,7 @@ namespace Tests.Lorbetix
 
         private static Dictionary<string, string> Wisepad(byte[] frame)
         {
-            return new FrameParser(frame, new PaymentTerminal()).ToDictionary();
+            return new FrameParser(frame, PaymentTerminal.GetInstance()).ToDictionary();
         }
 
         private static Dictionary<string, string> Emvswipe(byte[] frame)
@@ -83,6 +85,16 @@ namespace Tests.Lorbetix
             {
                 Logger.SetLoggingEnabled(false);
             }
+        }
+
+        /// <summary>The error PaymentTerminal reports to its listener during the parse, as "ERROR text".</summary>
+        private static string WisepadReported(Action parse)
+        {
+            Listener<IBluetoothEvents> events = new Listener<IBluetoothEvents>();
+            PaymentTerminal.GetInstance().SetListener(events.Proxy);
+            parse();
+            object[] error = events.Next(500, PlainChannelTests.Events, typeof(DeviceError), typeof(string));
+            return error == null ? string.Empty : error[0] + " " + error[1];
         }
 
         private static readonly string Ksn10 = "FFFF9876543210E00001", Tracks64 = "A1" + Repeat("00", 62) + "B2";
@@ -202,7 +214,7 @@ namespace Tests.Lorbetix
             foreach (byte[] frame in frames)
             {
                 Dictionary<string, string> values = null;
-                string log = Reported(() => values = Wisepad(frame));
+                string log = WisepadReported(() => values = Wisepad(frame));
                 Assert.Contains(DeviceError.COMM_ERROR + " " + Messages.eft, log);
                 Assert.Equal(string.Empty, values["5012"]);
                 Assert.Equal(string.Empty, values["5025"]);
@@ -289,7 +301,7 @@ namespace Tests.Lorbetix
         public void Format60ChainsTheBlocksAndReadsTheFieldsOnlyWhenTheCheckByteMatches()
         {
             Dictionary<string, string> values = null;
-            Assert.DoesNotContain(Messages.eft, Reported(() => values = Wisepad(Format60("E7"))));
+            Assert.DoesNotContain(Messages.eft, WisepadReported(() => values = Wisepad(Format60("E7"))));
             Assert.Equal("60", values[FieldKeys.boy]);
             Assert.Equal("25-12", values["5010"]);
             Assert.Equal("88", values["5025"]);
@@ -300,7 +312,7 @@ namespace Tests.Lorbetix
             Assert.Equal("88", Field(values, Ksn));
             Assert.Equal("AB", Field(values, Pan));
 
-            Assert.Contains(DeviceError.COMM_ERROR + " " + Messages.eft, Reported(() => values = Wisepad(Format60("E8"))));
+            Assert.Contains(DeviceError.COMM_ERROR + " " + Messages.eft, WisepadReported(() => values = Wisepad(Format60("E8"))));
             Assert.Equal("60", values[FieldKeys.boy]);
             Assert.Equal(string.Empty, values["5010"]);
             Assert.Equal(string.Empty, values["5025"]);
@@ -316,7 +328,7 @@ namespace Tests.Lorbetix
             byte[] frame = Format60("D4");
             frame[7 + 4] = 0x15;
             Dictionary<string, string> values = null;
-            Assert.Contains(DeviceError.COMM_ERROR + " " + Messages.eft, Reported(() => values = Wisepad(frame)));
+            Assert.Contains(DeviceError.COMM_ERROR + " " + Messages.eft, WisepadReported(() => values = Wisepad(frame)));
             Assert.Equal("25-12", values["5010"]);
             Assert.Equal(string.Empty, values["5014"]);
         }

@@ -1,0 +1,121 @@
+using System.Collections.Generic;
+using System.Text;
+
+/// <summary>
+/// Gathers the reader's data replies for PaymentTerminal and turns each whole reply into the event
+/// for its command. A reply may span frames of one command; each frame's status counts the frames
+/// still to come. hhk drops a partial reply before a new request goes out; dla is the command of the
+/// reply being gathered or last handed on. The reply layouts below are this project's:
+/// - 8 device info: TLV, one entry per field;
+/// - 122 check card: [mode] while the reader waits for a card (1 insert, 2 swipe, else either),
+///   [0][result] for a card that gives no data, else a swipe in one of FrameParser's formats;
+/// - 6 select application: the labels, each [length][ASCII];
+/// - 18 online process request, with its TLV; 36 final confirm request, with the application's TLV
+///   (a data reply always carries a payload: a bare [command][status] is a status);
+/// - 134 transaction result: [result (TrackRecord)][TLV];
+/// - 38 ICC power on: [1 on, 0 failed][ATR length][ATR][KSN].
+/// </summary>
+internal sealed class FrameSender2
+{
+    private readonly PaymentTerminal terminal;
+
+    private readonly List<byte> reply = new List<byte>();
+
+    private byte command;
+
+    internal FrameSender2(PaymentTerminal terminal)
+    {
+        this.terminal = terminal;
+    }
+
+    internal byte dla()
+    {
+        return command;
+    }
+
+    internal void hhk()
+    {
+        lock (reply)
+        {
+            reply.Clear();
+            command = 0;
+        }
+    }
+
+    internal void hhj(OutgoingFrame frame)
+    {
+        byte[] data;
+        lock (reply)
+        {
+            if (frame.eex != command)
+            {
+                reply.Clear();
+            }
+            command = frame.eex;
+            reply.AddRange(frame.GetData());
+            if (frame.eey != 0)
+            {
+                return;
+            }
+            data = reply.ToArray();
+            reply.Clear();
+        }
+        Dispatch(frame.eex, data);
+    }
+
+    private void Dispatch(byte code, byte[] data)
+    {
+        string hex = Hex(data, 0, data.Length);
+        if (code == 8)
+        {
+            terminal.SendMapRequest(PaymentTerminal.DecodeTagMap(hex));
+        }
+        else if (code == 122 && data.Length == 1)
+        {
+            terminal.StartCardModeRequest(data[0] == 1 ? wisepad_pcwd_ver1.CheckCardMode.INSERT : data[0] == 2 ? wisepad_pcwd_ver1.CheckCardMode.SWIPE : wisepad_pcwd_ver1.CheckCardMode.SWIPE_OR_INSERT);
+        }
+        else if (code == 122 && data.Length == 2 && data[0] == 0)
+        {
+            terminal.StartFqRequest((CardReadInfo)data[1]);
+        }
+        else if (code == 122 && data.Length > 0)
+        {
+            terminal.StartFqMapRequest(CardReadInfo.MSR, new FrameParser(data, terminal).ToDictionary());
+        }
+        else if (code == 6)
+        {
+            List<string> labels = new List<string>();
+            for (int i = 0; i < data.Length && i + data[i] < data.Length; i += data[i] + 1)
+            {
+                labels.Add(Encoding.ASCII.GetString(data, i + 1, data[i]));
+            }
+            terminal.StartPacketListRequest(labels);
+        }
+        else if (code == 18)
+        {
+            terminal.StartHyText(hex);
+        }
+        else if (code == 36)
+        {
+            terminal.StartStatusCycle();
+        }
+        else if (code == 134 && data.Length > 0)
+        {
+            terminal.StartOlRequest((TrackRecord)data[0], PaymentTerminal.DecodeTagMap(hex.Substring(2)));
+        }
+        else if (code == 38 && data.Length > 1 && data[1] + 2 <= data.Length)
+        {
+            terminal.StartPaymentRequest(data[0] == 1, Hex(data, data[1] + 2, data.Length - data[1] - 2), Hex(data, 2, data[1]), data[1]);
+        }
+    }
+
+    private static string Hex(byte[] data, int start, int count)
+    {
+        StringBuilder text = new StringBuilder();
+        for (int i = start; i < start + count; i++)
+        {
+            text.Append(data[i].ToString("X2"));
+        }
+        return text.ToString();
+    }
+}

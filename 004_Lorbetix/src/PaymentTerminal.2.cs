@@ -1,0 +1,66 @@
+/// <summary>
+/// The method halves of PaymentTerminal's field-only holders: each Run passes its fields to the
+/// matching listener call on the thread that runs it.
+/// </summary>
+internal sealed partial class PaymentTerminal
+{
+	private sealed partial class DisplayArgs
+	{
+		internal void Run()
+		{
+			this.Owner.GetListener().__n916181db89e131eb3f7b86ae(this.Flag, this.Text, this.Suffix, this.Count);
+		}
+	}
+
+	private sealed partial class FlagHolder
+	{
+		internal void Run()
+		{
+			this.Owner.GetListener().__n9ddeac432c19922dbd6dee91(this.Flag);
+		}
+	}
+
+	private sealed partial class ObjectMapHolder
+	{
+		internal void Run()
+		{
+			this.Owner.GetListener().__n916181db89e131eb3f7b86ae(this.Flag, this.Map);
+		}
+	}
+
+	/// <summary>
+	/// The reader's application list also sets how many slots SetSlot accepts.
+	/// </summary>
+	private sealed partial class StringListHolder
+	{
+		internal void Run()
+		{
+			this.Owner.slotCount = this.List.Count;
+			this.Owner.GetListener().__n916181db89e131eb3f7b86ae(this.List);
+		}
+	}
+
+	private sealed partial class TextHolder
+	{
+		internal void Run()
+		{
+			this.Owner.GetListener().__n9ddeac432c19922dbd6dee91(this.Text);
+		}
+	}
+
+	private sealed partial class CommandClosure
+	{
+		internal void Run()
+		{
+			this.Owner.GetListener().__n916181db89e131eb3f7b86ae(this.Command);
+		}
+	}
+
+	private sealed partial class PsClosure
+	{
+		internal void Run()
+		{
+			this.Owner.GetListener().__n916181db89e131eb3f7b86ae(this.Payload);
+		}
+	}
+}

@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using SimulatedReaders;
+using Xunit;
+using LinkMode = global::Lorbetix.ValsaVel.ClassicDesktop.ConnectionMode;
+using Mode = wisepad_pcwd_ver1.CheckCardMode;
+
+namespace Tests.Lorbetix
+{
+    /// <summary>
+    /// The wisepad engine (PaymentTerminal) as the facade drives it, over its Bluetooth link (a socat
+    /// pseudo-terminal with the simulated reader on the other end) and its USB link (the usb_hid
+    /// stand-in), answering through IBluetoothEvents.
+    /// </summary>
+    [Collection("UsbHid")]
+    public class PlainChannelTests : IDisposable
+    {
+        internal const string Events = "__n916181db89e131eb3f7b86ae", BluetoothDown = "__n10f1cd21146c19a00a396456",
+            UsbUp = "__n771b1f8e10e926fe48ddbf9d", UsbDown = "__n1b60ca3e97a4fd9462187048",
+            OnlineProcess = "__n9ddeac432c19922dbd6dee91", FinalConfirm = "__n7469bef50cf1c0fd62e5a8a5";
+
+        internal readonly Listener<IBluetoothEvents> events = new Listener<IBluetoothEvents>();
+        internal readonly PaymentTerminal terminal = PaymentTerminal.GetInstance();
+        private readonly string pty = Path.Combine(Path.GetTempPath(), "reader-" + Guid.NewGuid().ToString("N"));
+        private Process socat;
+        private SerialReader reader;
+
+        public PlainChannelTests()
+        {
+            terminal.SetListener(events.Proxy);
+            Environment.SetEnvironmentVariable("LORBETIX_USB_DEVICES", StringTable.fns(-1170986370) + ":" + StringTable.fns(-1170986395));
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("LORBETIX_READER_PROTOCOL", null);
+            // The link mode goes back to NONE on the thread that reports the stop, so wait for it.
+            if (terminal.GetLinkState() == LinkMode.BLUETOOTH)
+            {
+                terminal.StopBluetooth();
+                events.Expect(BluetoothDown);
+            }
+            if (terminal.GetLinkState() == LinkMode.USB)
+            {
+                terminal.StopUsb();
+                events.Expect(UsbDown);
+            }
+            if (reader != null)
+            {
+                reader.Dispose();
+            }
+            if (socat != null && !socat.HasExited)
+            {
+                socat.Kill();
+            }
+        }
+
+        /// <summary>A socat pty pair: the link opens the returned path, the reader (if any) PATH.dev.</summary>
+        internal string Pty(bool withReader)
+        {
+            socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + pty + " pty,raw,echo=0,link=" + pty + ".dev") { UseShellExecute = false });
+            for (int i = 0; i < 100 && !(File.Exists(pty) && File.Exists(pty + ".dev")); i++)
+            {
+                Thread.Sleep(50);
+            }
+            if (withReader)
+            {
+                reader = new SerialReader(pty + ".dev");
+            }
+            return pty;
+        }
+
+        private void Connect(string link)
+        {
+            if (link == "bluetooth")
+            {
+                terminal.StartBluetooth(Pty(true));
+                events.Expect(Events);
+            }
+            else
+            {
+                terminal.StartUsb();
+                events.Expect(UsbUp);
+            }
+        }
+
+        [Theory]
+        [InlineData("bluetooth")]
+        [InlineData("usb")]
+        public void ConnectThenDeviceInfo(string link)
+        {
+            Connect(link);
+            terminal.DisableSilentMode();
+            Dictionary<string, string> info = (Dictionary<string, string>)events.Expect(Events, typeof(Dictionary<string, string>))[0];
+            Assert.Equal("53-49-4D-30-31-31-39", info["9F-1E"]);   // "SIM" and the card number's last 4 digits
+        }
+
+        [Theory]
+        [InlineData("bluetooth")]
+        [InlineData("usb")]
+        public void CheckCardWaitsThenGivesTheSwipedCard(string link)
+        {
+            Connect(link);
+            terminal.SendMapRequest(new Dictionary<string, Mode> { { StringTable.fns(-1170988333), Mode.SWIPE } });
+            Assert.Equal(Mode.SWIPE, events.Expect(Events, typeof(Mode))[0]);
+            object[] card = events.Expect(Events, typeof(CardReadInfo), typeof(Dictionary<string, string>));
+            Assert.Equal(CardReadInfo.MSR, card[0]);
+            // The masked number: the first 6 and last 4 digits, zeros between as many as the hex text lacks.
+            Assert.Contains("47-61-73" + "000" + "01-19", ((Dictionary<string, string>)card[1]).Values);
+        }
+
+        [Theory]
+        [InlineData("bluetooth", "8A023030", true, "APPROVED")]
+        [InlineData("usb", "8A023035", true, "DECLINED")]
+        [InlineData("usb", "8A023030", false, "CANCELED")]
+        public void EmvRunEndsWithTheHostsAnswer(string link, string online, bool confirm, string expected)
+        {
+            Connect(link);
+            terminal.SendConfigRecord(new Dictionary<string, object>());
+            Assert.Equal(new[] { "CREDIT 0119", "DEBIT 0119" }, events.Expect(Events, typeof(List<string>))[0]);
+            terminal.SetSlot(1);
+            Assert.Contains(BitConverter.ToString(Encoding.ASCII.GetBytes("DEBIT 0119")).Replace("-", ""), (string)events.Expect(OnlineProcess, typeof(string))[0]);
+            terminal.SendDataItem(online);
+            events.Expect(FinalConfirm);
+            terminal.SetFlag36(confirm);
+            object[] result = events.Expect(Events, typeof(TrackRecord), typeof(Dictionary<string, string>));
+            Assert.Equal(expected, result[0].ToString());
+        }
+
+        [Theory]
+        [InlineData("bluetooth")]
+        [InlineData("usb")]
+        public void AReaderOfTheTlvProtocolOnlyIsAnInvalidProtocol(string link)
+        {
+            Environment.SetEnvironmentVariable("LORBETIX_READER_PROTOCOL", "tlv");
+            if (link == "bluetooth")
+            {
+                terminal.StartBluetooth(Pty(true));
+            }
+            else
+            {
+                terminal.StartUsb();
+            }
+            Assert.Equal(DeviceError.INVALID_PROTOCOL, events.Expect(Events, typeof(DeviceError), typeof(string))[0]);
+        }
+    }
+}
