@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
@@ -52,6 +53,19 @@ namespace Tests.Lorbetix
                 }
             }
             return null;
+        }
+
+        /// <summary>The arguments of every call that comes within the time, in the order they came.</summary>
+        internal List<object[]> All(int timeoutMs)
+        {
+            List<object[]> all = new List<object[]>();
+            IMethodCallMessage call;
+            DateTime until = DateTime.Now.AddMilliseconds(timeoutMs);
+            while (calls.TryTake(out call, Math.Max(0, (int)(until - DateTime.Now).TotalMilliseconds)))
+            {
+                all.Add(call.Args);
+            }
+            return all;
         }
 
         internal object[] Expect(string name, params Type[] parameters)

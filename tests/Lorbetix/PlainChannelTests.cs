@@ -13,12 +13,10 @@ using Mode = wisepad_pcwd_ver1.CheckCardMode;
 namespace Tests.Lorbetix
 {
     /// <summary>
-    /// The wisepad engine (PaymentTerminal) as the facade drives it, over its Bluetooth link (a socat
-    /// pseudo-terminal with the simulated reader on the other end) and its USB link (the usb_hid
-    /// stand-in), answering through IBluetoothEvents.
+    /// The wisepad engine (PaymentTerminal) and its listener, over its Bluetooth link (a socat
+    /// pseudo-terminal) or its USB link (the usb_hid stand-in); each test stops the link it started.
     /// </summary>
-    [Collection("UsbHid")]
-    public class PlainChannelTests : IDisposable
+    public abstract class PlainChannel : IDisposable
     {
         internal const string Events = "__n916181db89e131eb3f7b86ae", BluetoothDown = "__n10f1cd21146c19a00a396456",
             UsbUp = "__n771b1f8e10e926fe48ddbf9d", UsbDown = "__n1b60ca3e97a4fd9462187048",
@@ -26,11 +24,11 @@ namespace Tests.Lorbetix
 
         internal readonly Listener<IBluetoothEvents> events = new Listener<IBluetoothEvents>();
         internal readonly PaymentTerminal terminal = PaymentTerminal.GetInstance();
-        private readonly string pty = Path.Combine(Path.GetTempPath(), "reader-" + Guid.NewGuid().ToString("N"));
+        internal readonly string pty = Path.Combine(Path.GetTempPath(), "reader-" + Guid.NewGuid().ToString("N"));
         private Process socat;
         private SerialReader reader;
 
-        public PlainChannelTests()
+        protected PlainChannel()
         {
             terminal.SetListener(events.Proxy);
             Environment.SetEnvironmentVariable("LORBETIX_USB_DEVICES", StringTable.fns(-1170986370) + ":" + StringTable.fns(-1170986395));
@@ -75,7 +73,7 @@ namespace Tests.Lorbetix
             return pty;
         }
 
-        private void Connect(string link)
+        internal void Connect(string link)
         {
             if (link == "bluetooth")
             {
@@ -88,7 +86,15 @@ namespace Tests.Lorbetix
                 events.Expect(UsbUp);
             }
         }
+    }
 
+    /// <summary>
+    /// The jobs through PaymentTerminal as the facade calls it, against the simulated reader on the
+    /// other end of the pty or behind the usb_hid stand-in, answering through IBluetoothEvents.
+    /// </summary>
+    [Collection("UsbHid")]
+    public class PlainChannelTests : PlainChannel
+    {
         [Theory]
         [InlineData("bluetooth")]
         [InlineData("usb")]
