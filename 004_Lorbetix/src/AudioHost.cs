@@ -21,10 +21,49 @@ internal sealed class AudioHost
     private readonly SessionManager manager = new SessionManager();
     private ConnectionState link = ConnectionState.Disconnected;
     private bool active;
+    private bool debugMode;
+    private static AudioHost instance;
 
     internal AudioHost()
     {
         controller = new CardReaderController(this);
+    }
+
+    /// <summary>
+    /// The process's engine, shared by the facade and DeviceController: each registers its callbacks
+    /// before it starts a link. The session is used only by the first call.
+    /// </summary>
+    internal static AudioHost GetInstance(DeviceSession session)
+    {
+        lock (typeof(AudioHost))
+        {
+            if (instance == null)
+            {
+                instance = new AudioHost();
+            }
+            return instance;
+        }
+    }
+
+    /// <summary>
+    /// A TLV text as its tags' values (the parser's form of each tag as the key).
+    /// </summary>
+    internal static Dictionary<string, string> ParseMap(string text)
+    {
+        return TlvParser.DecodeToTagMap(text);
+    }
+
+    /// <summary>
+    /// Tags and their hex values as one TLV text.
+    /// </summary>
+    internal static string SerializeMap(Dictionary<string, string> map)
+    {
+        string tlv = string.Empty;
+        foreach (KeyValuePair<string, string> entry in map)
+        {
+            tlv += entry.Key + TlvCodec2.EncodeLength(entry.Value.Length / 2) + entry.Value;
+        }
+        return tlv;
     }
 
     internal static SessionMode getSessionMode()
@@ -53,6 +92,14 @@ internal sealed class AudioHost
     internal void SetActive(bool isActive)
     {
         active = isActive;
+    }
+
+    /// <summary>
+    /// Whether printLog's debug output reaches the Logger.
+    /// </summary>
+    internal void SetDebugMode(bool enabled)
+    {
+        debugMode = enabled;
     }
 
     #region Connection
@@ -115,6 +162,30 @@ internal sealed class AudioHost
     {
         Stop();
         Disconnect();
+    }
+
+    /// <summary>
+    /// Lets go of the link the host holds (DeviceController's session release).
+    /// </summary>
+    internal void Release()
+    {
+        Stop();
+    }
+
+    /// <summary>
+    /// Takes the audio jack up again (DeviceController's pending audio session).
+    /// </summary>
+    internal void Resume()
+    {
+        StartAudio();
+    }
+
+    /// <summary>
+    /// Whether a command still waits for the reader's answer.
+    /// </summary>
+    internal bool IsBusy()
+    {
+        return CardReaderController.CurrentMessage != null;
     }
 
     /// <summary>
@@ -227,7 +298,10 @@ internal sealed class AudioHost
 
     internal void printLog(string message)
     {
-        Logger.WriteLog(message);
+        if (debugMode)
+        {
+            Logger.WriteLog(message);
+        }
     }
 
     /// <summary>
@@ -329,5 +403,244 @@ internal sealed class AudioHost
         controller.SendRawData(command);
     }
 
+    internal void getCAPKList()
+    {
+        controller.RequestLock();
+    }
+
+    internal void getCAPKDetail(string location)
+    {
+        controller.SendProfileName(location);
+    }
+
+    internal void findCAPKLocation(Dictionary<string, string> data)
+    {
+        controller.LoadSlotTable(data);
+    }
+
+    internal void updateCAPK(CapkRecord capk)
+    {
+        controller.SendTransactionRecord(capk);
+    }
+
+    internal void updateTerminalSetting(string tlv)
+    {
+        controller.SendTlvRecord(tlv);
+    }
+
+    internal void encryptDataWithSettings(Dictionary<string, object> data)
+    {
+        controller.SendProfile(data);
+    }
+
+    internal void encryptPin(Dictionary<string, object> data)
+    {
+        controller.SendLimits(data);
+    }
+
+    internal void SendPinEntryResult(string pin)
+    {
+        controller.SendAsciiBytes(pin);
+    }
+
+    internal void CancelPinEntry()
+    {
+        controller.RunSync();
+    }
+
+    internal void ControlLed(Dictionary<string, object> data)
+    {
+        controller.SendIndexedEntries(data);
+    }
+
+    internal void getEmvCardData()
+    {
+        controller.DisableSwipeMode();
+    }
+
+    internal void getEmvCardNumber()
+    {
+        controller.EnableSwipeMode();
+    }
+
+    internal void SendBlockTable(Dictionary<int, string[]> blocks)
+    {
+        controller.LoadSlotTable(blocks);
+    }
+
+    internal void StartVas(Dictionary<string, object> options)
+    {
+        controller.SendVasConfiguration(options);
+    }
+
     #endregion Commands
+
+    #region Commands without a builder
+
+    /// <summary>
+    /// These commands have no builder in the reader's command set here: the reader is not asked,
+    /// and the caller hears CommandNotSupported.
+    /// </summary>
+    private void Unsupported(string command)
+    {
+        fqz(LogLevel.CommandNotSupported, command);
+    }
+
+    internal void UpdateUniParamDevice()
+    {
+        Unsupported("UpdateUniParamDevice");
+    }
+
+    internal void BypassPinEntry()
+    {
+        Unsupported("BypassPinEntry");
+    }
+
+    internal void CheckDeviceHere()
+    {
+        Unsupported("CheckDeviceHere");
+    }
+
+    internal void PowerOnIcc()
+    {
+        Unsupported("PowerOnIcc");
+    }
+
+    internal void CancelSetAmount()
+    {
+        Unsupported("CancelSetAmount");
+    }
+
+    internal void CancelSelectApplication()
+    {
+        Unsupported("CancelSelectApplication");
+    }
+
+    internal void getEmvReportList()
+    {
+        Unsupported("getEmvReportList");
+    }
+
+    internal void SelectAccountType(int index)
+    {
+        Unsupported("SelectAccountType");
+    }
+
+    internal void SendApdu(Dictionary<string, object> data)
+    {
+        Unsupported("SendApdu");
+    }
+
+    internal void getEmvReport(string index)
+    {
+        Unsupported("getEmvReport");
+    }
+
+    internal void SendAmountConfirmFlag(bool isConfirmed)
+    {
+        Unsupported("SendAmountConfirmFlag");
+    }
+
+    internal void SendFinalConfirmResult(bool isConfirmed, string tlv)
+    {
+        Unsupported("SendFinalConfirmResult");
+    }
+
+    internal void readTerminalSetting(string tag)
+    {
+        Unsupported("readTerminalSetting");
+    }
+
+    internal void SendTaggedBlock(string block)
+    {
+        Unsupported("SendTaggedBlock");
+    }
+
+    internal void QueryHostState()
+    {
+        Unsupported("QueryHostState");
+    }
+
+    internal void QueryHostInfo()
+    {
+        Unsupported("QueryHostInfo");
+    }
+
+    internal void QueryHostConfig()
+    {
+        Unsupported("QueryHostConfig");
+    }
+
+    internal void QueryHostStatus()
+    {
+        Unsupported("QueryHostStatus");
+    }
+
+    internal void SendHostRequest(Dictionary<string, object> data)
+    {
+        Unsupported("SendHostRequest");
+    }
+
+    internal void SendHostCommand(Dictionary<string, object> data)
+    {
+        Unsupported("SendHostCommand");
+    }
+
+    internal void SendHostQuery(Dictionary<string, object> data)
+    {
+        Unsupported("SendHostQuery");
+    }
+
+    internal void SendHostRecord(string record)
+    {
+        Unsupported("SendHostRecord");
+    }
+
+    internal void SendHostText(string text)
+    {
+        Unsupported("SendHostText");
+    }
+
+    internal void SendHostMap(Dictionary<string, string> data)
+    {
+        Unsupported("SendHostMap");
+    }
+
+    internal void SendHostValue(string value)
+    {
+        Unsupported("SendHostValue");
+    }
+
+    internal void SendHostData(Dictionary<string, object> data)
+    {
+        Unsupported("SendHostData");
+    }
+
+    internal void SendHostOptions(Dictionary<string, object> options)
+    {
+        Unsupported("SendHostOptions");
+    }
+
+    internal void SendHostSettings(Dictionary<string, object> settings)
+    {
+        Unsupported("SendHostSettings");
+    }
+
+    internal void SendHostString(string text)
+    {
+        Unsupported("SendHostString");
+    }
+
+    internal void SendHostName(string name)
+    {
+        Unsupported("SendHostName");
+    }
+
+    internal bool SetAmount(Dictionary<string, object> data)
+    {
+        Unsupported("SetAmount");
+        return false;
+    }
+
+    #endregion Commands without a builder
 }

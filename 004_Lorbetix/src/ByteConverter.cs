@@ -4,6 +4,11 @@
 /// </summary>
 internal static class ByteConverter
 {
+    /// <summary>
+    /// The emvswipe session the helpers serve, set when DeviceSession2 is made.
+    /// </summary>
+    internal static DeviceSession2 bte;
+
     internal static byte[] btf(string hex)
     {
         return MessageCodec.HexToBytes(hex);

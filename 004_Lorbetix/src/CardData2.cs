@@ -1,5 +1,6 @@
 /// <summary>
-/// An error of the Bluetooth device controller. The members are those its callers use.
+/// An error of the Bluetooth device controller. The members are those its callers use, and those of
+/// DeviceSession2's ErrorCode2, which EventSinkRelay passes on by name.
 /// </summary>
 internal enum CardData2
 {
@@ -10,5 +11,14 @@ internal enum CardData2
     InputOutOfRange,
     NotConnected,
     SessionAlreadyStarted,
-    WrongConnectionMode
+    WrongConnectionMode,
+    CommandFailed,
+    DeviceBusy,
+    DeviceUnavailable,
+    InputConflict,
+    InputInvalidFormat,
+    OpenFailed,
+    SessionActive,
+    Timeout,
+    efx
 }

@@ -500,7 +500,7 @@ internal sealed class DeviceCallbackRelay2 : AudioRouteType
         DeviceController.NotifyPowerButtonPressed();
     }
 
-    void AudioRouteType.OnDeviceReset(bool b, Lorbetix.BBDevice.ClassicDesktop.DeviceResetReason reason)
+    void AudioRouteType.OnDeviceReset(bool b, Lorbetix.ValsaVel.ClassicDesktop.DeviceResetReason reason)
     {
         Log(StringTable.GetString(-1170975140));
         DeviceController.NotifyDeviceReset(b, reason );

@@ -3,6 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using ConnectionMode = LinkState;
+using CurrencyModeCode = Lorbetix.ValsaVel.ClassicDesktop.TransactionType;
+using TextSlots = CardData;
+using TransactionType2 = almelor.TransactionType2;
 
 internal sealed partial class DeviceController
 {
@@ -41,7 +45,7 @@ internal sealed partial class DeviceController
         eventRelay = new EventSinkRelay(this);
         commandRelay = new CommandCallbackRelay(this);
         audioHost = AudioHost.GetInstance(session);
-        audioHost.SetCallbacks(callbackRelay);
+        audioHost.SetDeviceCallbacks(callbackRelay);
         audioHost.SetCommandCallbacks(commandRelay);
         audioHost.SetDebugMode(false);
 
@@ -77,7 +81,7 @@ internal sealed partial class DeviceController
     internal void SetCardReader(AudioRouteType reader)
     {
         cardReader = reader;
-        audioHost.SetCallbacks(callbackRelay);
+        audioHost.SetDeviceCallbacks(callbackRelay);
         audioHost.SetCommandCallbacks(commandRelay);
         deviceSession.SetEventSink(eventRelay);
     }
@@ -108,11 +112,11 @@ internal sealed partial class DeviceController
                     // An empty deviceName means the last start used the default session.
                     if (!deviceName.Equals(String.Empty, StringComparison.OrdinalIgnoreCase))
                     {
-                        audioHost.StartSession(deviceName);
+                        audioHost.StartUsbDevice(deviceName);
                     }
                     else
                     {
-                        audioHost.StartDefaultSession();
+                        audioHost.DetectUsbDevice();
                     }
                 }
                 else if (GetSessionState() == ConnectionMode.Audio)
@@ -160,7 +164,7 @@ internal sealed partial class DeviceController
     {
         // The listener is read when the thread runs, not when the result is raised. A listener
         // replaced in between receives the result.
-        new Thread(() => GetCardReader().OnResult(mode)).Start();
+        new Thread(() => GetCardReader().OnCheckCardMode(mode)).Start();
     }
 
     internal void RaiseResult(ReaderEvent readerEvent)
@@ -170,102 +174,102 @@ internal sealed partial class DeviceController
 
     internal void RaiseResult(ReaderEvent readerEvent, Dictionary<String, String> data)
     {
-        new Thread(() => GetCardReader().OnResult(readerEvent, data)).Start();
+        new Thread(() => GetCardReader().OnTransactionResult(readerEvent, data)).Start();
     }
 
     internal void RaiseResult(bool flag)
     {
-        new Thread(() => GetCardReader().OnResult(flag)).Start();
+        new Thread(() => GetCardReader().OnDisabled(flag)).Start();
     }
 
     internal void RaiseResult(bool flag, Dictionary<String, String> data)
     {
-        new Thread(() => GetCardReader().OnResult(flag, data)).Start();
+        new Thread(() => GetCardReader().OnOnlineProcessResult(flag, data)).Start();
     }
 
     internal void RaiseResult(bool flag, String first, String second, int number)
     {
-        new Thread(() => GetCardReader().OnResult(flag, first, second, number)).Start();
+        new Thread(() => GetCardReader().OnPrepaidResult(flag, first, second, number)).Start();
     }
 
     internal void RaiseUpdate(bool flag)
     {
-        new Thread(() => GetCardReader().OnUpdate(flag)).Start();
+        new Thread(() => GetCardReader().OnOnlinePinFlag(flag)).Start();
     }
 
     internal void RaiseUpdate(bool flag, Dictionary<String, String> data)
     {
-        new Thread(() => GetCardReader().OnUpdate(flag, data)).Start();
+        new Thread(() => GetCardReader().OnProcessResultDetails(flag, data)).Start();
     }
 
     internal void RaiseResult(ReaderSource source, String address)
     {
-        new Thread(() => GetCardReader().OnResult(source, address)).Start();
+        new Thread(() => GetCardReader().OnUnlockStatusInfo(source, address)).Start();
     }
 
     internal void RaiseResult(Dictionary<String, String> data)
     {
-        new Thread(() => GetCardReader().OnResult(data)).Start();
+        new Thread(() => GetCardReader().OnTerminalData(data)).Start();
     }
 
     internal void RaiseResult(ReaderData data)
     {
-        new Thread(() => GetCardReader().OnResult(data)).Start();
+        new Thread(() => GetCardReader().OnCardResult(data)).Start();
     }
 
     internal void RaiseResult(String text)
     {
-        new Thread(() => GetCardReader().OnResult(text)).Start();
+        new Thread(() => GetCardReader().OnDataString(text)).Start();
     }
 
     internal void RaiseUpdate(String text)
     {
-        new Thread(() => GetCardReader().OnUpdate(text)).Start();
+        new Thread(() => GetCardReader().OnUpdateError(text)).Start();
     }
 
     internal void RaiseStatus(String text)
     {
-        new Thread(() => GetCardReader().OnStatus(text)).Start();
+        new Thread(() => GetCardReader().OnStoredDataResult(text)).Start();
     }
 
     internal void RaiseUpdate(bool flag, String first, String second, int number)
     {
-        new Thread(() => GetCardReader().OnUpdate(flag, first, second, number)).Start();
+        new Thread(() => GetCardReader().OnFinalCardResult(flag, first, second, number)).Start();
     }
 
     internal void RaiseStatus(bool flag)
     {
-        new Thread(() => GetCardReader().OnStatus(flag)).Start();
+        new Thread(() => GetCardReader().OnPrepaidSupport(flag)).Start();
     }
 
     internal void RaiseResult(bool flag, String text, int number)
     {
-        new Thread(() => GetCardReader().OnResult(flag, text, number)).Start();
+        new Thread(() => GetCardReader().OnSendDataResult(flag, text, number)).Start();
     }
 
     internal void RaiseResult(bool flag, String text)
     {
-        new Thread(() => GetCardReader().OnResult(flag, text)).Start();
+        new Thread(() => GetCardReader().OnGetDataResult(flag, text)).Start();
     }
 
     internal void RaiseReport(String text)
     {
-        new Thread(() => GetCardReader().OnReport(text)).Start();
+        new Thread(() => GetCardReader().OnNewKeyData(text)).Start();
     }
 
     internal void RaiseResult(Dictionary<int, String> data)
     {
-        new Thread(() => GetCardReader().OnResult(data)).Start();
+        new Thread(() => GetCardReader().OnLogEntries(data)).Start();
     }
 
     internal void RaiseUpdate(bool flag, String text)
     {
-        new Thread(() => GetCardReader().OnUpdate(flag, text)).Start();
+        new Thread(() => GetCardReader().OnDefaultKeyInit(flag, text)).Start();
     }
 
     internal void RaiseStatus(bool flag, String text)
     {
-        new Thread(() => GetCardReader().OnStatus(flag, text)).Start();
+        new Thread(() => GetCardReader().OnKeyInitFinished(flag, text)).Start();
     }
 
     internal void IgnoreRequest(bool flag, String text, int number)
@@ -282,12 +286,12 @@ internal sealed partial class DeviceController
 
     internal void RaiseStatus(bool flag, Dictionary<String, String> data)
     {
-        new Thread(() => GetCardReader().OnStatus(flag, data)).Start();
+        new Thread(() => GetCardReader().OnDisabledDetails(flag, data)).Start();
     }
 
     internal void RaiseResult(TransactionRecord record, Dictionary<String, Object> data)
     {
-        new Thread(() => GetCardReader().OnResult(record, data)).Start();
+        new Thread(() => GetCardReader().OnKsnResult(record, data)).Start();
     }
 
     internal void IgnoreEvent(DeviceEventArgs args, String text)
@@ -296,42 +300,42 @@ internal sealed partial class DeviceController
 
     internal void RaiseUpdate(Dictionary<String, String> data)
     {
-        new Thread(() => GetCardReader().OnUpdate(data)).Start();
+        new Thread(() => GetCardReader().OnTerminalDataContinued(data)).Start();
     }
 
     internal void RaiseResult(ResultItem item)
     {
-        new Thread(() => GetCardReader().OnResult(item)).Start();
+        new Thread(() => GetCardReader().OnSettingStatus(item)).Start();
     }
 
     internal void RaiseResult(Dictionary<String, ResultItem> items)
     {
-        new Thread(() => GetCardReader().OnResult(items)).Start();
+        new Thread(() => GetCardReader().OnSettingStatusMap(items)).Start();
     }
 
     internal void RaiseResult(ResultItem item, String text)
     {
-        new Thread(() => GetCardReader().OnResult(item, text)).Start();
+        new Thread(() => GetCardReader().OnSettingStatusWithText(item, text)).Start();
     }
 
     internal void RaiseResult(Dictionary<String, Object> data)
     {
-        new Thread(() => GetCardReader().OnResult(data)).Start();
+        new Thread(() => GetCardReader().OnResultMap(data)).Start();
     }
 
     internal void RaiseUpdate(Dictionary<String, ResultItem> items)
     {
-        new Thread(() => GetCardReader().OnUpdate(items)).Start();
+        new Thread(() => GetCardReader().OnPasswordResultMap(items)).Start();
     }
 
     internal void RaiseUpdate(Dictionary<String, Object> data)
     {
-        new Thread(() => GetCardReader().OnUpdate(data)).Start();
+        new Thread(() => GetCardReader().OnPasswordResult(data)).Start();
     }
 
     internal void RaiseResult(List<String> list)
     {
-        new Thread(() => GetCardReader().OnResult(list)).Start();
+        new Thread(() => GetCardReader().OnFileList(list)).Start();
     }
 
     internal void RaiseResult()
@@ -351,7 +355,7 @@ internal sealed partial class DeviceController
 
     internal void RaiseNotify(String text)
     {
-        new Thread(() => GetCardReader().OnNotify(text)).Start();
+        new Thread(() => GetCardReader().OnToggleError(text)).Start();
     }
 
     internal void RaiseReport()
@@ -361,7 +365,7 @@ internal sealed partial class DeviceController
 
     internal void RaiseRequest(String text)
     {
-        new Thread(() => GetCardReader().OnRequest(text)).Start();
+        new Thread(() => GetCardReader().OnStopError(text)).Start();
     }
 
     internal void RaiseNotify()
@@ -371,7 +375,7 @@ internal sealed partial class DeviceController
 
     internal void RaiseResult(TransactionArgs args, String text)
     {
-        new Thread(() => GetCardReader().OnResult(args, text)).Start();
+        new Thread(() => GetCardReader().OnErrorWithId(args, text)).Start();
     }
 
     internal void RaiseRequest()
@@ -381,12 +385,12 @@ internal sealed partial class DeviceController
 
     internal void RaiseMessage(String text)
     {
-        new Thread(() => GetCardReader().OnMessage(text)).Start();
+        new Thread(() => GetCardReader().OnDownloadSucceeded(text)).Start();
     }
 
     internal void RaiseInfo(String text)
     {
-        new Thread(() => GetCardReader().OnInfo(text)).Start();
+        new Thread(() => GetCardReader().OnDownloadFailed(text)).Start();
     }
 
     internal void RaiseMessage()
@@ -396,7 +400,7 @@ internal sealed partial class DeviceController
 
     internal void RaiseStatus(Dictionary<String, String> data)
     {
-        new Thread(() => GetCardReader().OnStatus(data)).Start();
+        new Thread(() => GetCardReader().OnDeviceData(data)).Start();
     }
 
     internal void RaiseInfo()
@@ -416,67 +420,67 @@ internal sealed partial class DeviceController
 
     internal void RaiseResult(List<TextSlots> slots)
     {
-        new Thread(() => GetCardReader().OnResult(slots)).Start();
+        new Thread(() => GetCardReader().OnCapkList(slots)).Start();
     }
 
     internal void RaiseResult(TextSlots slots)
     {
-        new Thread(() => GetCardReader().OnResult(slots)).Start();
+        new Thread(() => GetCardReader().OnCapk(slots)).Start();
     }
 
     internal void RaiseData(String text)
     {
-        new Thread(() => GetCardReader().OnData(text)).Start();
+        new Thread(() => GetCardReader().OnMessage(text)).Start();
     }
 
     internal void RaiseNotify(bool flag)
     {
-        new Thread(() => GetCardReader().OnNotify(flag)).Start();
+        new Thread(() => GetCardReader().OnAddCapkResult(flag)).Start();
     }
 
     internal void RaiseReport(Dictionary<String, String> data)
     {
-        new Thread(() => GetCardReader().OnReport(data)).Start();
+        new Thread(() => GetCardReader().OnAidResult(data)).Start();
     }
 
     internal void RaiseReply(String text)
     {
-        new Thread(() => GetCardReader().OnReply(text)).Start();
+        new Thread(() => GetCardReader().OnVendorKey(text)).Start();
     }
 
     internal void RaiseResult(ReaderData readerData, Dictionary<String, String> data)
     {
-        new Thread(() => GetCardReader().OnResult(readerData, data)).Start();
+        new Thread(() => GetCardReader().OnCardResultDetails(readerData, data)).Start();
     }
 
     internal void RaiseReport(bool flag, String text)
     {
-        new Thread(() => GetCardReader().OnReport(flag, text)).Start();
+        new Thread(() => GetCardReader().OnAddAidResult(flag, text)).Start();
     }
 
     internal void RaiseResult(String[] values)
     {
-        new Thread(() => GetCardReader().OnResult(values)).Start();
+        new Thread(() => GetCardReader().OnOperationLog(values)).Start();
     }
 
     internal void RaiseUpdate(String[] values)
     {
-        new Thread(() => GetCardReader().OnUpdate(values)).Start();
+        new Thread(() => GetCardReader().OnEncryptedPinTags(values)).Start();
     }
 
     internal void RaiseResult(EmvRecord2 record)
     {
-        new Thread(() => GetCardReader().OnResult(record)).Start();
+        new Thread(() => GetCardReader().OnUnlockMasterKeyStatus(record)).Start();
     }
 
     internal void RaiseRequest(bool flag)
     {
-        new Thread(() => GetCardReader().OnRequest(flag)).Start();
+        new Thread(() => GetCardReader().OnReverseSwipeCheck(flag)).Start();
     }
 
     internal void RaiseResult(CardData2 error, String message)
     {
-        new Thread(() => GetCardReader().OnResult(error, message)).Start();
+        new Thread(() => GetCardReader().OnBuzzerResult(error, message)).Start();
     }
 
     internal void RaiseReady()
@@ -491,7 +495,7 @@ internal sealed partial class DeviceController
 
     internal void RaiseResult(bool flag, Lorbetix.ValsaVel.ClassicDesktop.DeviceResetReason reason)
     {
-        new Thread(() => GetCardReader().OnResult(flag, reason)).Start();
+        new Thread(() => GetCardReader().OnDeviceReset(flag, reason)).Start();
     }
 
     internal void RaiseCancel()
@@ -521,12 +525,12 @@ internal sealed partial class DeviceController
 
     internal void RaiseResult(TlvData tlvData, String text)
     {
-        new Thread(() => GetCardReader().OnResult(tlvData, text)).Start();
+        new Thread(() => GetCardReader().OnStoreResult(tlvData, text)).Start();
     }
 
     internal void RaiseResult(ParamSet paramSet, Dictionary<String, Object> data)
     {
-        new Thread(() => GetCardReader().OnResult(paramSet, data)).Start();
+        new Thread(() => GetCardReader().OnPinEntryResult(paramSet, data)).Start();
     }
 
     internal void RaisePrompt()
@@ -581,7 +585,7 @@ internal sealed partial class DeviceController
 
     internal void RaiseRequest(bool flag, String text)
     {
-        new Thread(() => GetCardReader().OnRequest(flag, text)).Start();
+        new Thread(() => GetCardReader().OnFormatFlag(flag, text)).Start();
     }
 
     internal void IgnoreText(String text)
@@ -590,7 +594,7 @@ internal sealed partial class DeviceController
 
     internal void RaiseStatus(Dictionary<String, Object> data)
     {
-        new Thread(() => GetCardReader().OnStatus(data)).Start();
+        new Thread(() => GetCardReader().OnObjectDictionary(data)).Start();
     }
 
     internal static Dictionary<String, String> ParseMap(String text)
@@ -624,7 +628,7 @@ internal sealed partial class DeviceController
     {
         if (useHost)
         {
-            return Converter.Convert(audioHost.GetSessionState());
+            return Converter.Convert(audioHost.getConnectionState());
         }
         return Converter.Convert(deviceSession.GetSessionState());
     }
@@ -709,7 +713,8 @@ internal sealed partial class DeviceController
             // useHost is set before the start call, so GetSessionState reads the host state from
             // here on.
             useHost = true;
-            audioHost.StartDefaultSession();
+            audioHost.DetectUsbDevice();
+            deviceSession.HandleSessionRequest();
             return;
         }
         if (GetSessionState() == ConnectionMode.Audio)
@@ -740,7 +745,8 @@ internal sealed partial class DeviceController
         {
             useHost = true;
             deviceName = name;
-            audioHost.StartSession(name);
+            audioHost.StartUsbDevice(name);
+            deviceSession.HandleSessionRequest();
             return;
         }
         if (GetSessionState() == ConnectionMode.Audio)
@@ -766,7 +772,8 @@ internal sealed partial class DeviceController
             if (useHost)
             {
                 useHost = false;
-                audioHost.StopSession();
+                audioHost.InitHid();
+                deviceSession.HandleSessionRelease();
             }
             return;
         }
@@ -791,7 +798,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.ReadCard();
+            audioHost.GetDeviceInfo();
             return;
         }
         deviceSession.SendGetStatus();
@@ -805,7 +812,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.RequestItems(items);
+            audioHost.GetDeviceInfoFields(items);
             return;
         }
         this.RaiseResult(CardData2.CommandNotAvailable, String.Empty);
@@ -819,7 +826,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.CancelOperation();
+            audioHost.getCAPKList();
             return;
         }
         deviceSession.SendGetInfo();
@@ -833,7 +840,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.SendPayload(payload);
+            audioHost.getCAPKDetail(payload);
             return;
         }
         deviceSession.SendHexPayload(payload);
@@ -847,7 +854,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.SendKeyParts(keyParts);
+            audioHost.findCAPKLocation(keyParts);
             return;
         }
         deviceSession.SendKeyParts(keyParts);
@@ -861,10 +868,10 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.SendTextSlots(Converter.Convert(slots));
+            audioHost.updateCAPK(Converter.Convert(slots));
             return;
         }
-        deviceSession.SendStatusByte(Converter.ToSessionSlots(slots));
+        deviceSession.SendKeySet(slots);
     }
 
     internal void ReadStatus()
@@ -875,7 +882,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.ReadStatus();
+            audioHost.getEmvReportList();
             return;
         }
         deviceSession.SendGetVersion();
@@ -889,7 +896,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.SendSessionData(data);
+            audioHost.getEmvReport(data);
             return;
         }
         deviceSession.SendSessionData(data);
@@ -924,7 +931,7 @@ internal sealed partial class DeviceController
                 TransactionType2 transactionType = Converter.ToTransactionType(mode);
                 DictionaryHelper3.Set(options, StringTable.Get(-1170985596), transactionType);
             }
-            return audioHost.StartFromMap(options);
+            return audioHost.SetAmount(options);
         }
 
         // On the session path, each of the three values falls back to an empty string if it is
@@ -989,7 +996,7 @@ internal sealed partial class DeviceController
             options.Add(StringTable.Get(-1170988543), second);
             options.Add(StringTable.Get(-1170988524), third);
             options.Add(StringTable.Get(-1170985596), Converter.ToTransactionType(mode));
-            return audioHost.StartFromMap(options);
+            return audioHost.SetAmount(options);
         }
         return deviceSession.TrySetKeyConfig(first, second, third, Converter.Convert(mode));
     }
@@ -1002,7 +1009,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.PowerOff();
+            audioHost.CancelSetAmount();
             return;
         }
         deviceSession.ResetKeyConfig();
@@ -1188,7 +1195,7 @@ internal sealed partial class DeviceController
             {
                 DictionaryHelper3.Set(hostOptions, StringTable.Get(-1170988181), DictionaryHelper3.Get(options, StringTable.Get(-1170988181)));
             }
-            audioHost.StartCheckCard(hostOptions);
+            audioHost.CheckCard(hostOptions);
             return;
         }
 
@@ -1228,7 +1235,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.ReadSerial();
+            audioHost.CancelCheckCard();
             return;
         }
         deviceSession.SendSelfTest();
@@ -1249,7 +1256,7 @@ internal sealed partial class DeviceController
             Dictionary<String, Object> data = new Dictionary<String, Object>();
             DictionaryHelper3.Set(data, StringTable.Get(-1170952675), first);
             DictionaryHelper3.Set(data, StringTable.Get(-1170977832), second);
-            audioHost.SendDataPair(data);
+            audioHost.encryptPin(data);
             return;
         }
         deviceSession.SendDataPair(first, second);
@@ -1263,7 +1270,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.SendDataPair(data);
+            audioHost.encryptPin(data);
             return;
         }
         // On the session path, both entries must be strings or absent. Any other type makes the
@@ -1283,7 +1290,7 @@ internal sealed partial class DeviceController
         {
             Dictionary<String, Object> msgData = new Dictionary<String, Object>();
             DictionaryHelper3.Set(msgData, StringTable.Get(-1170988194), data);
-            audioHost.LoadHexData(msgData);
+            audioHost.encryptDataWithSettings(msgData);
             return;
         }
         deviceSession.LoadHexData(data);
@@ -1341,7 +1348,7 @@ internal sealed partial class DeviceController
                 {
                     msgData.Add(StringTable.Get(-1170953756), options[StringTable.Get(-1170953756)]);
                 }
-                audioHost.LoadHexData(msgData);
+                audioHost.encryptDataWithSettings(msgData);
             }
             catch (Exception)
             {
@@ -1742,7 +1749,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.ReadKeys();
+            audioHost.CancelSelectApplication();
             return;
         }
         deviceSession.SendDeselect();
@@ -1770,7 +1777,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.SelectItem(index);
+            audioHost.SelectApplication(index);
             return;
         }
         deviceSession.SelectItem(index);
@@ -1784,7 +1791,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.SelectHostItem(index);
+            audioHost.SelectAccountType(index);
             return;
         }
         this.RaiseResult(CardData2.CommandNotAvailable, String.Empty);
@@ -1798,7 +1805,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.GetFirmware();
+            audioHost.CancelPinEntry();
             return;
         }
         deviceSession.SendErrorMarker();
@@ -1812,7 +1819,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.GetBattery();
+            audioHost.BypassPinEntry();
             return;
         }
         deviceSession.SendEndMarker();
@@ -1826,7 +1833,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.SendDigits(digits);
+            audioHost.SendPinEntryResult(digits);
             return;
         }
         deviceSession.SendDigits(digits);
@@ -1840,7 +1847,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.SetPrimaryFlag(flag);
+            audioHost.SendAmountConfirmFlag(flag);
             return;
         }
         deviceSession.SendFlagCode68(flag);
@@ -1868,7 +1875,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.SendOptionalData(data);
+            audioHost.SendOnlineProcessResult(data);
             return;
         }
         deviceSession.SendOptionalData(data);
@@ -1882,7 +1889,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.SendIdentifier(identifier);
+            audioHost.SendTerminalTime(identifier);
             return;
         }
         deviceSession.SendTwelveByteId(identifier);
@@ -1910,7 +1917,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.SetTertiaryFlag(flag);
+            audioHost.SendFinalConfirmResult(flag);
             return;
         }
         deviceSession.SendFlagCode36(flag);
@@ -1927,7 +1934,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.SetTertiaryFlag(flag, text);
+            audioHost.SendFinalConfirmResult(flag, text);
             return;
         }
         deviceSession.SendFlagCode36(flag);
@@ -1941,7 +1948,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.InitializePrimary();
+            audioHost.PowerOnIcc();
             return;
         }
         deviceSession.SendInitCode38();
@@ -1955,7 +1962,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.InitializeSecondary();
+            audioHost.PowerOffIcc();
             return;
         }
         deviceSession.SendInitCode40();
@@ -1976,7 +1983,7 @@ internal sealed partial class DeviceController
             Dictionary<String, Object> data = new Dictionary<String, Object>();
             data.Add(StringTable.Get(-1170987424), block);
             data.Add(StringTable.Get(-1170987395), address);
-            audioHost.SendAddressedBlock(data);
+            audioHost.SendApdu(data);
             return;
         }
         deviceSession.SendAddressedBlock(block, address);
@@ -2021,7 +2028,7 @@ internal sealed partial class DeviceController
             audioHost.SendBlockTable(blocks);
             return;
         }
-        deviceSession.SendBlockTable(blocks);
+        deviceSession.BeginPageUpload(blocks);
     }
 
     internal void SendHostRequest(Dictionary<String, Object> data)
@@ -2074,7 +2081,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.SetLedOn();
+            audioHost.getEmvCardData();
             return;
         }
         deviceSession.DisableVerification();
@@ -2088,7 +2095,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.SetLedOff();
+            audioHost.getEmvCardNumber();
             return;
         }
         deviceSession.EnableVerification();
@@ -2102,7 +2109,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.ClearDisplay();
+            audioHost.UpdateUniParamDevice();
             return;
         }
         deviceSession.SendCode42Command();
@@ -2116,7 +2123,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.SendRecordSet(records);
+            audioHost.updateTerminalSetting(records);
             return;
         }
         deviceSession.SendRecordSet(records);
@@ -2144,7 +2151,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.SendValidatedRecord(record);
+            audioHost.readTerminalSetting(record);
             return;
         }
         deviceSession.SendValidatedRecord(record);
@@ -2200,7 +2207,7 @@ internal sealed partial class DeviceController
         }
         if (useHost)
         {
-            audioHost.GetEvents();
+            audioHost.CheckDeviceHere();
             return;
         }
         deviceSession.SendCode8AndFlush();
@@ -2384,7 +2391,7 @@ internal sealed partial class DeviceController
                     }
                 }
             }
-            audioHost.SetLeds(ledData);
+            audioHost.ControlLed(ledData);
             return;
         }
         this.RaiseResult(CardData2.CommandNotAvailable, String.Empty);
@@ -2461,10 +2468,10 @@ internal sealed partial class DeviceController
         {
             if (deviceListener != null)
             {
-                deviceListener.OnDeviceEvent(flag, text);
+                deviceListener.prepareOnlineProcessReturned(flag, text);
                 return;
             }
-            GetCardReader().OnResult(CardData2.Unknown, String.Empty);
+            GetCardReader().OnBuzzerResult(CardData2.Unknown, String.Empty);
         }).Start();
     }
 
@@ -2477,109 +2484,109 @@ internal sealed partial class DeviceController
         {
             if (deviceListener != null)
             {
-                deviceListener.OnDeviceEvent(data);
+                deviceListener.displayOnlinePin(data);
             }
         }).Start();
     }
 
     private void InvokeResult()
     {
-        this.GetCardReader().OnResult();
+        this.GetCardReader().OnDataSendSucceeded();
     }
 
     private void InvokeUpdate()
     {
-        this.GetCardReader().OnUpdate();
+        this.GetCardReader().OnDataSendFailed();
     }
 
     private void InvokeStatus()
     {
-        this.GetCardReader().OnStatus();
+        this.GetCardReader().OnAudioResend();
     }
 
     private void InvokeReport()
     {
-        this.GetCardReader().OnReport();
+        this.GetCardReader().OnUploadSucceeded();
     }
 
     private void InvokeNotify()
     {
-        this.GetCardReader().OnNotify();
+        this.GetCardReader().OnStopSucceeded();
     }
 
     private void InvokeRequest()
     {
-        this.GetCardReader().OnRequest();
+        this.GetCardReader().OnVoicePrintCanceled();
     }
 
     private void InvokeMessage()
     {
-        this.GetCardReader().OnMessage();
+        this.GetCardReader().OnPlaybackEnded();
     }
 
     private void InvokeInfo()
     {
-        this.GetCardReader().OnInfo();
+        this.GetCardReader().OnPlayingEnded();
     }
 
     private void InvokeData()
     {
-        this.GetCardReader().OnData();
+        this.GetCardReader().OnPlayingStarted();
     }
 
     private void InvokeReply()
     {
-        this.GetCardReader().OnReply();
+        this.GetCardReader().OnInsufficientCapacity();
     }
 
     private void InvokeReady()
     {
-        this.GetCardReader().OnReady();
+        this.GetCardReader().OnDeviceEvent();
     }
 
     private void InvokeWaiting()
     {
-        this.GetCardReader().OnWaiting();
+        this.GetCardReader().OnDirectModeEntered();
     }
 
     private void InvokeCancel()
     {
-        this.GetCardReader().OnCancel();
+        this.GetCardReader().OnUsbFallback();
     }
 
     private void InvokeTimeout()
     {
-        this.GetCardReader().OnTimeout();
+        this.GetCardReader().OnIdle();
     }
 
     private void InvokeRemoved()
     {
-        this.GetCardReader().OnRemoved();
+        this.GetCardReader().OnPowerButtonPressed();
     }
 
     private void InvokeAttached()
     {
-        this.GetCardReader().OnAttached();
+        this.GetCardReader().OnAudioStatus();
     }
 
     private void InvokeDetached()
     {
-        this.GetCardReader().OnDetached();
+        this.GetCardReader().OnStandbyEntered();
     }
 
     private void InvokePrompt()
     {
-        this.GetCardReader().OnPrompt();
+        this.GetCardReader().OnProfileStored();
     }
 
     private void InvokeDone()
     {
-        this.GetCardReader().OnDone();
+        this.GetCardReader().OnCardReadStart();
     }
 
     private void InvokeIdle()
     {
-        this.GetCardReader().OnIdle();
+        this.GetCardReader().OnCardReadEnd();
     }
 
     private sealed partial class ConnectArgs

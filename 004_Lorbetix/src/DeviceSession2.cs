@@ -4,6 +4,7 @@ using System.Threading;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Globalization;
+using TlvEntry = TlvNode;
 
 internal sealed partial class DeviceSession2 {
     
@@ -264,9 +265,9 @@ internal sealed partial class DeviceSession2 {
         state = arg;
     }
     /// <summary>
-    /// Sends only when Connected and returns the sender's result. In Session it drops the frame and
-    /// reports success. In any other state it raises NotConnected on a background thread and still
-    /// returns true, so callers never add a CommandFailed on top of that error.
+    /// Sends only when Connected and returns the sender's result. In Session the frame goes to the
+    /// USB session's queue. In any other state it raises NotConnected on a background thread and
+    /// still returns true, so callers never add a CommandFailed on top of that error.
     /// </summary>
     bool SendFrame(Frame arg) {
         // A new outgoing command clears an earlier Abort, so replies to this command are processed
@@ -275,7 +276,7 @@ internal sealed partial class DeviceSession2 {
         if (state == ResultCode2.Connected) {
             return frameSender.aou((OutboundMessage)arg);
         } else if (state == ResultCode2.Session) {
-            return true;
+            return usbSession.Enqueue((OutboundMessage)arg);
         } else {
             this.StartErrorAsync(ErrorCode2.NotConnected, string.Empty);
             return true;
@@ -1938,6 +1939,7 @@ internal sealed partial class DeviceSession2 {
     internal void HandleSessionRelease() {
         if (this.state == ResultCode2.Session) {
             this.SetState(ResultCode2.Idle);
+            this.usbSession.Disconnect();
         } else if (this.state == ResultCode2.Connected) {
             this.GetEventSink().__n5349bc14ba191f29c679a80e(ErrorCode2.AlreadyConnected, string.Empty);
         } else if (this.state == ResultCode2.Idle) {
@@ -1951,6 +1953,9 @@ internal sealed partial class DeviceSession2 {
     internal void Abort() {
         this.isAborted = true;
         this.frameSender.aov();
+    }
+    internal static Dictionary<string, string> ParseKeyValues(string arg0) {
+        return TlvDecoder.BuildFieldMap(arg0);
     }
     /// <summary>
     /// Keeps only entries whose upper-cased tag is in the fixed list and joins tag, length and

@@ -1,11 +1,7 @@
-using System.Collections.Generic;
-using System.Text;
-
 /// <summary>
-/// Gathers the reader's data replies for PaymentTerminal and turns each whole reply into the event
-/// for its command. A reply may span frames of one command; each frame's status counts the frames
-/// still to come. hhk drops a partial reply before a new request goes out; dla is the command of the
-/// reply being gathered or last handed on. The reply layouts below are this project's:
+/// Gathers the reader's data replies for PaymentTerminal (ReplyBuffer: hhj adds a frame, hhk drops
+/// a partial reply before a new request, dla is the reply's command) and turns each whole reply into
+/// the event for its command. The reply layouts below are this project's:
 /// - 8 device info: TLV, one entry per field;
 /// - 122 check card: [mode] while the reader waits for a card (1 insert, 2 swipe, else either),
 ///   [0][result] for a card that gives no data, else a swipe in one of FrameParser's formats;
@@ -15,13 +11,9 @@ using System.Text;
 /// - 134 transaction result: [result (TrackRecord)][TLV];
 /// - 38 ICC power on: [1 on, 0 failed][ATR length][ATR][KSN].
 /// </summary>
-internal sealed class FrameSender2
+internal sealed class FrameSender2 : ReplyBuffer
 {
     private readonly PaymentTerminal terminal;
-
-    private readonly List<byte> reply = new List<byte>();
-
-    private byte command;
 
     internal FrameSender2(PaymentTerminal terminal)
     {
@@ -30,40 +22,20 @@ internal sealed class FrameSender2
 
     internal byte dla()
     {
-        return command;
+        return Command;
     }
 
     internal void hhk()
     {
-        lock (reply)
-        {
-            reply.Clear();
-            command = 0;
-        }
+        Clear();
     }
 
     internal void hhj(OutgoingFrame frame)
     {
-        byte[] data;
-        lock (reply)
-        {
-            if (frame.eex != command)
-            {
-                reply.Clear();
-            }
-            command = frame.eex;
-            reply.AddRange(frame.GetData());
-            if (frame.eey != 0)
-            {
-                return;
-            }
-            data = reply.ToArray();
-            reply.Clear();
-        }
-        Dispatch(frame.eex, data);
+        Add(frame.eex, frame.eey, frame.GetData());
     }
 
-    private void Dispatch(byte code, byte[] data)
+    protected override void Dispatch(byte code, byte[] data)
     {
         string hex = Hex(data, 0, data.Length);
         if (code == 8)
@@ -84,12 +56,7 @@ internal sealed class FrameSender2
         }
         else if (code == 6)
         {
-            List<string> labels = new List<string>();
-            for (int i = 0; i < data.Length && i + data[i] < data.Length; i += data[i] + 1)
-            {
-                labels.Add(Encoding.ASCII.GetString(data, i + 1, data[i]));
-            }
-            terminal.StartPacketListRequest(labels);
+            terminal.StartPacketListRequest(Labels(data));
         }
         else if (code == 18)
         {
@@ -107,15 +74,5 @@ internal sealed class FrameSender2
         {
             terminal.StartPaymentRequest(data[0] == 1, Hex(data, data[1] + 2, data.Length - data[1] - 2), Hex(data, 2, data[1]), data[1]);
         }
-    }
-
-    private static string Hex(byte[] data, int start, int count)
-    {
-        StringBuilder text = new StringBuilder();
-        for (int i = start; i < start + count; i++)
-        {
-            text.Append(data[i].ToString("X2"));
-        }
-        return text.ToString();
     }
 }

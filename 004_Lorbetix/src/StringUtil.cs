@@ -118,6 +118,37 @@ internal static class KeyValueHelper
     {
         return StringUtil.foz(text, start, end);
     }
+
+    internal static T aby<T>(Dictionary<string, T> map, string key)
+    {
+        return StringUtil.foz(map, key);
+    }
+
+    internal static void aby<T>(Dictionary<string, T> map, string key, T value)
+    {
+        StringUtil.foz(map, key, value);
+    }
+
+    internal static bool aby(string first, string second)
+    {
+        return StringUtil.AreEqual(first, second);
+    }
+}
+
+/// <summary>
+/// DeviceController's name for the same map getter and setter.
+/// </summary>
+internal static class DictionaryHelper3
+{
+    internal static T Get<T>(Dictionary<string, T> map, string key)
+    {
+        return StringUtil.foz(map, key);
+    }
+
+    internal static void Set<T>(Dictionary<string, T> map, string key, T value)
+    {
+        StringUtil.foz(map, key, value);
+    }
 }
 
 internal static class DictionaryHelper

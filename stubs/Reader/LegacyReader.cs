@@ -5,7 +5,11 @@
 // Frames, both ways: [0x02][len hi][len lo][body][XOR of the body]; body [cmd][status][payload]
 // (a request whose status has bit 0x80 set carries [name length][name] before the payload).
 // Replies: a bare [cmd][status] (240 ready, 241 failed, 245 accepted, 246 out of order) or data
-// [cmd][0][payload] in the layouts 004's FrameSender2 lists. Settings (environment variables):
+// [cmd][0][payload] in the layouts 004's FrameSender2 lists. A request's payload starts with a
+// prefix byte, 0 from the wisepad engine (PaymentTerminal) and 0x10 from the emvswipe one
+// (DeviceSession2); they differ only in how check card says it waits (a [mode] data reply, or
+// status 245), and command 42 gives the emvswipe engine the rest of the device information (a
+// terminal number made from the request counter). Settings (environment variables):
 //   LORBETIX_READER_PROTOCOL  "tlv": the reader speaks only the TLV protocol and answers each of
 //                             these frames with a TLV resend request.
 //   LORBETIX_CARD_DELAY_MS, LORBETIX_CARD_PAN  as for TlvReader.
@@ -24,6 +28,7 @@ namespace SimulatedReaders
         private readonly object gate = new object();
         private readonly List<byte> received = new List<byte>();
         private readonly Dictionary<string, byte[]> settings = new Dictionary<string, byte[]>();
+        private readonly List<byte> upload = new List<byte>();
         private Timer cardTimer;
         private Stage stage;
         private string label;
@@ -94,9 +99,13 @@ namespace SimulatedReaders
             }
             else if (cmd == 122)
             {
-                byte mode = p.Length > 1 ? p[1] : (byte)0;
+                bool session = p.Length > 0 && p[0] == 0x10;
+                byte mode = !session && p.Length > 1 ? p[1] : (byte)0;
                 StopCard();
-                Data(122, new[] { mode });
+                if (session)
+                    Bare(122, 245);
+                else
+                    Data(122, new[] { mode });
                 Timer timer = null;
                 timer = new Timer(_ =>
                 {
@@ -111,6 +120,8 @@ namespace SimulatedReaders
                 cardTimer = timer;
                 timer.Change(TlvReader.EnvInt("LORBETIX_CARD_DELAY_MS", 300), Timeout.Infinite);
             }
+            else if (cmd == 42)
+                Data(42, TlvReader.Field("9F1C", TlvReader.Ascii("T" + served.ToString("D7"))));
             else if (cmd == 126)
             {
                 Bare(126, cardTimer != null ? (byte)245 : (byte)241);
@@ -151,6 +162,8 @@ namespace SimulatedReaders
                 Bare(40, 245);
             else if (cmd == 120 && p.Length > 1)
                 Data(120, TlvReader.Concat(p, new byte[] { 0x90, 0x00 }));
+            else if (cmd == 104 && p.Length >= 3)
+                Upload(p);
             else if (cmd == 70 || cmd == 72)
                 Settings(cmd, p);
             else
@@ -181,6 +194,21 @@ namespace SimulatedReaders
                 Data(72, TlvReader.Field(tag, value));
             else
                 Bare(72, 241);
+        }
+
+        /// <summary>104 is a bulk upload in parts [prefix][count][number from 1][data]: each part but
+        /// the last is accepted (245); the last is answered [1] when the whole upload is well-formed
+        /// TLV, [0] when not.</summary>
+        private void Upload(byte[] p)
+        {
+            if (p[2] == 1)
+                upload.Clear();
+            for (int i = 3; i < p.Length; i++)
+                upload.Add(p[i]);
+            if (p[2] < p[1])
+                Bare(104, 245);
+            else
+                Data(104, new[] { TlvReader.ParseTlv(upload.ToArray()) != null ? (byte)1 : (byte)0 });
         }
 
         private void End(byte result)

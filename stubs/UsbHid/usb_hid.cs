@@ -1,13 +1,16 @@
 // Stand-in for LORBETIX_USB_HID, the outside USB HID library behind 004_Lorbetix's UsbHidReader.
 // No real device: each listed (VID, PID) pair is one simulated card reader
-// (SimulatedReaders.LegacyReader, which also speaks TlvReader's protocol, stubs/Reader), made on first open and kept for the whole process.
-// Only the members UsbHidReader calls. Settings (environment variables):
+// (SimulatedReaders.LegacyReader, which also speaks TlvReader's protocol, stubs/Reader), made on
+// first open and kept for the whole process.
+// Only the members UsbHidReader, UsbLink and UsbHidSession call, and DeviceListChanged, the plug
+// events that stand in for Windows' device-change messages. Settings (environment variables):
 //   LORBETIX_USB_DEVICES  the devices plugged in: "VID:PID" entries separated by ';', compared with
 //                         the caller's strings case-insensitively. Unset or empty: no device.
 //   LORBETIX_CARD_DELAY_MS, LORBETIX_CARD_PAN, LORBETIX_READER_PROTOCOL  read by the simulated
 //                         reader (see TlvReader.cs, LegacyReader.cs).
 // Report envelope, host side: [ID][ctl hi][ctl lo][len hi][len lo][payload][chk], chk = XOR of the
 // bytes between ID and chk; ctl bits 7-4 last index, 3-0 current index of a message's reports.
+// UsbHidSession's feature reports ([0][0xB3]..., see SessionReport) carry whole messages to the reader.
 // Device side: input reports [0x06][envelope], 64 bytes; feature reports [0x03][1][envelope] (or
 // [0x03][0] when nothing is pending). len = 0 is an acknowledgement.
 using System;
@@ -32,8 +35,57 @@ namespace LORBETIX_USB_HID
         private volatile Device device;     // null while closed
         private volatile int closes;        // counts closes, so a blocked read sees one
 
+        private static EventHandler deviceListChanged;
+        private static Timer watcher;
+        private static string plugged;
+
         public usb_hid()
         {
+        }
+
+        /// <summary>Raised when LORBETIX_USB_DEVICES changes (a device plugged in or out); while
+        /// anyone listens, the list is read every 200 ms.</summary>
+        public static event EventHandler DeviceListChanged
+        {
+            add
+            {
+                lock (devices)
+                {
+                    deviceListChanged += value;
+                    if (watcher == null)
+                    {
+                        plugged = Environment.GetEnvironmentVariable("LORBETIX_USB_DEVICES");
+                        watcher = new Timer(_ => Watch(), null, 200, 200);
+                    }
+                }
+            }
+            remove
+            {
+                lock (devices)
+                {
+                    deviceListChanged -= value;
+                    if (deviceListChanged == null && watcher != null)
+                    {
+                        watcher.Dispose();
+                        watcher = null;
+                    }
+                }
+            }
+        }
+
+        private static void Watch()
+        {
+            EventHandler changed;
+            lock (devices)
+            {
+                string now = Environment.GetEnvironmentVariable("LORBETIX_USB_DEVICES");
+                if (now == plugged)
+                    return;
+                plugged = now;
+                changed = deviceListChanged;
+            }
+            if (changed != null)
+                changed(null, EventArgs.Empty);
         }
 
         public bool Async_mode { set; get; }
@@ -82,6 +134,7 @@ namespace LORBETIX_USB_HID
             device = null;
             lock (d.Gate)
             {
+                d.Clear();      // what the host did not read is gone with the close
                 closes++;
                 Monitor.PulseAll(d.Gate);   // a blocked USB_ReadData gives up
             }
@@ -164,6 +217,8 @@ namespace LORBETIX_USB_HID
         private bool Write(byte[] r, byte id)
         {
             Device d = device;
+            if (d != null && id == 0x03 && r != null && r.Length > 7 && r[0] == 0x00 && r[1] == 0xB3)
+                return SessionReport(d, r);
             if (d == null || r == null || r.Length < 6 || r[0] != id)
                 return false;
             int len = r[3] << 8 | r[4];
@@ -193,6 +248,36 @@ namespace LORBETIX_USB_HID
                 }
                 else
                     d.Add(new Pending { Last = last, Current = current });
+            }
+            if (message != null)
+                d.Reader.Receive(message);
+            return true;
+        }
+
+        /// <summary>UsbHidSession's feature report [0][0xB3][0][count][index from 1][len][data][check],
+        /// check = 85 minus the sum of bytes 1..5+len; the last one passes the message to the reader.</summary>
+        private static bool SessionReport(Device d, byte[] r)
+        {
+            int count = r[3], index = r[4], len = r[5];
+            if (len + 7 > r.Length)
+                return false;
+            int sum = 0;
+            for (int i = 1; i < 6 + len; i++)
+                sum += r[i];
+            if (((85 - sum) & 0xFF) != r[6 + len])
+                return true;    // damaged: dropped
+            byte[] message = null;
+            lock (d.Gate)
+            {
+                if (index == 1)
+                    d.Session.Clear();
+                for (int i = 0; i < len; i++)
+                    d.Session.Add(r[6 + i]);
+                if (index >= count)
+                {
+                    message = d.Session.ToArray();
+                    d.Session.Clear();
+                }
             }
             if (message != null)
                 d.Reader.Receive(message);
@@ -231,12 +316,18 @@ namespace LORBETIX_USB_HID
             public readonly object Gate = new object();
             public readonly LegacyReader Reader;
             public readonly List<byte> Inbound = new List<byte>();
+            public readonly List<byte> Session = new List<byte>();
             public int InboundIndex;
             private readonly Queue<Pending> queue = new Queue<Pending>();
 
             public Device()
             {
                 Reader = new LegacyReader(message => { lock (Gate) Add(new Pending { Data = message }); });
+            }
+
+            public void Clear()
+            {
+                queue.Clear();
             }
 
             public bool HasPending

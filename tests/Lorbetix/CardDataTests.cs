@@ -14,14 +14,12 @@ namespace Tests.Lorbetix
     /// hidden string, so hex fields keep BitConverter's dashes (Dashed); PacketDecoder's keys and its
     /// masked-PAN filler are hidden strings too and are named through the lookup. Fields that the
     /// parsers cut out of dashed hex by digit count are left unchecked. FrameParser reports its errors to
-    /// PaymentTerminal's listener; PacketDecoder's go to the Logger until the emvswipe engine comes, so
-    /// the tests read them from its file.
+    /// PaymentTerminal's listener, PacketDecoder to DeviceSession2's event sink and on to
+    /// DeviceController's listener.
     /// </summary>
     [Collection("UsbHid")]
     public class CardDataTests
     {
-        private static readonly string LogPath = Path.GetTempPath() + "privateOfflineLog.txt";
-
         // PacketDecoder's keys and its masked-PAN filler, hidden strings named by their keys.
         private const int Format = -1170965810, MaskedPan = -1170977848, Pan = -1170977832, Expiry = -1170977838,
             Name = -1170977819, Ksn = -1170972846, Track1Length = -1170978790, Track2Length = -1170978769,
@@ -63,28 +61,12 @@ namespace Tests.Lorbetix
 
         private static Dictionary<string, string> Emvswipe(byte[] frame)
         {
-            return new PacketDecoder(frame, new DeviceSession2()).ToDictionary();
+            return new PacketDecoder(frame, DeviceSession2.GetInstance(null)).ToDictionary();
         }
 
         private static string Field(Dictionary<string, string> values, int key)
         {
             return values[StringTable.fns(key)];
-        }
-
-        /// <summary>What the parse wrote to the Logger (the engines' error report for now).</summary>
-        private static string Reported(Action parse)
-        {
-            Logger.SetLoggingEnabled(true);
-            try
-            {
-                int before = File.Exists(LogPath) ? File.ReadAllText(LogPath).Length : 0;
-                parse();
-                return File.Exists(LogPath) ? File.ReadAllText(LogPath).Substring(before) : string.Empty;
-            }
-            finally
-            {
-                Logger.SetLoggingEnabled(false);
-            }
         }
 
         /// <summary>The error PaymentTerminal reports to its listener during the parse, as "ERROR text".</summary>
@@ -94,6 +76,16 @@ namespace Tests.Lorbetix
             PaymentTerminal.GetInstance().SetListener(events.Proxy);
             parse();
             object[] error = events.Next(500, PlainChannelTests.Events, typeof(DeviceError), typeof(string));
+            return error == null ? string.Empty : error[0] + " " + error[1];
+        }
+
+        /// <summary>The error DeviceSession2 reports during the parse, through DeviceController's listener.</summary>
+        private static string EmvswipeReported(Action parse)
+        {
+            Listener<AudioRouteType> events = new Listener<AudioRouteType>();
+            DeviceController.Create(null).SetCardReader(events.Proxy);
+            parse();
+            object[] error = events.Next(500, "OnBuzzerResult", typeof(CardData2), typeof(string));
             return error == null ? string.Empty : error[0] + " " + error[1];
         }
 
@@ -306,7 +298,7 @@ namespace Tests.Lorbetix
             Assert.Equal("25-12", values["5010"]);
             Assert.Equal("88", values["5025"]);
             Assert.Equal("AB", values["5014"]);
-            Assert.DoesNotContain(Messages.efp, Reported(() => values = Emvswipe(Format60("E7"))));
+            Assert.DoesNotContain(Messages.efp, EmvswipeReported(() => values = Emvswipe(Format60("E7"))));
             Assert.Equal("60", Field(values, Format));
             Assert.Equal("25-12", Field(values, Expiry));
             Assert.Equal("88", Field(values, Ksn));
@@ -316,7 +308,7 @@ namespace Tests.Lorbetix
             Assert.Equal("60", values[FieldKeys.boy]);
             Assert.Equal(string.Empty, values["5010"]);
             Assert.Equal(string.Empty, values["5025"]);
-            Assert.Contains(ErrorCode2.efx + " " + Messages.efp, Reported(() => values = Emvswipe(Format60("E8"))));
+            Assert.Contains(ErrorCode2.efx + " " + Messages.efp, EmvswipeReported(() => values = Emvswipe(Format60("E8"))));
             Assert.Equal(string.Empty, Field(values, Expiry));
             Assert.Equal(string.Empty, Field(values, Ksn));
         }

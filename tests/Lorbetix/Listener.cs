@@ -1,20 +1,20 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
+using System.Threading;
 using Xunit;
 
 namespace Tests.Lorbetix
 {
     /// <summary>
-    /// A listener for any engine interface T: each call on Listener is recorded (method name and
-    /// arguments) for Next to wait on.
+    /// A listener for any engine interface T: each call on Proxy is recorded (method and arguments)
+    /// for Next to take, in any order, since the engines call their listeners from new threads.
     /// </summary>
     internal sealed class Listener<T> : RealProxy
     {
-        private readonly BlockingCollection<IMethodCallMessage> calls = new BlockingCollection<IMethodCallMessage>();
+        private readonly List<IMethodCallMessage> calls = new List<IMethodCallMessage>();
 
         internal Listener() : base(typeof(T))
         {
@@ -28,13 +28,17 @@ namespace Tests.Lorbetix
         public override IMessage Invoke(IMessage message)
         {
             IMethodCallMessage call = (IMethodCallMessage)message;
-            calls.Add(call);
+            lock (calls)
+            {
+                calls.Add(call);
+                Monitor.PulseAll(calls);
+            }
             return new ReturnMessage(null, null, 0, call.LogicalCallContext, call);
         }
 
         /// <summary>
-        /// The arguments of the next call to the method of that name whose parameters are of the given
-        /// types, skipping other calls; null when none comes within the time.
+        /// The arguments of the first call to the method of that name whose parameters are of the
+        /// given types, taken from the calls so far or waited for; null when none comes in time.
         /// </summary>
         internal object[] Next(string name, params Type[] parameters)
         {
@@ -43,29 +47,37 @@ namespace Tests.Lorbetix
 
         internal object[] Next(int timeoutMs, string name, params Type[] parameters)
         {
-            IMethodCallMessage call;
             DateTime until = DateTime.Now.AddMilliseconds(timeoutMs);
-            while (calls.TryTake(out call, Math.Max(0, (int)(until - DateTime.Now).TotalMilliseconds)))
+            lock (calls)
             {
-                if (call.MethodName == name && call.MethodBase.GetParameters().Select(p => p.ParameterType).SequenceEqual(parameters))
+                while (true)
                 {
-                    return call.Args;
+                    IMethodCallMessage call = calls.FirstOrDefault(c => c.MethodName == name && c.MethodBase.GetParameters().Select(p => p.ParameterType).SequenceEqual(parameters));
+                    if (call != null)
+                    {
+                        calls.Remove(call);
+                        return call.Args;
+                    }
+                    int left = (int)(until - DateTime.Now).TotalMilliseconds;
+                    if (left <= 0)
+                    {
+                        return null;
+                    }
+                    Monitor.Wait(calls, left);
                 }
             }
-            return null;
         }
 
-        /// <summary>The arguments of every call that comes within the time, in the order they came.</summary>
+        /// <summary>The arguments of every call that has come or comes within the time.</summary>
         internal List<object[]> All(int timeoutMs)
         {
-            List<object[]> all = new List<object[]>();
-            IMethodCallMessage call;
-            DateTime until = DateTime.Now.AddMilliseconds(timeoutMs);
-            while (calls.TryTake(out call, Math.Max(0, (int)(until - DateTime.Now).TotalMilliseconds)))
+            Thread.Sleep(timeoutMs);
+            lock (calls)
             {
-                all.Add(call.Args);
+                List<object[]> all = calls.Select(c => c.Args).ToList();
+                calls.Clear();
+                return all;
             }
-            return all;
         }
 
         internal object[] Expect(string name, params Type[] parameters)

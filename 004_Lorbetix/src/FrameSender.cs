@@ -1,0 +1,115 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// DeviceSession2's audio link: it writes each message to the audio jack in the wire frame and cuts
+/// the reader's bytes into frames, a bare status to ProcessIncomingPacket and data to QueueFrame.
+/// hca is the command that awaits its answer; a status for it (aou(InboundEvent)) or the start of
+/// its data reply (aov) ends the wait.
+/// </summary>
+internal sealed class FrameSender
+{
+    private readonly DeviceSession2 owner;
+
+    private readonly List<byte> received = new List<byte>();
+
+    private byte lastCommand;
+
+    private volatile bool running;
+
+    internal FrameSender(DeviceSession2 owner)
+    {
+        this.owner = owner;
+    }
+
+    internal bool aou(OutboundMessage message)
+    {
+        if (!running)
+        {
+            return false;
+        }
+        if (message is Frame)
+        {
+            lastCommand = message.bdf();
+        }
+        return AudioJack.Write(message.cze());
+    }
+
+    internal void aou(InboundEvent reply)
+    {
+        lastCommand = 0;
+    }
+
+    /// <summary>
+    /// Status 240/242 for a command: the reader is ready for more, so a chunked transfer (command 66)
+    /// goes on with its next chunk.
+    /// </summary>
+    internal void aou(byte command)
+    {
+        if (command == 66 && lastCommand == 66)
+        {
+            owner.SendNextDataChunk();
+        }
+    }
+
+    /// <summary>Writes to the jack are synchronous, so nothing is left to flush.</summary>
+    internal void aou()
+    {
+    }
+
+    internal void aov()
+    {
+        lock (received)
+        {
+            received.Clear();
+        }
+        lastCommand = 0;
+    }
+
+    internal void aox()
+    {
+        running = true;
+        AudioJack.Open(Receive);
+    }
+
+    internal void aoy()
+    {
+        running = false;
+        AudioJack.Close();
+        aov();
+    }
+
+    internal bool hbz()
+    {
+        return running;
+    }
+
+    internal byte hca()
+    {
+        return lastCommand;
+    }
+
+    private void Receive(byte[] bytes)
+    {
+        lock (received)
+        {
+            received.AddRange(bytes);
+            bool invalid = false;
+            KeyDerivationBase frame;
+            while (!invalid && (frame = OutgoingFrame.Read(received, out invalid)) != null)
+            {
+                if (frame is DerivedKeyProvider)
+                {
+                    owner.ProcessIncomingPacket(new InboundEvent(frame.eex, frame.eey));
+                }
+                else
+                {
+                    owner.QueueFrame(new Frame(frame.eex, frame.eey, ((OutgoingFrame)frame).GetData()));
+                }
+            }
+            if (invalid)
+            {
+                received.Clear();
+            }
+        }
+    }
+}

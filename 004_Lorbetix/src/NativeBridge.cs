@@ -1,0 +1,43 @@
+using System;
+using System.Windows.Forms;
+using LORBETIX_USB_HID;
+
+/// <summary>
+/// UsbHidSession's device-change hook: bdp() starts listening, bdp(callback) names who hears of a
+/// change, bdq() stops. The usb_hid library's plug events (DeviceListChanged) stand in for the
+/// Windows device-change messages; each reaches the callback as a WM_DEVICECHANGE message.
+/// </summary>
+internal static class NativeBridge
+{
+    internal delegate void MessageCallback(Message message);
+
+    private const int DeviceChange = 0x0219;
+
+    private static MessageCallback callback;
+
+    internal static void bdp()
+    {
+        usb_hid.DeviceListChanged -= OnDeviceListChanged;
+        usb_hid.DeviceListChanged += OnDeviceListChanged;
+    }
+
+    internal static void bdp(MessageCallback handler)
+    {
+        callback = handler;
+    }
+
+    internal static void bdq()
+    {
+        usb_hid.DeviceListChanged -= OnDeviceListChanged;
+        callback = null;
+    }
+
+    private static void OnDeviceListChanged(object sender, EventArgs e)
+    {
+        MessageCallback handler = callback;
+        if (handler != null)
+        {
+            handler(Message.Create(IntPtr.Zero, DeviceChange, IntPtr.Zero, IntPtr.Zero));
+        }
+    }
+}

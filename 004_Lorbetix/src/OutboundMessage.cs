@@ -1,0 +1,29 @@
+/// <summary>
+/// What the emvswipe engine's links carry: a command byte (bdf) and a status (bdg). Frame (a
+/// command with data) and InboundEvent (a bare status) build on it; cze gives the message's bytes
+/// in the wire frame the wisepad links also use (OutgoingFrame.Wrap).
+/// </summary>
+internal abstract class OutboundMessage
+{
+    private readonly byte command;
+
+    private readonly int status;
+
+    protected OutboundMessage(byte command, int status)
+    {
+        this.command = command;
+        this.status = status;
+    }
+
+    internal byte bdf()
+    {
+        return command;
+    }
+
+    internal int bdg()
+    {
+        return status;
+    }
+
+    internal abstract byte[] cze();
+}

@@ -1,0 +1,19 @@
+/// <summary>
+/// Powers the reader on the audio jack while DeviceSession2 is ready (bdx) and stops (bdy).
+/// </summary>
+internal sealed class PowerController
+{
+    internal PowerController(DeviceSession2 owner)
+    {
+    }
+
+    internal void bdx()
+    {
+        AudioJack.Power(true);
+    }
+
+    internal void bdy()
+    {
+        AudioJack.Power(false);
+    }
+}

@@ -1,0 +1,78 @@
+/// <summary>
+/// Gathers the reader's data replies for DeviceSession2 (ReplyBuffer: etv(Frame) adds a frame, etv()
+/// drops a partial reply before a new request, hid is the reply's command) and turns each whole
+/// reply into the session's event for its command, in the layouts FrameSender2 lists for the same
+/// commands; 42 (the rest of the device information) is a TLV too, and 104 ends a bulk upload with
+/// [1] when the reader took it. A swipe is decoded by PacketDecoder; a transaction result gives its
+/// TLV as the batch data, then the result.
+/// </summary>
+internal sealed class ResponseQueue : ReplyBuffer
+{
+    private readonly DeviceSession2 owner;
+
+    internal ResponseQueue(DeviceSession2 owner)
+    {
+        this.owner = owner;
+    }
+
+    internal byte hid()
+    {
+        return Command;
+    }
+
+    internal void etv()
+    {
+        Clear();
+    }
+
+    internal void etv(Frame frame)
+    {
+        Add(frame.bdf(), frame.bdg(), frame.GetData());
+    }
+
+    protected override void Dispatch(byte code, byte[] data)
+    {
+        string hex = Hex(data, 0, data.Length);
+        if (code == 8)
+        {
+            owner.StartDictionaryAsync(DeviceSession2.ParseKeyValues(hex));
+        }
+        else if (code == 42)
+        {
+            owner.StartLookupAsync(DeviceSession2.ParseKeyValues(hex));
+        }
+        else if (code == 122 && data.Length == 2 && data[0] == 0)
+        {
+            owner.StartReadAsync((ReadRequest)data[1]);
+        }
+        else if (code == 122 && data.Length > 0)
+        {
+            owner.StartReadWithOptionsAsync(ReadRequest.MSR, new PacketDecoder(data, owner).ToDictionary());
+        }
+        else if (code == 6)
+        {
+            owner.StartNameListAsync(Labels(data));
+        }
+        else if (code == 18)
+        {
+            owner.StartPropertyAsync(hex);
+        }
+        else if (code == 36)
+        {
+            owner.StartSaveAsync();
+        }
+        else if (code == 134 && data.Length > 0)
+        {
+            owner.StartTextAsync(hex.Substring(2));
+            owner.StartRecordAsync((SessionRequest)data[0]);
+        }
+        else if (code == 104 && data.Length > 0)
+        {
+            owner.StartSetFlagAsync(data[0] == 1);
+        }
+        else if (code == 38 && data.Length > 1 && data[1] + 2 <= data.Length)
+        {
+            owner.StartWriteConfigAsync(data[0] == 1, Hex(data, data[1] + 2, data.Length - data[1] - 2), Hex(data, 2, data[1]), data[1]);
+        }
+    }
+}

@@ -1,0 +1,27 @@
+/// <summary>
+/// The emvswipe engine's transaction result, the first byte of the reader's result reply;
+/// EventSinkRelay hands it to DeviceController as a ReaderEvent. The members follow the public
+/// TransactionResult in its order.
+/// </summary>
+internal enum SessionRequest
+{
+    APPROVED,
+    TERMINATED,
+    DECLINED,
+    CANCELED_OR_TIMEOUT,
+    CAPK_FAIL,
+    NOT_ICC,
+    SELECT_APP_FAIL,
+    DEVICE_ERROR,
+    APPLICATION_BLOCKED,
+    ICC_CARD_REMOVED,
+    CARD_BLOCKED,
+    CARD_NOT_SUPPORTED,
+    CONDITION_NOT_SATISFIED,
+    INVALID_ICC_DATA,
+    MISSING_MANDATORY_DATA,
+    NO_EMV_APPS,
+    CARD_SCHEME_NOT_MATCHED,
+    CANCELED,
+    TIMEOUT
+}

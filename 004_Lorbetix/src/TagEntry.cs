@@ -1,0 +1,52 @@
+/// <summary>
+/// The emvswipe engine's currency character; DeviceController takes an array of them under the key
+/// that BBDeviceController fills with CurrencyCharacter[]. The members follow the public
+/// CurrencyCharacter in its order.
+/// </summary>
+internal enum TagEntry
+{
+    A,
+    B,
+    C,
+    D,
+    E,
+    F,
+    G,
+    H,
+    I,
+    J,
+    K,
+    L,
+    M,
+    N,
+    O,
+    P,
+    Q,
+    R,
+    S,
+    T,
+    U,
+    V,
+    W,
+    X,
+    Y,
+    Z,
+    RUPEE,
+    YEN,
+    POUND,
+    EURO,
+    WON,
+    DIRHAM,
+    RIYAL,
+    RIYAL_2,
+    DOLLAR,
+    SPACE,
+    SLASH_AND_DOT,
+    DOT,
+    YUAN,
+    NEW_SHEKEL,
+    DONG,
+    RUPIAH,
+    SOL,
+    PESO
+}
