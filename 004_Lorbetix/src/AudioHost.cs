@@ -23,6 +23,7 @@ internal sealed class AudioHost
     private bool active;
     private bool debugMode;
     private static AudioHost instance;
+    private static readonly object instanceLock = new object();
 
     internal AudioHost()
     {
@@ -35,7 +36,7 @@ internal sealed class AudioHost
     /// </summary>
     internal static AudioHost GetInstance(DeviceSession session)
     {
-        lock (typeof(AudioHost))
+        lock (instanceLock)
         {
             if (instance == null)
             {

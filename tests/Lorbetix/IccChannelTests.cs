@@ -70,10 +70,10 @@ namespace Tests.Lorbetix
         }
 
         [Theory]
-        [InlineData("8A023030", true, ReaderEvent.APPROVED)]
-        [InlineData("8A023035", true, ReaderEvent.DECLINED)]
-        [InlineData("8A023030", false, ReaderEvent.CANCELED)]
-        internal void AudioEmvRunEndsWithTheHostsAnswer(string online, bool confirm, ReaderEvent expected)
+        [InlineData("8A023030", true, "APPROVED")]
+        [InlineData("8A023035", true, "DECLINED")]
+        [InlineData("8A023030", false, "CANCELED")]
+        public void AudioEmvRunEndsWithTheHostsAnswer(string online, bool confirm, string expected)
         {
             controller.Connect();
             controller.StartEmv(new Dictionary<string, object>());
@@ -84,7 +84,7 @@ namespace Tests.Lorbetix
             events.Expect("OnPlaybackEnded");
             controller.SetTertiaryFlag(confirm);
             Assert.Contains(Ascii("DEBIT 0119").Replace("-", ""), (string)events.Expect("OnDataString", typeof(string))[0]);
-            Assert.Equal(expected, events.Expect("OnTransactionResult", typeof(ReaderEvent), typeof(Dictionary<string, string>))[0]);
+            Assert.Equal(expected, events.Expect("OnTransactionResult", typeof(ReaderEvent), typeof(Dictionary<string, string>))[0].ToString());
         }
 
         [Fact]
