@@ -37,7 +37,7 @@ internal sealed class FrameSender2 : ReplyBuffer
 
     protected override void Dispatch(byte code, byte[] data)
     {
-        string hex = Hex(data, 0, data.Length);
+        string hex = TlvCodec2.BytesToHex(data);
         if (code == 8)
         {
             terminal.SendMapRequest(PaymentTerminal.DecodeTagMap(hex));
@@ -72,7 +72,7 @@ internal sealed class FrameSender2 : ReplyBuffer
         }
         else if (code == 38 && data.Length > 1 && data[1] + 2 <= data.Length)
         {
-            terminal.StartPaymentRequest(data[0] == 1, Hex(data, data[1] + 2, data.Length - data[1] - 2), Hex(data, 2, data[1]), data[1]);
+            terminal.StartPaymentRequest(data[0] == 1, hex.Substring((data[1] + 2) * 2), hex.Substring(4, data[1] * 2), data[1]);
         }
     }
 }

@@ -50,17 +50,6 @@ internal abstract class ReplyBuffer
 
     protected abstract void Dispatch(byte code, byte[] data);
 
-    /// <summary>Uppercase hex of part of the data, for the TLV decoders.</summary>
-    protected static string Hex(byte[] data, int start, int count)
-    {
-        StringBuilder text = new StringBuilder();
-        for (int i = start; i < start + count; i++)
-        {
-            text.Append(data[i].ToString("X2"));
-        }
-        return text.ToString();
-    }
-
     /// <summary>The labels of a select-application request, each [length][ASCII].</summary>
     protected static List<string> Labels(byte[] data)
     {

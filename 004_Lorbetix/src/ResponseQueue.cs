@@ -32,7 +32,7 @@ internal sealed class ResponseQueue : ReplyBuffer
 
     protected override void Dispatch(byte code, byte[] data)
     {
-        string hex = Hex(data, 0, data.Length);
+        string hex = TlvCodec2.BytesToHex(data);
         if (code == 8)
         {
             owner.StartDictionaryAsync(DeviceSession2.ParseKeyValues(hex));
@@ -72,7 +72,7 @@ internal sealed class ResponseQueue : ReplyBuffer
         }
         else if (code == 38 && data.Length > 1 && data[1] + 2 <= data.Length)
         {
-            owner.StartWriteConfigAsync(data[0] == 1, Hex(data, data[1] + 2, data.Length - data[1] - 2), Hex(data, 2, data[1]), data[1]);
+            owner.StartWriteConfigAsync(data[0] == 1, hex.Substring((data[1] + 2) * 2), hex.Substring(4, data[1] * 2), data[1]);
         }
     }
 }

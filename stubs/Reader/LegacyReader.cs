@@ -59,7 +59,7 @@ namespace SimulatedReaders
                     byte[] message = received.GetRange(0, size).ToArray();
                     byte[] body = received.GetRange(3, size - 4).ToArray();
                     received.RemoveRange(0, size);
-                    if (Xor(body) != message[size - 1])
+                    if (TlvReader.Lrc(body, body.Length) != message[size - 1])
                         tlv.Receive(message);
                     else if (Environment.GetEnvironmentVariable("LORBETIX_READER_PROTOCOL") == "tlv")
                         send(TlvReader.Frame(body.Length > 0 ? body[0] : (byte)0, TlvReader.Resend, new byte[0]));
@@ -269,15 +269,7 @@ namespace SimulatedReaders
 
         private static byte[] Wire(byte[] body)
         {
-            return TlvReader.Concat(new byte[] { 0x02, (byte)(body.Length >> 8), (byte)body.Length }, body, new[] { Xor(body) });
-        }
-
-        private static byte Xor(byte[] b)
-        {
-            byte x = 0;
-            foreach (byte v in b)
-                x ^= v;
-            return x;
+            return TlvReader.Concat(new byte[] { 0x02, (byte)(body.Length >> 8), (byte)body.Length }, body, new[] { TlvReader.Lrc(body, body.Length) });
         }
     }
 }

@@ -217,7 +217,7 @@ namespace SimulatedReaders
             return f;
         }
 
-        private static byte Lrc(byte[] b, int count)
+        internal static byte Lrc(byte[] b, int count)
         {
             byte lrc = 0;
             for (int i = 0; i < count; i++)
