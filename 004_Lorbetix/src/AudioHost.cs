@@ -47,6 +47,14 @@ internal sealed class AudioHost
     }
 
     /// <summary>
+    /// The facade's session manager: the same engine GetInstance gives DeviceController.
+    /// </summary>
+    internal static AudioHost Create(DeviceSession session)
+    {
+        return GetInstance(session);
+    }
+
+    /// <summary>
     /// A TLV text as its tags' values (the parser's form of each tag as the key).
     /// </summary>
     internal static Dictionary<string, string> ParseMap(string text)
@@ -65,6 +73,19 @@ internal sealed class AudioHost
             tlv += entry.Key + TlvCodec2.EncodeLength(entry.Value.Length / 2) + entry.Value;
         }
         return tlv;
+    }
+
+    /// <summary>
+    /// The public decodeTlv and encodeTlv: the same codec as ParseMap and SerializeMap.
+    /// </summary>
+    internal static Dictionary<string, string> DecodeTlv(string tlv)
+    {
+        return ParseMap(tlv);
+    }
+
+    internal static string EncodeTlv(Dictionary<string, string> data)
+    {
+        return SerializeMap(data);
     }
 
     internal static SessionMode getSessionMode()
@@ -163,6 +184,14 @@ internal sealed class AudioHost
     {
         Stop();
         Disconnect();
+    }
+
+    /// <summary>
+    /// The Bluetooth link is lost in DirectMode: the controller closes its transport.
+    /// </summary>
+    internal void FinalizeSession()
+    {
+        controller.FinishSession();
     }
 
     /// <summary>
@@ -346,16 +375,20 @@ internal sealed class AudioHost
     }
 
     /// <summary>
-    /// The reader's check-card builder asks for a swiped card, whatever the options.
+    /// The options go out as the check-card fields, mode first; slot 0 on a secure USB session
+    /// sends the authenticated form.
     /// </summary>
     internal void CheckCard(Dictionary<string, object> data)
     {
-        controller.SendSwipeCardMode();
+        controller.LoadSlotTable(data);
     }
 
+    /// <summary>
+    /// Cancels the check-card command in the form CheckCard sent it.
+    /// </summary>
     internal void CancelCheckCard()
     {
-        controller.SendCancelRequest();
+        controller.RequestIdentity();
     }
 
     internal void StartEmv(Dictionary<string, object> request)
@@ -386,9 +419,17 @@ internal sealed class AudioHost
         controller.SendHexBlock(terminalTime);
     }
 
-    internal void PowerOffIcc()
+    /// <summary>
+    /// The reader powers itself off.
+    /// </summary>
+    internal void powerDown()
     {
         controller.SendPowerOff();
+    }
+
+    internal void resetDevice()
+    {
+        controller.SendResetRequest();
     }
 
     internal void CloseSession()
@@ -474,6 +515,116 @@ internal sealed class AudioHost
         controller.SendVasConfiguration(options);
     }
 
+    /// <summary>
+    /// NFC detection goes out as the VAS merchant configuration, with its terminal mode.
+    /// </summary>
+    internal void startNfcDetection(Dictionary<string, object> data)
+    {
+        controller.SendVasConfiguration(data);
+    }
+
+    /// <summary>
+    /// The next queued entry of the terminal-setting update; after the last, its statuses.
+    /// </summary>
+    internal void SendNext()
+    {
+        controller.SendNextEntry();
+    }
+
+    internal void StartPinEntry(Dictionary<string, object> data)
+    {
+        controller.SendCardData(data);
+    }
+
+    internal void InjectSessionKey(Dictionary<string, string> data)
+    {
+        controller.SendProfile(data);
+    }
+
+    internal void StartPrint(Dictionary<string, object> request)
+    {
+        controller.SendTerminalInfo(request);
+    }
+
+    /// <summary>
+    /// The print data goes out in chunks, from the first.
+    /// </summary>
+    internal void SendPrintData(byte[] data)
+    {
+        controller.StoreDataAndRequest(data);
+    }
+
+    internal void updateAID(Dictionary<string, string> data)
+    {
+        controller.SendLimits(data);
+    }
+
+    internal void updateAID(string tlv)
+    {
+        controller.SendHexPayload(tlv);
+    }
+
+    internal void updateTerminalSettings(string tlv)
+    {
+        controller.SendEncodedCommand(tlv);
+    }
+
+    internal void updateGprsSettings(Dictionary<string, string> data)
+    {
+        controller.SendConfigRecord(data);
+    }
+
+    internal void updateWiFiSettings(Dictionary<string, string> data)
+    {
+        controller.SendExtendedConfig(data);
+    }
+
+    internal void readAID(string appIndex)
+    {
+        controller.InjectKey(appIndex);
+    }
+
+    internal void readGprsSettings()
+    {
+        controller.SendDefaultTlv();
+    }
+
+    internal void readWiFiSettings()
+    {
+        controller.SendDefaultTlvList();
+    }
+
+    /// <summary>
+    /// Only the whitelisted tags and the DF8400-DF847F range may be read.
+    /// </summary>
+    internal void readTerminalSetting(string tag)
+    {
+        controller.SendTlv(tag);
+    }
+
+    /// <summary>
+    /// The four functions internalFunction3 takes by token, each with its hex-decoded parameters.
+    /// </summary>
+    internal void StartTransactionEmv(string amount, string cashbackAmount)
+    {
+        controller.RunComputerOperation(amount, cashbackAmount);
+    }
+
+    internal void SetEnablePin(string enablePin)
+    {
+        controller.RunLineOperation(enablePin);
+    }
+
+    internal void StartEmvWithCheckCard(string emvOption, string amount, string cashbackAmount)
+    {
+        controller.RunAmountOperation(emvOption, amount, cashbackAmount);
+    }
+
+    internal void SetEnableAid(string aidKey, string enableAidValue)
+    {
+        controller.RunSignOperation(aidKey, enableAidValue);
+    }
+
     #endregion Commands
 
     #region Commands without a builder
@@ -505,6 +656,21 @@ internal sealed class AudioHost
     internal void PowerOnIcc()
     {
         Unsupported("PowerOnIcc");
+    }
+
+    internal void PowerOnIcc(Dictionary<string, object> data)
+    {
+        Unsupported("PowerOnIcc");
+    }
+
+    internal void PowerOffIcc()
+    {
+        Unsupported("PowerOffIcc");
+    }
+
+    internal void PowerOffIcc(Dictionary<string, object> data)
+    {
+        Unsupported("PowerOffIcc");
     }
 
     internal void CancelSetAmount()
@@ -545,11 +711,6 @@ internal sealed class AudioHost
     internal void SendFinalConfirmResult(bool isConfirmed, string tlv)
     {
         Unsupported("SendFinalConfirmResult");
-    }
-
-    internal void readTerminalSetting(string tag)
-    {
-        Unsupported("readTerminalSetting");
     }
 
     internal void SendTaggedBlock(string block)
@@ -641,6 +802,133 @@ internal sealed class AudioHost
     {
         Unsupported("SetAmount");
         return false;
+    }
+
+    internal void GetFirmwareAndSettings()
+    {
+        Unsupported("GetFirmwareAndSettings");
+    }
+
+    internal void SendCustomMode(int index)
+    {
+        Unsupported("SendCustomMode");
+    }
+
+    internal void SendCustomModeSync()
+    {
+        Unsupported("SendCustomModeSync");
+    }
+
+    internal void ResetPin(int pinAttempts)
+    {
+        Unsupported("ResetPin");
+    }
+
+    internal void StartDirectSession()
+    {
+        Unsupported("StartDirectSession");
+    }
+
+    internal void UpdateDisplayString(Dictionary<string, string> data)
+    {
+        Unsupported("UpdateDisplayString");
+    }
+
+    /// <summary>
+    /// The display settings as a header and a body, with the checksum of the whole.
+    /// </summary>
+    internal void SendCommand(string header, int index, string body, string checksum)
+    {
+        Unsupported("SendCommand");
+    }
+
+    /// <summary>
+    /// The older layer's chunk form: one chunk, its index, the number of chunks and the checksum.
+    /// </summary>
+    internal void fqz(string chunk, int index, int count, string checksum)
+    {
+        Unsupported("fqz");
+    }
+
+    internal void StartGetPhoneNumber()
+    {
+        Unsupported("StartGetPhoneNumber");
+    }
+
+    internal void CancelGetPhoneNumber()
+    {
+        Unsupported("CancelGetPhoneNumber");
+    }
+
+    internal void CancelSelectAccountType()
+    {
+        Unsupported("CancelSelectAccountType");
+    }
+
+    internal void SetAmountConfirmResult(bool isConfirmed)
+    {
+        Unsupported("SetAmountConfirmResult");
+    }
+
+    internal void DisplayPrompt(Dictionary<string, object> data)
+    {
+        Unsupported("DisplayPrompt");
+    }
+
+    internal void CancelDisplayPrompt()
+    {
+        Unsupported("CancelDisplayPrompt");
+    }
+
+    internal void EnableAccountSelection(Dictionary<string, object> data)
+    {
+        Unsupported("EnableAccountSelection");
+    }
+
+    internal void DisableAccountSelection()
+    {
+        Unsupported("DisableAccountSelection");
+    }
+
+    internal void enableInputAmount(Dictionary<string, object> data)
+    {
+        Unsupported("enableInputAmount");
+    }
+
+    internal void disableInputAmount()
+    {
+        Unsupported("disableInputAmount");
+    }
+
+    internal void initSession(string vendorToken)
+    {
+        Unsupported("initSession");
+    }
+
+    internal bool isSessionInitialized()
+    {
+        Unsupported("isSessionInitialized");
+        return false;
+    }
+
+    internal void resetSession()
+    {
+        Unsupported("resetSession");
+    }
+
+    internal void stopNfcDetection(Dictionary<string, object> data)
+    {
+        Unsupported("stopNfcDetection");
+    }
+
+    internal void nfcDataExchange(Dictionary<string, object> data)
+    {
+        Unsupported("nfcDataExchange");
+    }
+
+    internal void enterStandbyMode()
+    {
+        Unsupported("enterStandbyMode");
     }
 
     #endregion Commands without a builder

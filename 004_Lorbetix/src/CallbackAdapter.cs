@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lorbetix.BBDevice.ClassicDesktop;
+using Lorbetix.ValsaVel.ClassicDesktop;
+using PinEntryOrigin = Lorbetix.ValsaVel.ClassicDesktop.PinEntrySource;
+using CapkEntry = CapkRecord;
 
 /// <summary>
 /// Adapter from the reader kit's callback interface to BBDeviceController. Each callback converts
@@ -43,6 +46,8 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	public void onUsbDisconnected () {
 		Trace("Entry");
 		Controller.NotifyUsbLost();
+		// The controller's USB-down path, as the plain channel's link reaches it.
+		Controller.StartUsbFallback();
 	}
 	
 	public void onPrintDataError (List<string> printData) {
@@ -145,124 +150,124 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 		Trace("_result: " + _result + ", _FSN: " + _FSN);
 		switch(_result) {
 		case DisplayMessageCode.APPROVED:
-			Controller.onReturnCheckCardResult(DisplayText.APPROVED, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.APPROVED, _FSN);
 			break;
 		case DisplayMessageCode.CALL_YOUR_BANK:
-			Controller.onReturnCheckCardResult(DisplayText.CALL_YOUR_BANK, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.CALL_YOUR_BANK, _FSN);
 			break;
 		case DisplayMessageCode.CARD_ERROR:
-			Controller.onReturnCheckCardResult(DisplayText.CARD_ERROR, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.CARD_ERROR, _FSN);
 			break;
 		case DisplayMessageCode.DECLINED:
-			Controller.onReturnCheckCardResult(DisplayText.DECLINED, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.DECLINED, _FSN);
 			break;
 		case DisplayMessageCode.ENTER_AMOUNT:
-			Controller.onReturnCheckCardResult(DisplayText.ENTER_AMOUNT, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.ENTER_AMOUNT, _FSN);
 			break;
 		case DisplayMessageCode.ENTER_PIN:
-			Controller.onReturnCheckCardResult(DisplayText.ENTER_PIN, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.ENTER_PIN, _FSN);
 			break;
 		case DisplayMessageCode.INCORRECT_PIN:
-			Controller.onReturnCheckCardResult(DisplayText.INCORRECT_PIN, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.INCORRECT_PIN, _FSN);
 			break;
 		case DisplayMessageCode.INSERT_CARD:
-			Controller.onReturnCheckCardResult(DisplayText.INSERT_CARD, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.INSERT_CARD, _FSN);
 			break;
 		case DisplayMessageCode.LAST_PIN_TRY:
-			Controller.onReturnCheckCardResult(DisplayText.LAST_PIN_TRY, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.LAST_PIN_TRY, _FSN);
 			break;
 		case DisplayMessageCode.NOT_ACCEPTED:
-			Controller.onReturnCheckCardResult(DisplayText.NOT_ACCEPTED, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.NOT_ACCEPTED, _FSN);
 			break;
 		case DisplayMessageCode.PIN_OK:
-			Controller.onReturnCheckCardResult(DisplayText.PIN_OK, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.PIN_OK, _FSN);
 			break;
 		case DisplayMessageCode.PLEASE_WAIT:
-			Controller.onReturnCheckCardResult(DisplayText.PLEASE_WAIT, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.PLEASE_WAIT, _FSN);
 			break;
 		case DisplayMessageCode.PROCESSING:
-			Controller.onReturnCheckCardResult(DisplayText.PROCESSING, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.PROCESSING, _FSN);
 			break;
 		case DisplayMessageCode.REFER_TO_YOUR_PAYMENT_DEVICE:
-			Controller.onReturnCheckCardResult(DisplayText.REFER_TO_YOUR_PAYMENT_DEVICE, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.REFER_TO_YOUR_PAYMENT_DEVICE, _FSN);
 			break;
 		case DisplayMessageCode.REMOVE_CARD:
-			Controller.onReturnCheckCardResult(DisplayText.REMOVE_CARD, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.REMOVE_CARD, _FSN);
 			break;
 		case DisplayMessageCode.TRANSACTION_TERMINATED:
-			Controller.onReturnCheckCardResult(DisplayText.TRANSACTION_TERMINATED, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.TRANSACTION_TERMINATED, _FSN);
 			break;
 		case DisplayMessageCode.TRY_AGAIN:
-			Controller.onReturnCheckCardResult(DisplayText.TRY_AGAIN, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.TRY_AGAIN, _FSN);
 			break;
 		case DisplayMessageCode.USE_MAG_STRIPE:
-			Controller.onReturnCheckCardResult(DisplayText.USE_MAG_STRIPE, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.USE_MAG_STRIPE, _FSN);
 			break;
 		case DisplayMessageCode.INSERT_OR_TAP_CARD:
-			Controller.onReturnCheckCardResult(DisplayText.PRESENT_CARD, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.PRESENT_CARD, _FSN);
 			break;
 		case DisplayMessageCode.SELECT_ACCOUNT:
-			Controller.onReturnCheckCardResult(DisplayText.SELECT_ACCOUNT, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.SELECT_ACCOUNT, _FSN);
 			break;
 		case DisplayMessageCode.APPROVED_PLEASE_SIGN:
-			Controller.onReturnCheckCardResult(DisplayText.APPROVED_PLEASE_SIGN, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.APPROVED_PLEASE_SIGN, _FSN);
 			break;
 		case DisplayMessageCode.TAP_CARD_AGAIN:
-			Controller.onReturnCheckCardResult(DisplayText.PRESENT_CARD_AGAIN, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.PRESENT_CARD_AGAIN, _FSN);
 			break;
 		case DisplayMessageCode.AUTHORISING:
-			Controller.onReturnCheckCardResult(DisplayText.AUTHORISING, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.AUTHORISING, _FSN);
 			break;
 		case DisplayMessageCode.INSERT_SWIPE_OR_TRY_ANOTHER_CARD:
-			Controller.onReturnCheckCardResult(DisplayText.INSERT_SWIPE_OR_TRY_ANOTHER_CARD, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.INSERT_SWIPE_OR_TRY_ANOTHER_CARD, _FSN);
 			break;
 		case DisplayMessageCode.INSERT_OR_SWIPE_CARD:
-			Controller.onReturnCheckCardResult(DisplayText.INSERT_OR_SWIPE_CARD, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.INSERT_OR_SWIPE_CARD, _FSN);
 			break;
 		case DisplayMessageCode.MULTIPLE_CARDS_DETECTED:
-			Controller.onReturnCheckCardResult(DisplayText.MULTIPLE_CARDS_DETECTED, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.MULTIPLE_CARDS_DETECTED, _FSN);
 			break;
 		case DisplayMessageCode.TIMEOUT:
-			Controller.onReturnCheckCardResult(DisplayText.TIMEOUT, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.TIMEOUT, _FSN);
 			break;
 		case DisplayMessageCode.APPLICATION_EXPIRED:
-			Controller.onReturnCheckCardResult(DisplayText.APPLICATION_EXPIRED, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.APPLICATION_EXPIRED, _FSN);
 			break;
 		case DisplayMessageCode.FINAL_CONFIRM:
-			Controller.onReturnCheckCardResult(DisplayText.FINAL_CONFIRM, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.FINAL_CONFIRM, _FSN);
 			break;
 		case DisplayMessageCode.SHOW_THANK_YOU:
-			Controller.onReturnCheckCardResult(DisplayText.SHOW_THANK_YOU, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.SHOW_THANK_YOU, _FSN);
 			break;
 		case DisplayMessageCode.PIN_TRY_LIMIT_EXCEEDED:
-			Controller.onReturnCheckCardResult(DisplayText.PIN_TRY_LIMIT_EXCEEDED, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.PIN_TRY_LIMIT_EXCEEDED, _FSN);
 			break;
 		case DisplayMessageCode.NOT_ICC_CARD:
-			Controller.onReturnCheckCardResult(DisplayText.NOT_ICC_CARD, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.NOT_ICC_CARD, _FSN);
 			break;
 		case DisplayMessageCode.CARD_INSERTED:
-			Controller.onReturnCheckCardResult(DisplayText.CARD_INSERTED, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.CARD_INSERTED, _FSN);
 			break;
 		case DisplayMessageCode.CARD_REMOVED:
-			Controller.onReturnCheckCardResult(DisplayText.CARD_REMOVED, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.CARD_REMOVED, _FSN);
 			break;
 		case DisplayMessageCode.NO_EMV_APPS:
-			Controller.onReturnCheckCardResult(DisplayText.NO_EMV_APPS, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.NO_EMV_APPS, _FSN);
 			break;
 		case DisplayMessageCode.CTL_NO_EMV_APPS:
-			Controller.onReturnCheckCardResult(DisplayText.CTL_NO_EMV_APPS, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.CTL_NO_EMV_APPS, _FSN);
 			break;
 		case DisplayMessageCode.CTL_APP_NOT_SUPPORTED:
-			Controller.onReturnCheckCardResult(DisplayText.CTL_APP_NOT_SUPPORTED, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.CTL_APP_NOT_SUPPORTED, _FSN);
 			break;
 		case DisplayMessageCode.CTL_TRANSACTION_LIMIT_EXCEEDED:
-			Controller.onReturnCheckCardResult(DisplayText.CTL_TRANSACTION_LIMIT_EXCEEDED, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.CTL_TRANSACTION_LIMIT_EXCEEDED, _FSN);
 			break;
 		case DisplayMessageCode.INVALID_INPUT:
-			Controller.onReturnCheckCardResult(DisplayText.INVALID_INPUT, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.INVALID_INPUT, _FSN);
 			break;
 		case DisplayMessageCode.TOO_MANY_TAPS:
-			Controller.onReturnCheckCardResult(DisplayText.TOO_MANY_TAPS, _FSN);
+			Controller.setDisplayTextInternal(DisplayText.TOO_MANY_TAPS, _FSN);
 			break;
 		// These codes reach no controller call, and neither does any code that is not listed in
 		// the switch. A new kit code stays silent until a case is added for it.
@@ -287,12 +292,12 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	
 	public void onReturnDeviceInfo (Dictionary<string, string> _object) {
 		Trace("Entry");
-		Controller.onRequestDeviceInfoResult(_object);
+		Controller.HandleTerminalData(_object);
 	}
 	
 	public void onRequestData (string _message) {
 		Trace("Entry" + _message);
-		Controller.onRequestData(_message);
+		Controller.LogDataString(_message);
 	}
 	
 	public void onRequestPinEntry (PinEntryOrigin origin) {
@@ -300,9 +305,9 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 		// Only PHONE and KEYPAD are forwarded. Any other origin ends the call without notifying
 		// the controller.
 		if (origin == PinEntryOrigin.PHONE) {
-			Controller.onRequestPinEntry(PinEntrySource.PHONE);
+			Controller.setPinEntrySourceInternal(PinEntrySource.PHONE);
 		} else if (origin == PinEntryOrigin.KEYPAD) {
-			Controller.onRequestPinEntry(PinEntrySource.KEYPAD);
+			Controller.setPinEntrySourceInternal(PinEntrySource.KEYPAD);
 		}
 	}
 	
@@ -314,32 +319,32 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	public void onReceiveMsgSelectApplication (List<string> applications, bool flag) {
 		Trace("Entry");
 		// The flag argument is not passed on. Only the application list reaches the controller.
-		Controller.onRequestSelectApplication(applications);
+		Controller.setSRedCardConfigurationInternal(applications);
 	}
 	
 	public void onReceiveMsgRequestAmount () {
 		Trace("Entry");
-		Controller.onRequestSetAmount();
+		Controller.requestAmountInternal();
 	}
 	
 	public void onReceiveMsgRequestOnlineProcess () {
 		Trace("Entry");
-		Controller.onRequestOnlineProcess();
+		Controller.sendClearDisplayMessageInternal(string.Empty);
 	}
 	
 	public void onRequestSelectAmountType (AmountInputType amountInput) {
 		Trace("Entry");
-		Controller.onRequestSelectAmountType(amountInput);
+		Controller.setAmountInternal(amountInput);
 	}
 	
 	public void onReceiveMsgRequestFinalConfirm () {
 		Trace("Entry");
-		Controller.onRequestFinalConfirm();
+		Controller.requestFinalConfirmInternal();
 	}
 	
 	public void onRequestUpdateFirmware (string firmwareVersion) {
 		Trace("Entry");
-		Controller.onRequestUpdateFirmware(firmwareVersion);
+		Controller.LogDataString(firmwareVersion);
 	}
 	
 	public void onBatchData (Dictionary<string, string> tlv) {
@@ -360,7 +365,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	public void onLogServerURLResult (bool _success, Dictionary<string, string> data) {
 		Trace("Entry");
 		if (data == null) {
-			Controller.onLogServerURLResult(_success, new Dictionary<string, object>());
+			Controller.sendApduResultInternal(_success, new Dictionary<string, object>());
 			return;
 		}
 		string logId = DictionaryHelper2.GetValue(data, StringTable.Get(-1170987424));
@@ -390,7 +395,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 		if (hasPacketSize) {
 			DictionaryHelper2.SetValue(returnedData, StringTable.Get(-1170987395), packetSize);
 		}
-		Controller.onLogServerURLResult(_success, returnedData);
+		Controller.sendApduResultInternal(_success, returnedData);
 	}
 	
 	public void onReturnDataString (string data) {
@@ -477,7 +482,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	
 	public void onReturnCheckCardResult (DataRecord result, string fsn) {
 		Trace("Entry");
-		Controller.onReturnCheckCardResult(DataConverter.AsShared(result), fsn);
+		Controller.sendCheckCardResultInternal(DataConverter.AsShared(result), fsn);
 	}
 	
 	public void onReceiveMsgTimeout (string _message) {
@@ -494,7 +499,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 		// An invalid input is reported as a controller error with an empty message and does not
 		// reach ReportPinEntry. Every other result is converted and forwarded as PIN-entry data.
 		if (result == ErrorKind.INPUT_INVALID) {
-			Controller.onError(Error.INPUT_INVALID, string.Empty);
+			Controller.reportErrorCommInternal(Error.INPUT_INVALID, string.Empty);
 			return;
 		}
 		Controller.ReportPinEntry(DataConverter.AsShared(result), data);
@@ -502,7 +507,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	
 	public void onReturnPowerOffIccResult (bool success) {
 		Trace("Entry");
-		Controller.onReturnPowerOffIccResult(success);
+		Controller.powerOffIccResultInternal(success);
 	}
 	
 	public void onReturnPowerOnIccResult (bool success, Dictionary<string, string> data) {
@@ -512,7 +517,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 		string atr = DictionaryHelper2.GetValue(data, StringTable.Get(-1170972856));
 		int atrLength = Convert.ToInt32(DictionaryHelper2.GetValue(data, StringTable.Get(-1170972862)));
 		string ksn = DictionaryHelper2.GetValue(data, StringTable.Get(-1170972846));
-		Controller.onReturnPowerOnIccResult(success, ksn, atr, atrLength);
+		Controller.powerOnIccResultInternal(success, ksn, atr, atrLength);
 	}
 	
 	public void onReturnTransactionResult (TransactionData result) {
@@ -522,7 +527,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	
 	public void onError (ErrorCode error, string message) {
 		Trace("Entry");
-		Controller.onError(DataConverter.AsShared(error), message);
+		Controller.ReportSettingWithText(DataConverter.AsShared(error), message);
 	}
 	
 	public void onReturnDiagnostics (Dictionary<string, object> data) {
@@ -544,7 +549,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	
 	public void onError (ErrorCode error) {
 		Trace("Entry");
-		Controller.onError(DataConverter.AsShared(error));
+		Controller.ReportSettingStatus(DataConverter.AsShared(error));
 	}
 	
 	public void onReturnEncryptDataResult (Dictionary<string, ErrorCode> encryptedResult) {
@@ -554,12 +559,12 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	
 	public void onReceiveMsgDisplayMenu (Dictionary<int, string> items) {
 		Trace("Entry");
-		Controller.onDisplayMenu(items);
+		Controller.bypassAmountEntryInternal(items);
 	}
 	
 	public void onReturnFirmwareVersion (string version) {
 		Trace("Entry");
-		Controller.onReturnFirmwareVersion(version);
+		Controller.LogDataString(version);
 	}
 	
 	public void onReturnSetDimmerTimeResult (bool success, string message) {
@@ -598,7 +603,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	
 	public void onLog (LogLevel level, string message) {
 		Trace("Entry");
-		Controller.onLog(DataConverter.AsShared(level), message);
+		Controller.reportErrorCommInternal(DataConverter.AsShared(level), message);
 	}
 	
 	public void onReceiveMsgNoOp (string value) {
@@ -643,7 +648,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	
 	public void onReturnCapk (CapkEntry entry) {
 		Trace("Entry");
-		Controller.onReturnCapk(DataConverter.AsShared(entry));
+		Controller.sendCapkDetailInternal(DataConverter.AsShared(entry));
 	}
 	
 	public void onReturnCapk (List<CapkEntry> entries) {
@@ -654,12 +659,12 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 		for (int i = 0; i < entries.Count; i++) {
 			capks.Add(DataConverter.AsShared(entries[i]));
 		}
-		Controller.onReturnCapk(capks);
+		Controller.updateCAPKListInternal(capks);
 	}
 	
 	public void onReturnKeyData (string value) {
 		Trace("Entry");
-		Controller.onReturnKeyData(value);
+		Controller.LogDataString(value);
 	}
 	
 	public void onReturnSetKeyResult (bool success) {
@@ -669,17 +674,17 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	
 	public void onReturnDeviceId (string value) {
 		Trace("Entry");
-		Controller.onReturnDeviceId(value);
+		Controller.LogDataString(value);
 	}
 	
 	public void onReturnResponse (Dictionary<string, string> data) {
 		Trace("Entry");
-		Controller.LogResponse(data);
+		Controller.LogResponse(Enumerable.ToDictionary(data, entry => entry.Key, entry => (object)entry.Value));
 	}
 	
 	public void onCancelCheckCardResult (bool _isNoResponseFromDevice, Dictionary<string, string> _dictionaryJSON) {
 		Trace("Entry");
-		Controller.onCancelCheckCardResult(_isNoResponseFromDevice, _dictionaryJSON);
+		Controller.ReportFlagDetails(_isNoResponseFromDevice, _dictionaryJSON);
 	}
 	
 	public void onArqcResult (bool _success, Dictionary<string, object> _data) {
@@ -749,7 +754,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	
 	public void onReturnResponse (ResponseData response, string message) {
 		Trace("Entry");
-		Controller.onReturnResponse(DataConverter.AsShared(response), message);
+		Controller.reportSessionErrorInternal(DataConverter.AsShared(response), message);
 	}
 	
 	public void onReturnState (int state) {
@@ -800,7 +805,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	
 	public void onReturnStatus (StatusCode status, Dictionary<string, object> data) {
 		Trace("Entry");
-		Controller.onReturnStatus(DataConverter.AsShared(status), data);
+		Controller.sendNfcDetectedAtrInternal(DataConverter.AsShared(status), data);
 	}
 	
 	public void onReturnTerminalData (Dictionary<string, object> data) {
@@ -835,17 +840,17 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	
 	public void onReceiveMsgProgress (ProgressInfo info, int value) {
 		Trace("Entry");
-		Controller.onReturnProgress(DataConverter.AsShared(info), value);
+		Controller.sendAccountSelectionResultInternal(DataConverter.AsShared(info), value);
 	}
 	
 	public void onReturnEnableResult (bool success) {
 		Trace("Entry");
-		Controller.onReturnEnableResult(success);
+		Controller.setIdleFinishInternal(success);
 	}
 	
 	public void onReturnDisableResult (bool success) {
 		Trace("Entry");
-		Controller.onReturnDisableResult(success);
+		Controller.setIdleWaitingForCardInternal(success);
 	}
 	
 	public void onCardReadStart () {
@@ -875,12 +880,12 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	
 	public void onReturnConfig (ConfigData config, Dictionary<string, object> data) {
 		Trace("Entry");
-		Controller.onReturnConfig(DataConverter.AsShared(config), data);
+		Controller.sendVasInfoRequestInternal(DataConverter.AsShared(config), data);
 	}
 	
 	public void onDisconnected () {
 		Trace("Entry");
-		Controller.onDisconnected();
+		Controller.ConnectDevice();
 	}
 	
 	public void onDisplayPrompt (EventPayload payload) {

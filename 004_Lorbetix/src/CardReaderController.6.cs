@@ -35,7 +35,7 @@ internal sealed partial class CardReaderController
             return;
         }
         string result = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText89));
-        if (TlvParser2.Matches(command, CommandCodes.CheckCard))
+        if (TlvParser2.Matches(command, CommandCodes.CheckCard) || TlvParser2.Matches(command, CommandCodes.eii) || TlvParser2.Matches(command, CommandCodes.eik))
         {
             string mode = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText88));
             int code = mode == null ? 0 : Convert.ToByte(mode, 16);
@@ -48,7 +48,7 @@ internal sealed partial class CardReaderController
                 callbacks.onReceiveMsgCheckCard(ModesByCode[code - 1]);
             }
         }
-        else if (TlvParser2.Matches(command, CommandCodes.Cancel))
+        else if (TlvParser2.Matches(command, CommandCodes.Cancel) || TlvParser2.Matches(command, CommandCodes.emg) || TlvParser2.Matches(command, CommandCodes.emi))
         {
             callbacks.onCancelCheckCardResult(false);
         }
@@ -73,6 +73,10 @@ internal sealed partial class CardReaderController
         {
             callbacks.onReturnTransactionResult((TransactionData)Convert.ToByte(result, 16));
             callbacks.onBatchData(fields);
+        }
+        else if (TlvParser2.Matches(command, CommandCodes.eja) && result != null)
+        {
+            callbacks.onPrintResult((DataBlock)Convert.ToByte(result, 16));
         }
         else if (TlvParser2.Matches(command, CommandCodes.StartEmv) || TlvParser2.Matches(command, CommandCodes.StartEmvMode)
             || TlvParser2.Matches(command, CommandCodes.ehj))

@@ -1,5 +1,7 @@
 /// <summary>
-/// The facade's link status. CONNECTED is Connected under the other spelling. The members are those its callers use.
+/// The facade's link status. The members are those its callers use: CONNECTED is the link up (set
+/// once the reader answers), Connected a state nothing sets, which stopUsb's check for a link still
+/// open compares against.
 /// </summary>
 internal enum ConnectionState2
 {
@@ -10,5 +12,5 @@ internal enum ConnectionState2
     IDLE,
     STANDBY,
     INVALID_BT,
-    CONNECTED = Connected
+    CONNECTED
 }

@@ -167,31 +167,31 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     void IBluetoothEvents.__n771b1f8e10e926fe48ddbf9d(bool value)
     {
         this.Log(StringTable.fns(-1170973169));
-        this.Controller.gpk(value);
+        this.Controller.endBtAudioSessionInternal(value);
     }
 
     void IBluetoothEvents.__n1b60ca3e97a4fd9462187048(bool value)
     {
         this.Log(StringTable.fns(-1170974392));
-        this.Controller.gpl(value);
+        this.Controller.disableInputAmountResultInternal(value);
     }
 
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(PinRecord record, string text)
     {
         this.Log(StringTable.fns(-1170972982));
-        this.Controller.gpc(DataConverter.ezf(record), text);
+        this.Controller.sendPhoneEntryResultInternal(DataConverter.ezf(record), text);
     }
 
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(bool value, string text)
     {
         this.Log(StringTable.fns(-1170974336));
-        this.Controller.gpd(value, text);
+        this.Controller.updateCardholderNameResultInternal(value, text);
     }
 
     void IBluetoothEvents.__n10f1cd21146c19a00a396456(bool value, Dictionary<string, string> data)
     {
         this.Log(StringTable.fns(-1170976009));
-        this.Controller.gpe(value, data);
+        this.Controller.sendRKICompletionResultInternal(value, data);
     }
 
     /// <summary>
@@ -201,13 +201,13 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(bool value, string first, string second, int length)
     {
         this.Log(StringTable.fns(-1170972887));
-        this.Controller.gpd(value, first, second, length);
+        this.Controller.powerOnIccResultInternal(value, first, second, length);
     }
 
     void IBluetoothEvents.__n9ddeac432c19922dbd6dee91(bool value)
     {
         this.Log(StringTable.fns(-1170972887));
-        this.Controller.gpo(value);
+        this.Controller.powerOffIccResultInternal(value);
     }
 
     /// <summary>
@@ -217,91 +217,91 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(bool value, Dictionary<string, object> data)
     {
         this.Log(StringTable.fns(-1170974567));
-        this.Controller.gpe(value, data);
+        this.Controller.sendApduResultInternal(value, data);
     }
 
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(List<string> items)
     {
         this.Log(StringTable.fns(-1170973802));
-        this.Controller.gpc(items);
+        this.Controller.setSRedCardConfigurationInternal(items);
     }
 
     void IBluetoothEvents.__n05533febc89c56c7fd483096()
     {
         this.Log(StringTable.fns(-1170973716));
-        this.Controller.gpz();
+        this.Controller.requestAmountInternal();
     }
 
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(CardSummary summary)
     {
         this.Log(StringTable.fns(-1170973855));
-        this.Controller.gpc(DataConverter.ezf(summary));
+        this.Controller.setDisplayTextInternal(DataConverter.ezf(summary));
     }
 
     void IBluetoothEvents.__n9ddeac432c19922dbd6dee91(string text)
     {
         this.Log(StringTable.fns(-1170975470));
-        this.Controller.gpn(text);
+        this.Controller.sendClearDisplayMessageInternal(text);
     }
 
     void IBluetoothEvents.__n9ddeac432c19922dbd6dee91()
     {
         this.Log(StringTable.fns(-1170974700));
-        this.Controller.gqb();
+        this.Controller.requestTerminalTimeInternal();
     }
 
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(PayloadInfo payload)
     {
         this.Log(StringTable.fns(-1170975437));
-        this.Controller.gpc(DataConverter.ezf(payload));
+        this.Controller.sendBatteryStatusInternal(DataConverter.ezf(payload));
     }
 
     void IBluetoothEvents.__nc3b0a0c1bd7f7ea0d36eda51()
     {
         this.Log(StringTable.fns(-1170974062));
-        this.Controller.gqc();
+        this.Controller.requestClearDisplayInternal();
     }
 
     void IBluetoothEvents.__nc3b0a0c1bd7f7ea0d36eda51(string text)
     {
         this.Log(StringTable.fns(-1170975394));
-        this.Controller.gpo(text);
+        this.Controller.sendDisplayPinpadTextResultInternal(text);
     }
 
     void IBluetoothEvents.__n7469bef50cf1c0fd62e5a8a5(string text)
     {
         this.Log(StringTable.fns(-1170975364));
-        this.Controller.gpp(text);
+        this.Controller.sendEmvAppSelectionResultInternal(text);
     }
 
     void IBluetoothEvents.__n7469bef50cf1c0fd62e5a8a5()
     {
         this.Log(StringTable.fns(-1170973940));
-        this.Controller.gqd();
+        this.Controller.requestFinalConfirmInternal();
     }
 
     void IBluetoothEvents.__nf35803fcc012470596320b74(string text)
     {
         this.Log(StringTable.fns(-1170974670));
-        this.Controller.gpq(text);
+        this.Controller.sendDisplayPinpadTextResultPlainInternal(text);
     }
 
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(int count, bool value)
     {
         this.Log(StringTable.fns(-1170973813));
-        this.Controller.gpc(count, value);
+        this.Controller.sendPrintDataRequestInternal(count, value);
     }
 
     void IBluetoothEvents.__nf899d7f9c4ee0b840baa9f73()
     {
         this.Log(StringTable.fns(-1170975282));
-        this.Controller.gqf();
+        this.Controller.reportPrintEndInternal();
     }
 
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(ReaderState state)
     {
         this.Log(StringTable.fns(-1170973444));
-        this.Controller.gpc(DataConverter.ezf(state));
+        this.Controller.setContactlessStatusToneInternal(DataConverter.ezf(state));
     }
 
     /// <summary>
@@ -318,13 +318,13 @@ internal sealed class ControllerForwarder : IBluetoothEvents
             this.Controller.TryInitializeConnection();
             return;
         }
-        this.Controller.gpc(DataConverter.ezf(error), text);
+        this.Controller.reportErrorCommInternal(DataConverter.ezf(error), text);
     }
 
     void IBluetoothEvents.__n10f1cd21146c19a00a396456(bool value, string text)
     {
         this.Log(StringTable.fns(-1170974302));
-        this.Controller.gpe(value, text);
+        this.Controller.updateCardholderNamesInternal(value, text);
     }
 
     /// <summary>
@@ -339,25 +339,25 @@ internal sealed class ControllerForwarder : IBluetoothEvents
         {
             list.Add(DataConverter.ezf(records[i]));
         }
-        this.Controller.gpc(list);
+        this.Controller.updateCAPKListInternal(list);
     }
 
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(CapkRecord record)
     {
         this.Log(StringTable.fns(-1170976163));
-        this.Controller.gpc(DataConverter.ezf(record));
+        this.Controller.sendCapkDetailInternal(DataConverter.ezf(record));
     }
 
     void IBluetoothEvents.__n1b60ca3e97a4fd9462187048(string text)
     {
         this.Log(StringTable.fns(-1170976127));
-        this.Controller.gpk(text);
+        this.Controller.setCapkLocationInternal(text);
     }
 
     void IBluetoothEvents.__n05533febc89c56c7fd483096(bool value)
     {
         this.Log(StringTable.fns(-1170976084));
-        this.Controller.gpm(value);
+        this.Controller.sendUpdateCapkResultInternal(value);
     }
 
     /// <summary>
@@ -373,18 +373,18 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     void IBluetoothEvents.__n05533febc89c56c7fd483096(string text)
     {
         this.Log(StringTable.fns(-1170976049));
-        this.Controller.gpl(text);
+        this.Controller.sendEmvReportInternal(text);
     }
 
     void IBluetoothEvents.__nf09860814fb01e2008c377c5()
     {
         this.Log(StringTable.fns(-1170975770));
-        this.Controller.gqh();
+        this.Controller.reportSessionInitializedInternal();
     }
 
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(AuthRecord record, string text)
     {
         this.Log(StringTable.fns(-1170976763));
-        this.Controller.gpc(DataConverter.ezf(record), text);
+        this.Controller.reportSessionErrorInternal(DataConverter.ezf(record), text);
     }
 }

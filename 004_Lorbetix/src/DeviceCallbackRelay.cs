@@ -125,4 +125,11 @@ internal sealed class DeviceCallbackRelay : IDeviceCallbacks
     {
         controller.RaiseResult(DeviceController.SerializeMap(tlv));
     }
+
+    /// <summary>
+    /// DeviceController has no printer: AudioRouteType has no print event to raise.
+    /// </summary>
+    public void onPrintResult(DataBlock result)
+    {
+    }
 }

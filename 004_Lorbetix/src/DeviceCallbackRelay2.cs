@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using Lorbetix.BBDevice.ClassicDesktop;
 
 using emvswipeapi_pcwd;
+using TextSlots = CardData;
 
 /// <summary>
 /// Receives reader callbacks through explicit AudioRouteType implementations. Most handlers convert
@@ -135,13 +136,13 @@ internal sealed class DeviceCallbackRelay2 : AudioRouteType
     void AudioRouteType.OnFinalCardResult(bool failCard, string field_5A, string field_57, int field_24)
     {
         Log(StringTable.GetString(-1170972887));
-        DeviceController.ReportFinalCardResult(failCard, field_5A, field_57, field_24);
+        DeviceController.powerOnIccResultInternal(failCard, field_5A, field_57, field_24);
     }
 
     void AudioRouteType.OnPrepaidSupport(bool supportPrepaid)
     {
         Log(StringTable.GetString(-1170972937));
-        DeviceController.ReportPrepaidSupport(supportPrepaid);
+        DeviceController.powerOffIccResultInternal(supportPrepaid);
     }
 
     void AudioRouteType.OnSendDataResult(bool isSendDataSuccess, string description, int index)
@@ -153,7 +154,7 @@ internal sealed class DeviceCallbackRelay2 : AudioRouteType
         DictionaryHelper2.PutValue(dict, StringTable.GetString(-1170987424), description);
         DictionaryHelper2.PutValue(dict, StringTable.GetString(-1170987395), index);
         
-        DeviceController.ReportSendDataResult(isSendDataSuccess, dict);
+        DeviceController.sendApduResultInternal(isSendDataSuccess, dict);
     }
 
     /// <summary>
@@ -168,19 +169,19 @@ internal sealed class DeviceCallbackRelay2 : AudioRouteType
         
         DictionaryHelper2.PutValue(dict, StringTable.GetString(-1170987424), description);
         
-        DeviceController.ReportSendDataResult(isSendDataSuccess, dict);
+        DeviceController.sendApduResultInternal(isSendDataSuccess, dict);
     }
 
     void AudioRouteType.OnNewKeyData(string data)
     {
         Log(StringTable.GetString(-1170973573));
-        DeviceController.ReportKeyData(data);
+        DeviceController.LogDataString(data);
     }
 
     void AudioRouteType.OnLogEntries(Dictionary<int, string> dict)
     {
         Log(StringTable.GetString(-1170973620));
-        DeviceController.ReportLogEntries(dict);
+        DeviceController.bypassAmountEntryInternal(dict);
     }
 
     void AudioRouteType.OnDefaultKeyInit(bool defaultDUKPT, string formatID)
@@ -259,13 +260,13 @@ internal sealed class DeviceCallbackRelay2 : AudioRouteType
     void AudioRouteType.OnFileList(List<string> ubdSongFiles)
     {
         Log(StringTable.GetString(-1170973802));
-        DeviceController.ReportFileList(ubdSongFiles);
+        DeviceController.setSRedCardConfigurationInternal(ubdSongFiles);
     }
 
     void AudioRouteType.OnDataSendSucceeded()
     {
         Log(StringTable.GetString(-1170973749));
-        DeviceController.OnDataSendSucceeded();
+        DeviceController.requestAmountInternal();
     }
 
     void AudioRouteType.OnDataSendFailed()
@@ -283,7 +284,7 @@ internal sealed class DeviceCallbackRelay2 : AudioRouteType
     void AudioRouteType.OnToggleError(string error)
     {
         Log(StringTable.GetString(-1170974670));
-        DeviceController.ReportToggleError(error);
+        DeviceController.sendClearDisplayMessageInternal(error);
     }
 
     void AudioRouteType.OnUploadSucceeded()
@@ -294,7 +295,7 @@ internal sealed class DeviceCallbackRelay2 : AudioRouteType
     void AudioRouteType.OnStopError(string error)
     {
         Log(StringTable.GetString(-1170975470));
-        DeviceController.ReportStopError(error);
+        DeviceController.LogDataString(error);
     }
 
     void AudioRouteType.OnStopSucceeded()
@@ -328,13 +329,13 @@ internal sealed class DeviceCallbackRelay2 : AudioRouteType
     void AudioRouteType.OnPlaybackEnded()
     {
         Log(StringTable.GetString(-1170973940));
-        DeviceController.OnPlaybackEnded();
+        DeviceController.requestFinalConfirmInternal();
     }
 
     void AudioRouteType.OnDeviceData(Dictionary<string, string> aidResult)
     {
         Log(StringTable.GetString(-1170973910));
-        DeviceController.ReportDeviceData(aidResult);
+        DeviceController.sendAmountConfirmInternal(aidResult);
     }
 
     void AudioRouteType.OnPlayingEnded()
@@ -364,37 +365,37 @@ internal sealed class DeviceCallbackRelay2 : AudioRouteType
             lCAPK.Add( LedMapper.Convert(lUBDCAPK[i]) );
         }
         
-        DeviceController.ReportCapkList(lCAPK);
+        DeviceController.updateCAPKListInternal(lCAPK);
     }
 
     void AudioRouteType.OnCapk(TextSlots capk)
     {
         Log(StringTable.GetString(-1170976163));
-        DeviceController.ReportCapk(LedMapper.Convert(capk));
+        DeviceController.sendCapkDetailInternal(LedMapper.Convert(capk));
     }
 
     void AudioRouteType.OnMessage(string apdu)
     {
         Log(StringTable.GetString(-1170976127));
-        DeviceController.ReportMessage(apdu);
+        DeviceController.setCapkLocationInternal(apdu);
     }
 
     void AudioRouteType.OnAddCapkResult(bool err)
     {
         Log(StringTable.GetString(-1170976084));
-        DeviceController.ReportAddCapkResult(err);
+        DeviceController.sendUpdateCapkResultInternal(err);
     }
 
     void AudioRouteType.OnAidResult(Dictionary<string, string> hashMap)
     {
         Log(StringTable.GetString(-1170976023));
-        DeviceController.LogResponse(hashMap);
+        DeviceController.LogResponse(Enumerable.ToDictionary(hashMap, entry => entry.Key, entry => (object)entry.Value));
     }
 
     void AudioRouteType.OnVendorKey(string vendorKey)
     {
         Log(StringTable.GetString(-1170976049));
-        DeviceController.ReportVendorKey(vendorKey);
+        DeviceController.LogDataString(vendorKey);
     }
 
     void AudioRouteType.OnCardResultDetails(ReaderData ubdSdcardStatus, Dictionary<string, string> dict)
@@ -433,7 +434,7 @@ internal sealed class DeviceCallbackRelay2 : AudioRouteType
     void AudioRouteType.OnBuzzerResult(CardData2 iat_, string msg)
     {
         Log(StringTable.GetString(-1170973339));
-        DeviceController.ReportBuzzerResult(LedMapper.Convert(iat_), msg);
+        DeviceController.reportErrorCommInternal(LedMapper.Convert(iat_), msg);
     }
 
     void AudioRouteType.OnDeviceEvent()
@@ -461,7 +462,7 @@ internal sealed class DeviceCallbackRelay2 : AudioRouteType
     {
         Log(StringTable.GetString(-1170976363));
 
-        DeviceController.ReportDisableDetails(onDisabled, tlvList);
+        DeviceController.ReportFlagDetails(onDisabled, tlvList);
     }
 
     void AudioRouteType.OnKsnResult(TransactionRecord ksnType, Dictionary<string, object> dict)
@@ -485,13 +486,13 @@ internal sealed class DeviceCallbackRelay2 : AudioRouteType
     void AudioRouteType.OnPasswordResult(Dictionary<string, object> result)
     {
         Log(StringTable.GetString(-1170976273));
-        DeviceController.ReportResultMap(LedMapper.Convert(result));
+        DeviceController.HandleTerminalData(LedMapper.Convert(result));
     }
 
     void AudioRouteType.OnPasswordResultMap(Dictionary<string, ResultItem> result)
     {
         Log(StringTable.GetString(-1170975219));
-        DeviceController.ReportResultMap(LedMapper.Convert(result));
+        DeviceController.HandleTerminalData(LedMapper.Convert(result));
     }
 
     void AudioRouteType.OnPowerButtonPressed()
@@ -521,7 +522,7 @@ internal sealed class DeviceCallbackRelay2 : AudioRouteType
     void AudioRouteType.OnPinEntryResult(ParamSet pinKeyStatus , Dictionary<string, object> dict)
     {
         Log(StringTable.GetString(-1170974813));
-        DeviceController.ReportPinEntry(LedMapper.Convert(pinKeyStatus), dict);
+        DeviceController.ReportPinEntry(LedMapper.Convert(pinKeyStatus), Enumerable.ToDictionary(dict, entry => entry.Key, entry => System.Convert.ToString(entry.Value)));
     }
 
     void AudioRouteType.OnProfileStored()

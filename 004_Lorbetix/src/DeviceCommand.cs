@@ -1,8 +1,9 @@
 /// <summary>
-/// A display command of the facade. The members are those its callers use.
+/// The display commands of the facade under the names its callers use. They are members of
+/// DeviceState.DeviceCommand, the facade's one command set.
 /// </summary>
-internal enum DeviceCommand
+internal static class DeviceCommand
 {
-    UpdateDisplaySettings,
-    UpdateDisplayString
+    internal const DeviceState.DeviceCommand UpdateDisplaySettings = DeviceState.DeviceCommand.UpdateDisplaySettings;
+    internal const DeviceState.DeviceCommand UpdateDisplayString = DeviceState.DeviceCommand.UpdateDisplayString;
 }

@@ -14,7 +14,7 @@ internal sealed partial class DeviceSession
     private List<string> _receivedResultQueue;
     private ParameterMap _userSRDInformation;
     private Dictionary<string, object> _userSRDInformation64;
-    private Lorbetix.ValsaVel.ClassicDesktop.ValsaVelController _deviceController;
+    private Lorbetix.BBDevice.ClassicDesktop.BBDeviceController _deviceController;
     private bool _isEnabled;
     private byte[] _rawData;
     private OperationMode _mode;
@@ -46,7 +46,7 @@ internal sealed partial class DeviceSession
     /// Every session starts in the same state ResetState produces. The queue and tracker must exist
     /// before ResetState runs, because it clears the queue and resets the tracker.
     /// </summary>
-    internal DeviceSession(Lorbetix.ValsaVel.ClassicDesktop.ValsaVelController deviceController)
+    internal DeviceSession(Lorbetix.BBDevice.ClassicDesktop.BBDeviceController deviceController)
     {
         _deviceController = deviceController;
         _receivedResultQueue = new List<string>();

@@ -1,7 +1,10 @@
+using System.Collections.Generic;
+
 /// <summary>
 /// Gathers the reader's data replies for PaymentTerminal (ReplyBuffer: hhj adds a frame, hhk drops
 /// a partial reply before a new request, dla is the reply's command) and turns each whole reply into
 /// the event for its command. The reply layouts below are this project's:
+/// - 4 the reader asks for the amount: [1];
 /// - 8 device info: TLV, one entry per field;
 /// - 122 check card: [mode] while the reader waits for a card (1 insert, 2 swipe, else either),
 ///   [0][result] for a card that gives no data, else a swipe in one of FrameParser's formats;
@@ -9,7 +12,9 @@
 /// - 18 online process request, with its TLV; 36 final confirm request, with the application's TLV
 ///   (a data reply always carries a payload: a bare [command][status] is a status);
 /// - 134 transaction result: [result (TrackRecord)][TLV];
-/// - 38 ICC power on: [1 on, 0 failed][ATR length][ATR][KSN].
+/// - 38 ICC power on: [1 on, 0 failed][ATR length][ATR][KSN]; 40 ICC power off: [1 off, 0 failed];
+/// - 110 CAPK list: [RID, 5 bytes][index] per key; 112 PIN entry: [result (ChipInfo)][TLV];
+/// - 120 APDU response, and 144 the answer to a raw command, as the bytes.
 /// </summary>
 internal sealed class FrameSender2 : ReplyBuffer
 {
@@ -38,7 +43,11 @@ internal sealed class FrameSender2 : ReplyBuffer
     protected override void Dispatch(byte code, byte[] data)
     {
         string hex = TlvCodec2.BytesToHex(data);
-        if (code == 8)
+        if (code == 4)
+        {
+            terminal.StartTransaction();
+        }
+        else if (code == 8)
         {
             terminal.SendMapRequest(PaymentTerminal.DecodeTagMap(hex));
         }
@@ -73,6 +82,31 @@ internal sealed class FrameSender2 : ReplyBuffer
         else if (code == 38 && data.Length > 1 && data[1] + 2 <= data.Length)
         {
             terminal.StartPaymentRequest(data[0] == 1, hex.Substring((data[1] + 2) * 2), hex.Substring(4, data[1] * 2), data[1]);
+        }
+        else if (code == 40 && data.Length == 1)
+        {
+            terminal.StartWriteFlagRequest(data[0] == 1);
+        }
+        else if (code == 110)
+        {
+            List<CapkRecord> keys = new List<CapkRecord>();
+            for (int i = 0; i + 6 <= data.Length; i += 6)
+            {
+                keys.Add(new CapkRecord { Rid = hex.Substring(i * 2, 10), Index = hex.Substring(i * 2 + 10, 2) });
+            }
+            terminal.StartPacketListRequest(keys);
+        }
+        else if (code == 112 && data.Length > 0)
+        {
+            terminal.StartMapMessage((ChipInfo)data[0], PaymentTerminal.DecodeTagMap(hex.Substring(2)));
+        }
+        else if (code == 120)
+        {
+            terminal.StartBoolMapRequest(true, new Dictionary<string, object> { { StringTable.fns(-1170987424), hex }, { StringTable.fns(-1170987395), data.Length } });
+        }
+        else if (code == 144)
+        {
+            terminal.StartBoolTextTask(true, hex);
         }
     }
 }

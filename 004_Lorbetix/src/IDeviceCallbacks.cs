@@ -33,4 +33,6 @@ internal interface IDeviceCallbacks
     void onReturnTransactionResult(TransactionData result);
 
     void onBatchData(Dictionary<string, string> tlv);
+
+    void onPrintResult(DataBlock result);
 }

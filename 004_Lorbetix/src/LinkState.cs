@@ -1,5 +1,6 @@
 /// <summary>
 /// The facade's link phase. The upper-case names are the same members under the spelling other files use. The members are those its callers use.
+/// Uninitialized, NO_INTERFACE and UNKNOWN are the no-link phase None; UsbHid is the USB phase startUsb sets, BLUETOOTH_SMART is Ble, UNIMAG is MagOnly.
 /// </summary>
 internal enum LinkState
 {
@@ -7,19 +8,19 @@ internal enum LinkState
     Audio,
     AUDIO_PENDING,
     Bluetooth,
-    BLUETOOTH_SMART,
     Ble,
     Serial,
     Usb,
-    UsbHid,
     UsbOtg,
-    UNIMAG,
     MagOnly,
-    Uninitialized,
-    NO_INTERFACE,
-    UNKNOWN,
     NONE = None,
+    Uninitialized = None,
+    NO_INTERFACE = None,
+    UNKNOWN = None,
     AUDIO = Audio,
     BLUETOOTH = Bluetooth,
-    USB = Usb
+    BLUETOOTH_SMART = Ble,
+    USB = Usb,
+    UsbHid = Usb,
+    UNIMAG = MagOnly
 }

@@ -19,7 +19,7 @@ internal abstract class PlainLink
 
     private bool confirmed;
 
-    private bool refused;
+    protected bool refused;
 
     protected PlainLink(PaymentTerminal terminal)
     {

@@ -2,7 +2,7 @@
 /// Gathers the reader's data replies for DeviceSession2 (ReplyBuffer: etv(Frame) adds a frame, etv()
 /// drops a partial reply before a new request, hid is the reply's command) and turns each whole
 /// reply into the session's event for its command, in the layouts FrameSender2 lists for the same
-/// commands; 42 (the rest of the device information) is a TLV too, and 104 ends a bulk upload with
+/// commands (4 asks for the amount); 42 (the rest of the device information) is a TLV too, and 104 ends a bulk upload with
 /// [1] when the reader took it. A swipe is decoded by PacketDecoder; a transaction result gives its
 /// TLV as the batch data, then the result.
 /// </summary>
@@ -33,7 +33,11 @@ internal sealed class ResponseQueue : ReplyBuffer
     protected override void Dispatch(byte code, byte[] data)
     {
         string hex = TlvCodec2.BytesToHex(data);
-        if (code == 8)
+        if (code == 4)
+        {
+            owner.BeginSetup();
+        }
+        else if (code == 8)
         {
             owner.StartDictionaryAsync(DeviceSession2.ParseKeyValues(hex));
         }

@@ -83,6 +83,11 @@ internal static class StringUtil
         return foz(first, second);
     }
 
+    internal static bool Matches(string first, string second)
+    {
+        return foz(first, second);
+    }
+
     /// <summary>
     /// The length of the text, 0 for null.
     /// </summary>

@@ -82,7 +82,12 @@ internal sealed class UsbLink : PlainLink
             device.USB_HID_Dev_Close();
             device = null;
         }
-        terminal.BeginDisconnect();
+        // A link whose reader refused the protocol goes on to the session manager: it never came
+        // up here, so no disconnect is reported for it.
+        if (!refused)
+        {
+            terminal.BeginDisconnect();
+        }
     }
 
     internal byte hcb()

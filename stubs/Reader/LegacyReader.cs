@@ -12,6 +12,10 @@
 // terminal number made from the request counter). Settings (environment variables):
 //   LORBETIX_READER_PROTOCOL  "tlv": the reader speaks only the TLV protocol and answers each of
 //                             these frames with a TLV resend request.
+//   LORBETIX_READER_ASK_AMOUNT "1": an EMV start first asks for the amount (a [1] data reply to
+//                             command 4); the amount block (4) goes on to the application list,
+//                             the cancel [F4] ends the transaction canceled.
+//   LORBETIX_READER_PIN       the PIN the customer types (default 1234).
 //   LORBETIX_CARD_DELAY_MS, LORBETIX_CARD_PAN  as for TlvReader.
 using System;
 using System.Collections.Generic;
@@ -21,7 +25,7 @@ namespace SimulatedReaders
 {
     public sealed class LegacyReader
     {
-        private enum Stage { None, SelectApp, Online, Confirm }
+        private enum Stage { None, Amount, SelectApp, Online, Confirm }
 
         private readonly Action<byte[]> send;
         private readonly TlvReader tlv;
@@ -127,11 +131,18 @@ namespace SimulatedReaders
                 Bare(126, cardTimer != null ? (byte)245 : (byte)241);
                 StopCard();
             }
-            else if (cmd == 134 && stage == Stage.None)
+            else if (cmd == 134 && stage == Stage.None && Environment.GetEnvironmentVariable("LORBETIX_READER_ASK_AMOUNT") == "1")
+            {
+                stage = Stage.Amount;
+                Data(4, new byte[] { 1 });
+            }
+            else if ((cmd == 134 && stage == Stage.None) || (cmd == 4 && stage == Stage.Amount && (p.Length == 0 || p[0] != 0xF4)))
             {
                 stage = Stage.SelectApp;
                 Data(6, TlvReader.Concat(Label("CREDIT"), Label("DEBIT")));
             }
+            else if (cmd == 4 && stage == Stage.Amount)
+                End(17);                // amount entry canceled
             else if (cmd == 6 && stage == Stage.SelectApp)
             {
                 if (p.Length == 0 || p[0] == 0)
@@ -159,9 +170,15 @@ namespace SimulatedReaders
                 Data(38, TlvReader.Concat(new byte[] { 1, (byte)atr.Length }, atr, Bcd(served.ToString("D20"))));
             }
             else if (cmd == 40)
-                Bare(40, 245);
-            else if (cmd == 120 && p.Length > 1)
-                Data(120, TlvReader.Concat(p, new byte[] { 0x90, 0x00 }));
+                Data(40, new byte[] { 1 });
+            else if (cmd == 92)
+                Bare(92, 245);
+            else if (cmd == 110)
+                Data(110, new byte[] { 0xA0, 0, 0, 0, 0x03, 0x92, 0xA0, 0, 0, 0, 0x04, 0xF1 });   // the keys it ships with
+            else if (cmd == 112)
+                Data(112, TlvReader.Concat(new byte[] { 0 }, TlvReader.Field("99", PinBlock())));
+            else if ((cmd == 120 || cmd == 144) && p.Length > 1)
+                Data(cmd, TlvReader.Concat(p, new byte[] { 0x90, 0x00 }));
             else if (cmd == 104 && p.Length >= 3)
                 Upload(p);
             else if (cmd == 70 || cmd == 72)
@@ -209,6 +226,19 @@ namespace SimulatedReaders
                 Bare(104, 245);
             else
                 Data(104, new[] { TlvReader.ParseTlv(upload.ToArray()) != null ? (byte)1 : (byte)0 });
+        }
+
+        /// <summary>The PIN typed (LORBETIX_READER_PIN, default 1234) as an ISO 9564 format 0 block: the
+        /// PIN field XOR the 12 digits of the card number before its check digit.</summary>
+        private static byte[] PinBlock()
+        {
+            string pin = Environment.GetEnvironmentVariable("LORBETIX_READER_PIN") ?? "1234";
+            string pan = TlvReader.Pan();
+            byte[] pinField = Bcd(("0" + pin.Length.ToString("X") + pin).PadRight(16, 'F'));
+            byte[] panField = Bcd(("0000" + pan.Substring(pan.Length - 13, 12)));
+            for (int i = 0; i < 8; i++)
+                pinField[i] ^= panField[i];
+            return pinField;
         }
 
         private void End(byte result)

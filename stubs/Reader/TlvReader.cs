@@ -18,11 +18,12 @@ namespace SimulatedReaders
     {
         internal const byte Data = 0x4B, Resend = 0x4C, Busy = 0x4D;   // channels (requests: Primary 0x49)
 
-        private static readonly byte CheckCard = Cmd(12010), Cancel = Cmd(12007), StartEmv = Cmd(12092),
+        private static readonly byte CheckCard = Cmd(12010), Cancel = Cmd(12007), SlotCheckCard = Cmd(12088), SlotCheckCardAuth = Cmd(12089),
+            CancelSlots = Cmd(12099), CancelSlotsAuth = Cmd(12100), PrintChunk = Cmd(12090), StartEmv = Cmd(12092),
             IndexCommand = Cmd(12065), OnlineResult = Cmd(12098), ToggleOn = Cmd(12081), ToggleOff = Cmd(12080);
 
         private static readonly string T85 = Tag(85), Tdom = Tag(1003), T88 = Tag(88), T89 = Tag(89),
-            T90 = Tag(90), T110 = Tag(110), T119 = Tag(119), T37 = Tag(37), T387 = Tag(387), T388 = Tag(388);
+            T90 = Tag(90), T169 = Tag(169), T170 = Tag(170), T110 = Tag(110), T119 = Tag(119), T37 = Tag(37), T387 = Tag(387), T388 = Tag(388);
 
         private static readonly byte[] Empty = new byte[0];
 
@@ -79,12 +80,12 @@ namespace SimulatedReaders
         private void Handle(byte cmd, byte[] tlv)
         {
             List<KeyValuePair<string, byte[]>> fields = ParseTlv(tlv) ?? new List<KeyValuePair<string, byte[]>>();
-            if (cmd == CheckCard)
+            if (cmd == CheckCard || cmd == SlotCheckCard || cmd == SlotCheckCardAuth)
             {
                 byte[] m = Find(fields, T88);
-                byte mode = m != null && m.Length > 0 ? m[0] : (byte)0;
+                byte mode = m != null && m.Length > 0 ? m[0] : (byte)3;   // no mode: swipe or insert
                 StopCard();
-                Send(Frame(CheckCard, Data, Field(T88, new[] { mode })));
+                Send(Frame(cmd, Data, Field(T88, new[] { mode })));
                 Timer timer = null;
                 timer = new Timer(_ =>
                 {
@@ -93,16 +94,23 @@ namespace SimulatedReaders
                         if (cardTimer != timer)
                             return;
                         StopCard();
-                        Send(Frame(CheckCard, Data, CardResult(mode)));
+                        Send(Frame(cmd, Data, CardResult(mode)));
                     }
                 });
                 cardTimer = timer;
                 timer.Change(EnvInt("LORBETIX_CARD_DELAY_MS", 300), Timeout.Infinite);
             }
-            else if (cmd == Cancel)
+            else if (cmd == Cancel || cmd == CancelSlots || cmd == CancelSlotsAuth)
             {
                 StopCard();
-                Send(Frame(Cancel, Data, Empty));
+                Send(Frame(cmd, Data, Empty));
+            }
+            else if (cmd == PrintChunk)
+            {
+                // Print data in chunks: the last (its index equal to the last index) is printed,
+                // result 0; an earlier one is only acknowledged.
+                byte[] index = Find(fields, T169) ?? Empty, last = Find(fields, T170) ?? Empty;
+                Send(Frame(cmd, Data, BitConverter.ToString(index) == BitConverter.ToString(last) ? Field(T89, new byte[] { 0 }) : Empty));
             }
             else if (cmd == StartEmv && stage == Stage.None)
             {

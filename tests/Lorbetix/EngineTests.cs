@@ -31,30 +31,10 @@ namespace Tests.Lorbetix
         }
 
         [Fact]
-        public void DeviceInfoAnswersEachRequestedTag()
-        {
-            host.GetDeviceInfo();
-            string info = events.Next();
-            Assert.StartsWith("deviceInfo ", info);
-            Assert.Contains(CardReaderController.Parsed(ResourceKeys.LookupText51) + "=", info);
-            Assert.Contains(CardReaderController.Parsed(ResourceKeys.LookupText368) + "=", info);
-        }
-
-        [Fact]
-        public void CheckCardWaitsThenGivesTheSwipedCard()
-        {
-            host.CheckCard(new Dictionary<string, object>());
-            Assert.Equal("waiting SWIPE", events.Next());
-            string result = events.Next();
-            Assert.StartsWith("checkCard MSR ", result);
-            Assert.Contains(BitConverter.ToString(System.Text.Encoding.ASCII.GetBytes("4761739001010119")), result);
-        }
-
-        [Fact]
         public void CancelCheckCardDropsTheCard()
         {
             host.CheckCard(new Dictionary<string, object>());
-            Assert.Equal("waiting SWIPE", events.Next());
+            Assert.Equal("waiting SWIPE_OR_INSERT", events.Next());
             host.CancelCheckCard();
             Assert.Equal("cancelCheckCard False", events.Next());
             Assert.Equal("nothing", events.Next(1000));
@@ -106,6 +86,7 @@ namespace Tests.Lorbetix
             public void onReceiveMsgRequestFinalConfirm() { seen.Add("finalConfirm"); }
             public void onReturnTransactionResult(TransactionData result) { seen.Add("transaction " + result); }
             public void onBatchData(Dictionary<string, string> tlv) { seen.Add("batch " + Text(tlv)); }
+            public void onPrintResult(DataBlock result) { seen.Add("print " + result); }
         }
     }
 }

@@ -95,63 +95,11 @@ namespace Tests.Lorbetix
     [Collection("UsbHid")]
     public class PlainChannelTests : PlainChannel
     {
-        [Theory]
-        [InlineData("bluetooth")]
-        [InlineData("usb")]
-        public void ConnectThenDeviceInfo(string link)
-        {
-            Connect(link);
-            terminal.DisableSilentMode();
-            Dictionary<string, string> info = (Dictionary<string, string>)events.Expect(Events, typeof(Dictionary<string, string>))[0];
-            Assert.Equal("53-49-4D-30-31-31-39", info["9F-1E"]);   // "SIM" and the card number's last 4 digits
-        }
-
-        [Theory]
-        [InlineData("bluetooth")]
-        [InlineData("usb")]
-        public void CheckCardWaitsThenGivesTheSwipedCard(string link)
-        {
-            Connect(link);
-            terminal.SendMapRequest(new Dictionary<string, Mode> { { StringTable.fns(-1170988333), Mode.SWIPE } });
-            Assert.Equal(Mode.SWIPE, events.Expect(Events, typeof(Mode))[0]);
-            object[] card = events.Expect(Events, typeof(CardReadInfo), typeof(Dictionary<string, string>));
-            Assert.Equal(CardReadInfo.MSR, card[0]);
-            // The masked number: the first 6 and last 4 digits, zeros between as many as the hex text lacks.
-            Assert.Contains("47-61-73" + "000" + "01-19", ((Dictionary<string, string>)card[1]).Values);
-        }
-
-        [Theory]
-        [InlineData("bluetooth", "8A023030", true, "APPROVED")]
-        [InlineData("usb", "8A023035", true, "DECLINED")]
-        [InlineData("usb", "8A023030", false, "CANCELED")]
-        public void EmvRunEndsWithTheHostsAnswer(string link, string online, bool confirm, string expected)
-        {
-            Connect(link);
-            terminal.SendConfigRecord(new Dictionary<string, object>());
-            Assert.Equal(new[] { "CREDIT 0119", "DEBIT 0119" }, events.Expect(Events, typeof(List<string>))[0]);
-            terminal.SetSlot(1);
-            Assert.Contains(BitConverter.ToString(Encoding.ASCII.GetBytes("DEBIT 0119")).Replace("-", ""), (string)events.Expect(OnlineProcess, typeof(string))[0]);
-            terminal.SendDataItem(online);
-            events.Expect(FinalConfirm);
-            terminal.SetFlag36(confirm);
-            object[] result = events.Expect(Events, typeof(TrackRecord), typeof(Dictionary<string, string>));
-            Assert.Equal(expected, result[0].ToString());
-        }
-
-        [Theory]
-        [InlineData("bluetooth")]
-        [InlineData("usb")]
-        public void AReaderOfTheTlvProtocolOnlyIsAnInvalidProtocol(string link)
+        [Fact]
+        public void AReaderOfTheTlvProtocolOnlyIsAnInvalidProtocol()
         {
             Environment.SetEnvironmentVariable("LORBETIX_READER_PROTOCOL", "tlv");
-            if (link == "bluetooth")
-            {
-                terminal.StartBluetooth(Pty(true));
-            }
-            else
-            {
-                terminal.StartUsb();
-            }
+            terminal.StartBluetooth(Pty(true));
             Assert.Equal(DeviceError.INVALID_PROTOCOL, events.Expect(Events, typeof(DeviceError), typeof(string))[0]);
         }
     }

@@ -1,3 +1,4 @@
+using Lorbetix.ValsaVel.ClassicDesktop;
 namespace Lorbetix.BBDevice.ClassicDesktop
 {
     using System;
@@ -130,6 +131,10 @@ namespace Lorbetix.BBDevice.ClassicDesktop
         internal void LogResponse(System.Collections.Generic.Dictionary<string, object> response)
         {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.Separator + StringTable.Get(-1170988668) + FieldKeys.ResponseLabel + StringTable.Get(-1170981385), StringTable.Get(-1170983980) + DataConverter.DictionaryToString(response), LogCategory.CALLBACK);
+        }
+        internal void LogResponse(System.Collections.Generic.Dictionary<string, string> response)
+        {
+            Logger3.Log(StringTable.Get(-1170981860) + CommandNames.Separator + StringTable.Get(-1170988668) + FieldKeys.ResponseLabel + StringTable.Get(-1170981385), StringTable.Get(-1170983980) + DictionaryHelper2.Describe(response), LogCategory.CALLBACK);
         }
         /// <summary>
         /// These internal callbacks go to listener rather than ControllerListener and are skipped

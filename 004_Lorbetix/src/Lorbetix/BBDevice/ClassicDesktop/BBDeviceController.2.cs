@@ -1,3 +1,4 @@
+using Lorbetix.ValsaVel.ClassicDesktop;
 using System;
 using LORBETIX_USB_HID;
 using System.IO.Ports;
@@ -6,6 +7,9 @@ using System.Collections.Generic;
 using System.Drawing.Text;
 using NAudio.Wave;
 using Lorbetix.BBDevice.ClassicDesktop;
+using CurrencyModeCode = Lorbetix.ValsaVel.ClassicDesktop.TransactionType;
+using TransactionType2 = almelor.TransactionType2;
+using CurrencyCharacterInfo = Lorbetix.ValsaVel.ClassicDesktop.CurrencyCharacter;
 namespace Lorbetix.BBDevice.ClassicDesktop
 {
     public partial class BBDeviceController
@@ -22,7 +26,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 // An already connected link is rejected, not reopened.
                 if (GetLinkState() == ConnectionState2.Connected)
                 {
-                    fireError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986944));
+                    reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986944));
                 }
                 else
                 {
@@ -57,7 +61,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                         else
                         {
                             // The descriptor named a device that matches none of the known pairs.
-                            fireError(Error.FAIL_TO_START_USB, StringTable.Get(-1170986305));
+                            reportErrorCommInternal(Error.FAIL_TO_START_USB, StringTable.Get(-1170986305));
                         }
                     }
                     else
@@ -83,30 +87,30 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                         }
                         else
                         {
-                            fireError(Error.FAIL_TO_START_USB, StringTable.Get(-1170986305));
+                            reportErrorCommInternal(Error.FAIL_TO_START_USB, StringTable.Get(-1170986305));
                         }
                     }
                 }
             }
             else if (GetConnectionPhase() == LinkState.Audio)
             {
-                fireError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986893));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986893));
             }
             else if (GetConnectionPhase() == LinkState.UsbOtg)
             {
-                fireError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986810));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986810));
             }
             else if (GetConnectionPhase() == LinkState.Bluetooth)
             {
-                fireError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986715));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986715));
             }
             else if (GetConnectionPhase() == LinkState.Usb)
             {
-                fireError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986599));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986599));
             }
             else if (GetConnectionPhase() == LinkState.None)
             {
-                fireError(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170986513));
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170986513));
             }
         }
 
@@ -136,32 +140,32 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			// Starting audio twice is reported as an error, not ignored.
 			if (GetConnectionPhase() == LinkState.Audio) 
 			{
-				fireError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170985434));
+				reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170985434));
 				return;
 			}
 			
 			if (GetConnectionPhase() == LinkState.UsbOtg) 
 			{
-				fireError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170985364));
+				reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170985364));
 				return;
 			}
 			
 			if (GetConnectionPhase() == LinkState.Bluetooth) 
 			{
-				fireError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170985322));
+				reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170985322));
 				return;
 			}
 			
 			if (GetConnectionPhase() == LinkState.Usb) 
 			{
-				fireError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170985239));
+				reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170985239));
 				return;
 			}
 			
 			// A phase matching none of these checks returns without any event.
 			if (GetConnectionPhase() == LinkState.UsbHid) 
 			{
-				fireError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170985190));
+				reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170985190));
 			}
         }
 
@@ -181,23 +185,23 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             else if (connectionMode == LinkState.UsbOtg)
             {
-                fireError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170985122));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170985122));
             }
             else if (connectionMode == LinkState.Bluetooth)
             {
-                fireError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170985025));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170985025));
             }
             else if (connectionMode == LinkState.Usb)
             {
-                fireError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170985963));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170985963));
             }
             else if (connectionMode == LinkState.UsbHid)
             {
-                fireError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170985859));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170985859));
             }
             else if (connectionMode == LinkState.None)
             {
-                fireError(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170985792));
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170985792));
             }
         }
 
@@ -225,7 +229,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.None)
             {
-                fireError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
             }
             else if (IsAudioOrDirectUsb())
             {
@@ -252,7 +256,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.None)
             {
-                fireError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
             }
             else if (IsAudioOrDirectUsb())
             {
@@ -280,7 +284,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             // plain info request made through this overload.
             if (deviceState.IsBusy())
             {
-                fireError(Error.DEVICE_BUSY, StringTable.Get(-1170985681) + deviceState.GetBusyCommandName() + StringTable.Get(-1170985639), true);
+                reportErrorCommInternal(Error.DEVICE_BUSY, StringTable.Get(-1170985681) + deviceState.GetBusyCommandName() + StringTable.Get(-1170985639), true);
                 return;
             }
             // A null or empty key list falls back to the full info query, which does not mark the
@@ -295,7 +299,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             deviceState.SetBusyCommand(DeviceState.DeviceCommand.GET_DEVICE_INFO, 0, keys);
             if (IsAudioOrDirectUsb())
             {
-                IccChannel.GetDeviceInfo(keys);
+                IccChannel.RequestItems(keys);
             }
             else if (DirectMode)
             {
@@ -303,7 +307,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             else
             {
-                fireError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailableForAudioDevice);
+                reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailableForAudioDevice);
             }
         }
 
@@ -319,13 +323,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.None)
             {
-                fireError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
             }
             else 
             {
 				if (deviceState.IsBusy())
 				{
-					fireError(Error.DEVICE_BUSY, StringTable.Get(-1170985681) + deviceState.GetBusyCommandName() + StringTable.Get(-1170985639), true);
+					reportErrorCommInternal(Error.DEVICE_BUSY, StringTable.Get(-1170985681) + deviceState.GetBusyCommandName() + StringTable.Get(-1170985639), true);
 					return;
 				}
 				deviceState.SetBusyCommand(DeviceState.DeviceCommand.RESET_DEVICE, 0);
@@ -349,7 +353,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
         {
             if (deviceState.IsBusy())
             {
-                fireError(Error.DEVICE_BUSY, FieldKeys.DeviceBusyPrefix + deviceState.GetBusyCommandName() + StringTable.Get(-1170985639), true);
+                reportErrorCommInternal(Error.DEVICE_BUSY, FieldKeys.DeviceBusyPrefix + deviceState.GetBusyCommandName() + StringTable.Get(-1170985639), true);
                 return;
             }
             DeviceInfoProvider.SetIsActive(isSendNoneTransEvent);
@@ -366,7 +370,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
         {
             if (deviceState.IsBusy())
             {
-                fireError(Error.DEVICE_BUSY, FieldKeys.DeviceBusyPrefix + deviceState.GetBusyCommandName() + StringTable.Get(-1170985639), true);
+                reportErrorCommInternal(Error.DEVICE_BUSY, FieldKeys.DeviceBusyPrefix + deviceState.GetBusyCommandName() + StringTable.Get(-1170985639), true);
                 return;
             }
             DeviceInfoProvider.SetIsClosed(isSendNoneTransEvent);
@@ -388,7 +392,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.None)
             {
-                fireError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
             }
             else if (IsAudioOrDirectUsb())
             {
@@ -400,7 +404,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             else
             {
-                fireError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailableForAudioDevice + StringTable.Get(-1170985627));
+                reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailableForAudioDevice + StringTable.Get(-1170985627));
             }
         }
 
@@ -423,7 +427,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.None)
             {
-                fireError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
                 return false;
             }
             if (IsAudioOrDirectUsb())
@@ -439,7 +443,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     }
                     catch (Exception exception)
                     {
-                        fireError(Error.INPUT_INVALID, StringTable.Get(-1170985558));
+                        reportErrorCommInternal(Error.INPUT_INVALID, StringTable.Get(-1170985558));
                         return false;
                     }
                     CurrencyModeCode transactionTypeEmv = LedMapper.ToEmvTransactionType(transactionType);
@@ -464,7 +468,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     }
                     catch (Exception exception)
                     {
-                        fireError(Error.INPUT_INVALID, StringTable.Get(-1170985558));
+                        reportErrorCommInternal(Error.INPUT_INVALID, StringTable.Get(-1170985558));
                         return false;
                     }
                     TransactionType2 transactionTypeEmv = DataConverter.ToUniversalTransactionType(transactionType);
@@ -482,7 +486,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     }
                     catch (Exception exception)
                     {
-                        fireError(Error.INPUT_INVALID, StringTable.Get(-1170985517));
+                        reportErrorCommInternal(Error.INPUT_INVALID, StringTable.Get(-1170985517));
                         return false;
                     }
                     CurrencyCharacterInfo[] currencyCharArrayUniparam =
@@ -490,7 +494,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     // A null conversion result is rejected the same way as a bad cast.
                     if (currencyCharArrayUniparam == null)
                     {
-                        fireError(Error.INPUT_INVALID, StringTable.Get(-1170985517));
+                        reportErrorCommInternal(Error.INPUT_INVALID, StringTable.Get(-1170985517));
                         return false;
                     }
                     DictionaryHelper2.SetValue(data, StringTable.Get(-1170985528), currencyCharArrayUniparam);
@@ -534,7 +538,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             catch (Exception exception)
             {
-                fireError(Error.INPUT_INVALID, StringTable.Get(-1170985558));
+                reportErrorCommInternal(Error.INPUT_INVALID, StringTable.Get(-1170985558));
                 return false;
             }
             // Currency characters fall back to null, which SendTransaction treats as absent.
@@ -574,12 +578,12 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.None)
             {
-                fireError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
                 return false;
             }
             if (IsAudioOrDirectUsb())
             {
-                return IccChannel.SetAmount(amount, cashBackAmount, currencyCode, 
+                return IccChannel.TrySetKeyConfig(amount, cashBackAmount, currencyCode, 
                                                          LedMapper.ToEmvTransactionType(transactionType));
             }
             if (DirectMode)
@@ -617,7 +621,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.None)
             {
-                fireError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
                 return;
             }
             // Cancel routes the same way as setAmount, so it must be called on the path that
@@ -650,14 +654,14 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.None)
             {
-                fireError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
                 return;
             }
             // Only one card check at a time. The busy mark is set before any input is checked, so
             // a bad mode value returns with the device still marked CHECK_CARD.
             if (deviceState.IsBusy())
             {
-                fireError(Error.DEVICE_BUSY, StringTable.Get(-1170985681) + deviceState.GetBusyCommandName() + StringTable.Get(-1170985639), true);
+                reportErrorCommInternal(Error.DEVICE_BUSY, StringTable.Get(-1170985681) + deviceState.GetBusyCommandName() + StringTable.Get(-1170985639), true);
                 return;
             }
             deviceState.SetBusyCommand(DeviceState.DeviceCommand.CHECK_CARD, 0);
@@ -678,7 +682,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     }
                     catch (Exception exception)
                     {
-                        fireError(Error.INPUT_INVALID, string.Empty);
+                        reportErrorCommInternal(Error.INPUT_INVALID, string.Empty);
                         return;
                     }
                     emvswipeapi_pcwd.CheckCardMode emvCheckCardMode = LedMapper.ToEmvCheckCardMode(checkCardMode);
@@ -689,7 +693,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     // With no mode given, every path defaults to swipe or insert.
                     DictionaryHelper2.SetValue(data, StringTable.Get(-1170988333), emvswipeapi_pcwd.CheckCardMode.SWIPE_OR_INSERT);
                 }
-                IccChannel.CheckCard(data);
+                IccChannel.StartCheckCard(data);
             }
             else if (DirectMode)
             {
@@ -705,7 +709,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     }
                     catch (Exception exception)
                     {
-                        fireError(Error.INPUT_INVALID, string.Empty);
+                        reportErrorCommInternal(Error.INPUT_INVALID, string.Empty);
                         return;
                     }
                     almelor.CheckCardMode emvCheckCardMode = DataConverter.ToUniversalCheckCardMode(cardMode);
@@ -774,7 +778,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     // the cast is tried.
                     if (!DictionaryHelper2.HasValue(data, StringTable.Get(-1170988333)))
                     {
-                        fireError(Error.INPUT_INVALID, StringTable.Get(-1170988149));
+                        reportErrorCommInternal(Error.INPUT_INVALID, StringTable.Get(-1170988149));
                         return;
                     }
                     CheckCardMode checkCardMode;
@@ -784,7 +788,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     }
                     catch (Exception exception)
                     {
-                        fireError(Error.INPUT_INVALID, string.Empty);
+                        reportErrorCommInternal(Error.INPUT_INVALID, string.Empty);
                         return;
                     }
                     wisepad_pcwd_ver1.CheckCardMode deviceCheckCardMode = DataConverter.ToWisepadCheckCardMode(checkCardMode);
@@ -814,14 +818,14 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.None)
             {
-                fireError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
                 return;
             }
             if (IsAudioOrDirectUsb())
             {
                 Dictionary<string, object> checkCardParams = new Dictionary<string, object>();
                 DictionaryHelper2.SetValue(checkCardParams, StringTable.Get(-1170988333), emvswipeapi_pcwd.CheckCardMode.SWIPE);
-                IccChannel.CheckCard(checkCardParams);
+                IccChannel.StartCheckCard(checkCardParams);
             }
             else if (DirectMode)
             {
@@ -849,7 +853,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.None)
             {
-                fireError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
                 return;
             }
             if (IsAudioOrDirectUsb())
@@ -882,19 +886,19 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             // never "uninitialized".
             if (GetConnectionPhase() == LinkState.Audio)
             {
-                fireError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailableForAudioDevice + StringTable.Get(-1170982854));
+                reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailableForAudioDevice + StringTable.Get(-1170982854));
                 return;
             }
             if (GetConnectionPhase() == LinkState.None)
             {
-                fireError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
                 return;
             }
             // Audio is already excluded above, so this branch is reached only on direct USB, which
             // does not support PIN entry.
             if (IsAudioOrDirectUsb())
             {
-                fireError(Error.CMD_NOT_AVAILABLE, StringTable.Get(-1170988052));
+                reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, StringTable.Get(-1170988052));
             }
             else if (DirectMode)
             {
@@ -921,17 +925,17 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             // Same order as startPinEntry: audio is rejected first, then None.
             if (GetConnectionPhase() == LinkState.Audio)
             {
-                fireError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailableForAudioDevice + StringTable.Get(-1170982834));
+                reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailableForAudioDevice + StringTable.Get(-1170982834));
                 return;
             }
             if (GetConnectionPhase() == LinkState.None)
             {
-                fireError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
                 return;
             }
             if (IsAudioOrDirectUsb())
             {
-                fireError(Error.CMD_NOT_AVAILABLE, StringTable.Get(-1170989014));
+                reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, StringTable.Get(-1170989014));
             }
             else if(DirectMode)
             {
@@ -956,7 +960,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.None)
             {
-                fireError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
                 return;
             }
             // Unlike the other PIN calls, bypass has no separate audio check and reaches the
@@ -993,12 +997,12 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.None)
             {
-                fireError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
                 return;
             }
             if (IsAudioOrDirectUsb())
             {
-                IccChannel.SendPinBlock(pin);
+                IccChannel.SendDigits(pin);
             }
             else if(DirectMode)
             {
@@ -1006,7 +1010,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             else
             {
-                fireError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailableForAudioDevice + StringTable.Get(-1170988938));
+                reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailableForAudioDevice + StringTable.Get(-1170988938));
             }
         }
     }

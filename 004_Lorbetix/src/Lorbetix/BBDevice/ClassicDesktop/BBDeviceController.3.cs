@@ -1,3 +1,4 @@
+using Lorbetix.ValsaVel.ClassicDesktop;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -27,7 +28,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (deviceState.IsBusy())
             {
-                displayErrorReturn(Error.DEVICE_BUSY, StringTable.GetString(-1170985681) + deviceState.GetStateName() + StringTable.GetString(-1170985639), true);
+                reportErrorCommInternal(Error.DEVICE_BUSY, StringTable.GetString(-1170985681) + deviceState.GetStateName() + StringTable.GetString(-1170985639), true);
                 return;
             }
 
@@ -42,7 +43,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 }
                 catch (Exception)
                 {
-                    displayErrorReturn(Error.INPUT_INVALID, FieldKeys.Bitmap + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                    reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.Bitmap + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                     return;
                 }
                 if (DictionaryHelper2.Contains(dataBitmap, FieldKeys.Logo))
@@ -65,16 +66,16 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                                 || StringUtil.Matches(TlvCodec2.HexToUtf8String(DeviceInfoProvider.GetTracker().GetModelData()), ReaderMessages.MessageText23)
                                 )
                             {
-                                if (bitmap.Width != FieldKeys.LogoWidth
-                                    || bitmap.Height != FieldKeys.LogoHeight)
+                                if (bitmap.Width.ToString() != FieldKeys.LogoWidth
+                                    || bitmap.Height.ToString() != FieldKeys.LogoHeight)
                                 {
-                                    displayErrorReturn(Error.INPUT_INVALID, FieldKeys.Logo + StringTable.GetString(-1170988880) + FieldKeys.LogoDimensionsMessage);
+                                    reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.Logo + StringTable.GetString(-1170988880) + FieldKeys.LogoDimensionsMessage);
                                     return;
                                 }
                             }
                             else
                             {
-                                displayErrorReturn(Error.INPUT_INVALID, FieldKeys.Logo + StringTable.GetString(-1170988880) + FieldKeys.LogoNotSupportedMessage);
+                                reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.Logo + StringTable.GetString(-1170988880) + FieldKeys.LogoNotSupportedMessage);
                                 return;
                             }
                             // The conversion stays inside the try, so a bitmap that fails to
@@ -84,13 +85,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                         }
                         catch (Exception)
                         {
-                            displayErrorReturn(Error.INPUT_INVALID, FieldKeys.Logo + StringTable.GetString(-1170988880) + FieldKeys.BitmapConversionMessage);
+                            reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.Logo + StringTable.GetString(-1170988880) + FieldKeys.BitmapConversionMessage);
                             return;
                         }
                     }
                     else
                     {
-                        displayErrorReturn(Error.INPUT_INVALID, FieldKeys.Logo + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
+                        reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.Logo + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
                         return;
                     }
 
@@ -98,7 +99,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     {
                         if (!DataConverter.IsHexString(image))
                         {
-                            displayErrorReturn(Error.INPUT_INVALID, FieldKeys.Logo + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
+                            reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.Logo + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
                             return;
                         }
                     }
@@ -122,14 +123,14 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     }
                     else
                     {
-                        displayErrorReturn(Error.INPUT_INVALID, FieldKeys.Title + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
+                        reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.Title + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
                         return;
                     }
                     if (DataConverter.IsNotEmpty(title))
                     {
                         if (!DataConverter.IsHexString(title))
                         {
-                            displayErrorReturn(Error.INPUT_INVALID, FieldKeys.Title + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
+                            reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.Title + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
                             return;
                         }
                     }
@@ -148,7 +149,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                         // 0x00 give 51, which is rejected.
                         if ((((titleBuffer[1] & 0xFF) << 8) | (titleBuffer[0] & 0xFF)) > 50)
                         {
-                            displayErrorReturn(Error.INPUT_INVALID, StringTable.GetString(-1170988856));
+                            reportErrorCommInternal(Error.INPUT_INVALID, StringTable.GetString(-1170988856));
                             return;
                         }
                     }
@@ -156,7 +157,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     // limit is checked separately from the leading count of 50.
                     if (DictionaryHelper2.Length(title) > 1204)
                     {
-                        displayErrorReturn(Error.INPUT_INVALID, StringTable.GetString(-1170988856));
+                        reportErrorCommInternal(Error.INPUT_INVALID, StringTable.GetString(-1170988856));
                         return;
                     }
                     textTlv += TlvTags.TitleTag + DataConverter.IntToHex(DictionaryHelper2.Length(title) / 2) + title;
@@ -171,14 +172,14 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     }
                     else
                     {
-                        displayErrorReturn(Error.INPUT_INVALID, FieldKeys.Body + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
+                        reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.Body + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
                         return;
                     }
                     if (DataConverter.IsNotEmpty(body))
                     {
                         if (!DataConverter.IsHexString(body))
                         {
-                            displayErrorReturn(Error.INPUT_INVALID, FieldKeys.Body + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
+                            reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.Body + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
                             return;
                         }
                     }
@@ -194,14 +195,14 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                         // low byte first, with the same limit of 50.
                         if ((((bodyBuffer[1] & 0xFF) << 8) | (bodyBuffer[0] & 0xFF)) > 50)
                         {
-                            displayErrorReturn(Error.INPUT_INVALID, StringTable.GetString(-1170988809));
+                            reportErrorCommInternal(Error.INPUT_INVALID, StringTable.GetString(-1170988809));
                             return;
                         }
                     }
                     // The body has the same 1204-hex-character (602-byte) limit as the title.
                     if (DictionaryHelper2.Length(body) > 1204)
                     {
-                        displayErrorReturn(Error.INPUT_INVALID, StringTable.GetString(-1170988809));
+                        reportErrorCommInternal(Error.INPUT_INVALID, StringTable.GetString(-1170988809));
                         return;
                     }
                     textTlv += TlvTags.BodyTag + DataConverter.IntToHex(DictionaryHelper2.Length(body) / 2) + body;
@@ -220,7 +221,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 }
                 catch (Exception)
                 {
-                    displayErrorReturn(Error.INPUT_INVALID, FieldKeys.PromptSettings + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                    reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.PromptSettings + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                     return;
                 }
                 if (DictionaryHelper2.Contains(dataPromptSettings, FieldKeys.HeaderText))
@@ -233,14 +234,14 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     }
                     else
                     {
-                        displayErrorReturn(Error.INPUT_INVALID, FieldKeys.HeaderText + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
+                        reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.HeaderText + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
                         return;
                     }
                     if (DataConverter.IsNotEmpty(value))
                     {
                         if (!DataConverter.IsHexString(value))
                         {
-                            displayErrorReturn(Error.INPUT_INVALID, FieldKeys.HeaderText + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
+                            reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.HeaderText + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
                             return;
                         }
                     }
@@ -261,14 +262,14 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     }
                     else
                     {
-                        displayErrorReturn(Error.INPUT_INVALID, FieldKeys.PromptText + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
+                        reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.PromptText + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
                         return;
                     }
                     if (DataConverter.IsNotEmpty(value))
                     {
                         if (!DataConverter.IsHexString(value))
                         {
-                            displayErrorReturn(Error.INPUT_INVALID, FieldKeys.PromptText + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
+                            reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.PromptText + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
                             return;
                         }
                     }
@@ -336,7 +337,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                                     }
                                     else
                                     {
-                                        displayErrorReturn(Error.INPUT_INVALID, FieldKeys.YesBtn + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                                        reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.YesBtn + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                                         return;
                                     }
                                 }
@@ -373,7 +374,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                                     }
                                     else
                                     {
-                                        displayErrorReturn(Error.INPUT_INVALID, FieldKeys.NoBtn + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                                        reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.NoBtn + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                                         return;
                                     }
                                 }
@@ -410,7 +411,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                                     }
                                     else
                                     {
-                                        displayErrorReturn(Error.INPUT_INVALID, FieldKeys.YesDefault + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                                        reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.YesDefault + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                                         return;
                                     }
                                 }
@@ -419,13 +420,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                         }
                         catch (Exception)
                         {
-                            displayErrorReturn(Error.INPUT_INVALID, FieldKeys.ButtonInfo + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                            reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.ButtonInfo + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                             return;
                         }
                     }
                     else
                     {
-                        displayErrorReturn(Error.INPUT_INVALID, FieldKeys.ButtonInfo + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                        reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.ButtonInfo + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                         return;
                     }
                 }
@@ -470,7 +471,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     }
                     else
                     {
-                        displayErrorReturn(Error.INPUT_INVALID, FieldKeys.DisappearSec + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
+                        reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.DisappearSec + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
                         return;
                     }
                     string disTime = StringTable.GetString(-1170983963);
@@ -492,7 +493,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                         }
                         catch (Exception)
                         {
-                            displayErrorReturn(Error.INPUT_INVALID, FieldKeys.Interval + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                            reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.Interval + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                             return;
                         }
                     }
@@ -502,17 +503,17 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     }
                     else
                     {
-                        displayErrorReturn(Error.INPUT_INVALID, FieldKeys.Interval + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                        reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.Interval + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                         return;
                     }
 
                     // The accepted range is 1 to 256, which is sent as 0 to 255. For example, an
                     // interval of 1 is encoded as 0.
                     if (it < 1)
-                    { displayErrorReturn(Error.INPUT_INVALID, FieldKeys.Interval + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage); return; }
+                    { reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.Interval + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage); return; }
                     if (it > 256)
                     {
-                        displayErrorReturn(Error.INPUT_INVALID, FieldKeys.Interval + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                        reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.Interval + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                         return;
                     }
                     it -= 1;
@@ -523,7 +524,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     }
                     else
                     {
-                        displayErrorReturn(Error.INPUT_INVALID, FieldKeys.Interval + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                        reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.Interval + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                         return;
                     }
                 }
@@ -538,14 +539,14 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     }
                     else
                     {
-                        displayErrorReturn(Error.INPUT_INVALID, FieldKeys.LinkText + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
+                        reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.LinkText + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
                         return;
                     }
                     if (DataConverter.IsNotEmpty(linkText))
                     {
                         if (!DataConverter.IsHexString(linkText))
                         {
-                            displayErrorReturn(Error.INPUT_INVALID, FieldKeys.LinkText + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
+                            reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.LinkText + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
                             return;
                         }
                     }
@@ -566,14 +567,14 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     }
                     else
                     {
-                        displayErrorReturn(Error.INPUT_INVALID, FieldKeys.LinkURL + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
+                        reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.LinkURL + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
                         return;
                     }
                     if (DataConverter.IsNotEmpty(value))
                     {
                         if (!DataConverter.IsHexString(value))
                         {
-                            displayErrorReturn(Error.INPUT_INVALID, FieldKeys.LinkURL + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
+                            reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.LinkURL + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
                             return;
                         }
                     }
@@ -594,14 +595,14 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     }
                     else
                     {
-                        displayErrorReturn(Error.INPUT_INVALID, FieldKeys.FooterLeft + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
+                        reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.FooterLeft + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
                         return;
                     }
                     if (DataConverter.IsNotEmpty(value))
                     {
                         if (!DataConverter.IsHexString(value))
                         {
-                            displayErrorReturn(Error.INPUT_INVALID, FieldKeys.FooterLeft + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
+                            reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.FooterLeft + StringTable.GetString(-1170988880) + FieldKeys.HexStringMessage);
                             return;
                         }
                     }
@@ -624,7 +625,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     }
                     catch (Exception)
                     {
-                        displayErrorReturn(Error.INPUT_INVALID, FieldKeys.TamperBacklight + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                        reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.TamperBacklight + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                         return;
                     }
                 }
@@ -634,18 +635,18 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 }
                 else
                 {
-                    displayErrorReturn(Error.INPUT_INVALID, FieldKeys.TamperBacklight + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                    reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.TamperBacklight + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                     return;
                 }
                 // Brightness is accepted from 1 to 10 and sent shifted down by one, as 0 to 9.
                 if (brightness < 1)
                 {
-                    displayErrorReturn(Error.INPUT_INVALID, FieldKeys.TamperBacklight + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage + StringTable.GetString(-1170988723) + FieldKeys.TamperBacklight + StringTable.GetString(-1170988732));
+                    reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.TamperBacklight + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage + StringTable.GetString(-1170988723) + FieldKeys.TamperBacklight + StringTable.GetString(-1170988732));
                     return;
                 }
                 if (brightness > 10)
                 {
-                    displayErrorReturn(Error.INPUT_INVALID, FieldKeys.TamperBacklight + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage + StringTable.GetString(-1170988723) + FieldKeys.TamperBacklight + StringTable.GetString(-1170988689));
+                    reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.TamperBacklight + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage + StringTable.GetString(-1170988723) + FieldKeys.TamperBacklight + StringTable.GetString(-1170988689));
                     return;
                 }
                 brightness -= 1;
@@ -656,7 +657,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 }
                 else
                 {
-                    displayErrorReturn(Error.INPUT_INVALID, FieldKeys.TamperBacklight + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                    reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.TamperBacklight + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                     return;
                 }
             }
@@ -673,7 +674,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 }
                 else
                 {
-                    displayErrorReturn(Error.INPUT_INVALID, FieldKeys.VgaBacklight + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                    reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.VgaBacklight + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                     return;
                 }
             }
@@ -687,7 +688,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 }
                 else
                 {
-                    displayErrorReturn(Error.INPUT_INVALID, FieldKeys.BackBtnBacklightSettingInExtMode + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                    reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.BackBtnBacklightSettingInExtMode + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                     return;
                 }
             }
@@ -701,7 +702,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 }
                 else
                 {
-                    displayErrorReturn(Error.INPUT_INVALID, FieldKeys.HpMicBacklightSettingInExtMode + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                    reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.HpMicBacklightSettingInExtMode + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                     return;
                 }
             }
@@ -715,7 +716,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 }
                 else
                 {
-                    displayErrorReturn(Error.INPUT_INVALID, FieldKeys.IdleBacklightSettingInExtMode + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                    reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.IdleBacklightSettingInExtMode + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                     return;
                 }
             }
@@ -729,7 +730,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 }
                 else
                 {
-                    displayErrorReturn(Error.INPUT_INVALID, FieldKeys.HLEDBacklightSettingInExtMode + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                    reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.HLEDBacklightSettingInExtMode + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                     return;
                 }
             }
@@ -743,7 +744,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 }
                 else
                 {
-                    displayErrorReturn(Error.INPUT_INVALID, FieldKeys.ErrorBacklightSettingInExtMode + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
+                    reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.ErrorBacklightSettingInExtMode + StringTable.GetString(-1170988880) + FieldKeys.InvalidValueMessage);
                     return;
                 }
             }
@@ -758,7 +759,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             // reported as INPUT_INVALID before CMD_NOT_AVAILABLE.
             if (GetConnectionPhase() == LinkState.MagOnly)
             {
-                displayErrorReturn(Error.CMD_NOT_AVAILABLE, CommandNames.ErrorPrefix + StringTable.GetString(-1170980880));
+                reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.ErrorPrefix + StringTable.GetString(-1170980880));
                 return;
             }
             if (DirectMode)
@@ -776,13 +777,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 {
                     // When no recognised field was supplied, the command is already stored in
                     // deviceState at this point but is not sent.
-                    displayErrorReturn(Error.INPUT_INVALID, StringTable.GetString(-1170988682));
+                    reportErrorCommInternal(Error.INPUT_INVALID, StringTable.GetString(-1170988682));
                     return;
                 }
             }
             else
             {
-                displayErrorReturn(Error.CMD_NOT_AVAILABLE, CommandNames.ErrorPrefix + StringTable.GetString(-1170980880));
+                reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.ErrorPrefix + StringTable.GetString(-1170980880));
             }
         }
         /// <summary>
@@ -798,12 +799,12 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (deviceState.IsBusy())
             {
-                displayErrorReturn(Error.DEVICE_BUSY, StringTable.GetString(-1170985681) + deviceState.GetStateName() + StringTable.GetString(-1170985639), true);
+                reportErrorCommInternal(Error.DEVICE_BUSY, StringTable.GetString(-1170985681) + deviceState.GetStateName() + StringTable.GetString(-1170985639), true);
                 return;
             }
             if (GetConnectionPhase() == LinkState.MagOnly)
             {
-                displayErrorReturn(Error.CMD_NOT_AVAILABLE, CommandNames.ErrorPrefix + FieldKeys.DeprecatedDisplayStringNotice);
+                reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.ErrorPrefix + FieldKeys.DeprecatedDisplayStringNotice);
                 return;
             }
             if (DirectMode)
@@ -815,7 +816,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             else
             {
-                displayErrorReturn(Error.CMD_NOT_AVAILABLE, CommandNames.ErrorPrefix + FieldKeys.DeprecatedDisplayStringNotice);
+                reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.ErrorPrefix + FieldKeys.DeprecatedDisplayStringNotice);
             }
         }
 
@@ -832,21 +833,21 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.MagOnly)
             {
-                displayErrorReturn(Error.CMD_NOT_AVAILABLE, CommandNames.ErrorPrefix + StringTable.GetString(-1170981179));
+                reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.ErrorPrefix + StringTable.GetString(-1170981179));
                 return;
             }
             // MagOnly is checked before Uninitialized, so the caller gets CMD_NOT_AVAILABLE rather
             // than COMM_LINK_UNINITIALIZED in that case.
             if (GetConnectionPhase() == LinkState.Uninitialized)
             {
-                displayErrorReturn(Error.COMM_LINK_UNINITIALIZED, "");
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, "");
                 return;
             }
             // Audio and direct USB links do not support this, so the call is refused before either
             // channel is used.
             if (IsAudioOrDirectUsb())
             {
-                displayErrorReturn(Error.CMD_NOT_AVAILABLE, StringTable.GetString(-1170988612));
+                reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, StringTable.GetString(-1170988612));
                 return;
             }
             if (DirectMode)
@@ -871,17 +872,17 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.MagOnly)
             {
-                displayErrorReturn(Error.CMD_NOT_AVAILABLE, CommandNames.ErrorPrefix + StringTable.GetString(-1170981137));
+                reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.ErrorPrefix + StringTable.GetString(-1170981137));
                 return;
             }
             if (GetConnectionPhase() == LinkState.Uninitialized)
             {
-                displayErrorReturn(Error.COMM_LINK_UNINITIALIZED, "");
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, "");
                 return;
             }
             if (IsAudioOrDirectUsb())
             {
-                displayErrorReturn(Error.CMD_NOT_AVAILABLE, StringTable.GetString(-1170988554));
+                reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, StringTable.GetString(-1170988554));
                 return;
             }
             if (DirectMode)
@@ -913,12 +914,12 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.Uninitialized)
             {
-                displayErrorReturn(Error.COMM_LINK_UNINITIALIZED, "");
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, "");
                 return;
             }
             if (IsAudioOrDirectUsb())
             {
-                IccChannel.PowerOn();
+                IccChannel.InitializePrimary();
                 return;
             }
             if (DirectMode)
@@ -943,12 +944,12 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.Uninitialized)
             {
-                displayErrorReturn(Error.COMM_LINK_UNINITIALIZED, "");
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, "");
                 return;
             }
             if (IsAudioOrDirectUsb())
             {
-                IccChannel.PowerOff();
+                IccChannel.InitializeSecondary();
                 return;
             }
             if (DirectMode)
@@ -977,12 +978,12 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.Uninitialized)
             {
-                displayErrorReturn(Error.COMM_LINK_UNINITIALIZED, "");
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, "");
                 return;
             }
             if (IsAudioOrDirectUsb())
             {
-                IccChannel.PowerOff();
+                IccChannel.InitializeSecondary();
                 return;
             }
             if (DirectMode)
@@ -1007,7 +1008,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.Uninitialized)
             {
-                displayErrorReturn(Error.COMM_LINK_UNINITIALIZED, "");
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, "");
                 return;
             }
 
@@ -1030,11 +1031,11 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                                     // that case is reported as INPUT_INVALID. An exception from
                                     // SendApdu itself is caught here too and reported the same
                                     // way.
-                                    IccChannel.SendApdu(apdu, Convert.ToInt32((string)DictionaryHelper2.Get(data, StringTable.GetString(-1170987395))));
+                                    IccChannel.SendAddressedBlock(apdu, Convert.ToInt32((string)DictionaryHelper2.Get(data, StringTable.GetString(-1170987395))));
                                 }
                                 catch (Exception)
                                 {
-                                    displayErrorReturn(Error.INPUT_INVALID, "");
+                                    reportErrorCommInternal(Error.INPUT_INVALID, "");
                                 }
                             }
                             else
@@ -1043,27 +1044,27 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                                 {
                                     // This int path is not wrapped in try, so an exception from
                                     // SendApdu here propagates to the caller.
-                                    IccChannel.SendApdu(apdu, (int)DictionaryHelper2.Get(data, StringTable.GetString(-1170987395)));
+                                    IccChannel.SendAddressedBlock(apdu, (int)DictionaryHelper2.Get(data, StringTable.GetString(-1170987395)));
                                 }
                                 else
                                 {
-                                    displayErrorReturn(Error.INPUT_INVALID, "");
+                                    reportErrorCommInternal(Error.INPUT_INVALID, "");
                                 }
                             }
                         }
                         else
                         {
-                            IccChannel.SendApdu(apdu);
+                            IccChannel.SendPlainBlock(apdu);
                         }
                     }
                     else
                     {
-                        displayErrorReturn(Error.INPUT_INVALID, "");
+                        reportErrorCommInternal(Error.INPUT_INVALID, "");
                     }
                 }
                 else
                 {
-                    displayErrorReturn(Error.INPUT_INVALID, "");
+                    reportErrorCommInternal(Error.INPUT_INVALID, "");
                 }
                 // This return keeps audio and direct USB requests from also reaching the
                 // DirectMode or plain-channel branch below.
@@ -1093,13 +1094,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.Uninitialized)
             {
-                displayErrorReturn(Error.COMM_LINK_UNINITIALIZED, "");
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, "");
                 return;
             }
             // Session keys cannot be loaded over audio or direct USB links.
             if (IsAudioOrDirectUsb())
             {
-                displayErrorReturn(Error.CMD_NOT_AVAILABLE, CommandNames.ErrorPrefix + StringTable.GetString(-1170982566));
+                reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.ErrorPrefix + StringTable.GetString(-1170982566));
                 return;
             }
             if (DirectMode)

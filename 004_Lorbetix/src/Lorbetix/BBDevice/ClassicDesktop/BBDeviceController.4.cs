@@ -1,4 +1,8 @@
+using Lorbetix.ValsaVel.ClassicDesktop;
 using System;
+using CurrencyModeCode = Lorbetix.ValsaVel.ClassicDesktop.TransactionType;
+using TransactionType2 = almelor.TransactionType2;
+using TransactionType3 = Lorbetix.ValsaVel.ClassicDesktop.TransactionType;
 
 namespace Lorbetix.BBDevice.ClassicDesktop {
     public partial class BBDeviceController {
@@ -13,7 +17,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
             if (!ValidateLinkState()) return;
             // A link that exists but has never been initialised is reported as
             // COMM_LINK_UNINITIALIZED, which is distinct from the validation failure above.
-            if (GetConnectionPhase() == LinkState.NONE) { ReportError(
+            if (GetConnectionPhase() == LinkState.NONE) { reportErrorCommInternal(
                 Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
             
             // There are three mutually exclusive routes. IccChannel takes audio or direct USB,
@@ -45,9 +49,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
                 {
                     if (((System.String)DictionaryHelper2.Get(data, StringTable.Get(-1170987334))).Equals(string.Empty, StringComparison.OrdinalIgnoreCase) || ((System.String)DictionaryHelper2.Get(data, StringTable.Get(-1170987334))).Equals(StringTable.Get(-1170987318), StringComparison.OrdinalIgnoreCase)) { option = EmvOption.START; }
                     else if (((System.String)DictionaryHelper2.Get(data, StringTable.Get(-1170987334))).Equals(StringTable.Get(-1170987322), StringComparison.OrdinalIgnoreCase)) { option = EmvOption.START_WITH_FORCE_ONLINE; }
-                    else { ReportError(Error.INPUT_INVALID, string.Empty); return; }
+                    else { reportErrorCommInternal(Error.INPUT_INVALID, string.Empty); return; }
                 }
-                else { ReportError(Error.INPUT_INVALID, string.Empty); return; }
+                else { reportErrorCommInternal(Error.INPUT_INVALID, string.Empty); return; }
                 // On this link the option entry is overwritten in place with the value LedMapper
                 // gives. The caller's dictionary is changed, so the caller sees the mapped option
                 // after this call and not its own input.
@@ -66,14 +70,14 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
                     // A direct cast fails for a missing value, a string or any boxed type other
                     // than TransactionType. Every such case is reported as invalid input and the
                     // transaction is not started.
-                    try { type = (TransactionType)DictionaryHelper2.Get(data, StringTable.Get(-1170985596)); } catch (Exception) { ReportError(Error.INPUT_INVALID, string.Empty); return; }
+                    try { type = (TransactionType)DictionaryHelper2.Get(data, StringTable.Get(-1170985596)); } catch (Exception) { reportErrorCommInternal(Error.INPUT_INVALID, string.Empty); return; }
                     CurrencyModeCode rawType = LedMapper.Map(type);
                     DictionaryHelper2.Put(data, StringTable.Get(-1170985596), rawType);
                 }
                 if (data.ContainsKey(StringTable.Get(-1170988333)))
                 {
                     CheckCardMode mode;
-                    try { mode = (CheckCardMode)DictionaryHelper2.Get(data, StringTable.Get(-1170988333)); } catch (Exception) { ReportError(Error.INPUT_INVALID, string.Empty); return; }
+                    try { mode = (CheckCardMode)DictionaryHelper2.Get(data, StringTable.Get(-1170988333)); } catch (Exception) { reportErrorCommInternal(Error.INPUT_INVALID, string.Empty); return; }
                     emvswipeapi_pcwd.CheckCardMode mode2 = LedMapper.Map(mode);
                     DictionaryHelper2.Put(data, StringTable.Get(-1170988333), mode2);
                 } else {
@@ -103,9 +107,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
                 {
                     if (((System.String)DictionaryHelper2.Get(data, StringTable.Get(-1170987334))).Equals(string.Empty, StringComparison.OrdinalIgnoreCase) || ((System.String)DictionaryHelper2.Get(data, StringTable.Get(-1170987334))).Equals(StringTable.Get(-1170987318), StringComparison.OrdinalIgnoreCase)) { option = EmvOption.START; }
                     else if (((System.String)DictionaryHelper2.Get(data, StringTable.Get(-1170987334))).Equals(StringTable.Get(-1170987322), StringComparison.OrdinalIgnoreCase)) { option = EmvOption.START_WITH_FORCE_ONLINE; }
-                    else { ReportError(Error.INPUT_INVALID, string.Empty); return; }
+                    else { reportErrorCommInternal(Error.INPUT_INVALID, string.Empty); return; }
                 }
-                else { ReportError(Error.INPUT_INVALID, string.Empty); return; }
+                else { reportErrorCommInternal(Error.INPUT_INVALID, string.Empty); return; }
 
                 // The default branch cannot be reached from the parsing above, which only yields
                 // START or START_WITH_FORCE_ONLINE. It guards against a new EmvOption value being
@@ -114,7 +118,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
                 {
                     case EmvOption.START: DictionaryHelper2.Put(request, StringTable.Get(-1170987334), almelor.EmvOption.START); break;
                     case EmvOption.START_WITH_FORCE_ONLINE: DictionaryHelper2.Put(request, StringTable.Get(-1170987334), almelor.EmvOption.START_WITH_FORCE_ONLINE); break;
-                    default: ReportError(Error.INPUT_INVALID, string.Empty); return;
+                    default: reportErrorCommInternal(Error.INPUT_INVALID, string.Empty); return;
                 }
                 // Each plain key is copied only when present, with its value passed through
                 // untouched. Type checking of these values is left to the receiving link.
@@ -141,7 +145,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
                     // The array is converted to the universal currency form before forwarding,
                     // because sessionManager does not receive the caller's own type.
                     if (currencyCode is CurrencyCharacter[]) { DictionaryHelper2.Put(request, StringTable.Get(-1170985528), DataConverter.ToUniversalCurrency((CurrencyCharacter[]) currencyCode)); }
-                    else { ReportError(Error.INPUT_INVALID, string.Empty); return; }
+                    else { reportErrorCommInternal(Error.INPUT_INVALID, string.Empty); return; }
                 }
                 if (data.ContainsKey(StringTable.Get(-1170988241))) { DictionaryHelper2.Put(request, StringTable.Get(-1170988241), DictionaryHelper2.Get(data, StringTable.Get(-1170988241))); }
                 if (data.ContainsKey(StringTable.Get(-1170988225))) { DictionaryHelper2.Put(request, StringTable.Get(-1170988225), DictionaryHelper2.Get(data, StringTable.Get(-1170988225))); }
@@ -151,7 +155,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
                     TransactionType type;
                     // The same cast rule as on the other links applies. The value must already be
                     // a boxed TransactionType, and anything else aborts with INPUT_INVALID.
-                    try { type = (TransactionType)DictionaryHelper2.Get(data, StringTable.Get(-1170985596)); } catch (Exception) { ReportError(Error.INPUT_INVALID, string.Empty); return; }
+                    try { type = (TransactionType)DictionaryHelper2.Get(data, StringTable.Get(-1170985596)); } catch (Exception) { reportErrorCommInternal(Error.INPUT_INVALID, string.Empty); return; }
                     TransactionType2 universalType = DataConverter.ToUniversalTransactionType(type);
                     DictionaryHelper2.Put(request, StringTable.Get(-1170985596), universalType);
                 }
@@ -159,7 +163,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
                 if (data.ContainsKey(StringTable.Get(-1170988333)))
                 {
                     CheckCardMode mode;
-                    try { mode = (CheckCardMode)DictionaryHelper2.Get(data, StringTable.Get(-1170988333)); } catch (Exception) { ReportError(Error.INPUT_INVALID, string.Empty); return; }
+                    try { mode = (CheckCardMode)DictionaryHelper2.Get(data, StringTable.Get(-1170988333)); } catch (Exception) { reportErrorCommInternal(Error.INPUT_INVALID, string.Empty); return; }
                     almelor.CheckCardMode mode2 = DataConverter.ToUniversalCheckCardMode(mode);
                     DictionaryHelper2.Put(request, StringTable.Get(-1170988333), mode2);
                 } else {
@@ -210,9 +214,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
                 {
                     if (((System.String)DictionaryHelper2.Get(data, StringTable.Get(-1170987334))).Equals(string.Empty, StringComparison.OrdinalIgnoreCase) || ((System.String)DictionaryHelper2.Get(data, StringTable.Get(-1170987334))).Equals(StringTable.Get(-1170987318), StringComparison.OrdinalIgnoreCase)) { option = EmvOption.START; }
                     else if (((System.String)DictionaryHelper2.Get(data, StringTable.Get(-1170987334))).Equals(StringTable.Get(-1170987322), StringComparison.OrdinalIgnoreCase)) { option = EmvOption.START_WITH_FORCE_ONLINE; }
-                    else { ReportError(Error.INPUT_INVALID, string.Empty); return; }
+                    else { reportErrorCommInternal(Error.INPUT_INVALID, string.Empty); return; }
                 }
-                else { ReportError(Error.INPUT_INVALID, string.Empty); return; }
+                else { reportErrorCommInternal(Error.INPUT_INVALID, string.Empty); return; }
 
                 // This path uses StartMode values for the option rather than EmvOption. The
                 // PlainChannel link expects its own enum.
@@ -220,7 +224,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
                 {
                     case EmvOption.START: DictionaryHelper2.Put(request, StringTable.Get(-1170987334), StartMode.START); break;
                     case EmvOption.START_WITH_FORCE_ONLINE: DictionaryHelper2.Put(request, StringTable.Get(-1170987334), StartMode.START_WITH_FORCE_ONLINE); break;
-                    default: ReportError(Error.INPUT_INVALID, string.Empty); return;
+                    default: reportErrorCommInternal(Error.INPUT_INVALID, string.Empty); return;
                 }
                 if (data.ContainsKey(StringTable.Get(-1170988313))) { DictionaryHelper2.Put(request, StringTable.Get(-1170988313), DictionaryHelper2.Get(data, StringTable.Get(-1170988313))); }
                 if (data.ContainsKey(StringTable.Get(-1170987254))) { DictionaryHelper2.Put(request, StringTable.Get(-1170987254), DictionaryHelper2.Get(data, StringTable.Get(-1170987254))); }
@@ -236,7 +240,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
                 if (data.ContainsKey(StringTable.Get(-1170988333)))
                 {
                     CheckCardMode mode;
-                    try { mode = (CheckCardMode)DictionaryHelper2.Get(data, StringTable.Get(-1170988333)); } catch (Exception) { ReportError(Error.INPUT_INVALID, string.Empty); return; }
+                    try { mode = (CheckCardMode)DictionaryHelper2.Get(data, StringTable.Get(-1170988333)); } catch (Exception) { reportErrorCommInternal(Error.INPUT_INVALID, string.Empty); return; }
                     // DataConverter.Convert is overloaded. The static type of the argument picks
                     // the target type, here the CheckCardMode used by the PlainChannel link.
                     wisepad_pcwd_ver1.CheckCardMode mode2 = DataConverter.Convert(mode);
@@ -250,7 +254,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
                 if (data.ContainsKey(StringTable.Get(-1170985596)))
                 {
                     TransactionType type;
-                    try { type = (TransactionType)DictionaryHelper2.Get(data, StringTable.Get(-1170985596)); } catch (Exception) { ReportError(Error.INPUT_INVALID, string.Empty); return; }
+                    try { type = (TransactionType)DictionaryHelper2.Get(data, StringTable.Get(-1170985596)); } catch (Exception) { reportErrorCommInternal(Error.INPUT_INVALID, string.Empty); return; }
                     TransactionType3 type2 = DataConverter.Convert(type);
                     DictionaryHelper2.Put(request, StringTable.Get(-1170985596), type2);
                 }
@@ -260,14 +264,14 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
                     // As on DirectMode, a currency entry that is not a CurrencyCharacter array
                     // aborts the call rather than being skipped.
                     if (currencyCode is CurrencyCharacter[]) { DictionaryHelper2.Put(request, StringTable.Get(-1170985528), DataConverter.Convert((CurrencyCharacter[])currencyCode)); }
-                    else { ReportError(Error.INPUT_INVALID, string.Empty); return; }
+                    else { reportErrorCommInternal(Error.INPUT_INVALID, string.Empty); return; }
                 }
                 // Only this link accepts a card scheme entry. It must be a boxed CardScheme or the
                 // call ends with INPUT_INVALID.
                 if (data.ContainsKey(StringTable.Get(-1170987890)))
                 {
                     CardScheme type;
-                    try { type = (CardScheme)DictionaryHelper2.Get(data, StringTable.Get(-1170987890)); } catch (Exception) { ReportError(Error.INPUT_INVALID, string.Empty); return; }
+                    try { type = (CardScheme)DictionaryHelper2.Get(data, StringTable.Get(-1170987890)); } catch (Exception) { reportErrorCommInternal(Error.INPUT_INVALID, string.Empty); return; }
                     wisepad_pcwd_ver1.CardScheme cardScheme = DataConverter.Convert(type);
                     DictionaryHelper2.Put(request, StringTable.Get(-1170987890), cardScheme);
                 }
@@ -285,8 +289,8 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.LogPrefix + StringTable.Get(-1170987887), StringTable.Get(-1170987843) + index, LogCategory.FUNCTION);
             if (!EnsureListenerSet()) return;
             if (!ValidateLinkState()) return;
-            if (GetConnectionPhase() == LinkState.NONE) { ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
-            if (IsAudioOrDirectUsb()) IccChannel.SelectApplication(index);
+            if (GetConnectionPhase() == LinkState.NONE) { reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
+            if (IsAudioOrDirectUsb()) IccChannel.SelectItem(index);
             else if (DirectMode) sessionManager.SelectApplication(index);
             else PlainChannel.SetSlot(index);
         }
@@ -299,10 +303,10 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.LogPrefix + StringTable.Get(-1170988668) + FieldKeys.SelectAccountType + StringTable.Get(-1170981385), StringTable.Get(-1170987843) + index, LogCategory.FUNCTION);
             if (!EnsureListenerSet()) return;
             if (!ValidateLinkState()) return;
-            if (GetConnectionPhase() == LinkState.NONE) { ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
-            if (IsAudioOrDirectUsb()) IccChannel.SelectAccountType(index);
+            if (GetConnectionPhase() == LinkState.NONE) { reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
+            if (IsAudioOrDirectUsb()) IccChannel.SelectHostItem(index);
             else if (DirectMode) sessionManager.SelectAccountType(index);
-            else ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + FieldKeys.SelectAccountType);
+            else reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + FieldKeys.SelectAccountType);
         }
 
         /// <summary>
@@ -313,7 +317,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.LogPrefix + StringTable.Get(-1170987827), string.Empty, LogCategory.FUNCTION);
             if (!EnsureListenerSet()) return;
             if (!ValidateLinkState()) return;
-            if (GetConnectionPhase() == LinkState.NONE) { ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
+            if (GetConnectionPhase() == LinkState.NONE) { reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
             if (IsAudioOrDirectUsb()) IccChannel.ReadKeys();
             else if (DirectMode) sessionManager.CancelSelectApplication();
             else PlainChannel.ClearSlot();
@@ -327,10 +331,10 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.LogPrefix + StringTable.Get(-1170988668) + FieldKeys.CancelSelectAccountType + StringTable.Get(-1170981385), string.Empty, LogCategory.FUNCTION);
             if (!EnsureListenerSet()) return;
             if (!ValidateLinkState()) return;
-            if (GetConnectionPhase() == LinkState.NONE) { ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
+            if (GetConnectionPhase() == LinkState.NONE) { reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
             if (IsAudioOrDirectUsb()) IccChannel.ResetDevice();
             else if (DirectMode) sessionManager.CancelSelectAccountType();
-            else ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + FieldKeys.CancelSelectAccountType);
+            else reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + FieldKeys.CancelSelectAccountType);
         }
 
         /// <summary>
@@ -341,8 +345,8 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.LogPrefix + StringTable.Get(-1170987793), StringTable.Get(-1170987775) + tlv, LogCategory.FUNCTION);
             if (!EnsureListenerSet()) return;
             if (!ValidateLinkState()) return;
-            if (GetConnectionPhase() == LinkState.NONE) { ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
-            if (IsAudioOrDirectUsb()) IccChannel.SendOnlineProcessResult(tlv);
+            if (GetConnectionPhase() == LinkState.NONE) { reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
+            if (IsAudioOrDirectUsb()) IccChannel.SendOptionalData(tlv);
             else if (DirectMode) sessionManager.SendOnlineProcessResult(tlv);
             else PlainChannel.SendDataItem(tlv);
         }
@@ -355,8 +359,8 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.LogPrefix + StringTable.Get(-1170987745), StringTable.Get(-1170987720) + terminalTime, LogCategory.FUNCTION);
             if (!EnsureListenerSet()) return;
             if (!ValidateLinkState()) return;
-            if (GetConnectionPhase() == LinkState.NONE) { ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
-            if (IsAudioOrDirectUsb()) IccChannel.SendTerminalTime(terminalTime);
+            if (GetConnectionPhase() == LinkState.NONE) { reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
+            if (IsAudioOrDirectUsb()) IccChannel.SendIdentifier(terminalTime);
             else if (DirectMode) sessionManager.SendTerminalTime(terminalTime);
             else PlainChannel.SendHexBytes(terminalTime);
         }
@@ -368,8 +372,8 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.LogPrefix + StringTable.Get(-1170987711), StringTable.Get(-1170987680) + isConfirmed.ToString(), LogCategory.FUNCTION);
             if (!EnsureListenerSet()) return;
             if (!ValidateLinkState()) return;
-            if (GetConnectionPhase() == LinkState.NONE) { ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
-            if (IsAudioOrDirectUsb()) IccChannel.SendFinalConfirmResult(isConfirmed);
+            if (GetConnectionPhase() == LinkState.NONE) { reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
+            if (IsAudioOrDirectUsb()) IccChannel.SetTertiaryFlag(isConfirmed);
             else if (DirectMode) sessionManager.SendFinalConfirmResult(isConfirmed);
             else PlainChannel.SetFlag36(isConfirmed);
         }
@@ -382,10 +386,10 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.LogPrefix + StringTable.Get(-1170987658), StringTable.Get(-1170987680) + isConfirmed.ToString(), LogCategory.FUNCTION);
             if (!EnsureListenerSet()) return;
             if (!ValidateLinkState()) return;
-            if (GetConnectionPhase() == LinkState.NONE) { ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }
-            if (IsAudioOrDirectUsb()) ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + FieldKeys.SetAmountConfirmResult);
+            if (GetConnectionPhase() == LinkState.NONE) { reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }
+            if (IsAudioOrDirectUsb()) reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + FieldKeys.SetAmountConfirmResult);
             else if (DirectMode) sessionManager.SetAmountConfirmResult(isConfirmed);
-            else ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + FieldKeys.SetAmountConfirmResult);
+            else reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + FieldKeys.SetAmountConfirmResult);
         }
 
         /// <summary>
@@ -396,9 +400,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
         {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.LogPrefix + StringTable.Get(-1170987610), StringTable.Get(-1170987579) + amountConfirmResult.ToString(), LogCategory.FUNCTION);
             if (!EnsureListenerSet()) return;
-            if (GetConnectionPhase() == LinkState.NONE) { ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }
+            if (GetConnectionPhase() == LinkState.NONE) { reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }
 
-            if (IsAudioOrDirectUsb()) IccChannel.SendAmountConfirmFlag(amountConfirmResult);
+            if (IsAudioOrDirectUsb()) IccChannel.SetPrimaryFlag(amountConfirmResult);
             else if (DirectMode) sessionManager.SendAmountConfirmFlag(amountConfirmResult);
             else PlainChannel.SetFlag68(amountConfirmResult);
         }
@@ -411,8 +415,8 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.LogPrefix + StringTable.Get(-1170987711), StringTable.Get(-1170987680) + isConfirmed.ToString() + StringTable.Get(-1170987607) + tlv, LogCategory.FUNCTION);
             if (!EnsureListenerSet()) return;
             if (!ValidateLinkState()) return;
-            if (GetConnectionPhase() == LinkState.NONE) { ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
-            if (IsAudioOrDirectUsb()) IccChannel.SendFinalConfirmResult(isConfirmed, tlv);
+            if (GetConnectionPhase() == LinkState.NONE) { reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
+            if (IsAudioOrDirectUsb()) IccChannel.SetTertiaryFlag(isConfirmed, tlv);
             else if (DirectMode) sessionManager.SendFinalConfirmResult(isConfirmed, tlv);
             else PlainChannel.SetFlag36(isConfirmed);
         }
@@ -425,8 +429,8 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.LogPrefix + StringTable.Get(-1170987543), StringTable.Get(-1170987524) + numOfReceipt + StringTable.Get(-1170990587) + reprintOrPrintNextTimeout, LogCategory.FUNCTION);
             if (!EnsureListenerSet()) return;
             if (!ValidateLinkState()) return;
-            if (GetConnectionPhase() == LinkState.NONE) { ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170981202)); return; }            
-            if (IsAudioOrDirectUsb()) ReportError(Error.CMD_NOT_AVAILABLE, StringTable.Get(-1170990536));
+            if (GetConnectionPhase() == LinkState.NONE) { reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170981202)); return; }            
+            if (IsAudioOrDirectUsb()) reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, StringTable.Get(-1170990536));
             else if (DirectMode)
             {
                 // The two integers are boxed into a request dictionary. They are not
@@ -436,7 +440,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
                 DictionaryHelper2.Put(request, StringTable.Get(-1170990481), reprintOrPrintNextTimeout);
                 sessionManager.StartPrint(request);
             }
-            else ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170981202));
+            else reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170981202));
         }
 
         public void sendPrintData(byte[] data) {
@@ -445,11 +449,11 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
             if (!ValidateLinkState()) return;
             // A Bluetooth Smart connection is rejected before the NONE check, so it reports
             // CMD_NOT_AVAILABLE even though a link is present.
-            if (GetConnectionPhase() == LinkState.BLUETOOTH_SMART) { ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170981199)); return; }
-            if (GetConnectionPhase() == LinkState.NONE) { ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
-            if (IsAudioOrDirectUsb()) ReportError(Error.CMD_NOT_AVAILABLE, StringTable.Get(-1170990438));
+            if (GetConnectionPhase() == LinkState.BLUETOOTH_SMART) { reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170981199)); return; }
+            if (GetConnectionPhase() == LinkState.NONE) { reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
+            if (IsAudioOrDirectUsb()) reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, StringTable.Get(-1170990438));
             else if (DirectMode) sessionManager.SendPrintData(data);
-            else ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170981199));
+            else reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170981199));
         }
 
         /// <summary>
@@ -460,16 +464,16 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.LogPrefix + StringTable.Get(-1170990415), StringTable.Get(-1170983980) + DataConverter.FormatDictionary(data), LogCategory.FUNCTION);
             if (!EnsureListenerSet()) return;
             if (!ValidateLinkState()) return;
-            if (GetConnectionPhase() == LinkState.BLUETOOTH_SMART) { ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170990375)); return; }
-            if (GetConnectionPhase() == LinkState.NONE) { ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
-            if (IsAudioOrDirectUsb()) { ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170990375)); return; }
+            if (GetConnectionPhase() == LinkState.BLUETOOTH_SMART) { reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170990375)); return; }
+            if (GetConnectionPhase() == LinkState.NONE) { reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
+            if (IsAudioOrDirectUsb()) { reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170990375)); return; }
             System.Nullable<DisplayPromptOption> displayPromptOption = null;
             // The casts to nullable enums accept a missing or null entry as no value. Any other
             // type is reported as INPUT_INVALID. If data is null, the behaviour depends on
             // DictionaryHelper2.Get.
-            try { displayPromptOption = (DisplayPromptOption?) DictionaryHelper2.Get(data, StringTable.Get(-1170990355)); } catch (Exception) { ReportError(Error.INPUT_INVALID, StringTable.Get(-1170990344)); return; }
+            try { displayPromptOption = (DisplayPromptOption?) DictionaryHelper2.Get(data, StringTable.Get(-1170990355)); } catch (Exception) { reportErrorCommInternal(Error.INPUT_INVALID, StringTable.Get(-1170990344)); return; }
             System.Nullable<DisplayPromptIcon> displayPromptIcon = null;
-            try { displayPromptIcon = (DisplayPromptIcon?) DictionaryHelper2.Get(data, FieldKeys.PromptIcon); } catch (Exception) { ReportError(Error.INPUT_INVALID, FieldKeys.InvalidInputPrefix + StringTable.Get(-1170988880) + FieldKeys.PromptIcon); return; }
+            try { displayPromptIcon = (DisplayPromptIcon?) DictionaryHelper2.Get(data, FieldKeys.PromptIcon); } catch (Exception) { reportErrorCommInternal(Error.INPUT_INVALID, FieldKeys.InvalidInputPrefix + StringTable.Get(-1170988880) + FieldKeys.PromptIcon); return; }
             if (DirectMode) {
                 // The caller's dictionary is modified in place. Option and icon values are
                 // replaced by their converted forms before the same dictionary is handed on.
@@ -477,18 +481,18 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
                 if (displayPromptIcon.HasValue) DictionaryHelper2.Put(data, FieldKeys.PromptIcon, DataConverter.Convert(displayPromptIcon).Value);
                 sessionManager.DisplayPrompt(data);
             }
-            else ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170990375));
+            else reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170990375));
         }
         
         public void cancelDisplayPrompt() {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.LogPrefix + StringTable.Get(-1170990321), string.Empty, LogCategory.FUNCTION);
             if (!EnsureListenerSet()) return;
             if (!ValidateLinkState()) return;
-            if (GetConnectionPhase() == LinkState.BLUETOOTH_SMART) { ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170990291)); return; }
-            if (GetConnectionPhase() == LinkState.NONE) { ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
-            if (IsAudioOrDirectUsb()) ReportError(Error.CMD_NOT_AVAILABLE, StringTable.Get(-1170990281));
+            if (GetConnectionPhase() == LinkState.BLUETOOTH_SMART) { reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170990291)); return; }
+            if (GetConnectionPhase() == LinkState.NONE) { reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
+            if (IsAudioOrDirectUsb()) reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, StringTable.Get(-1170990281));
             else if (DirectMode) sessionManager.CancelDisplayPrompt();
-            else ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170990291));
+            else reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170990291));
         }
 
         /// <summary>
@@ -499,11 +503,11 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.LogPrefix + StringTable.Get(-1170990240), StringTable.Get(-1170983980) + DictionaryHelper2.Describe<string, object>(data), LogCategory.FUNCTION);
             if (!EnsureListenerSet()) return;
             if (!ValidateLinkState()) return;
-            if (GetConnectionPhase() == LinkState.BLUETOOTH_SMART) { ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170981903)); return; }
-            if (GetConnectionPhase() == LinkState.NONE) { ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
-            if (IsAudioOrDirectUsb()) IccChannel.EnableAccountSelection(data);
+            if (GetConnectionPhase() == LinkState.BLUETOOTH_SMART) { reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170981903)); return; }
+            if (GetConnectionPhase() == LinkState.NONE) { reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
+            if (IsAudioOrDirectUsb()) IccChannel.SendHostSettings(data);
             else if (DirectMode) sessionManager.EnableAccountSelection(data);
-            else ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170981903));
+            else reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170981903));
         }
 
         /// <summary>
@@ -514,11 +518,11 @@ namespace Lorbetix.BBDevice.ClassicDesktop {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.LogPrefix + StringTable.Get(-1170990205), string.Empty, LogCategory.FUNCTION);
             if (!EnsureListenerSet()) return;
             if (!ValidateLinkState()) return;
-            if (GetConnectionPhase() == LinkState.BLUETOOTH_SMART) { ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170982884)); return; }
-            if (GetConnectionPhase() == LinkState.NONE) { ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
-            if (IsAudioOrDirectUsb()) IccChannel.DisableAccountSelection();
+            if (GetConnectionPhase() == LinkState.BLUETOOTH_SMART) { reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170982884)); return; }
+            if (GetConnectionPhase() == LinkState.NONE) { reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty); return; }            
+            if (IsAudioOrDirectUsb()) IccChannel.QueryHostStatus();
             else if (DirectMode) sessionManager.DisableAccountSelection();
-            else ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170982884));
+            else reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.NotAvailablePrefix + StringTable.Get(-1170982884));
         }
     }
 }

@@ -1,3 +1,4 @@
+using Lorbetix.ValsaVel.ClassicDesktop;
 using System;
 using System.Collections.Generic;
 
@@ -5,6 +6,69 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 {
     public partial class BBDeviceController
     {
+			/// <summary>
+			/// The log tag, texts and dictionary keys of the functions below, under the names this part
+			/// uses. Each takes the value the other parts use for the same thing.
+			/// </summary>
+			private static readonly string TAG = StringTable.Get(-1170981860);
+			private static readonly string TAG_DATA = StringTable.Get(-1170983980);
+			private static readonly string TAG_PARAMETER = FieldKeys.InvalidInputPrefix;
+			private static readonly string TAG_PARAMETER_DATA_ERROR = FieldKeys.InvalidInputPrefix + StringTable.Get(-1170988880);
+			private static readonly string TAG_INPUT_TO_BE_NULL = StringTable.Get(-1170988880) + FieldKeys.InvalidValueMessage;
+			private static readonly string TAG_COMMAND_NOT_AVAILABLE = CommandNames.NotAvailablePrefix;
+			private static readonly string TAG_HEADSET_SPECIAL_MODE_RUNNING = CommandNames.NotAvailableForAudioDevice;
+			private static readonly string TAG_CALLBACK_OUTPUT = StringTable.Get(-1170989314);
+			// enableInputAmount hands this entry to the plain channel, which reads it under the
+			// currency code's key.
+			private static readonly string KEY_AMOUNT = StringTable.Get(-1170988524);
+			private static readonly string KEY_AMOUNT_INPUT_TYPE = FieldKeys.bou;
+			private static readonly string KEY_CURRENCY_CHARACTERS = StringTable.Get(-1170985528);
+			private static readonly string KEY_DATA = StringTable.Get(-1170988194);
+			private static readonly string KEY_ENCRYPTION_METHOD = StringTable.Get(-1170989181);
+			private static readonly string KEY_ENCRYPTION_KEY_SOURCE = StringTable.Get(-1170989144);
+			private static readonly string KEY_ENCRYPTION_PADDING_METHOD = StringTable.Get(-1170989134);
+			private static readonly string KEY_ENCRYPTION_KEY_USAGE = StringTable.Get(-1170989104);
+			private static readonly string KEY_READ_NDEF_RECORD = StringTable.Get(-1170989896);
+			private static readonly string KEY_TIMEOUT_SECONDS = StringTable.Get(-1170988313);
+			private static readonly string KEY_VAS_TERMINAL_MODE = StringTable.Get(-1170989969);
+
+			/// <summary>
+			/// The log names of the public functions below: hidden strings whose own keys are not in the
+			/// tree. Each value comes through StringTable, with keys from 12001 on; the one the other
+			/// parts also name comes from FieldKeys.
+			/// </summary>
+			private static readonly string FUNCTION_ENABLE_INPUT_AMOUNT = StringTable.GetString(12001);
+			private static readonly string FUNCTION_DISABLE_INPUT_AMOUNT = StringTable.GetString(12002);
+			private static readonly string FUNCTION_UPDATE_AID = StringTable.GetString(12003);
+			private static readonly string FUNCTION_UPDATE_GPRS_SETTINGS = StringTable.GetString(12004);
+			private static readonly string FUNCTION_UPDATE_TERMINAL_SETTING = StringTable.GetString(12005);
+			private static readonly string FUNCTION_UPDATE_TERMINAL_SETTINGS = FieldKeys.FUNCTION_UPDATE_TERMINAL_SETTINGS;
+			private static readonly string FUNCTION_UPDATE_WIFI_SETTINGS = StringTable.GetString(12006);
+			private static readonly string FUNCTION_READ_AID = StringTable.GetString(12007);
+			private static readonly string FUNCTION_READ_GPRS_SETTINGS = StringTable.GetString(12008);
+			private static readonly string FUNCTION_GET_TERMINAL_SETTING = StringTable.GetString(12009);
+			private static readonly string FUNCTION_READ_WIFI_SETTINGS = StringTable.GetString(12010);
+			private static readonly string FUNCTION_GET_EMV_CARD_DATA = StringTable.GetString(12011);
+			private static readonly string FUNCTION_GET_EMV_CARD_NUMBER = StringTable.GetString(12012);
+			private static readonly string FUNCTION_GET_CAPK_LIST = StringTable.GetString(12013);
+			private static readonly string FUNCTION_GET_CAPK_DETAIL = StringTable.GetString(12014);
+			private static readonly string FUNCTION_FIND_CAPK_LOCATION = StringTable.GetString(12015);
+			private static readonly string FUNCTION_REMOVE_CAPK = StringTable.GetString(12016);
+			private static readonly string FUNCTION_UPDATE_CAPK = StringTable.GetString(12017);
+			private static readonly string FUNCTION_GET_EMV_REPORT_LIST = StringTable.GetString(12018);
+			private static readonly string FUNCTION_GET_EMV_REPORT = StringTable.GetString(12019);
+			private static readonly string FUNCTION_ENCRYPT_PIN = StringTable.GetString(12020);
+			private static readonly string FUNCTION_ENCRYPT_DATA_WITH_SETTINGS = StringTable.GetString(12021);
+			private static readonly string FUNCTION_INIT_SESSION = StringTable.GetString(12022);
+			private static readonly string FUNCTION_IS_SESSION_INITIALIZED = StringTable.GetString(12023);
+			private static readonly string FUNCTION_RESET_SESSION = StringTable.GetString(12024);
+			private static readonly string FUNCTION_START_NFC_DETECTION = StringTable.GetString(12025);
+			private static readonly string FUNCTION_STOP_NFC_DETECTION = StringTable.GetString(12026);
+			private static readonly string FUNCTION_NFC_DATA_EXCHANGE = StringTable.GetString(12027);
+			private static readonly string FUNCTION_POWER_DOWN = StringTable.GetString(12028);
+			private static readonly string FUNCTION_ENTER_STANDBY_MODE = StringTable.GetString(12029);
+			private static readonly string FUNCTION_RESET_DEVICE = StringTable.GetString(12030);
+
 			/// <summary>
 			/// Start input amount on terminal.
 			/// </summary>
@@ -36,13 +100,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				// CMD_NOT_AVAILABLE rather than COMM_LINK_UNINITIALIZED.
 				if (GetConnectionPhase () == LinkState.UNIMAG)
 				{
-					ReportError (Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_ENABLE_INPUT_AMOUNT);
+					reportErrorCommInternal (Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_ENABLE_INPUT_AMOUNT);
 					return;
 				}
 
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
@@ -50,7 +114,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				// plain channel can carry it.
 				if(this.IsAudioOrDirectUsb())
 				{
-					this.ReportError(Error.CMD_NOT_AVAILABLE, TAG_COMMAND_NOT_AVAILABLE + TAG_HEADSET_SPECIAL_MODE_RUNNING);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, TAG_COMMAND_NOT_AVAILABLE + TAG_HEADSET_SPECIAL_MODE_RUNNING);
 					return;
 				}
 
@@ -67,7 +131,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     strAmount = (string)DictionaryHelper2.getValue(data, KEY_AMOUNT);
 				}catch(Exception e)
 				{
-					this.ReportError (Error.INPUT_INVALID, TAG_PARAMETER_DATA_ERROR + KEY_AMOUNT);
+					this.reportErrorCommInternal (Error.INPUT_INVALID, TAG_PARAMETER_DATA_ERROR + KEY_AMOUNT);
 					return;
 				}
 
@@ -76,7 +140,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     _currencyCharacters = (CurrencyCharacter[])DictionaryHelper2.getValue(data, KEY_CURRENCY_CHARACTERS);
 				}catch(Exception e)
 				{
-					this.ReportError (Error.INPUT_INVALID, TAG_PARAMETER_DATA_ERROR + KEY_CURRENCY_CHARACTERS);
+					this.reportErrorCommInternal (Error.INPUT_INVALID, TAG_PARAMETER_DATA_ERROR + KEY_CURRENCY_CHARACTERS);
 					return;
 				}
 
@@ -89,7 +153,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                         _amountInputType = (AmountInputType?)DictionaryHelper2.getValue(data, KEY_AMOUNT_INPUT_TYPE);
 					}catch(Exception e)
 					{
-						this.ReportError (Error.INPUT_INVALID, TAG_PARAMETER_DATA_ERROR + KEY_AMOUNT_INPUT_TYPE);
+						this.reportErrorCommInternal (Error.INPUT_INVALID, TAG_PARAMETER_DATA_ERROR + KEY_AMOUNT_INPUT_TYPE);
 						return;
 					}
 				}
@@ -147,19 +211,19 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase () == LinkState.UNIMAG)
 				{
-					ReportError (Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_DISABLE_INPUT_AMOUNT);
+					reportErrorCommInternal (Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_DISABLE_INPUT_AMOUNT);
 					return;
 				}
 
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
 				if(this.IsAudioOrDirectUsb())
 				{
-					this.ReportError(Error.CMD_NOT_AVAILABLE, TAG_COMMAND_NOT_AVAILABLE + TAG_HEADSET_SPECIAL_MODE_RUNNING);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, TAG_COMMAND_NOT_AVAILABLE + TAG_HEADSET_SPECIAL_MODE_RUNNING);
 					return;
 				}
 
@@ -194,7 +258,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 
@@ -202,13 +266,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				// channel reports the command as unsupported.
 				if (IsAudioOrDirectUsb())
 				{
-					IccChannel.updateAID (data);
+					IccChannel.SendHostMap (data);
 				} else if (DirectMode)
 				{
 					sessionManager.updateAID (data);
 				} else
 				{
-					this.ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_UPDATE_AID);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_UPDATE_AID);
 				}
 			}
 
@@ -231,7 +295,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
@@ -239,13 +303,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				// being parsed here.
 				if (IsAudioOrDirectUsb())
 				{
-					IccChannel.updateAID (tlv);
+					IccChannel.SendHostValue (tlv);
 				} else if (DirectMode)
 				{
 					sessionManager.updateAID (tlv);
 				} else
 				{
-					this.ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_UPDATE_AID);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_UPDATE_AID);
 				}
 			}
 
@@ -268,13 +332,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase () == LinkState.UNIMAG)
 				{
-					ReportError (Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_UPDATE_GPRS_SETTINGS);
+					reportErrorCommInternal (Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_UPDATE_GPRS_SETTINGS);
 					return;
 				}
 
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
@@ -282,14 +346,14 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				// CMD_NOT_AVAILABLE.
 				if(this.IsAudioOrDirectUsb())
 				{
-					this.ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_UPDATE_GPRS_SETTINGS);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_UPDATE_GPRS_SETTINGS);
 					return;
 				}
 
 				if (DirectMode)
 					sessionManager.updateGprsSettings (data);
 				else
-					this.ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_UPDATE_GPRS_SETTINGS);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_UPDATE_GPRS_SETTINGS);
 			}
 
 			/// <summary>
@@ -314,7 +378,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 
@@ -344,7 +408,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				// run even while another command is in progress.
 				if (deviceState.checkIsBusy())
 				{
-					this.ReportError(Error.DEVICE_BUSY, FieldKeys.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
+					this.reportErrorCommInternal(Error.DEVICE_BUSY, FieldKeys.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
 					return;
 				}
 
@@ -354,7 +418,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (IsAudioOrDirectUsb ())
 				{
-					IccChannel.updateTerminalSetting (tlv);
+					IccChannel.SendRecordSet (tlv);
 				} else if (DirectMode)
 				{
 					sessionManager.updateTerminalSetting (tlv);
@@ -383,13 +447,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 
 				if (deviceState.checkIsBusy())
 				{
-					this.ReportError(Error.DEVICE_BUSY, FieldKeys.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
+					this.reportErrorCommInternal(Error.DEVICE_BUSY, FieldKeys.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
 					return;
 				}
 
@@ -399,13 +463,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (IsAudioOrDirectUsb ())
 				{
-					IccChannel.updateTerminalSettings (tlv);
+					IccChannel.SendHostRecord (tlv);
 				} else if (DirectMode)
 				{
 					sessionManager.updateTerminalSettings (tlv);
 				} else
 				{
-					ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FieldKeys.FUNCTION_UPDATE_TERMINAL_SETTINGS);
+					reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FieldKeys.FUNCTION_UPDATE_TERMINAL_SETTINGS);
 				}
 			}
 
@@ -428,13 +492,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase () == LinkState.UNIMAG)
 				{
-					ReportError (Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_UPDATE_WIFI_SETTINGS);
+					reportErrorCommInternal (Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_UPDATE_WIFI_SETTINGS);
 					return;
 				}
 
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
@@ -442,14 +506,14 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				// the headset-mode message instead of the generic one.
 				if(this.IsAudioOrDirectUsb())
 				{
-					this.ReportError(Error.CMD_NOT_AVAILABLE, TAG_COMMAND_NOT_AVAILABLE + TAG_HEADSET_SPECIAL_MODE_RUNNING);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, TAG_COMMAND_NOT_AVAILABLE + TAG_HEADSET_SPECIAL_MODE_RUNNING);
 					return;
 				}
 
 				if (DirectMode)
 					sessionManager.updateWiFiSettings (data);
 				else
-					this.ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_UPDATE_WIFI_SETTINGS);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_UPDATE_WIFI_SETTINGS);
 			}
 
 			/// <summary>
@@ -474,13 +538,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
 				if (deviceState.checkIsBusy())
 				{
-					this.ReportError(Error.DEVICE_BUSY, FieldKeys.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
+					this.reportErrorCommInternal(Error.DEVICE_BUSY, FieldKeys.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
 					return;
 				}
 				
@@ -488,7 +552,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				// device reports DEVICE_BUSY first.
 				if (!DataConverter.isValidAppIndex(appIndex))
 				{
-					ReportError (Error.INPUT_INVALID, ReaderMessages.MessageText30 + FUNCTION_READ_AID + FieldKeys.INPUT_ERROR_STRING_POSTFIX);
+					reportErrorCommInternal (Error.INPUT_INVALID, ReaderMessages.MessageText30 + FUNCTION_READ_AID + FieldKeys.INPUT_ERROR_STRING_POSTFIX);
 					return;
 				}
 
@@ -498,13 +562,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 
 				if (IsAudioOrDirectUsb ())
 				{
-					IccChannel.readAID (appIndex);
+					IccChannel.SendHostText (appIndex);
 				} else if (DirectMode)
 				{
 					sessionManager.readAID (appIndex);
 				} else
 				{
-					this.ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_READ_AID);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_READ_AID);
 				}
 			}
 
@@ -527,19 +591,19 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase () == LinkState.UNIMAG)
 				{
-					ReportError (Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_READ_GPRS_SETTINGS);
+					reportErrorCommInternal (Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_READ_GPRS_SETTINGS);
 					return;
 				}
 
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
 				if(this.IsAudioOrDirectUsb())
 				{
-					this.ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_READ_GPRS_SETTINGS);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_READ_GPRS_SETTINGS);
 					return;
 				}
 
@@ -548,7 +612,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				if (DirectMode)
 					sessionManager.readGprsSettings ();
 				else
-					this.ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_READ_GPRS_SETTINGS);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_READ_GPRS_SETTINGS);
 			}
 
 			/// <summary>
@@ -573,13 +637,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
 				if (deviceState.checkIsBusy())
 				{
-					this.ReportError(Error.DEVICE_BUSY, FieldKeys.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
+					this.reportErrorCommInternal(Error.DEVICE_BUSY, FieldKeys.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
 					return;
 				}
 				
@@ -590,7 +654,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				{
 					if (getConnectionMode() == ConnectionMode.AUDIO)
 					{
-						this.ReportError(Error.INPUT_INVALID, TAG_PARAMETER + dol + TAG_INPUT_TO_BE_NULL);
+						this.reportErrorCommInternal(Error.INPUT_INVALID, TAG_PARAMETER + dol + TAG_INPUT_TO_BE_NULL);
 						return;
 					}
 					else if (DirectMode)
@@ -599,7 +663,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 						return;
 					}else
 					{
-						this.ReportError(Error.INPUT_INVALID, TAG_PARAMETER + dol + TAG_INPUT_TO_BE_NULL);
+						this.reportErrorCommInternal(Error.INPUT_INVALID, TAG_PARAMETER + dol + TAG_INPUT_TO_BE_NULL);
 						return;
 					}
 				}
@@ -609,7 +673,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 
 				if (IsAudioOrDirectUsb ())
 				{
-					IccChannel.readTerminalSetting (dol);
+					IccChannel.SendValidatedRecord (dol);
 				} else if (DirectMode)
 				{
 					sessionManager.readTerminalSetting (dol);
@@ -638,19 +702,19 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase () == LinkState.UNIMAG)
 				{
-					ReportError (Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_READ_WIFI_SETTINGS);
+					reportErrorCommInternal (Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_READ_WIFI_SETTINGS);
 					return;
 				}
 
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
 				if(this.IsAudioOrDirectUsb())
 				{
-					this.ReportError(Error.CMD_NOT_AVAILABLE, TAG_COMMAND_NOT_AVAILABLE + TAG_HEADSET_SPECIAL_MODE_RUNNING);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, TAG_COMMAND_NOT_AVAILABLE + TAG_HEADSET_SPECIAL_MODE_RUNNING);
 					return;
 				}
 
@@ -658,7 +722,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				if (DirectMode)
 					sessionManager.readWiFiSettings ();
 				else
-					this.ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_READ_WIFI_SETTINGS);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_READ_WIFI_SETTINGS);
 			}
 
 			/// <summary>
@@ -680,7 +744,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
@@ -715,7 +779,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
@@ -750,7 +814,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
@@ -758,7 +822,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				// commands below do not check the busy state.
 				if (deviceState.checkIsBusy())
 				{
-					this.ReportError(Error.DEVICE_BUSY, Constants.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
+					this.reportErrorCommInternal(Error.DEVICE_BUSY, Constants.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
 					return;
 				}
 
@@ -798,13 +862,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
 				if (deviceState.checkIsBusy())
 				{
-					this.ReportError(Error.DEVICE_BUSY, Constants.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
+					this.reportErrorCommInternal(Error.DEVICE_BUSY, Constants.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
 					return;
 				}
 
@@ -813,7 +877,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 
 				if (IsAudioOrDirectUsb ())
 				{
-					IccChannel.getCAPKDetail (location);
+					IccChannel.SendPayload (location);
 				} else if (DirectMode)
 				{
 					sessionManager.getCAPKDetail (location);
@@ -845,13 +909,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
 				if (deviceState.checkIsBusy())
 				{
-					this.ReportError(Error.DEVICE_BUSY, Constants.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
+					this.reportErrorCommInternal(Error.DEVICE_BUSY, Constants.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
 					return;
 				}
 
@@ -871,7 +935,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			{
 				if (IsAudioOrDirectUsb ())
 				{
-					IccChannel.findCAPKLocation (data);
+					IccChannel.SendKeyParts (data);
 				} else if (DirectMode)
 				{
 					sessionManager.findCAPKLocation (data);
@@ -900,7 +964,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (deviceState.checkIsBusy())
 				{
-					this.ReportError(Error.DEVICE_BUSY, Constants.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
+					this.reportErrorCommInternal(Error.DEVICE_BUSY, Constants.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
 					return;
 				}
                 // Removal uses the same routing as findCAPKLocation. Only the recorded status
@@ -932,13 +996,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
 				if (deviceState.checkIsBusy())
 				{
-					this.ReportError(Error.DEVICE_BUSY, Constants.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
+					this.reportErrorCommInternal(Error.DEVICE_BUSY, Constants.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
 					return;
 				}
 
@@ -956,7 +1020,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			{
 				if (IsAudioOrDirectUsb ())
 				{
-					IccChannel.updateCAPK (LedMapper.toNativeType (capk));
+					IccChannel.SendTextSlots (LedMapper.toNativeType (capk));
 				} else if (DirectMode)
 				{
 					sessionManager.updateCAPK (DataConverter.capkToDictionary (capk));
@@ -985,7 +1049,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
@@ -1023,14 +1087,14 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
 				// The application index is passed on unchecked and no status is recorded.
 				if (IsAudioOrDirectUsb ())
 				{
-					IccChannel.getEmvReport (applicationIndex);
+					IccChannel.SendSessionData (applicationIndex);
 				}else if (DirectMode)
 				{
 					sessionManager.getEmvReport (applicationIndex);
@@ -1061,13 +1125,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
 				if (IsAudioOrDirectUsb ())
 				{
-					IccChannel.encryptPin (data);
+					IccChannel.SendDataPair (data);
 				} else if (DirectMode)
 				{
 					sessionManager.encryptPin (data);
@@ -1075,7 +1139,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				{
 					// The plain channel cannot encrypt a PIN, so it reports CMD_NOT_AVAILABLE with
 					// no detail text.
-					this.ReportError(Error.CMD_NOT_AVAILABLE, string.Empty);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, string.Empty);
 				}
 			}
 
@@ -1096,7 +1160,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				// listener and the UNKNOWN phase are checked before routing.
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
@@ -1123,10 +1187,10 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 						{
 							DictionaryHelper2.setValue(data, KEY_ENCRYPTION_KEY_USAGE, LedMapper.toNativeType((EncryptionKeyUsage)DictionaryHelper2.getValue(data, KEY_ENCRYPTION_KEY_USAGE)));
 						}
-						IccChannel.encryptDataWithSettings (data);
+						IccChannel.LoadHexData (data);
 					}catch(Exception e)
 					{
-						this.ReportError(Error.INPUT_INVALID, string.Empty);
+						this.reportErrorCommInternal(Error.INPUT_INVALID, string.Empty);
 					}
 					return;
 				}
@@ -1158,7 +1222,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 						sessionManager.encryptDataWithSettings (data);
 					}catch(Exception e)
 					{
-						this.ReportError(Error.INPUT_INVALID, string.Empty);
+						this.reportErrorCommInternal(Error.INPUT_INVALID, string.Empty);
 					}
 					return;
 				}
@@ -1167,7 +1231,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				// and INPUT_INVALID is reported.
 				if (!data.ContainsKey(KEY_DATA))
 				{
-					this.ReportError(Error.INPUT_INVALID, string.Empty);
+					this.reportErrorCommInternal(Error.INPUT_INVALID, string.Empty);
 					return;
 				}
 				
@@ -1177,7 +1241,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 					dataString = (string)DictionaryHelper2.getValue(data, KEY_DATA);
 				}catch(Exception e)
 				{
-					this.ReportError(Error.INPUT_INVALID, string.Empty);
+					this.reportErrorCommInternal(Error.INPUT_INVALID, string.Empty);
 					return;
 				}
 				
@@ -1186,7 +1250,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				// rejected before the length is read.
 				if (dataString == null || dataString.Length % 16 != 0)
 				{
-					this.ReportError(Error.INPUT_INVALID, string.Empty);
+					this.reportErrorCommInternal(Error.INPUT_INVALID, string.Empty);
 					return;
 				}
 				
@@ -1214,13 +1278,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
 				if (IsAudioOrDirectUsb ())
 				{
-					IccChannel.initSession (vendorToken);
+					IccChannel.SendHostString (vendorToken);
 				} else if (DirectMode)
 				{
 					sessionManager.initSession (vendorToken);
@@ -1246,7 +1310,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (IsAudioOrDirectUsb ())
 				{
-					return IccChannel.isSessionInitialized ();
+					return IccChannel.IsHostBusy ();
 				} else if (DirectMode)
 				{
 					return sessionManager.isSessionInitialized ();
@@ -1301,7 +1365,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
@@ -1318,13 +1382,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 							vasTerminalMode = (VASTerminalMode)DictionaryHelper2.getValue(data, KEY_VAS_TERMINAL_MODE);
 						}catch(Exception e)
 						{
-							this.ReportError(Error.INPUT_INVALID, string.Empty);
+							this.reportErrorCommInternal(Error.INPUT_INVALID, string.Empty);
 							return;
 						}
 						NativeVasTerminalMode nativeMode = LedMapper.toNativeType(vasTerminalMode);
 						DictionaryHelper2.setValue(data, KEY_VAS_TERMINAL_MODE, nativeMode);
 					}
-					IccChannel.startNfcDetection (data);
+					IccChannel.StartVas (data);
 				} else if (DirectMode)
 				{
 					// In direct mode the same key is converted to the library type instead. The
@@ -1337,7 +1401,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 							vasTerminalMode = (VASTerminalMode)DictionaryHelper2.getValue(data, KEY_VAS_TERMINAL_MODE);
 						}catch(Exception e)
 						{
-							this.ReportError(Error.INPUT_INVALID, string.Empty);
+							this.reportErrorCommInternal(Error.INPUT_INVALID, string.Empty);
 							return;
 						}
 						almelor.VASTerminalMode universalMode = DataConverter.toLibraryType(vasTerminalMode);
@@ -1347,7 +1411,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				} else
 				{
 					// NFC detection is not available on the plain channel.
-					this.ReportError(Error.CMD_NOT_AVAILABLE, string.Empty);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, string.Empty);
 				}
 			}
 
@@ -1370,19 +1434,19 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
 				if (IsAudioOrDirectUsb ())
 				{
-					IccChannel.stopNfcDetection (data);
+					IccChannel.SendHostData (data);
 				} else if (DirectMode)
 				{
 					sessionManager.stopNfcDetection (data);
 				} else
 				{
-					this.ReportError(Error.CMD_NOT_AVAILABLE, string.Empty);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, string.Empty);
 				}
 			}
 
@@ -1405,7 +1469,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
@@ -1417,7 +1481,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 					{
 						DictionaryHelper2.setValue(data, KEY_READ_NDEF_RECORD, LedMapper.toNativeType((ReadNdefRecord)DictionaryHelper2.getValue(data, KEY_READ_NDEF_RECORD)));
 					}
-					IccChannel.nfcDataExchange (data);
+					IccChannel.SendHostOptions (data);
 				} else if (DirectMode)
 				{
 					if (data.ContainsKey(KEY_READ_NDEF_RECORD))
@@ -1427,7 +1491,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 					sessionManager.nfcDataExchange (data);
 				} else
 				{
-					this.ReportError(Error.CMD_NOT_AVAILABLE, string.Empty);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, string.Empty);
 				}
 			}
 
@@ -1450,7 +1514,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
@@ -1458,13 +1522,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				// checks it.
 				if (IsAudioOrDirectUsb ())
 				{
-					IccChannel.powerDown ();
+					IccChannel.QueryHostState ();
 				} else if (DirectMode)
 				{
 					sessionManager.powerDown ();
 				} else
 				{
-					this.ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_POWER_DOWN);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_POWER_DOWN);
 				}
 			}
 
@@ -1487,19 +1551,19 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
 				if (IsAudioOrDirectUsb ())
 				{
-					IccChannel.enterStandbyMode ();
+					IccChannel.QueryHostInfo ();
 				} else if (DirectMode)
 				{
 					sessionManager.enterStandbyMode ();
 				} else
 				{
-					this.ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_ENTER_STANDBY_MODE);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_ENTER_STANDBY_MODE);
 				}
 			}
 
@@ -1522,13 +1586,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (GetConnectionPhase() == LinkState.UNKNOWN)
 				{
-					ReportError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+					reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
 					return;
 				}
 				
 				if (deviceState.checkIsBusy())
 				{
-					this.ReportError(Error.DEVICE_BUSY, Constants.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
+					this.reportErrorCommInternal(Error.DEVICE_BUSY, Constants.BUSY_PREFIX + deviceState.getFunctionName() + Constants.BUSY_POSTFIX, true);
 					return;
 				}
 
@@ -1538,13 +1602,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				
 				if (IsAudioOrDirectUsb ())
 				{
-					IccChannel.resetDevice ();
+					IccChannel.QueryHostConfig ();
 				} else if (DirectMode)
 				{
 					sessionManager.resetDevice ();
 				} else
 				{
-					this.ReportError(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_RESET_DEVICE);
+					this.reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.TAG_UNSUPPORTED_FUNCTION + FUNCTION_RESET_DEVICE);
 				}
 			}
     }

@@ -1,3 +1,4 @@
+using Lorbetix.ValsaVel.ClassicDesktop;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,7 +28,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             // An uninitialized link is rejected before any channel is chosen.
             if (GetConnectionPhase() == LinkState.NO_INTERFACE)
             {
-                RaiseError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
                 return;
             }
 
@@ -63,7 +64,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     }
                     catch (Exception)
                     {
-                        RaiseError(Error.INPUT_INVALID, string.Empty);
+                        reportErrorCommInternal(Error.INPUT_INVALID, string.Empty);
                         return;
                     }
 
@@ -72,7 +73,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     DictionaryHelper2.SetValue(data, ledKey, ledSetting);
                 }
 
-                IccChannel.ControlLed(data);
+                IccChannel.SetLeds(data);
                 return;
             }
 
@@ -102,7 +103,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     }
                     catch (Exception)
                     {
-                        RaiseError(Error.INPUT_INVALID, string.Empty);
+                        reportErrorCommInternal(Error.INPUT_INVALID, string.Empty);
                         return;
                     }
 
@@ -116,7 +117,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
 
             // Reached when no channel supports LED control for the current link.
-            RaiseError(Error.CMD_NOT_AVAILABLE, CommandNames.UnavailablePrefix + StringTable.Get(-1170982166));
+            reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.UnavailablePrefix + StringTable.Get(-1170982166));
         }
 
         /// <summary>
@@ -137,7 +138,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.NO_INTERFACE)
             {
-                RaiseError(Error.COMM_LINK_UNINITIALIZED, string.Empty);
+                reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, string.Empty);
                 return;
             }
 
@@ -153,7 +154,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 return;
             }
 
-            RaiseError(Error.CMD_NOT_AVAILABLE, CommandNames.UnavailablePrefix + StringTable.Get(-1170982329));
+            reportErrorCommInternal(Error.CMD_NOT_AVAILABLE, CommandNames.UnavailablePrefix + StringTable.Get(-1170982329));
         }
 
         /// <summary>
@@ -170,7 +171,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 
             if (IsAudioOrDirectUsb())
             {
-                IccChannel.SendCommand(command);
+                IccChannel.SendHostName(command);
                 return;
             }
 
@@ -268,7 +269,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
         {
             if (deviceState.IsBusy())
             {
-                RaiseError(Error.DEVICE_BUSY, FieldKeys.BusyMessagePrefix + deviceState.GetCommandName() + StringTable.Get(-1170985639), true);
+                reportErrorCommInternal(Error.DEVICE_BUSY, FieldKeys.BusyMessagePrefix + deviceState.GetCommandName() + StringTable.Get(-1170985639), true);
                 return;   
             }
             deviceState.SetCommand(DeviceState.DeviceCommand.FUNCTION_CALL_TRANSACTION_EMV);
@@ -280,7 +281,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
         {
             if (deviceState.IsBusy())
             {
-                RaiseError(Error.DEVICE_BUSY, FieldKeys.BusyMessagePrefix + deviceState.GetCommandName() + StringTable.Get(-1170985639), true);
+                reportErrorCommInternal(Error.DEVICE_BUSY, FieldKeys.BusyMessagePrefix + deviceState.GetCommandName() + StringTable.Get(-1170985639), true);
                 return;
             }
             deviceState.SetCommand(DeviceState.DeviceCommand.FUNCTION_SET_ENABLE_PIN);
@@ -292,7 +293,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
         {
             if (deviceState.IsBusy())
             {
-                RaiseError(Error.DEVICE_BUSY, FieldKeys.BusyMessagePrefix + deviceState.GetCommandName() + StringTable.Get(-1170985639), true);
+                reportErrorCommInternal(Error.DEVICE_BUSY, FieldKeys.BusyMessagePrefix + deviceState.GetCommandName() + StringTable.Get(-1170985639), true);
                 return;
             }
             deviceState.SetCommand(DeviceState.DeviceCommand.FUNCTION_START_EMV_WITH_CHECK_CARD);
@@ -304,7 +305,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
         {
             if (deviceState.IsBusy())
             {
-                RaiseError(Error.DEVICE_BUSY, FieldKeys.BusyMessagePrefix + deviceState.GetCommandName() + StringTable.Get(-1170985639), true);
+                reportErrorCommInternal(Error.DEVICE_BUSY, FieldKeys.BusyMessagePrefix + deviceState.GetCommandName() + StringTable.Get(-1170985639), true);
                 return;
             }
             deviceState.SetCommand(DeviceState.DeviceCommand.FUNCTION_SET_ENABLE_AID_SETTING);
@@ -409,7 +410,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 SetConnectionPhase(LinkState.NO_INTERFACE);
                 string message = DeviceInfoProvider.GetLastError();
                 DeviceInfoProvider.ResetState();
-                RaiseError(Error.FAIL_TO_START_BT, message, false);
+                reportErrorCommInternal(Error.FAIL_TO_START_BT, message, false);
                 return;
             }
 
@@ -497,7 +498,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 ShutdownWithError(string.Empty, false);
                 string message = DeviceInfoProvider.GetPendingCommand();
                 DeviceInfoProvider.ResetState();
-                RaiseError(Error.FAIL_TO_START_USB, message, false);
+                reportErrorCommInternal(Error.FAIL_TO_START_USB, message, false);
                 return;
             }
 
@@ -524,9 +525,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             // therefore not guaranteed.
             new Thread(delegate()
             {
-                if (listener != null)
+                if (ControllerListener != null)
                 {
-                    listener.onInternalFunction5(mode, new Dictionary<string, string>());
+                    ControllerListener.onWaitingForCard(mode);
                 }
 
             }).Start();
@@ -551,9 +552,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 
             new Thread(delegate()
             {
-                if (listener != null)
+                if (ControllerListener != null)
                 {
-                    listener.onInternalFunction6(result, new Dictionary<string, string>());
+                    ControllerListener.onReturnCheckCardResult(result, new Dictionary<string, string>());
                 }
 
             }).Start();
@@ -567,9 +568,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 
             new Thread(delegate()
             {
-                if (listener != null)
+                if (ControllerListener != null)
                 {
-                    listener.onInternalFunction6(result, formatID);
+                    ControllerListener.onReturnCheckCardResult(result, formatID);
                 }
 
             }).Start();
@@ -584,9 +585,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             deviceState.Reset();
             new Thread(delegate()
             {
-                if (listener != null)
+                if (ControllerListener != null)
                 {
-                    listener.onInternalFunction10(ksnOut, new Dictionary<string, string>());
+                    ControllerListener.onReturnCancelCheckCardResult(ksnOut);
                 }
 
             }).Start();
@@ -599,9 +600,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             deviceState.Reset();
             new Thread(delegate()
             {
-                if (listener != null)
+                if (ControllerListener != null)
                 {
-                    listener.onInternalFunction10(ksnOut, info);
+                    ControllerListener.onReturnCancelCheckCardResult(ksnOut);
                 }
 
             }).Start();
@@ -684,7 +685,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                         }
                         else
                         {
-                            NotifyError(Error.UNKNOWN, Messages.UnknownKeyMessage);
+                            reportErrorCommInternal(Error.UNKNOWN, Messages.UnknownKeyMessage);
                         }
 
                     }
@@ -821,9 +822,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 
             new Thread(delegate()
             {
-                if (listener != null)
+                if (ControllerListener != null)
                 {
-                    listener.onInternalFunction9(true, FilterDictionary(info, wantedKeys));
+                    ControllerListener.onReturnDeviceInfo(FilterDictionary(info, wantedKeys));
                 }
 
             }).Start();
@@ -885,9 +886,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 
             new Thread(delegate()
             {
-                if (listener != null)
+                if (ControllerListener != null)
                 {
-                    listener.onInternalFunction4(result, new Dictionary<string, string>());
+                    ControllerListener.onReturnTransactionResult(result);
                 }
 
             }).Start();
@@ -909,9 +910,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 
             new Thread(delegate()
             {
-                if (listener != null)
+                if (ControllerListener != null)
                 {
-                    listener.onInternalFunction4(result, new Dictionary<string, string>());
+                    ControllerListener.onReturnTransactionResult(result);
                 }
 
             }).Start();
@@ -979,9 +980,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             deviceState.Reset();
             new Thread(delegate()
             {
-                if (listener != null)
+                if (ControllerListener != null)
                 {
-                    listener.onInternalFunction7(result, data);
+                    ControllerListener.onReturnPinEntryResult(result, data);
                 }
 
             }).Start();
@@ -994,9 +995,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             deviceState.Reset();
             new Thread(delegate()
             {
-                if (listener != null)
+                if (ControllerListener != null)
                 {
-                    listener.onInternalFunction8(result);
+                    ControllerListener.onReturnPrintResult(result);
                 }
             }).Start();
         }
@@ -1010,7 +1011,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             {
                 if (listener != null)
                 {
-                    listener.onInternalFunction13(data);
+                    listener.onInternalFunction2(data);
                 }
             }).Start();
         }
@@ -1051,9 +1052,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             deviceState.Reset();
             new Thread(delegate()
             {
-                if (listener != null)
+                if (ControllerListener != null)
                 {
-                    listener.onInternalFunction17(result);
+                    ControllerListener.onReturnUpdateTerminalSettingResult(result);
                 }
 
             }).Start();
@@ -1098,7 +1099,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             {
                 if (listener != null)
                 {
-                    listener.onInternalFunction21(status, message);
+                    listener.onInternalFunction1(status, message);
                 }
 
             }).Start();
@@ -1116,9 +1117,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             deviceState.Reset();
             new Thread(delegate()
             {
-                if (listener != null)
+                if (ControllerListener != null)
                 {
-                    listener.onInternalFunction22(data);
+                    ControllerListener.onReturnReadTerminalSettingResult(data);
                 }
             }).Start();
         }
@@ -1224,9 +1225,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             deviceState.Reset();
             new Thread(delegate()
             {
-                if (listener != null)
+                if (ControllerListener != null)
                 {
-                    listener.onDisplayPrompt(result);
+                    ControllerListener.onReturnDisplayPromptResult(result);
                 }
             }).Start();
         }
@@ -1238,9 +1239,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             deviceState.Reset();
             new Thread(delegate()
             {
-                if (listener != null)
+                if (ControllerListener != null)
                 {
-                    listener.onInternalFunction2(key);
+                    ControllerListener.onReturnFunctionKey(key);
                 }
 
             }).Start();

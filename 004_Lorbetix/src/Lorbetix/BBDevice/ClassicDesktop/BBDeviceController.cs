@@ -1,5 +1,7 @@
+using Lorbetix.ValsaVel.ClassicDesktop;
 using System;
 using System.Collections.Generic;
+using BBDeviceControllerListener = Lorbetix.ValsaVel.ClassicDesktop.ValsaVelControllerListener;
 using System.IO;
 using System.Windows.Media.Imaging;
 using LORBETIX_USB_HID;
@@ -791,17 +793,17 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             {
                 if (GetLinkState() == ConnectionState2.None)
                 {
-                    ReportLinkError(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170984933));
+                    reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170984933));
                     return false;
                 }
                 if (GetLinkState() == ConnectionState2.Connecting)
                 {
-                    ReportLinkError(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170984883));
+                    reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170984883));
                     return false;
                 }
                 if (GetLinkState() == ConnectionState2.Disconnecting)
                 {
-                    ReportLinkError(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170984843));
+                    reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170984843));
                     return false;
                 }
             }
@@ -809,22 +811,22 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             {
                 if (GetLinkState() == ConnectionState2.None)
                 {
-                    ReportLinkError(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170984770));
+                    reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170984770));
                     return false;
                 }
                 if (GetLinkState() == ConnectionState2.Connecting)
                 {
-                    ReportLinkError(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170984721));
+                    reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170984721));
                     return false;
                 }
                 if (GetLinkState() == ConnectionState2.Disconnecting)
                 {
-                    ReportLinkError(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170984686));
+                    reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170984686));
                     return false;
                 }
                 if (GetLinkState() == ConnectionState2.Connected && DeviceInfoProvider.GetMode() == DeviceSession.OperationMode.UsbHid)
                 {
-                    ReportLinkError(Error.COMM_ERROR, StringTable.Get(-1170984614));
+                    reportErrorCommInternal(Error.COMM_ERROR, StringTable.Get(-1170984614));
                     return false;
                 }
             }
@@ -832,17 +834,17 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             {
                 if (GetLinkState() == ConnectionState2.None)
                 {
-                    ReportLinkError(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170984603));
+                    reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170984603));
                     return false;
                 }
                 if (GetLinkState() == ConnectionState2.Connecting)
                 {
-                    ReportLinkError(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170984559));
+                    reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170984559));
                     return false;
                 }
                 if (GetLinkState() == ConnectionState2.Disconnecting)
                 {
-                    ReportLinkError(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170984509));
+                    reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170984509));
                     return false;
                 }
             }
@@ -884,7 +886,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             // unchanged.
             if (portName == null || portName.Equals(string.Empty))
             {
-                ReportError(Error.INPUT_INVALID, StringTable.Get(-1170983341));
+                reportErrorCommInternal(Error.INPUT_INVALID, StringTable.Get(-1170983341));
                 return;
             }
             // A connection can only start from None. Every other phase reports an error without
@@ -913,45 +915,45 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             if (GetConnectionPhase() == LinkState.Audio)
             {
-                ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983301));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983301));
                 return;
             }
             if (GetConnectionPhase() == LinkState.Bluetooth)
             {
                 if (GetLinkState() == ConnectionState2.Connecting)
                 {
-                    ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983263));
+                    reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983263));
                     return;
                 }
-                ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983194));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983194));
                 return;
             }
             if (GetConnectionPhase() == LinkState.Ble)
             {
                 if (GetLinkState() == ConnectionState2.Connecting)
                 {
-                    ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983108));
+                    reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983108));
                     return;
                 }
-                ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983030));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983030));
                 return;
             }
             if (GetConnectionPhase() == LinkState.Serial)
             {
-                ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170982951));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170982951));
                 return;
             }
             if (GetConnectionPhase() == LinkState.Usb)
             {
                 if (GetLinkState() == ConnectionState2.Connecting)
                 {
-                    ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983936));
+                    reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983936));
                     return;
                 }
-                ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983863));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983863));
                 return;
             }
-            ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, string.Empty);
+            reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, string.Empty);
         }
 
         /// <summary>
@@ -973,7 +975,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             {
                 if (GetLinkState() == ConnectionState2.Connecting)
                 {
-                    ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983804));
+                    reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983804));
                     return;
                 }
                 // Once the session manager owns the link, it is the part that has to be stopped.
@@ -991,28 +993,28 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             {
                 if (GetLinkState() == ConnectionState2.Connecting)
                 {
-                    ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983804));
+                    reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983804));
                     return;
                 }
-                ReportError(Error.UNKNOWN, string.Empty);
+                reportErrorCommInternal(Error.UNKNOWN, string.Empty);
                 return;
             }
             if (GetConnectionPhase() == LinkState.Audio)
             {
-                ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983719));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983719));
                 return;
             }
             if (GetConnectionPhase() == LinkState.Serial)
             {
-                ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983618));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983618));
                 return;
             }
             if (GetConnectionPhase() == LinkState.Usb)
             {
-                ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983530));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170983530));
                 return;
             }
-            ReportError(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170986483));
+            reportErrorCommInternal(Error.COMM_LINK_UNINITIALIZED, StringTable.Get(-1170986483));
         }
 
         /// <summary>
@@ -1098,32 +1100,32 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     IccChannel.StartDefaultSession();
                     return;
                 }
-                ReportError(Error.FAIL_TO_START_USB, StringTable.Get(-1170986305));
+                reportErrorCommInternal(Error.FAIL_TO_START_USB, StringTable.Get(-1170986305));
             }
             else if (GetConnectionPhase() == LinkState.Audio)
             {
-                ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986278));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986278));
             }
             else if (GetConnectionPhase() == LinkState.Bluetooth)
             {
-                ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986232));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986232));
             }
             else if (GetConnectionPhase() == LinkState.Ble)
             {
-                ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986192));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986192));
             }
             else if (GetConnectionPhase() == LinkState.Usb)
             {
                 if (GetLinkState() == ConnectionState2.Connecting)
                 {
-                    ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986127));
+                    reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986127));
                     return;
                 }
-                ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986076));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986076));
             }
             else if (GetConnectionPhase() == LinkState.Serial)
             {
-                ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986008));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986008));
             }
         }
 
@@ -1148,7 +1150,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
             catch (Exception)
             {
-                ReportError(Error.FAIL_TO_START_USB, StringTable.Get(-1170986981));
+                reportErrorCommInternal(Error.FAIL_TO_START_USB, StringTable.Get(-1170986981));
                 return;
             }
             if (GetConnectionPhase() == LinkState.None)
@@ -1193,32 +1195,32 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                         return;
                     }
                 }
-                ReportError(Error.FAIL_TO_START_USB, StringTable.Get(-1170986305));
+                reportErrorCommInternal(Error.FAIL_TO_START_USB, StringTable.Get(-1170986305));
             }
             else if (GetConnectionPhase() == LinkState.Audio)
             {
-                ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986278));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986278));
             }
             else if (GetConnectionPhase() == LinkState.Bluetooth)
             {
-                ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986232));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986232));
             }
             else if (GetConnectionPhase() == LinkState.Ble)
             {
-                ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986192));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986192));
             }
             else if (GetConnectionPhase() == LinkState.Usb)
             {
                 if (GetLinkState() == ConnectionState2.Connecting)
                 {
-                    ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986127));
+                    reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986127));
                     return;
                 }
-                ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986076));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986076));
             }
             else if (GetConnectionPhase() == LinkState.Serial)
             {
-                ReportError(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986008));
+                reportErrorCommInternal(Error.INVALID_FUNCTION_IN_CURRENT_CONNECTION_MODE, StringTable.Get(-1170986008));
             }
         }
 

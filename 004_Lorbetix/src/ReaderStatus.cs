@@ -1,0 +1,16 @@
+/// <summary>
+/// The engine's terminal-setting status, reported alone; the members follow the public
+/// TerminalSettingStatus in its order.
+/// </summary>
+internal enum ReaderStatus
+{
+    SUCCESS,
+    TAG_NOT_FOUND,
+    LENGTH_INCORRECT,
+    TLV_INCORRECT,
+    BOOTLOADER_NOT_SUPPORT,
+    TAG_NOT_ALLOWED_TO_ACCESS,
+    USER_DEFINED_DATA_NOT_ENALBLED,
+    TAG_NOT_WRITTEN_CORRECTLY,
+    INVALID_VALUE
+}

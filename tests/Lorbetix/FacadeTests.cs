@@ -1,0 +1,248 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using global::Lorbetix.BBDevice.ClassicDesktop;
+using global::Lorbetix.ValsaVel.ClassicDesktop;
+using SimulatedReaders;
+using Xunit;
+
+namespace Tests.Lorbetix
+{
+    /// <summary>
+    /// The public BBDeviceController and its listener, against the simulated reader on one of the
+    /// routes: "usb1" (a USB group-1 reader, the wisepad engine), "usb2" (group 2, the emvswipe
+    /// engine through the host), "both" (a reader of each group plugged in), "tlv" (a group-1 reader of the TLV protocol only, handed to the
+    /// session manager), "bt" (a socat pty with the reader on its other end) or "audio" (the jack,
+    /// the emvswipe engine's own session). Each test ends the link it started.
+    /// </summary>
+    public abstract class Facade : IDisposable
+    {
+        internal readonly Listener<ValsaVelControllerListener> listener = new Listener<ValsaVelControllerListener>();
+        internal readonly BBDeviceController controller;
+        private readonly string pty = Path.Combine(Path.GetTempPath(), "reader-" + Guid.NewGuid().ToString("N"));
+        private string route;
+        private Process socat;
+        private SerialReader reader;
+
+        protected Facade()
+        {
+            controller = BBDeviceController.getInstance(listener.Proxy);
+        }
+
+        internal static string GroupOne
+        {
+            get { return StringTable.fns(-1170986370) + ":" + StringTable.fns(-1170986395); }
+        }
+
+        internal static string GroupTwo
+        {
+            get { return StringTable.fns(-1170986364) + ":" + StringTable.fns(-1170986357); }
+        }
+
+        internal void Connect(string route)
+        {
+            this.route = route;
+            Environment.SetEnvironmentVariable("LORBETIX_USB_DEVICES", route == "usb2" ? GroupTwo : route == "both" ? GroupOne + ";" + GroupTwo : GroupOne);
+            Environment.SetEnvironmentVariable("LORBETIX_READER_PROTOCOL", route == "tlv" ? "tlv" : null);
+            if (route == "bt")
+            {
+                socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + pty + " pty,raw,echo=0,link=" + pty + ".dev") { UseShellExecute = false });
+                for (int i = 0; i < 100 && !(File.Exists(pty) && File.Exists(pty + ".dev")); i++)
+                {
+                    Thread.Sleep(50);
+                }
+                reader = new SerialReader(pty + ".dev");
+                controller.connectBT(pty);
+                listener.Expect("onBTConnected");
+            }
+            else if (route == "audio")
+            {
+                controller.startAudio();
+            }
+            else
+            {
+                controller.startUsb();
+                listener.Expect("onUsbConnected");
+            }
+        }
+
+        public void Dispose()
+        {
+            if (route == "bt")
+            {
+                controller.disconnectBT();
+                listener.Expect("onBTDisconnected");
+                reader.Dispose();
+                socat.Kill();
+            }
+            else if (route == "audio")
+            {
+                controller.stopAudio();
+            }
+            else if (route != null)
+            {
+                controller.stopUsb();
+                listener.Expect("onUsbDisconnected");
+            }
+            route = null;
+            Environment.SetEnvironmentVariable("LORBETIX_READER_PROTOCOL", null);
+        }
+
+        internal static string Key(int key)
+        {
+            return StringTable.Get(key);
+        }
+    }
+
+    /// <summary>One test a job group of the public API, each through a route that carries it.</summary>
+    [Collection("UsbHid")]
+    public class FacadeTests : Facade
+    {
+        [Fact]
+        public void StaticHelpersComputeFromTheirInput()
+        {
+            Dictionary<string, string> tlv = new Dictionary<string, string> { { "9F1A", "0840" }, { "5F2A", "0978" } };
+            string encoded = BBDeviceController.encodeTlv(tlv);
+            Assert.Equal(new[] { "9F1A020840", "5F2A020978" }.OrderBy(s => s), new[] { encoded.Substring(0, 10), encoded.Substring(10) }.OrderBy(s => s));
+            Assert.Equal("09-78", BBDeviceController.decodeTlv(encoded)["5F-2A"]);
+            // The text's bytes follow a prefix and their count, 16-bit little-endian.
+            byte[] text = BBDeviceController.getUnicodeCommand("AB");
+            Assert.Equal(text.Length - 8, text[6] | text[7] << 8);   // after the 6-byte prefix
+        }
+
+        [Theory]
+        [InlineData("usb1")]
+        [InlineData("usb2")]
+        [InlineData("bt")]
+        public void ConnectThenDisconnect(string route)
+        {
+            Connect(route);
+            Assert.Equal(route == "bt" ? ConnectionMode.BLUETOOTH : ConnectionMode.USB, controller.getConnectionMode());
+        }
+
+        [Theory]
+        [InlineData("usb1")]
+        [InlineData("audio")]
+        [InlineData("tlv")]
+        public void DeviceInfo(string route)
+        {
+            Connect(route);
+            controller.getDeviceInfo();
+            Dictionary<string, string> info = (Dictionary<string, string>)listener.Expect("onReturnDeviceInfo", typeof(Dictionary<string, string>))[0];
+            Assert.NotEmpty(info);
+            if (route != "tlv")
+            {
+                Assert.Equal("53-49-4D-30-31-31-39", info["9F-1E"]);   // "SIM" and the card number's last 4 digits
+            }
+        }
+
+        [Theory]
+        [InlineData("usb1")]
+        [InlineData("audio")]
+        public void TheReaderAsksForTheAmount(string route)
+        {
+            Environment.SetEnvironmentVariable("LORBETIX_READER_ASK_AMOUNT", "1");
+            try
+            {
+                Connect(route);
+                controller.startEmv(new Dictionary<string, object>());
+                listener.Expect("onRequestSetAmount");
+                controller.cancelSetAmount();
+                Assert.Equal(TransactionResult.CANCELED, listener.Expect("onReturnTransactionResult", typeof(TransactionResult))[0]);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("LORBETIX_READER_ASK_AMOUNT", null);
+            }
+        }
+
+        [Theory]
+        [InlineData("usb1")]
+        [InlineData("audio")]
+        [InlineData("usb2")]
+        [InlineData("tlv")]
+        public void CheckCardWaitsThenGivesTheSwipedCard(string route)
+        {
+            Connect(route);
+            controller.checkCard(new Dictionary<string, object> { { Key(-1170988313), "30" } });
+            Assert.Equal(CheckCardMode.SWIPE_OR_INSERT, listener.Expect("onWaitingForCard", typeof(CheckCardMode))[0]);
+            object[] card = listener.Expect("onReturnCheckCardResult", typeof(CheckCardResult), typeof(Dictionary<string, string>));
+            Assert.Equal(CheckCardResult.MSR, card[0]);
+        }
+
+        [Theory]
+        [InlineData("usb1", "8A023030", true, TransactionResult.APPROVED)]
+        [InlineData("bt", "8A023035", true, TransactionResult.DECLINED)]
+        [InlineData("audio", "8A023030", false, TransactionResult.CANCELED)]
+        public void EmvRunEndsWithTheHostsAnswer(string route, string online, bool confirm, TransactionResult expected)
+        {
+            Connect(route);
+            controller.startEmv(new Dictionary<string, object>());
+            Assert.Equal(new List<string> { "CREDIT 0119", "DEBIT 0119" }, listener.Expect("onRequestSelectApplication", typeof(List<string>))[0]);
+            controller.selectApplication(1);
+            Assert.Contains("DEBIT 0119".Select(c => ((int)c).ToString("X2")).Aggregate(string.Concat), (string)listener.Expect("onRequestOnlineProcess", typeof(string))[0]);
+            controller.sendOnlineProcessResult(online);
+            listener.Expect("onRequestFinalConfirm");
+            controller.sendFinalConfirmResult(confirm);
+            Assert.Equal(expected, listener.Expect("onReturnTransactionResult", typeof(TransactionResult))[0]);
+        }
+
+        [Fact]
+        public void PinEntryGivesTheFormatZeroBlock()
+        {
+            Connect("usb1");
+            controller.startPinEntry(new Dictionary<string, object>());
+            object[] pin = listener.Expect("onReturnPinEntryResult", typeof(PinEntryResult), typeof(Dictionary<string, string>));
+            Assert.Equal(PinEntryResult.ENTERED, pin[0]);
+            // 041234FFFFFFFFFF XOR 0000 and the card number's 12 digits before its check digit (0000173900101011)
+            Assert.Equal("04-12-23-C6-FF-EF-EF-EE", ((Dictionary<string, string>)pin[1])["99"]);
+        }
+
+        [Fact]
+        public void IccPowerOnApduPowerOff()
+        {
+            Connect("usb1");
+            controller.powerOnIcc(new Dictionary<string, object>());
+            object[] on = listener.Expect("onReturnPowerOnIccResult", typeof(bool), typeof(string), typeof(string), typeof(int));
+            Assert.Equal(new object[] { true, 12 }, new[] { on[0], on[3] });
+            controller.sendApdu(new Dictionary<string, object> { { Key(-1170987424), "00A4040007A0000000031010" } });
+            object[] apdu = listener.Expect("onReturnApduResult", typeof(bool), typeof(Dictionary<string, object>));
+            Assert.EndsWith("00A4040007A00000000310109000", (string)((Dictionary<string, object>)apdu[1])[Key(-1170987424)]);
+            controller.powerOffIcc();
+            Assert.Equal(true, listener.Expect("onReturnPowerOffIccResult", typeof(bool))[0]);
+        }
+
+        [Fact]
+        public void CapkList()
+        {
+            Connect("usb1");
+            controller.getCAPKList();
+            List<CAPK> keys = (List<CAPK>)listener.Expect("onReturnCAPKList", typeof(List<CAPK>))[0];
+            Assert.Equal(new[] { "A000000003", "A000000004" }, keys.Select(k => k.rid));
+        }
+
+        [Fact]
+        public void PrintThroughTheSessionManager()
+        {
+            Connect("tlv");
+            controller.startPrint(1, 30);
+            controller.sendPrintData(BBDeviceController.getUnicodeCommand("RECEIPT 42"));
+            Assert.Equal(PrintResult.SUCCESS, listener.Expect("onReturnPrintResult", typeof(PrintResult))[0]);
+        }
+
+        [Fact]
+        public void RawCommandAnswersTheInternalListener()
+        {
+            Listener<InternalListener> internals = new Listener<InternalListener>();
+            controller.internalListener = internals.Proxy;
+            Connect("usb1");
+            controller.internalFunction3("00B2010C00");
+            object[] answer = internals.Expect("onInternalFunction1", typeof(bool), typeof(string));
+            Assert.Equal(true, answer[0]);
+            Assert.EndsWith("00B2010C009000", (string)answer[1]);
+        }
+    }
+}
