@@ -62,6 +62,14 @@ namespace Lorbetix.example
                             return;
                         }
                     }
+                }
+            }
+
+            /// <summary>Forgets the callbacks so far, before the next job starts.</summary>
+            public void Clear()
+            {
+                lock (seen)
+                {
                     seen.Clear();
                 }
             }
@@ -73,6 +81,10 @@ namespace Lorbetix.example
             {
                 IDictionary map = (IDictionary)value;
                 return "{" + string.Join(", ", map.Keys.Cast<object>().Select(k => k + "=" + Show(map[k]))) + "}";
+            }
+            if (value is CAPK)
+            {
+                return "CAPK " + ((CAPK)value).rid + " " + ((CAPK)value).index;
             }
             if (value is IEnumerable && !(value is string))
             {
@@ -132,8 +144,10 @@ namespace Lorbetix.example
         static void Step(Printer printer, string job, Action call, string callback)
         {
             Console.WriteLine(job);
+            printer.Clear();
             call();
             printer.Wait(callback);
+            Thread.Sleep(300);      // lets a late callback of this job print before the next
         }
 
         static void Main(string[] args)
@@ -149,6 +163,8 @@ namespace Lorbetix.example
 
             if (link == "bt")
             {
+                // The simulated reader sits on the pty pair's other end (PORT.dev, see the README).
+                new SimulatedReaders.SerialReader(args[1] + ".dev");
                 Step(printer, "connectBT " + args[1], () => controller.connectBT(args[1]), "onBTConnected");
             }
             else if (link == "audio")
@@ -175,7 +191,7 @@ namespace Lorbetix.example
             Step(printer, "sendApdu", () => controller.sendApdu(new Dictionary<string, object> { { StringTable.Get(-1170987424), "00A404000E315041592E5359532E4444463031" } }), "onReturnApduResult");
             Step(printer, "powerOffIcc", controller.powerOffIcc, "onReturnPowerOffIccResult");
             Step(printer, "startPinEntry", () => controller.startPinEntry(new Dictionary<string, object>()), "onReturnPinEntryResult");
-            Step(printer, "startPrint", () => controller.startPrint(1, 30), "onReturnPrintResult");
+            Step(printer, "startPrint, sendPrintData", () => { controller.startPrint(1, 30); controller.sendPrintData(PrintData()); }, "onReturnPrintResult");
 
             if (link == "bt")
             {
