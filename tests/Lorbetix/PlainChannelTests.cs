@@ -89,8 +89,8 @@ namespace Tests.Lorbetix
     }
 
     /// <summary>
-    /// The jobs through PaymentTerminal as the facade calls it, against the simulated reader on the
-    /// other end of the pty or behind the usb_hid stand-in, answering through IBluetoothEvents.
+    /// A reader of the TLV protocol only, on the Bluetooth link (FacadeTests carry the jobs, and the
+    /// same refusal on USB, through the facade).
     /// </summary>
     [Collection("UsbHid")]
     public class PlainChannelTests : PlainChannel
