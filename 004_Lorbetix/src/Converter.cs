@@ -30,7 +30,7 @@ internal static class Converter
 
     internal static almelor.TransactionType2 ToTransactionType(CurrencyModeCode type)
     {
-        return ByName<almelor.TransactionType2>(type);
+        return DataConverter.ByName<almelor.TransactionType2>(type);
     }
 
     /// <summary>
@@ -66,27 +66,27 @@ internal static class Converter
 
     internal static almelor.CheckCardMode Convert(emvswipeapi_pcwd.CheckCardMode mode)
     {
-        return ByName<almelor.CheckCardMode>(mode);
+        return DataConverter.ByName<almelor.CheckCardMode>(mode);
     }
 
     internal static almelor.EncryptionMethod Convert(PromptOption option)
     {
-        return ByName<almelor.EncryptionMethod>(option);
+        return DataConverter.ByName<almelor.EncryptionMethod>(option);
     }
 
     internal static almelor.EncryptionKeySource Convert(PromptStyle style)
     {
-        return ByName<almelor.EncryptionKeySource>(style);
+        return DataConverter.ByName<almelor.EncryptionKeySource>(style);
     }
 
     internal static almelor.EncryptionPaddingMethod Convert(PromptSize size)
     {
-        return ByName<almelor.EncryptionPaddingMethod>(size);
+        return DataConverter.ByName<almelor.EncryptionPaddingMethod>(size);
     }
 
     internal static Lorbetix.ValsaVel.ClassicDesktop.EncryptionKeyUsage Convert(PromptTone tone)
     {
-        return ByName<Lorbetix.ValsaVel.ClassicDesktop.EncryptionKeyUsage>(tone);
+        return DataConverter.ByName<Lorbetix.ValsaVel.ClassicDesktop.EncryptionKeyUsage>(tone);
     }
 
     /// <summary>Start is the session's primary mode, start with forced online its secondary one.</summary>
@@ -97,7 +97,7 @@ internal static class Converter
 
     internal static almelor.EmvOption ToHostEmvOption(emvswipeapi_pcwd.EmvOption option)
     {
-        return ByName<almelor.EmvOption>(option);
+        return DataConverter.ByName<almelor.EmvOption>(option);
     }
 
     internal static Lorbetix.ValsaVel.ClassicDesktop.CurrencyCharacter[] ToTagArray(TagEntry[] tags)
@@ -112,21 +112,16 @@ internal static class Converter
 
     internal static almelor.VASTerminalMode Convert(NativeVasTerminalMode mode)
     {
-        return ByName<almelor.VASTerminalMode>(mode);
+        return DataConverter.ByName<almelor.VASTerminalMode>(mode);
     }
 
     internal static almelor.ReadNdefRecord Convert(HostOptionType option)
     {
-        return ByName<almelor.ReadNdefRecord>(option);
+        return DataConverter.ByName<almelor.ReadNdefRecord>(option);
     }
 
     internal static almelor.LEDMode Convert(LedState state)
     {
-        return ByName<almelor.LEDMode>(state);
-    }
-
-    private static T ByName<T>(object value)
-    {
-        return (T)Enum.Parse(typeof(T), value.ToString());
+        return DataConverter.ByName<almelor.LEDMode>(state);
     }
 }

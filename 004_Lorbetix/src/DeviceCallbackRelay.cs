@@ -88,7 +88,7 @@ internal sealed class DeviceCallbackRelay : IDeviceCallbacks
 
     public void onReceiveMsgCheckCard(almelor.CheckCardMode mode)
     {
-        controller.RaiseResult((emvswipeapi_pcwd.CheckCardMode)Enum.Parse(typeof(emvswipeapi_pcwd.CheckCardMode), mode.ToString()));
+        controller.RaiseResult(DataConverter.ByName<emvswipeapi_pcwd.CheckCardMode>(mode));
     }
 
     public void onReturnCheckCardResult(DataRecord result, Dictionary<string, string> data)

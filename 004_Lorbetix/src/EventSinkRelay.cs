@@ -141,7 +141,7 @@ internal sealed class EventSinkRelay : EventSink
 
     void EventSink.__n5349bc14ba191f29c679a80e(ErrorCode2 error, string text)
     {
-        controller.RaiseResult((CardData2)Enum.Parse(typeof(CardData2), error.ToString()), text);
+        controller.RaiseResult(DataConverter.ByName<CardData2>(error), text);
     }
 
     void EventSink.__n0d68158c2a075bc358cb5f4a(bool flag, Dictionary<string, string> data)
