@@ -301,7 +301,10 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(ReaderState state)
     {
         this.Log(StringTable.fns(-1170973444));
-        this.Controller.setContactlessStatusToneInternal(DataConverter.ezf(state));
+        if (!this.Controller.ReportSettingAcknowledged(state))
+        {
+            this.Controller.setContactlessStatusToneInternal(DataConverter.ezf(state));
+        }
     }
 
     /// <summary>

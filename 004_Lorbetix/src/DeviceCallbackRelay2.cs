@@ -428,7 +428,7 @@ internal sealed class DeviceCallbackRelay2 : AudioRouteType
     void AudioRouteType.OnReverseSwipeCheck(bool isExist)
     {
         Log(StringTable.GetString(-1170973396));
-        DeviceController.ReportReverseSwipe(isExist);
+        DeviceController.reportDeviceHereInternal(isExist);
     }
 
     void AudioRouteType.OnBuzzerResult(CardData2 iat_, string msg)

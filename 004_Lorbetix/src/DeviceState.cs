@@ -27,13 +27,11 @@ internal sealed class DeviceState
         U_GET_CAPK_DETAIL,
         U_GET_CAPK_LIST,
         U_READ_AID,
-        U_READ_TERMINAL_SETTING,
         U_REMOVE_CAPK,
         U_RESET_DEVICE,
         U_UPDATE_CAPK,
         U_UPDATE_TERMINAL_SETTING,
         U_UPDATE_TERMINAL_SETTINGS,
-        UpdateDisplaySettings,
         UpdateDisplayString
     }
 

@@ -68,6 +68,21 @@ namespace Tests.Lorbetix
         }
 
         [Fact]
+        public void TheReadersAcceptanceIsTheResultOfATerminalSettingWriteOnly()
+        {
+            Connect("usb1");
+            object state = typeof(BBDeviceController).GetField("deviceState", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            // updateTerminalSetting's own input never passes the hidden tag check, so its command is set as it sets it.
+            ((DeviceState)state).SetCommand(DeviceState.DeviceCommand.U_UPDATE_TERMINAL_SETTING);
+            PaymentTerminal.GetInstance().HandleFrame(new DerivedKeyProvider(72, 246));
+            Assert.Equal(TerminalSettingStatus.TAG_NOT_WRITTEN_CORRECTLY, listener.Expect("onReturnUpdateTerminalSettingResult", typeof(TerminalSettingStatus))[0]);
+            Assert.False(((DeviceState)state).IsBusy());
+            PaymentTerminal.GetInstance().HandleFrame(new DerivedKeyProvider(72, 245));
+            listener.Expect("onRequestProduceAudioTone", typeof(ContactlessStatusTone));
+            Assert.Null(listener.Next(500, "onReturnUpdateTerminalSettingResult", typeof(TerminalSettingStatus)));
+        }
+
+        [Fact]
         public void BarcodeModulesAreRepeatedAcrossTheLineAndPackedEightToAByte()
         {
             MethodInfo frame = typeof(BBDeviceController).GetMethod("BuildBarcodeFrame", BindingFlags.NonPublic | BindingFlags.Static);

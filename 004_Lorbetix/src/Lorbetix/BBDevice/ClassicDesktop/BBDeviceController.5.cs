@@ -669,7 +669,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				}
 
 				// The DOL is stored with the status so the reply can be matched to this request.
-				deviceState.setStatus (DeviceState.DeviceCommand.U_READ_TERMINAL_SETTING, 0, dol);
+				deviceState.setStatus (DeviceState.DeviceCommand.FUNCTION_GET_TERMINAL_SETTING, 0, dol);
 
 				if (IsAudioOrDirectUsb ())
 				{

@@ -1021,13 +1021,10 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170992980), StringTable.Get(-1170983980) + DictionaryHelper2.Format<string, TerminalSettingStatus>(result), LogCategory.CALLBACK);
 
             deviceState.Reset();
-            new Thread(delegate()
-            {
-                if (listener != null)
-                {
-                    listener.onInternalFunction15(result);
-                }
-            }).Start();
+            AidResultContext context = new AidResultContext();
+            context.Controller = this;
+            context.Statuses = result;
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         internal void ReportFlagDetails(bool status, Dictionary<string, TerminalSettingStatus> info)
@@ -1035,14 +1032,11 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170992946), StringTable.Get(-1170987579) + status.ToString() + StringTable.Get(-1170992430) + DictionaryHelper2.Format<string, TerminalSettingStatus>(info), LogCategory.CALLBACK);
 
             deviceState.Reset();
-            new Thread(delegate()
-            {
-                if (listener != null)
-                {
-                    listener.onInternalFunction16(status, info);
-                }
-
-            }).Start();
+            GprsSettingsResultContext context = new GprsSettingsResultContext();
+            context.Controller = this;
+            context.Success = status;
+            context.Statuses = info;
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         internal void ReportSettingStatus(TerminalSettingStatus result)
@@ -1050,14 +1044,24 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170992901), StringTable.Get(-1170992855) + result, LogCategory.CALLBACK);
 
             deviceState.Reset();
-            new Thread(delegate()
-            {
-                if (ControllerListener != null)
-                {
-                    ControllerListener.onReturnUpdateTerminalSettingResult(result);
-                }
+            TerminalSettingResultContext context = new TerminalSettingResultContext();
+            context.Controller = this;
+            context.Status = result;
+            new Thread(new ThreadStart(context.Run)).Start();
+        }
 
-            }).Start();
+        /// <summary>
+        /// The reader's acknowledgement (status 245 accepted, 246 rejected) of a terminal-setting
+        /// write under way is that write's result. True when it was reported as one.
+        /// </summary>
+        internal bool ReportSettingAcknowledged(ReaderState state)
+        {
+            if (deviceState.GetCommand() != DeviceState.DeviceCommand.U_UPDATE_TERMINAL_SETTING)
+            {
+                return false;
+            }
+            ReportSettingStatus(state == ReaderState.ACCEPTED ? TerminalSettingStatus.SUCCESS : TerminalSettingStatus.TAG_NOT_WRITTEN_CORRECTLY);
+            return true;
         }
 
         internal void ReportDictionary(Dictionary<string, TerminalSettingStatus> info)
@@ -1065,14 +1069,10 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170992823), StringTable.Get(-1170983980) + DictionaryHelper2.Format<string, TerminalSettingStatus>(info), LogCategory.CALLBACK);
 
             deviceState.Reset();
-            new Thread(delegate()
-            {
-                if (listener != null)
-                {
-                    listener.onInternalFunction18(info);
-                }
-
-            }).Start();
+            TerminalSettingsResultContext context = new TerminalSettingsResultContext();
+            context.Controller = this;
+            context.Statuses = info;
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         internal void ReportBoolDetails(bool status, Dictionary<string, TerminalSettingStatus> info)
@@ -1080,14 +1080,11 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170992794), StringTable.Get(-1170987579) + status.ToString() + StringTable.Get(-1170992430) + DictionaryHelper2.Format<string, TerminalSettingStatus>(info), LogCategory.CALLBACK);
 
             deviceState.Reset();
-            new Thread(delegate()
-            {
-                if (listener != null)
-                {
-                    listener.onInternalFunction19(status, info);
-                }
-
-            }).Start();
+            WiFiSettingsResultContext context = new WiFiSettingsResultContext();
+            context.Controller = this;
+            context.Success = status;
+            context.Statuses = info;
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         internal void ReportFlagText(bool status, string message)
@@ -1095,14 +1092,11 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170988668) + FieldKeys.Separator + StringTable.Get(-1170981385), StringTable.Get(-1170987579) + status.ToString() + StringTable.Get(-1170992749) + message, LogCategory.CALLBACK);
 
             deviceState.Reset();
-            new Thread(delegate()
-            {
-                if (listener != null)
-                {
-                    listener.onInternalFunction1(status, message);
-                }
-
-            }).Start();
+            DisplayStringContext context = new DisplayStringContext();
+            context.Controller = this;
+            context.Success = status;
+            context.Message = message;
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         /// <summary>
@@ -1115,13 +1109,10 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 
             DictionaryHelper2.SetValue(data, ReaderMessages.MessageText30, deviceState.CurrentValue);
             deviceState.Reset();
-            new Thread(delegate()
-            {
-                if (ControllerListener != null)
-                {
-                    ControllerListener.onReturnReadTerminalSettingResult(data);
-                }
-            }).Start();
+            ReadAidContext context = new ReadAidContext();
+            context.Controller = this;
+            context.Data = data;
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         internal void ReportFlagDetails(bool status, Dictionary<string, object> info)
@@ -1129,14 +1120,11 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170992677), StringTable.Get(-1170987579) + status.ToString() + StringTable.Get(-1170992430) + DictionaryHelper2.Format<string, object>(info), LogCategory.CALLBACK);
 
             deviceState.Reset();
-            new Thread(delegate()
-            {
-                if (listener != null)
-                {
-                    listener.onInternalFunction23(status, info);
-                }
-
-            }).Start();
+            ReadGprsContext context = new ReadGprsContext();
+            context.Controller = this;
+            context.Success = status;
+            context.Data = info;
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         /// <summary>
@@ -1154,14 +1142,12 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 
             deviceState.Reset();
 
-            new Thread(delegate()
-            {
-                if (listener != null)
-                {
-                    listener.onInternalFunction24(result, hex, message);
-                }
-
-            }).Start();
+            ParseSettingsContext context = new ParseSettingsContext();
+            context.Controller = this;
+            context.Tags = hex;
+            context.Status = result;
+            context.Value = message;
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         internal void ReportDictionary(Dictionary<string, object> data)
@@ -1169,13 +1155,10 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170992654), StringTable.Get(-1170983980) + DictionaryHelper2.Format<string, object>(data), LogCategory.CALLBACK);
 
             deviceState.Reset();
-            new Thread(delegate()
-            {
-                if (listener != null)
-                {
-                    listener.onInternalFunction25(data);
-                }
-            }).Start();
+            ReadTerminalSettingContext context = new ReadTerminalSettingContext();
+            context.Controller = this;
+            context.Data = data;
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         internal void ReportBoolDetails(bool status, Dictionary<string, object> data)
@@ -1183,14 +1166,11 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170991570), StringTable.Get(-1170987579) + status.ToString() + StringTable.Get(-1170992430) + DictionaryHelper2.Format<string, object>(data), LogCategory.CALLBACK);
 
             deviceState.Reset();
-            new Thread(delegate()
-            {
-                if (listener != null)
-                {
-                    listener.onInternalFunction26(status, data);
-                }
-
-            }).Start();
+            ReadWiFiContext context = new ReadWiFiContext();
+            context.Controller = this;
+            context.Success = status;
+            context.Data = data;
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         /// <summary>

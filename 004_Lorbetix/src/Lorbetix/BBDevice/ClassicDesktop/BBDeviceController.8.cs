@@ -245,13 +245,6 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             deviceState.Reset();
         }
 
-        internal void ReportReverseSwipe(bool status)
-        {
-            Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170973396), StringTable.Get(-1170987579) + status.ToString(), LogCategory.CALLBACK);
-
-            deviceState.Reset();
-        }
-
         internal void ReportUploadResult(bool status)
         {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170975065), StringTable.Get(-1170987579) + status.ToString(), LogCategory.CALLBACK);
@@ -287,11 +280,18 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             deviceState.Reset();
         }
 
+        /// <summary>
+        /// The reader's acknowledgement (0 accepted, 1 rejected) is the result of a terminal-setting
+        /// write under way; any other is logged.
+        /// </summary>
         internal void ReportUnlockStatus(object status)
         {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170973444), StringTable.Get(-1170992855) + status, LogCategory.CALLBACK);
 
-            deviceState.Reset();
+            if (!ReportSettingAcknowledged((ReaderState)(int)status))
+            {
+                deviceState.Reset();
+            }
         }
 
         internal void ReportEventData(object value)

@@ -14,13 +14,5 @@ namespace Lorbetix.ValsaVel.ClassicDesktop
         void onInternalFunction3(String arg0);
         void onInternalFunction11(Boolean arg0, Dictionary<String, String> arg1);
         void onInternalFunction12(String arg0);
-        void onInternalFunction15(Dictionary<String, TerminalSettingStatus> arg0);
-        void onInternalFunction16(Boolean arg0, Dictionary<String, TerminalSettingStatus> arg1);
-        void onInternalFunction18(Dictionary<String, TerminalSettingStatus> arg0);
-        void onInternalFunction19(Boolean arg0, Dictionary<String, TerminalSettingStatus> arg1);
-        void onInternalFunction23(Boolean arg0, Dictionary<String, Object> arg1);
-        void onInternalFunction24(TerminalSettingStatus arg0, String arg1, String arg2);
-        void onInternalFunction25(Dictionary<String, Object> arg0);
-        void onInternalFunction26(Boolean arg0, Dictionary<String, Object> arg1);
     }
 }
