@@ -755,9 +755,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             deviceState.Reset();
             new Thread(delegate()
             {
-                if (listener != null)
+                if (ControllerListener != null)
                 {
-                    listener.onInternalFunction11(reverseCallback, info);
+                    ControllerListener.onReturnEncryptPinResult(reverseCallback, info);
                 }
 
             }).Start();

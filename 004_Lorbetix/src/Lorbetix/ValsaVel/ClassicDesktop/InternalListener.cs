@@ -12,7 +12,6 @@ namespace Lorbetix.ValsaVel.ClassicDesktop
         void onInternalFunction2(Dictionary<String, String> arg0);
         void onInternalFunction2(Boolean arg0);
         void onInternalFunction3(String arg0);
-        void onInternalFunction11(Boolean arg0, Dictionary<String, String> arg1);
         void onInternalFunction12(String arg0);
     }
 }
