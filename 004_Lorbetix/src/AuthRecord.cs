@@ -3,5 +3,6 @@
 /// </summary>
 internal enum AuthRecord
 {
-    CONFIRMED
+    CONFIRMED,
+    INVALID_VENDOR_TOKEN
 }

@@ -204,11 +204,11 @@ internal static class DataConverter
 
     /// <summary>
     /// A tag request without tags is an incorrect TLV; an unsupported tag is one the terminal does
-    /// not allow.
+    /// not allow; the others have a public status of the same name.
     /// </summary>
     internal static TerminalSettingStatus ezf(TransactionRequest request)
     {
-        return request == TransactionRequest.NO_TAGS ? TerminalSettingStatus.TLV_INCORRECT : TerminalSettingStatus.TAG_NOT_ALLOWED_TO_ACCESS;
+        return request == TransactionRequest.NO_TAGS ? TerminalSettingStatus.TLV_INCORRECT : request == TransactionRequest.TAG_NOT_SUPPORTED ? TerminalSettingStatus.TAG_NOT_ALLOWED_TO_ACCESS : ByName<TerminalSettingStatus>(request);
     }
 
     internal static PhoneEntryResult ezf(PinRecord record)
@@ -235,11 +235,12 @@ internal static class DataConverter
     }
 
     /// <summary>
-    /// A confirmed authorisation is a session that is OK.
+    /// A confirmed authorisation is a session that is OK; the others have a public error of the same
+    /// name.
     /// </summary>
     internal static SessionError ezf(AuthRecord record)
     {
-        return SessionError.OK;
+        return record == AuthRecord.CONFIRMED ? SessionError.OK : ByName<SessionError>(record);
     }
 
     /// <summary>

@@ -270,6 +270,6 @@ internal sealed class EventSinkRelay : EventSink
     /// </summary>
     private static ResultItem ToResultItem(ResultCode code)
     {
-        return code == ResultCode.InvalidTag ? ResultItem.TAG_NOT_ALLOWED_TO_ACCESS : ResultItem.TLV_INCORRECT;
+        return code == ResultCode.InvalidTag ? ResultItem.TAG_NOT_ALLOWED_TO_ACCESS : code == ResultCode.NoData ? ResultItem.TLV_INCORRECT : code == ResultCode.Success ? ResultItem.SUCCESS : ResultItem.TAG_NOT_FOUND;
     }
 }

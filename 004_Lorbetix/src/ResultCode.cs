@@ -4,5 +4,7 @@
 internal enum ResultCode
 {
     InvalidTag,
-    NoData
+    NoData,
+    Success,
+    TagNotFound
 }

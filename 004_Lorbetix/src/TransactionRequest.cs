@@ -4,5 +4,7 @@
 internal enum TransactionRequest
 {
     NO_TAGS,
-    TAG_NOT_SUPPORTED
+    TAG_NOT_SUPPORTED,
+    SUCCESS,
+    TAG_NOT_FOUND
 }
