@@ -26,6 +26,10 @@ internal sealed partial class DeviceController
 
     private static bool useHost = false;
 
+    // Set while the session's presence check (GetEvents) waits for the device information that
+    // answers it.
+    private bool checkingPresence;
+
     private static DeviceCallbackRelay callbackRelay = null;
 
     private static EventSinkRelay eventRelay = null;
@@ -189,7 +193,7 @@ internal sealed partial class DeviceController
 
     internal void RaiseResult(bool flag, String first, String second, int number)
     {
-        new Thread(() => GetCardReader().OnPrepaidResult(flag, first, second, number)).Start();
+        new Thread(() => GetCardReader().OnFinalCardResult(flag, first, second, number)).Start();
     }
 
     internal void RaiseUpdate(bool flag)
@@ -209,6 +213,12 @@ internal sealed partial class DeviceController
 
     internal void RaiseResult(Dictionary<String, String> data)
     {
+        if (checkingPresence)
+        {
+            checkingPresence = false;
+            this.RaiseRequest(true);
+            return;
+        }
         new Thread(() => GetCardReader().OnTerminalData(data)).Start();
     }
 
@@ -234,7 +244,7 @@ internal sealed partial class DeviceController
 
     internal void RaiseUpdate(bool flag, String first, String second, int number)
     {
-        new Thread(() => GetCardReader().OnFinalCardResult(flag, first, second, number)).Start();
+        new Thread(() => GetCardReader().OnPrepaidResult(flag, first, second, number)).Start();
     }
 
     internal void RaiseStatus(bool flag)
@@ -2210,6 +2220,7 @@ internal sealed partial class DeviceController
             audioHost.CheckDeviceHere();
             return;
         }
+        checkingPresence = true;
         deviceSession.SendCode8AndFlush();
     }
 
