@@ -412,16 +412,20 @@ internal static class DataConverter
     }
 
     /// <summary>
-    /// The engines' key record has no place for the key's location and size.
+    /// The engines' key record has no place for the key's location and size. Its hash algorithm is
+    /// the one of the checksum the CAPK carries, SHA-1 (01, 20 bytes); the CAPK carries no expiry
+    /// date, so the key is given none (FFFF, the last one).
     /// </summary>
     internal static CapkRecord toLibraryType(CAPK capk)
     {
         CapkRecord record = new CapkRecord();
         record.Rid = capk.rid;
         record.Index = capk.index;
+        record.HashAlgorithm = "01";
         record.Exponent = capk.exponent;
         record.Modulus = capk.modulus;
         record.Checksum = capk.checksum;
+        record.ExpiryDate = "FFFF";
         return record;
     }
 

@@ -4,7 +4,7 @@ using System.Linq;
 
 /// <summary>
 /// DeviceSession2's input checks: hex text (hkc), a map or key record whose values are all hex
-/// (fnh), and the tags of a TLV text (hkd).
+/// (fnh), and the tags of a tag list (hkd, split as PaymentTerminal splits them).
 /// </summary>
 internal static class InputValidator
 {
@@ -26,6 +26,6 @@ internal static class InputValidator
 
     internal static List<string> hkd(string tlv)
     {
-        return TlvDecoder.ParseHexNodes(tlv).Select(node => node.fna).ToList();
+        return MessageCodec.SplitTlvTags(tlv);
     }
 }
