@@ -6,7 +6,8 @@ using System.Collections.Generic;
 /// reply into the session's event for its command, in the layouts FrameSender2 lists for the same
 /// commands (4 asks for the amount); 42 (the rest of the device information) is a TLV too, and 104 ends a bulk upload with
 /// [1] when the reader took it. A swipe is decoded by PacketDecoder; a transaction result gives its
-/// TLV as the batch data, then the result; the CAPK list (96) gives each key's location, from 1.
+/// TLV as the batch data, then the result; the CAPK list (96) gives each key's location, and the EMV
+/// report list (106) each report's entry by its number, both from 1.
 /// </summary>
 internal sealed class ResponseQueue : ReplyBuffer
 {
@@ -116,9 +117,12 @@ internal sealed class ResponseQueue : ReplyBuffer
         else if (code == 106)
         {
             Dictionary<int, string> reports = new Dictionary<int, string>();
-            foreach (string value in DeviceSession2.ParseKeyValues(hex).Values)
+            foreach (KeyValuePair<string, string> entry in DeviceSession2.ParseKeyValues(hex))
             {
-                reports[reports.Count + 1] = value;
+                if (entry.Key == entry.Key.ToUpper())
+                {
+                    reports[reports.Count + 1] = entry.Value;
+                }
             }
             owner.StartPageMapAsync(reports);
         }
