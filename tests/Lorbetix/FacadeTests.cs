@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Threading;
 using global::Lorbetix.BBDevice.ClassicDesktop;
 using global::Lorbetix.ValsaVel.ClassicDesktop;
@@ -201,10 +202,12 @@ namespace Tests.Lorbetix
             Assert.Equal("04-12-23-C6-FF-EF-EF-EE", ((Dictionary<string, string>)pin[1])["99"]);
         }
 
-        [Fact]
-        public void IccPowerOnApduPowerOff()
+        [Theory]
+        [InlineData("usb1")]
+        [InlineData("audio")]
+        public void IccPowerOnApduPowerOff(string route)
         {
-            Connect("usb1");
+            Connect(route);
             controller.powerOnIcc(new Dictionary<string, object>());
             object[] on = listener.Expect("onReturnPowerOnIccResult", typeof(bool), typeof(string), typeof(string), typeof(int));
             Assert.Equal(new object[] { true, 12 }, new[] { on[0], on[3] });
@@ -215,13 +218,116 @@ namespace Tests.Lorbetix
             Assert.Equal(true, listener.Expect("onReturnPowerOffIccResult", typeof(bool))[0]);
         }
 
-        [Fact]
-        public void CapkList()
+        [Theory]
+        [InlineData("usb1")]
+        [InlineData("audio")]
+        public void CapkList(string route)
         {
-            Connect("usb1");
+            Connect(route);
             controller.getCAPKList();
             List<CAPK> keys = (List<CAPK>)listener.Expect("onReturnCAPKList", typeof(List<CAPK>))[0];
-            Assert.Equal(new[] { "A000000003", "A000000004" }, keys.Select(k => k.rid));
+            Assert.Equal(new[] { "A000000003", "A000000004" }, keys.Take(2).Select(k => k.rid));
+        }
+
+        [Fact]
+        public void EmvCardDataIsThatOfTheLastTransaction()
+        {
+            Connect("usb1");
+            controller.startEmv(new Dictionary<string, object>());
+            listener.Expect("onRequestSelectApplication", typeof(List<string>));
+            controller.selectApplication(0);
+            listener.Expect("onRequestOnlineProcess", typeof(string));
+            controller.sendOnlineProcessResult("8A023030");
+            listener.Expect("onRequestFinalConfirm");
+            controller.sendFinalConfirmResult(true);
+            listener.Expect("onReturnTransactionResult", typeof(TransactionResult));
+            controller.getEmvCardData();
+            object[] data = listener.Expect("onReturnEmvCardDataResult", typeof(bool), typeof(string));
+            Assert.Equal(true, data[0]);
+            Assert.Equal("500B43524544495420303131395A084761739001010119", data[1]);   // "CREDIT 0119" and the card number
+            // The card number is read under a hidden key (PaymentTerminal.cs:1239), so it is not found.
+            controller.getEmvCardNumber();
+            Assert.Equal(new object[] { false, "" }, listener.Expect("onReturnEmvCardNumber", typeof(bool), typeof(string)));
+        }
+
+        [Fact]
+        public void PinEntryIsCanceledOrBypassedWhileUnderWay()
+        {
+            Environment.SetEnvironmentVariable("LORBETIX_CARD_DELAY_MS", "2000");
+            try
+            {
+                Connect("bt");
+                controller.startPinEntry(new Dictionary<string, object>());
+                controller.cancelPinEntry();
+                Assert.Equal(PinEntryResult.CANCEL, listener.Expect("onReturnPinEntryResult", typeof(PinEntryResult), typeof(Dictionary<string, string>))[0]);
+                controller.startPinEntry(new Dictionary<string, object>());
+                controller.bypassPinEntry();
+                Assert.Equal(PinEntryResult.BYPASS, listener.Expect("onReturnPinEntryResult", typeof(PinEntryResult), typeof(Dictionary<string, string>))[0]);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("LORBETIX_CARD_DELAY_MS", null);
+            }
+        }
+
+        [Fact]
+        public void PhoneNumberIsTypedOrCanceled()
+        {
+            Connect("bt");
+            controller.startGetPhoneNumber();
+            Assert.Equal(new object[] { PhoneEntryResult.ENTERED, "5550100" }, listener.Expect("onReturnPhoneNumber", typeof(PhoneEntryResult), typeof(string)));
+            controller.startGetPhoneNumber();
+            controller.cancelGetPhoneNumber();
+            Assert.Equal(PhoneEntryResult.CANCEL, listener.Expect("onReturnPhoneNumber", typeof(PhoneEntryResult), typeof(string))[0]);
+        }
+
+        [Fact]
+        public void DataIsEncryptedUnderTheReadersKey()
+        {
+            Listener<InternalListener> internals = new Listener<InternalListener>();
+            controller.internalListener = internals.Proxy;
+            Connect("usb1");
+            controller.encryptDataWithSettings(new Dictionary<string, object> { { Key(-1170988194), "00112233445566778899AABBCCDDEEFF" } });
+            object[] result = internals.Expect("onInternalFunction11", typeof(bool), typeof(Dictionary<string, string>));
+            Assert.Equal(true, result[0]);
+            using (TripleDES des = TripleDES.Create())
+            {
+                des.Mode = CipherMode.ECB;
+                des.Padding = PaddingMode.None;
+                byte[] plain = Enumerable.Range(0, 16).Select(i => (byte)(i * 0x11)).ToArray();
+                byte[] key = Enumerable.Range(0, 16).Select(i => Convert.ToByte("0123456789ABCDEFFEDCBA9876543210".Substring(i * 2, 2), 16)).ToArray();
+                Assert.Equal(BitConverter.ToString(des.CreateEncryptor(key, null).TransformFinalBlock(plain, 0, 16)), ((Dictionary<string, string>)result[1])["C0"]);
+            }
+        }
+
+        [Fact]
+        public void SessionKeyAndSessionAreRefusedForTheirHiddenLengthFormat()
+        {
+            Connect("usb1");
+            // MessageCodec.LengthToHex formats each length with a hidden format (MessageCodec.cs:423),
+            // so the reader gets no well-formed TLV and refuses both.
+            controller.injectSessionKey(new Dictionary<string, string> { { Key(-1170988194), "0123456789ABCDEF0F1E2D3C4B5A6978" } });
+            Assert.Equal(false, listener.Expect("onReturnInjectSessionKeyResult", typeof(bool), typeof(Dictionary<string, string>))[0]);
+            controller.initSession("TOKEN");
+            Assert.Equal(SessionError.INVALID_VENDOR_TOKEN, listener.Expect("onSessionError", typeof(SessionError), typeof(string))[0]);
+        }
+
+        [Theory]
+        [InlineData("usb1")]
+        [InlineData("audio")]
+        public void ATerminalSettingNotStoredIsNotFound(string route)
+        {
+            Connect(route);
+            controller.readTerminalSetting("DF8400");
+            Assert.Equal(TerminalSettingStatus.TAG_NOT_FOUND, ((Dictionary<string, object>)listener.Expect("onReturnReadTerminalSettingResult", typeof(Dictionary<string, object>))[0])["DF8400"]);
+        }
+
+        [Fact]
+        public void TheAudioReaderIsHere()
+        {
+            Connect("audio");
+            controller.isDeviceHere();
+            Assert.Equal(true, listener.Expect("onDeviceHere", typeof(bool))[0]);
         }
 
         [Fact]

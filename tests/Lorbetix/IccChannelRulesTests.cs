@@ -9,8 +9,8 @@ namespace Tests.Lorbetix
 {
     /// <summary>
     /// The rules of the emvswipe engine's session (DeviceSession2): what a bare status does, the
-    /// chunked upload that moves on at each acceptance, and the USB session's report split and reply
-    /// timeout.
+    /// event ResponseQueue raises for each reply layout, the chunked upload that moves on at each
+    /// acceptance, and the USB session's report split and reply timeout.
     /// </summary>
     [Collection("UsbHid")]
     public class IccChannelRulesTests : IccChannel
@@ -31,6 +31,35 @@ namespace Tests.Lorbetix
             session.ProcessIncomingPacket(new InboundEvent(command, status));
             object[] args = events.All(500).FirstOrDefault(a => a.Length > 0 && a[0].ToString() == value);
             Assert.True(args != null, expected + " " + value + " never came");
+        }
+
+        [Theory]
+        [InlineData(40, "01", "OnPrepaidSupport", "True")]
+        [InlineData(120, "00-A4-90-00", "OnSendDataResult", "True|00A49000|4")]
+        [InlineData(96, "A0-00-00-00-03-92-A0-00-00-00-04-F1", "OnCapkList", "01/A000000003/92,02/A000000004/F1")]
+        [InlineData(100, "A0-00-00-00-03-92", "OnCapk", "/A000000003/92")]
+        [InlineData(102, "01", "OnMessage", "01")]
+        [InlineData(72, "01-31", "OnSettingStatusWithText", "SUCCESS|31")]
+        [InlineData(72, "00", "OnSettingStatusWithText", "TAG_NOT_FOUND|")]
+        [InlineData(44, "01-5A-01-47", "OnDefaultKeyInit", "True|5A0147")]
+        [InlineData(106, "DF-01-01-00", "OnLogEntries", "1=00")]
+        [InlineData(108, "50-01-41", "OnVendorKey", "500141")]
+        [InlineData(66, "01-C0-01-AB", "OnProcessResultDetails", "True|C0=AB")]
+        [InlineData(38, "01-02-3B-68-00-17", "OnFinalCardResult", "True|0017|3B68|2")]
+        public void EachReplyLayoutRaisesItsEvent(byte code, string data, string expected, string value)
+        {
+            new ResponseQueue(session).etv(new Frame(code, data.Split('-').Select(b => Convert.ToByte(b, 16)).ToArray()));
+            List<string> seen = events.All(500).Select(a => string.Join("|", a.Select(Show))).ToList();
+            Assert.True(seen.Contains(value), expected + " " + value + " never came");
+        }
+
+        private static string Show(object arg)
+        {
+            System.Collections.IDictionary map = arg as System.Collections.IDictionary;
+            List<CardData> keys = arg as List<CardData>;
+            CardData key = arg as CardData;
+            return map != null ? string.Join(",", map.Keys.Cast<object>().Where(k => k.ToString() == k.ToString().ToUpper()).Select(k => k + "=" + map[k]))
+                : keys != null ? string.Join(",", keys.Select(Show)) : key != null ? key.DataField01 + "/" + key.DataField02 + "/" + key.DataField03 : arg.ToString();
         }
 
         [Fact]

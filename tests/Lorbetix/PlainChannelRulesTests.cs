@@ -10,9 +10,9 @@ using LinkMode = global::Lorbetix.ValsaVel.ClassicDesktop.ConnectionMode;
 namespace Tests.Lorbetix
 {
     /// <summary>
-    /// The rules PaymentTerminal holds: what HandleFrame does with each status, the payloads its
-    /// senders encode (read off the Bluetooth link's line), and the wire frame through the reader's
-    /// parser.
+    /// The rules PaymentTerminal holds: what HandleFrame does with each status, the event
+    /// FrameSender2 raises for each reply layout, the payloads its senders encode (read off the
+    /// Bluetooth link's line), and the wire frame through the reader's parser.
     /// </summary>
     [Collection("UsbHid")]
     public class PlainChannelRulesTests : PlainChannel
@@ -92,6 +92,36 @@ namespace Tests.Lorbetix
             List<string> seen = events.All(500).Select(a => a.Length == 0 ? "link up" : Describe(a)).OrderBy(d => d).ToList();
             Assert.Equal(expected, seen.Count == 0 ? "none" : string.Join(",", seen));
             terminal.SetLinkMode(LinkMode.NONE);
+        }
+
+        [Theory]
+        [InlineData(44, "01-5A-02-47-61", "True|5A024761")]
+        [InlineData(106, "DF-01-01-00-DF-02-01-11", "DF-01=00,DF-02=11")]
+        [InlineData(108, "50-01-41", "500141")]
+        [InlineData(114, "00-35-35-35", "ENTERED|555")]
+        [InlineData(114, "02", "CANCEL|")]
+        [InlineData(66, "01-C0-02-AB-CD", "True|C0=AB-CD")]
+        [InlineData(162, "00", "False|")]
+        [InlineData(80, "01", "")]
+        [InlineData(80, "00", "INVALID_VENDOR_TOKEN|")]
+        [InlineData(72, "01-31-32", "SUCCESS|3132")]
+        [InlineData(72, "00", "TAG_NOT_FOUND|")]
+        [InlineData(100, "A0-00-00-00-03-92", "A000000003/92")]
+        [InlineData(102, "02", "02")]
+        [InlineData(102, "00", "")]
+        [InlineData(104, "01", "True")]
+        public void EachReplyLayoutRaisesItsEvent(byte code, string data, string expected)
+        {
+            new FrameSender2(terminal).hhj(new OutgoingFrame(code, data.Split('-').Select(b => Convert.ToByte(b, 16)).ToArray()));
+            List<string> seen = events.All(500).Select(a => string.Join("|", a.Select(Show))).ToList();
+            Assert.Contains(expected, seen);
+        }
+
+        private static string Show(object arg)
+        {
+            Dictionary<string, string> map = arg as Dictionary<string, string>;
+            CapkRecord key = arg as CapkRecord;
+            return map != null ? string.Join(",", map.Where(e => e.Key == e.Key.ToUpper()).Select(e => e.Key + "=" + e.Value)) : key != null ? key.Rid + "/" + key.Index : arg.ToString();
         }
 
         [Fact]
