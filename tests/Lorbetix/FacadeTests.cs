@@ -284,11 +284,10 @@ namespace Tests.Lorbetix
         [Fact]
         public void DataIsEncryptedUnderTheReadersKey()
         {
-            Listener<InternalListener> internals = new Listener<InternalListener>();
-            controller.internalListener = internals.Proxy;
             Connect("usb1");
             controller.encryptDataWithSettings(new Dictionary<string, object> { { Key(-1170988194), "00112233445566778899AABBCCDDEEFF" } });
-            object[] result = internals.Expect("onInternalFunction11", typeof(bool), typeof(Dictionary<string, string>));
+            // The engines' encryption result is the one the facade raises as the encrypt-PIN result.
+            object[] result = listener.Expect("onReturnEncryptPinResult", typeof(bool), typeof(Dictionary<string, string>));
             Assert.Equal(true, result[0]);
             using (TripleDES des = TripleDES.Create())
             {
