@@ -412,20 +412,20 @@ internal static class DataConverter
     }
 
     /// <summary>
-    /// The engines' key record has no place for the key's location and size. Its hash algorithm is
-    /// the one of the checksum the CAPK carries, SHA-1 (01, 20 bytes); the CAPK carries no expiry
-    /// date, so the key is given none (FFFF, the last one).
+    /// The seven fields of the public CAPK fill the engines' key record in their order (location,
+    /// RID, index, exponent, modulus, checksum, size; the record's key type or hash algorithm,
+    /// RID, index, exponent, modulus, checksum, expiry date), as LedMapper fills the emvswipe one.
     /// </summary>
     internal static CapkRecord toLibraryType(CAPK capk)
     {
         CapkRecord record = new CapkRecord();
+        record.HashAlgorithm = capk.location;
         record.Rid = capk.rid;
         record.Index = capk.index;
-        record.HashAlgorithm = "01";
         record.Exponent = capk.exponent;
         record.Modulus = capk.modulus;
         record.Checksum = capk.checksum;
-        record.ExpiryDate = "FFFF";
+        record.ExpiryDate = capk.size;
         return record;
     }
 

@@ -86,7 +86,7 @@ namespace Tests.Lorbetix
         public void APublicCapkMakesAKeyRecordTheWisepadEngineTakes()
         {
             // updateCAPK itself never returns: TlvCodec.EncodeLength pads the RID's length with a hidden string.
-            CAPK capk = new CAPK { location = "01", rid = "A000000003", index = "92", exponent = "03", modulus = "C0FFEE", checksum = new string('1', 40), size = "03" };
+            CAPK capk = new CAPK { location = "01", rid = "A000000003", index = "92", exponent = "03", modulus = "C0FFEE", checksum = new string('1', 40), size = "1231" };
             Assert.True(MessageCodec.IsValidCardRecord(DataConverter.toLibraryType(capk)));
         }
 
