@@ -370,7 +370,7 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     void IBluetoothEvents.__n771b1f8e10e926fe48ddbf9d(Dictionary<string, string> data)
     {
         this.Log(StringTable.fns(-1170976023));
-        this.Controller.LogResponse(data);
+        this.Controller.setMerchantConfigurationInternal(data);
     }
 
     void IBluetoothEvents.__n05533febc89c56c7fd483096(string text)

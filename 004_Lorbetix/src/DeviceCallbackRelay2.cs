@@ -181,19 +181,19 @@ internal sealed class DeviceCallbackRelay2 : AudioRouteType
     void AudioRouteType.OnLogEntries(Dictionary<int, string> dict)
     {
         Log(StringTable.GetString(-1170973620));
-        DeviceController.bypassAmountEntryInternal(dict);
+        DeviceController.setMerchantConfigurationInternal(Enumerable.ToDictionary(dict, entry => entry.Key.ToString(), entry => entry.Value));
     }
 
     void AudioRouteType.OnDefaultKeyInit(bool defaultDUKPT, string formatID)
     {
         Log(StringTable.GetString(-1170974336));
-        DeviceController.ReportDefaultKeyInit(defaultDUKPT, formatID);
+        DeviceController.updateCardholderNameResultInternal(defaultDUKPT, formatID);
     }
 
     void AudioRouteType.OnKeyInitFinished(bool defaultDUKPT, string formatID)
     {
         Log(StringTable.GetString(-1170974302));
-        DeviceController.ReportKeyInitFinished(defaultDUKPT, formatID);
+        DeviceController.updateCardholderNamesInternal(defaultDUKPT, formatID);
     }
 
     void AudioRouteType.OnMasterKeyChanged(bool hasError, string errMsg, int type)
@@ -395,7 +395,7 @@ internal sealed class DeviceCallbackRelay2 : AudioRouteType
     void AudioRouteType.OnVendorKey(string vendorKey)
     {
         Log(StringTable.GetString(-1170976049));
-        DeviceController.LogDataString(vendorKey);
+        DeviceController.sendEmvReportInternal(vendorKey);
     }
 
     void AudioRouteType.OnCardResultDetails(ReaderData ubdSdcardStatus, Dictionary<string, string> dict)

@@ -1,8 +1,11 @@
 // Stand-in for the audio jack and the reader plugged into it (built into Lorbetix): no sound device
 // and no modulation. The bytes written to the jack go to a simulated reader
 // (SimulatedReaders.LegacyReader, stubs/Reader), which answers only while the jack powers it
-// (PowerController); its answers come back to whoever opened the jack.
+// (PowerController); its answers come back to whoever opened the jack. As on a wire, the reader gets
+// the bytes after Write returns, in the order they were written, a millisecond a byte later.
 using System;
+using System.Threading;
+using System.Threading.Tasks;
 using SimulatedReaders;
 
 internal static class AudioJack
@@ -11,6 +14,7 @@ internal static class AudioJack
     private static LegacyReader reader;
     private static Action<byte[]> listener;
     private static volatile bool powered;
+    private static Task line = Task.FromResult(0);
 
     internal static void Open(Action<byte[]> received)
     {
@@ -50,7 +54,10 @@ internal static class AudioJack
         }
         if (powered)
         {
-            to.Receive(bytes);
+            lock (gate)
+            {
+                line = line.ContinueWith(sent => { Thread.Sleep(bytes.Length); to.Receive(bytes); });
+            }
         }
         return true;
     }

@@ -229,10 +229,12 @@ namespace Tests.Lorbetix
             Assert.Equal(new[] { "A000000003", "A000000004" }, keys.Take(2).Select(k => k.rid));
         }
 
-        [Fact]
-        public void EmvCardDataIsThatOfTheLastTransaction()
+        [Theory]
+        [InlineData("usb1")]
+        [InlineData("audio")]
+        public void EmvCardDataIsThatOfTheLastTransaction(string route)
         {
-            Connect("usb1");
+            Connect(route);
             controller.startEmv(new Dictionary<string, object>());
             listener.Expect("onRequestSelectApplication", typeof(List<string>));
             controller.selectApplication(0);
@@ -248,6 +250,9 @@ namespace Tests.Lorbetix
             // The card number is read under a hidden key (PaymentTerminal.cs:1239), so it is not found.
             controller.getEmvCardNumber();
             Assert.Equal(new object[] { false, "" }, listener.Expect("onReturnEmvCardNumber", typeof(bool), typeof(string)));
+            // The reader keeps a report of each transaction; the list gives each one's first byte.
+            controller.getEmvReportList();
+            Assert.Contains("00", ((Dictionary<string, string>)listener.Expect("onReturnEmvReportList", typeof(Dictionary<string, string>))[0]).Values);
         }
 
         [Fact]
@@ -286,8 +291,7 @@ namespace Tests.Lorbetix
         {
             Connect("usb1");
             controller.encryptDataWithSettings(new Dictionary<string, object> { { Key(-1170988194), "00112233445566778899AABBCCDDEEFF" } });
-            // The engines' encryption result is the one the facade raises as the encrypt-PIN result.
-            object[] result = listener.Expect("onReturnEncryptPinResult", typeof(bool), typeof(Dictionary<string, string>));
+            object[] result = listener.Expect("onReturnEncryptDataResult", typeof(bool), typeof(Dictionary<string, string>));
             Assert.Equal(true, result[0]);
             using (TripleDES des = TripleDES.Create())
             {

@@ -1129,6 +1129,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 					return;
 				}
 				
+				encryptsPin = true;
 				if (IsAudioOrDirectUsb ())
 				{
 					IccChannel.SendDataPair (data);
@@ -1164,6 +1165,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 					return;
 				}
 				
+				encryptsPin = false;
 				// On audio or direct-USB links the caller's dictionary is rewritten in place with
 				// native enum types before it is handed on. Any cast failure, including one thrown
 				// by the channel call inside the try, becomes INPUT_INVALID.

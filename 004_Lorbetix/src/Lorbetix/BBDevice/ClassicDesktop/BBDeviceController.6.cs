@@ -748,11 +748,26 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             }
         }
 
+        /// <summary>
+        /// Whether the encryption under way is a PIN's (encryptPin) or data's (encryptDataWithSettings):
+        /// both engines answer them with the same result.
+        /// </summary>
+        private bool encryptsPin;
+
         internal void ReportBoolDetails(bool reverseCallback, Dictionary<string, string> info)
         {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170992371), StringTable.Get(-1170987579) + reverseCallback.ToString() + StringTable.Get(-1170992430) + DictionaryHelper2.Format<string, string>(info), LogCategory.CALLBACK);
 
             deviceState.Reset();
+            if (!encryptsPin)
+            {
+                EncryptDataContext context = new EncryptDataContext();
+                context.Controller = this;
+                context.Success = reverseCallback;
+                context.Data = info;
+                new Thread(new ThreadStart(context.Run)).Start();
+                return;
+            }
             new Thread(delegate()
             {
                 if (ControllerListener != null)

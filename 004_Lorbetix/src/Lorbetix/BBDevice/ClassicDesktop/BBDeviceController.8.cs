@@ -217,20 +217,6 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170974771), string.Empty, LogCategory.CALLBACK);
         }
 
-        internal void ReportDefaultKeyInit(bool status, string formatID)
-        {
-            Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170974336), StringTable.Get(-1170987579) + status.ToString() + StringTable.Get(-1170992749) + formatID, LogCategory.CALLBACK);
-
-            deviceState.Reset();
-        }
-
-        internal void ReportKeyInitFinished(bool status, string formatID)
-        {
-            Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170974302), StringTable.Get(-1170987579) + status.ToString() + StringTable.Get(-1170992749) + formatID, LogCategory.CALLBACK);
-
-            deviceState.Reset();
-        }
-
         internal void ReportSuperCapkResult(bool status, string message)
         {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170974848), StringTable.Get(-1170987579) + status.ToString() + StringTable.Get(-1170992749) + message, LogCategory.CALLBACK);
