@@ -640,7 +640,7 @@ internal sealed class AudioHost
 
     internal void UpdateUniParamDevice()
     {
-        Unsupported("UpdateUniParamDevice");
+        controller.SendStatusRequest();
     }
 
     internal void BypassPinEntry()
@@ -650,7 +650,7 @@ internal sealed class AudioHost
 
     internal void CheckDeviceHere()
     {
-        Unsupported("CheckDeviceHere");
+        controller.SendStatusQuery();
     }
 
     internal void PowerOnIcc()
@@ -690,7 +690,7 @@ internal sealed class AudioHost
 
     internal void SelectAccountType(int index)
     {
-        Unsupported("SelectAccountType");
+        controller.SendMenuChoice(index);
     }
 
     internal void SendApdu(Dictionary<string, object> data)
@@ -720,22 +720,22 @@ internal sealed class AudioHost
 
     internal void QueryHostState()
     {
-        Unsupported("QueryHostState");
+        powerDown();
     }
 
     internal void QueryHostInfo()
     {
-        Unsupported("QueryHostInfo");
+        enterStandbyMode();
     }
 
     internal void QueryHostConfig()
     {
-        Unsupported("QueryHostConfig");
+        resetDevice();
     }
 
     internal void QueryHostStatus()
     {
-        Unsupported("QueryHostStatus");
+        DisableAccountSelection();
     }
 
     internal void SendHostRequest(Dictionary<string, object> data)
@@ -785,7 +785,7 @@ internal sealed class AudioHost
 
     internal void SendHostSettings(Dictionary<string, object> settings)
     {
-        Unsupported("SendHostSettings");
+        EnableAccountSelection(settings);
     }
 
     internal void SendHostString(string text)
@@ -831,7 +831,7 @@ internal sealed class AudioHost
 
     internal void UpdateDisplayString(Dictionary<string, string> data)
     {
-        Unsupported("UpdateDisplayString");
+        controller.SendDisplayText(SerializeMap(data));
     }
 
     /// <summary>
@@ -862,7 +862,7 @@ internal sealed class AudioHost
 
     internal void CancelSelectAccountType()
     {
-        Unsupported("CancelSelectAccountType");
+        controller.SendCancelRequest2();
     }
 
     internal void SetAmountConfirmResult(bool isConfirmed)
@@ -882,12 +882,12 @@ internal sealed class AudioHost
 
     internal void EnableAccountSelection(Dictionary<string, object> data)
     {
-        Unsupported("EnableAccountSelection");
+        controller.SendKeyValueOption(data);
     }
 
     internal void DisableAccountSelection()
     {
-        Unsupported("DisableAccountSelection");
+        controller.SendCancelCommand();
     }
 
     internal void enableInputAmount(Dictionary<string, object> data)
@@ -928,7 +928,7 @@ internal sealed class AudioHost
 
     internal void enterStandbyMode()
     {
-        Unsupported("enterStandbyMode");
+        controller.SendFlushRequest();
     }
 
     #endregion Commands without a builder

@@ -90,6 +90,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	
 	public void onReceiveMsgSleep () {
 		Trace("Entry");
+		Controller.reportPowerDownInternal();
 	}
 	
 	public void onReceiveMsgCheckCardPresence () {
@@ -569,6 +570,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	
 	public void onReturnSetDimmerTimeResult (bool success, string message) {
 		Trace("Entry");
+		Controller.sendExtendedApduResultInternal(success, message);
 	}
 	
 	public void onReturnToneSetting (ToneSetting setting) {
@@ -897,6 +899,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	}
 	
 	public void onReturnStatusFlag (bool flag) {
+		Controller.reportDeviceHereInternal(flag);
 	}
 	
 	public void onReturnModeFlag (bool flag) {

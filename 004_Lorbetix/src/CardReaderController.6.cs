@@ -83,6 +83,47 @@ internal sealed partial class CardReaderController
         {
             callbacks.onReturnDeviceInfo(fields);
         }
+        else if (TlvParser2.Matches(command, CommandCodes.epk))
+        {
+            callbacks.onReturnStatusFlag(true);
+        }
+        else if (TlvParser2.Matches(command, CommandCodes.FID_POWER_OFF))
+        {
+            callbacks.onReceiveMsgSleep();
+        }
+        else if (TlvParser2.Matches(command, CommandCodes.erg))
+        {
+            callbacks.onStandbyEntered();
+        }
+        else if (TlvParser2.Matches(command, CommandCodes.Reset))
+        {
+            callbacks.onDeviceReset(result != null && Convert.ToByte(result, 16) == 0, Lorbetix.ValsaVel.ClassicDesktop.DeviceResetReason.DEVICE_RESET);
+        }
+        else if ((TlvParser2.Matches(command, CommandCodes.FID_GET_EMV_DEVICAUTH) || TlvParser2.Matches(command, CommandCodes.ero)) && result != null)
+        {
+            string account = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText423));
+            callbacks.onReceiveMsgProgress((ProgressInfo)Convert.ToByte(result, 16), account == null ? 0 : Convert.ToByte(account, 16));
+        }
+        else if (TlvParser2.Matches(command, CommandCodes.FID_SEND_KEY_VALUE_OPTION) && result != null)
+        {
+            callbacks.onReturnEnableResult(Convert.ToByte(result, 16) == 0);
+        }
+        else if (TlvParser2.Matches(command, CommandCodes.FID_CANCEL) && result != null)
+        {
+            callbacks.onReturnDisableResult(Convert.ToByte(result, 16) == 0);
+        }
+        else if (TlvParser2.Matches(command, CommandCodes.DisplayText) && result != null)
+        {
+            callbacks.onReturnFlagText(Convert.ToByte(result, 16) == 0, string.Empty);
+        }
+        else if (TlvParser2.Matches(command, CommandCodes.eov) && result != null)
+        {
+            callbacks.onReturnSetDimmerTimeResult(Convert.ToByte(result, 16) == 0, string.Empty);
+        }
+        else if (TlvParser2.Matches(command, CommandCodes.FID_GET_STATUS))
+        {
+            callbacks.onReturnSettings(fields);
+        }
         else if (Session.CommandCallbacks != null)
         {
             Session.CommandCallbacks.__n2193ac897680239bc534cec8(true, hex);

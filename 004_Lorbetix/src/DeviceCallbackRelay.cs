@@ -132,4 +132,54 @@ internal sealed class DeviceCallbackRelay : IDeviceCallbacks
     public void onPrintResult(DataBlock result)
     {
     }
+
+    public void onReturnStatusFlag(bool flag)
+    {
+        controller.RaiseRequest(flag);
+    }
+
+    /// <summary>
+    /// AudioRouteType has no power-down, account-selection, display-string or LED result to raise.
+    /// </summary>
+    public void onReceiveMsgSleep()
+    {
+    }
+
+    public void onStandbyEntered()
+    {
+        controller.RaiseDetached();
+    }
+
+    public void onDeviceReset(bool success, Lorbetix.ValsaVel.ClassicDesktop.DeviceResetReason reason)
+    {
+        controller.RaiseResult(success, reason);
+    }
+
+    public void onReceiveMsgProgress(ProgressInfo info, int value)
+    {
+    }
+
+    public void onReturnEnableResult(bool success)
+    {
+    }
+
+    public void onReturnDisableResult(bool success)
+    {
+    }
+
+    public void onReturnFlagText(bool success, string message)
+    {
+    }
+
+    public void onReturnSetDimmerTimeResult(bool success, string message)
+    {
+    }
+
+    /// <summary>
+    /// The device status, the second part of the device info that DeviceController merges.
+    /// </summary>
+    public void onReturnSettings(Dictionary<string, string> data)
+    {
+        controller.RaiseUpdate(data);
+    }
 }

@@ -35,4 +35,24 @@ internal interface IDeviceCallbacks
     void onBatchData(Dictionary<string, string> tlv);
 
     void onPrintResult(DataBlock result);
+
+    void onReturnStatusFlag(bool flag);
+
+    void onReceiveMsgSleep();
+
+    void onStandbyEntered();
+
+    void onDeviceReset(bool success, Lorbetix.ValsaVel.ClassicDesktop.DeviceResetReason reason);
+
+    void onReceiveMsgProgress(ProgressInfo info, int value);
+
+    void onReturnEnableResult(bool success);
+
+    void onReturnDisableResult(bool success);
+
+    void onReturnFlagText(bool success, string message);
+
+    void onReturnSetDimmerTimeResult(bool success, string message);
+
+    void onReturnSettings(Dictionary<string, string> data);
 }

@@ -25,6 +25,14 @@ namespace SimulatedReaders
         private static readonly string T85 = Tag(85), Tdom = Tag(1003), T88 = Tag(88), T89 = Tag(89),
             T90 = Tag(90), T169 = Tag(169), T170 = Tag(170), T110 = Tag(110), T119 = Tag(119), T37 = Tag(37), T387 = Tag(387), T388 = Tag(388);
 
+        // The device, account, display and LED commands, and the channel of a refused request.
+        private static readonly byte StatusQuery = Cmd(12107), PowerOff = Cmd(12048), Standby = Cmd(12110), ResetCommand = Cmd(12074),
+            AccountChoice = Cmd(12042), AccountCancel = Cmd(12114), AccountOption = Cmd(12052), AccountOff = Cmd(12037),
+            DisplayText = Cmd(12015), Leds = Cmd(12106), DeviceStatus = Cmd(12043), Refused = Cmd(13006), Error01 = Cmd(12017);
+
+        private static readonly string T109 = Tag(109), T150 = Tag(150), T156 = Tag(156), T305 = Tag(305), T317 = Tag(317),
+            T423 = Tag(423), T439 = Tag(439), T441 = Tag(441);
+
         private static readonly byte[] Empty = new byte[0];
 
         private enum Stage { None, SelectApp, Online, Confirm }
@@ -38,6 +46,8 @@ namespace SimulatedReaders
         private string label;
         private bool hostApproved;
         private byte[] lastRequest, lastReply;
+        private byte[] accountOptions;      // the account selection enabled, if any
+        private byte[] display;             // the display strings last shown
 
         public TlvReader(Action<byte[]> send)
         {
@@ -146,6 +156,81 @@ namespace SimulatedReaders
             else if (cmd == StartEmv || cmd == IndexCommand || cmd == OnlineResult || cmd == ToggleOn || cmd == ToggleOff)
             {
                 Send(Frame(cmd, Busy, Empty));   // out of dialogue order
+            }
+            else if (cmd == StatusQuery || cmd == PowerOff || cmd == Standby)
+            {
+                // Here, powered down or in standby: the last two end a pending card and dialogue.
+                if (cmd != StatusQuery)
+                {
+                    StopCard();
+                    stage = Stage.None;
+                }
+                Send(Frame(cmd, Data, Empty));
+            }
+            else if (cmd == ResetCommand)
+            {
+                StopCard();
+                stage = Stage.None;
+                accountOptions = null;
+                display = null;
+                Send(Frame(cmd, Data, Field(T89, new byte[] { 0 })));
+            }
+            else if (cmd == DeviceStatus)
+            {
+                // The status: a card pending and the EMV dialogue's stage.
+                Send(Frame(cmd, Data, Concat(Field(T439, new[] { (byte)(cardTimer != null ? 1 : 0) }), Field(T441, new[] { (byte)stage }))));
+            }
+            else if (cmd == AccountChoice)
+            {
+                // One account type, 0 to 3: SUCCESS with it, INVALID_SELECTION for any other.
+                List<KeyValuePair<string, byte[]>> choice = ParseTlv(tlv);
+                byte[] account = choice != null && choice.Count == 1 ? Find(choice, T423) : null;
+                if (account == null || account.Length != 1)
+                    Send(Frame(cmd, Refused, Field(T150, new[] { Error01 })));
+                else
+                    Send(Frame(cmd, Data, account[0] <= 3 ? Concat(Field(T89, new byte[] { 0 }), Field(T423, account)) : Field(T89, new byte[] { 3 })));
+            }
+            else if (cmd == AccountCancel)
+            {
+                Send(Frame(cmd, Data, Field(T89, new byte[] { 1 })));   // CANCEL
+            }
+            else if (cmd == AccountOption)
+            {
+                // Enabled with the options given (none is allowed); a malformed request is refused.
+                if (ParseTlv(tlv) == null)
+                {
+                    Send(Frame(cmd, Refused, Field(T150, new[] { Error01 })));
+                    return;
+                }
+                accountOptions = Find(fields, T156) ?? Empty;
+                Send(Frame(cmd, Data, Field(T89, new byte[] { 0 })));
+            }
+            else if (cmd == AccountOff)
+            {
+                // Disabling succeeds only while enabled.
+                Send(Frame(cmd, Data, Field(T89, new[] { (byte)(accountOptions != null ? 0 : 1) })));
+                accountOptions = null;
+            }
+            else if (cmd == DisplayText)
+            {
+                // The display strings as TLV: shown if they parse and are not empty.
+                byte[] text = Find(fields, T109) ?? Empty;
+                List<KeyValuePair<string, byte[]>> strings = ParseTlv(text);
+                bool shown = strings != null && strings.Count > 0;
+                if (shown)
+                    display = text;
+                Send(Frame(cmd, Data, Field(T89, new[] { (byte)(shown ? 0 : 1) })));
+            }
+            else if (cmd == Leds)
+            {
+                // The LED count, then one group per LED: set if the count matches the groups.
+                int count = 0, groups = 0;
+                foreach (byte b in Find(fields, T305) ?? Empty)
+                    count = count << 8 | b;
+                foreach (KeyValuePair<string, byte[]> f in fields)
+                    if (f.Key == T317)
+                        groups++;
+                Send(Frame(cmd, Data, Field(T89, new[] { (byte)(count > 0 && count == groups ? 0 : 1) })));
             }
             else
             {

@@ -87,6 +87,16 @@ namespace Tests.Lorbetix
             public void onReturnTransactionResult(TransactionData result) { seen.Add("transaction " + result); }
             public void onBatchData(Dictionary<string, string> tlv) { seen.Add("batch " + Text(tlv)); }
             public void onPrintResult(DataBlock result) { seen.Add("print " + result); }
+            public void onReturnStatusFlag(bool flag) { seen.Add("here " + flag); }
+            public void onReceiveMsgSleep() { seen.Add("powerDown"); }
+            public void onStandbyEntered() { seen.Add("standby"); }
+            public void onDeviceReset(bool success, global::Lorbetix.ValsaVel.ClassicDesktop.DeviceResetReason reason) { seen.Add("reset " + success); }
+            public void onReceiveMsgProgress(ProgressInfo info, int value) { seen.Add("account " + info + " " + value); }
+            public void onReturnEnableResult(bool success) { seen.Add("enable " + success); }
+            public void onReturnDisableResult(bool success) { seen.Add("disable " + success); }
+            public void onReturnFlagText(bool success, string message) { seen.Add("displayString " + success); }
+            public void onReturnSetDimmerTimeResult(bool success, string message) { seen.Add("led " + success); }
+            public void onReturnSettings(Dictionary<string, string> data) { seen.Add("status " + Text(data)); }
         }
     }
 }

@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using global::Lorbetix.BBDevice.ClassicDesktop;
+using global::Lorbetix.ValsaVel.ClassicDesktop;
+using Xunit;
+
+namespace Tests.Lorbetix
+{
+    /// <summary>
+    /// The device, account, display and LED jobs through the session manager ("tlv") and, where
+    /// the facade sends them through DeviceController's host, on USB group 2 ("usb2").
+    /// </summary>
+    [Collection("UsbHid")]
+    public class SessionManagerDeviceTests : Facade
+    {
+        [Theory]
+        [InlineData("tlv")]
+        [InlineData("usb2")]
+        public void TheReaderIsHereResetsAndEntersStandby(string route)
+        {
+            Connect(route);
+            controller.isDeviceHere();
+            Assert.Equal(true, listener.Expect("onDeviceHere", typeof(bool))[0]);
+            controller.resetDevice();
+            Assert.Equal(true, listener.Expect("onDeviceReset", typeof(bool), typeof(DeviceResetReason))[0]);
+            controller.enterStandbyMode();
+            listener.Expect("onEnterStandbyMode");
+        }
+
+        [Fact]
+        public void TheReaderPowersDown()
+        {
+            Connect("tlv");
+            controller.powerDown();
+            listener.Expect("onPowerDown");
+        }
+
+        [Fact]
+        public void AccountSelectionIsEnabledCanceledAndDisabledOnce()
+        {
+            Connect("tlv");
+            controller.enableAccountSelection(new Dictionary<string, object> { { Key(-1170954262), "0102" } });
+            Assert.Equal(true, listener.Expect("onReturnEnableAccountSelectionResult", typeof(bool))[0]);
+            controller.selectAccountType(1);
+            listener.Expect("onError", typeof(Error), typeof(string));
+            controller.cancelSelectAccountType();
+            Assert.Equal(new object[] { AccountSelectionResult.CANCEL, 0 }, listener.Expect("onReturnAccountSelectionResult", typeof(AccountSelectionResult), typeof(int)));
+            controller.disableAccountSelection();
+            Assert.Equal(true, listener.Expect("onReturnDisableAccountSelectionResult", typeof(bool))[0]);
+            controller.disableAccountSelection();
+            Assert.Equal(false, listener.Expect("onReturnDisableAccountSelectionResult", typeof(bool))[0]);
+        }
+
+        [Fact]
+        public void DisplayStringAndLeds()
+        {
+            Connect("tlv");
+            controller.updateDisplayString(new Dictionary<string, string> { { "DF8400", "414243" } });
+            Assert.Equal(new object[] { true, "" }, listener.Expect("onReturnUpdateDisplayStringResult", typeof(bool), typeof(string)));
+            controller.controlLED(new Dictionary<string, object> { { Key(-1170957961), "01" }, { Key(-1170989783) + "1", new Dictionary<string, object> { { Key(-1170989786), LEDMode.ON } } } });
+            Assert.Equal(new object[] { false, "" }, listener.Expect("onReturnControlLEDResult", typeof(bool), typeof(string)));
+        }
+
+        [Fact]
+        public void GroupTwoDeviceInfoIsMergedOnce()
+        {
+            Connect("usb2");
+            controller.getDeviceInfo();
+            Dictionary<string, string> info = (Dictionary<string, string>)listener.Expect("onReturnDeviceInfo", typeof(Dictionary<string, string>))[0];
+            Assert.Equal("00", info[CardReaderController.Parsed(Key(439))]);
+            Assert.Null(listener.Next(1000, "onReturnDeviceInfo", typeof(Dictionary<string, string>)));
+        }
+    }
+}
