@@ -183,7 +183,7 @@ namespace Lorbetix.example
             Step(printer, "startEmv", () => controller.startEmv(new Dictionary<string, object>()), "onReturnTransactionResult");
             Step(printer, "setAmount", () => Console.WriteLine("  returned " + controller.setAmount(Amount())), "onReturnAmount");
             // The LED builder reads the count of LEDs under its own key, and the LEDs numbered from 1.
-            Step(printer, "controlLED", () => controller.controlLED(new Dictionary<string, object> { { StringTable.Get(-1170957961), 1 },
+            Step(printer, "controlLED", () => controller.controlLED(new Dictionary<string, object> { { StringTable.Get(-1170957961), "01" },
                 { StringTable.Get(-1170989783) + "1", new Dictionary<string, object> { { StringTable.Get(-1170989786), LEDMode.ON } } } }), "onReturnControlLEDResult");
             Step(printer, "updateTerminalSetting", () => controller.updateTerminalSetting("DF840003123456"), "onReturnUpdateTerminalSettingResult");
             Step(printer, "readTerminalSetting", () => controller.readTerminalSetting("DF8400"), "onReturnReadTerminalSettingResult");

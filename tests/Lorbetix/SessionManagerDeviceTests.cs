@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Reflection;
 using global::Lorbetix.BBDevice.ClassicDesktop;
 using global::Lorbetix.ValsaVel.ClassicDesktop;
 using Xunit;
@@ -56,7 +58,7 @@ namespace Tests.Lorbetix
             Connect("tlv");
             controller.updateDisplayString(new Dictionary<string, string> { { "DF8400", "414243" } });
             Assert.Equal(new object[] { true, "" }, listener.Expect("onReturnUpdateDisplayStringResult", typeof(bool), typeof(string)));
-            controller.controlLED(new Dictionary<string, object> { { Key(-1170957961), "01" }, { Key(-1170989783) + "1", new Dictionary<string, object> { { Key(-1170989786), LEDMode.ON } } } });
+            controller.controlLED(Leds());
             Assert.Equal(new object[] { false, "" }, listener.Expect("onReturnControlLEDResult", typeof(bool), typeof(string)));
         }
 
@@ -68,6 +70,42 @@ namespace Tests.Lorbetix
             Dictionary<string, string> info = (Dictionary<string, string>)listener.Expect("onReturnDeviceInfo", typeof(Dictionary<string, string>))[0];
             Assert.Equal("00", info[CardReaderController.Parsed(Key(439))]);
             Assert.Null(listener.Next(1000, "onReturnDeviceInfo", typeof(Dictionary<string, string>)));
+        }
+    
+
+        [Fact]
+        public void EachResultClearsTheBusyMark()
+        {
+            Connect("tlv");
+            DeviceState state = (DeviceState)typeof(BBDeviceController).GetField("deviceState", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            // resetDevice and updateDisplayString mark the device busy themselves; the others are marked here.
+            Clears(state, false, controller.resetDevice, "onDeviceReset", typeof(bool), typeof(DeviceResetReason));
+            Clears(state, false, () => controller.updateDisplayString(new Dictionary<string, string> { { "DF8400", "41" } }), "onReturnUpdateDisplayStringResult", typeof(bool), typeof(string));
+            Clears(state, true, controller.isDeviceHere, "onDeviceHere", typeof(bool));
+            Clears(state, true, () => controller.enableAccountSelection(new Dictionary<string, object>()), "onReturnEnableAccountSelectionResult", typeof(bool));
+            Clears(state, true, () => controller.selectAccountType(0), "onError", typeof(Error), typeof(string));
+            Clears(state, true, controller.cancelSelectAccountType, "onReturnAccountSelectionResult", typeof(AccountSelectionResult), typeof(int));
+            Clears(state, true, controller.disableAccountSelection, "onReturnDisableAccountSelectionResult", typeof(bool));
+            Clears(state, true, () => controller.controlLED(Leds()), "onReturnControlLEDResult", typeof(bool), typeof(string));
+            Clears(state, true, controller.enterStandbyMode, "onEnterStandbyMode");
+            Clears(state, true, controller.powerDown, "onPowerDown");
+        }
+
+        /// <summary>One LED on, numbered from 1, after the count entry.</summary>
+        private static Dictionary<string, object> Leds()
+        {
+            return new Dictionary<string, object> { { Key(-1170957961), "01" }, { Key(-1170989783) + "1", new Dictionary<string, object> { { Key(-1170989786), LEDMode.ON } } } };
+        }
+
+        private void Clears(DeviceState state, bool mark, Action job, string result, params Type[] parameters)
+        {
+            if (mark)
+            {
+                state.SetCommand(DeviceState.DeviceCommand.U_RESET_DEVICE);
+            }
+            job();
+            listener.Expect(result, parameters);
+            Assert.False(state.IsBusy(), result);
         }
     }
 }
