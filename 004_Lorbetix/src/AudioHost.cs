@@ -643,9 +643,12 @@ internal sealed class AudioHost
         Unsupported("UpdateUniParamDevice");
     }
 
+    /// <summary>
+    /// The PIN goes out empty.
+    /// </summary>
     internal void BypassPinEntry()
     {
-        Unsupported("BypassPinEntry");
+        controller.RequestReset();
     }
 
     internal void CheckDeviceHere()
@@ -655,22 +658,22 @@ internal sealed class AudioHost
 
     internal void PowerOnIcc()
     {
-        Unsupported("PowerOnIcc");
+        controller.SendStatusQuery();
     }
 
     internal void PowerOnIcc(Dictionary<string, object> data)
     {
-        Unsupported("PowerOnIcc");
+        controller.SendStatusQuery();
     }
 
     internal void PowerOffIcc()
     {
-        Unsupported("PowerOffIcc");
+        controller.SendFlushRequest();
     }
 
     internal void PowerOffIcc(Dictionary<string, object> data)
     {
-        Unsupported("PowerOffIcc");
+        controller.SendFlushRequest();
     }
 
     internal void CancelSetAmount()
@@ -693,9 +696,12 @@ internal sealed class AudioHost
         Unsupported("SelectAccountType");
     }
 
+    /// <summary>
+    /// The APDU goes out as the hex under its key; the reader answers an empty one with its error.
+    /// </summary>
     internal void SendApdu(Dictionary<string, object> data)
     {
-        Unsupported("SendApdu");
+        controller.SendHexCommand(System.Convert.ToString(StringUtil.foz(data, StringTable.fns(-1170987424))));
     }
 
     internal void getEmvReport(string index)
@@ -773,9 +779,12 @@ internal sealed class AudioHost
         Unsupported("SendHostValue");
     }
 
+    /// <summary>
+    /// DeviceController's stopNfcDetection.
+    /// </summary>
     internal void SendHostData(Dictionary<string, object> data)
     {
-        Unsupported("SendHostData");
+        stopNfcDetection(data);
     }
 
     internal void SendHostOptions(Dictionary<string, object> options)
@@ -788,9 +797,12 @@ internal sealed class AudioHost
         Unsupported("SendHostSettings");
     }
 
+    /// <summary>
+    /// DeviceController's initSession.
+    /// </summary>
     internal void SendHostString(string text)
     {
-        Unsupported("SendHostString");
+        initSession(text);
     }
 
     internal void SendHostName(string name)
@@ -900,25 +912,30 @@ internal sealed class AudioHost
         Unsupported("disableInputAmount");
     }
 
+    /// <summary>
+    /// The engine's session, named by the vendor token; the reader is not asked.
+    /// </summary>
     internal void initSession(string vendorToken)
     {
-        Unsupported("initSession");
+        controller.BeginSession(vendorToken);
     }
 
     internal bool isSessionInitialized()
     {
-        Unsupported("isSessionInitialized");
-        return false;
+        return AudioConfig.IsRunning;
     }
 
+    /// <summary>
+    /// Ends the engine's session; the link stays up.
+    /// </summary>
     internal void resetSession()
     {
-        Unsupported("resetSession");
+        AudioConfig.fow();
     }
 
     internal void stopNfcDetection(Dictionary<string, object> data)
     {
-        Unsupported("stopNfcDetection");
+        controller.SendResetCommand();
     }
 
     internal void nfcDataExchange(Dictionary<string, object> data)

@@ -50,7 +50,7 @@ internal sealed partial class CardReaderController
         }
         else if (TlvParser2.Matches(command, CommandCodes.Cancel) || TlvParser2.Matches(command, CommandCodes.emg) || TlvParser2.Matches(command, CommandCodes.emi))
         {
-            callbacks.onCancelCheckCardResult(false);
+            callbacks.onCancelCheckCardResult(result != null && Convert.ToByte(result, 16) == 0);
         }
         else if (TlvParser2.Matches(command, CommandCodes.IndexCommand))
         {
@@ -83,11 +83,62 @@ internal sealed partial class CardReaderController
         {
             callbacks.onReturnDeviceInfo(fields);
         }
+        else if (TlvParser2.Matches(command, CommandCodes.FID_SEND_CARD_DATA) && result != null)
+        {
+            callbacks.onReturnPinEntryResult((ErrorKind)Convert.ToByte(result, 16), fields);
+        }
+        else if ((TlvParser2.Matches(command, CommandCodes.ela) || TlvParser2.Matches(command, CommandCodes.ejg)) && result != null)
+        {
+            callbacks.onReceiveMsgProcessCardResult(Convert.ToByte(result, 16) == 0, fields);
+        }
+        else if ((TlvParser2.Matches(command, CommandCodes.Profile) || TlvParser2.Matches(command, CommandCodes.ProfileKeys)) && result != null)
+        {
+            callbacks.onReturnInjectSessionKeyResult(Convert.ToByte(result, 16) == 0, hex);
+        }
+        else if (TlvParser2.Matches(command, CommandCodes.epk) && result != null)
+        {
+            callbacks.onReturnPowerOnIccResult(Convert.ToByte(result, 16) == 0, CardData(message, -1170972856, -1170972862));
+        }
+        else if (TlvParser2.Matches(command, CommandCodes.eri) && result != null)
+        {
+            callbacks.onLogServerURLResult(Convert.ToByte(result, 16) == 0, CardData(message, -1170987424, -1170987395));
+        }
+        else if (TlvParser2.Matches(command, CommandCodes.erg) && result != null)
+        {
+            callbacks.onReturnPowerOffIccResult(Convert.ToByte(result, 16) == 0);
+        }
+        else if ((TlvParser2.Matches(command, CommandCodes.FID_VAS_SET_MERCHANT_CONFIG) || TlvParser2.Matches(command, CommandCodes.FID_VAS_DEBIT)) && result != null)
+        {
+            Dictionary<string, object> nfc = new Dictionary<string, object>();
+            foreach (KeyValuePair<string, string> field in fields)
+            {
+                nfc.Add(field.Key, field.Value);
+            }
+            callbacks.onReturnStatus((StatusCode)Convert.ToByte(result, 16), nfc);
+        }
         else if (Session.CommandCallbacks != null)
         {
             Session.CommandCallbacks.__n2193ac897680239bc534cec8(true, hex);
             Session.CommandCallbacks.__n2193ac897680239bc534cec8(fields);
         }
+    }
+
+    /// <summary>
+    /// The card's data in a reply (an ATR, a response APDU) and its length in bytes, under the
+    /// keys the callback reads them by; empty when the reply has none.
+    /// </summary>
+    private static Dictionary<string, string> CardData(CommandMessage message, int dataKey, int lengthKey)
+    {
+        Dictionary<string, string> card = new Dictionary<string, string>();
+        foreach (TlvNode node in TlvParser.ParseTlv(message.GetData()))
+        {
+            if (node.afg == Parsed(ResourceKeys.LookupText235))
+            {
+                card.Add(StringTable.Get(dataKey), node.afi);
+                card.Add(StringTable.Get(lengthKey), Convert.ToInt32(node.afh, 16).ToString());
+            }
+        }
+        return card;
     }
 
     /// <summary>

@@ -132,4 +132,48 @@ internal sealed class DeviceCallbackRelay : IDeviceCallbacks
     public void onPrintResult(DataBlock result)
     {
     }
+
+    public void onReturnPinEntryResult(ErrorKind result, Dictionary<string, string> data)
+    {
+        controller.RaiseResult((ParamSet)result, System.Linq.Enumerable.ToDictionary(data, entry => entry.Key, entry => (object)entry.Value));
+    }
+
+    public void onReceiveMsgProcessCardResult(bool _isOnlineRequired, Dictionary<string, string> _dataJSON)
+    {
+        controller.RaiseUpdate(_isOnlineRequired, _dataJSON);
+    }
+
+    /// <summary>
+    /// The facade refuses injectSessionKey on this route, and AudioRouteType has no session-key
+    /// event: nothing to raise.
+    /// </summary>
+    public void onReturnInjectSessionKeyResult(bool _isSuccess, string _encryptionType)
+    {
+    }
+
+    /// <summary>
+    /// The ATR and its KSN under the keys CallbackAdapter reads them by.
+    /// </summary>
+    public void onReturnPowerOnIccResult(bool success, Dictionary<string, string> data)
+    {
+        controller.RaiseResult(success, DictionaryHelper2.GetValue(data, StringTable.Get(-1170972846)), DictionaryHelper2.GetValue(data, StringTable.Get(-1170972856)),
+            Convert.ToInt32(DictionaryHelper2.GetValue(data, StringTable.Get(-1170972862))));
+    }
+
+    public void onReturnPowerOffIccResult(bool success)
+    {
+        controller.RaiseStatus(success);
+    }
+
+    public void onLogServerURLResult(bool _success, Dictionary<string, string> data)
+    {
+        controller.RaiseResult(_success, DictionaryHelper2.GetValue(data, StringTable.Get(-1170987424)), Convert.ToInt32(DictionaryHelper2.GetValue(data, StringTable.Get(-1170987395))));
+    }
+
+    /// <summary>
+    /// AudioRouteType has no NFC detection event to raise.
+    /// </summary>
+    public void onReturnStatus(StatusCode status, Dictionary<string, object> data)
+    {
+    }
 }

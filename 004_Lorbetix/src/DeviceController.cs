@@ -2427,17 +2427,18 @@ internal sealed partial class DeviceController
     /// </summary>
     internal bool IsHostBusy()
     {
-        return useHost && audioHost.IsBusy();
+        return useHost && audioHost.isSessionInitialized();
     }
 
     /// <summary>
-    /// Only the host link is released. Nothing happens while the session link is active.
+    /// Only the host's session is reset; its link stays up. Nothing happens while the session link
+    /// is active.
     /// </summary>
     internal void ReleaseSession()
     {
         if (useHost)
         {
-            audioHost.Release();
+            audioHost.resetSession();
         }
     }
 

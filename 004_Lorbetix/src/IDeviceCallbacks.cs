@@ -35,4 +35,18 @@ internal interface IDeviceCallbacks
     void onBatchData(Dictionary<string, string> tlv);
 
     void onPrintResult(DataBlock result);
+
+    void onReturnPinEntryResult(ErrorKind result, Dictionary<string, string> data);
+
+    void onReceiveMsgProcessCardResult(bool _isOnlineRequired, Dictionary<string, string> _dataJSON);
+
+    void onReturnInjectSessionKeyResult(bool _isSuccess, string _encryptionType);
+
+    void onReturnPowerOnIccResult(bool success, Dictionary<string, string> data);
+
+    void onReturnPowerOffIccResult(bool success);
+
+    void onLogServerURLResult(bool _success, Dictionary<string, string> data);
+
+    void onReturnStatus(StatusCode status, Dictionary<string, object> data);
 }

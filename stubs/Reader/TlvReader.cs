@@ -25,6 +25,19 @@ namespace SimulatedReaders
         private static readonly string T85 = Tag(85), Tdom = Tag(1003), T88 = Tag(88), T89 = Tag(89),
             T90 = Tag(90), T169 = Tag(169), T170 = Tag(170), T110 = Tag(110), T119 = Tag(119), T37 = Tag(37), T387 = Tag(387), T388 = Tag(388);
 
+        // PIN entry and its cancel and bypass, PIN and data encryption, the session key (one key or
+        // three), ICC power on, power off and APDU, NFC detection start and stop.
+        private static readonly byte PinEntry = Cmd(12050), PinCancel = Cmd(12012), PinBypass = Cmd(12095), EncryptPin = Cmd(12097),
+            EncryptData = Cmd(12091), SessionKey = Cmd(12070), SessionKeys = Cmd(12071), IccOn = Cmd(12107), IccOff = Cmd(12110),
+            Apdu = Cmd(12111), NfcStart = Cmd(12060), NfcStop = Cmd(12058);
+
+        private static readonly string T76 = Tag(76), T103 = Tag(103), T112 = Tag(112), T217 = Tag(217), T235 = Tag(235), T271 = Tag(271),
+            TPinBlock = "99", TEncrypted = "C0";
+
+        // The reader's own data key (3DES, two keys) and the PIN its cardholder types.
+        private static readonly byte[] DataKey = Hex("0123456789ABCDEFFEDCBA9876543210");
+        private const string KeypadPin = "1234";
+
         private static readonly byte[] Empty = new byte[0];
 
         private enum Stage { None, SelectApp, Online, Confirm }
@@ -37,6 +50,7 @@ namespace SimulatedReaders
         private string[] labels;
         private string label;
         private bool hostApproved;
+        private bool iccPowered, nfcDetecting;
         private byte[] lastRequest, lastReply;
 
         public TlvReader(Action<byte[]> send)
@@ -102,8 +116,10 @@ namespace SimulatedReaders
             }
             else if (cmd == Cancel || cmd == CancelSlots || cmd == CancelSlotsAuth)
             {
+                // Result 0: a card was awaited and no longer is; 1: there was nothing to cancel.
+                byte canceled = cardTimer != null ? (byte)0 : (byte)1;
                 StopCard();
-                Send(Frame(cmd, Data, Empty));
+                Send(Frame(cmd, Data, Field(T89, new[] { canceled })));
             }
             else if (cmd == PrintChunk)
             {
@@ -147,6 +163,50 @@ namespace SimulatedReaders
             {
                 Send(Frame(cmd, Busy, Empty));   // out of dialogue order
             }
+            else if (cmd == PinEntry || cmd == PinCancel && tlv.Length == 0 || cmd == PinBypass)
+            {
+                // The PIN entry ends with the PIN entry's code: entered (0, the keypad PIN's
+                // ISO 9564 format-0 block with the card number), bypassed (1) or canceled (2).
+                byte result = cmd == PinEntry ? (byte)0 : cmd == PinBypass ? (byte)1 : (byte)2;
+                Send(Frame(PinEntry, Data, result == 0 ? Concat(Field(T89, new byte[] { 0 }), Field(TPinBlock, PinBlock(KeypadPin, Pan()))) : Field(T89, new[] { result })));
+            }
+            else if (cmd == EncryptPin || cmd == EncryptData)
+            {
+                // The PIN field XOR the account field, or the data, under the reader's key; a
+                // missing field or data not in whole 8-byte blocks gets result 1.
+                byte[] plain = cmd == EncryptData ? Find(fields, T103) : Find(fields, T112);
+                if (plain != null && cmd == EncryptPin)
+                    plain = Xor(plain, Find(fields, T76) ?? new byte[plain.Length]);
+                Send(Frame(cmd, Data, plain == null || plain.Length == 0 || plain.Length % 8 != 0 ? Field(T89, new byte[] { 1 })
+                    : Concat(Field(T89, new byte[] { 0 }), Field(TEncrypted, Encrypt(plain)))));
+            }
+            else if (cmd == SessionKey || cmd == SessionKeys)
+            {
+                // A double- or triple-length key is taken (0), any other is refused (1).
+                byte[] key = Find(fields, cmd == SessionKey ? T217 : T271);
+                Send(Frame(cmd, Data, Field(T89, new[] { key != null && (key.Length == 16 || key.Length == 24) ? (byte)0 : (byte)1 })));
+            }
+            else if (cmd == IccOn || cmd == IccOff || cmd == Apdu)
+            {
+                // Power on gives the ATR (its historical bytes: the card number's last 4 digits);
+                // an APDU to a powered card comes back with status 9000; power off and an APDU
+                // with no card powered or no command get result 1.
+                string pan = Pan();
+                byte[] apdu = Find(fields, T235);
+                bool ok = cmd == IccOn || iccPowered && (cmd == IccOff || apdu != null && apdu.Length > 0);
+                byte[] data = !ok || cmd == IccOff ? null : cmd == IccOn ? Concat(new byte[] { 0x3B, 0x64, 0, 0 }, Ascii(pan.Substring(pan.Length - 4)))
+                    : Concat(apdu, new byte[] { 0x90, 0 });
+                iccPowered = cmd == IccOn || cmd == Apdu && iccPowered;
+                Send(Frame(cmd, Data, data == null ? Field(T89, new[] { ok ? (byte)0 : (byte)1 }) : Concat(Field(T89, new byte[] { 0 }), Field(T235, data))));
+            }
+            else if (cmd == NfcStart || cmd == NfcStop)
+            {
+                // Starting finds the card (1, its UID: the card number's first 4 bytes); stopping
+                // ends a detection under way (3, card removed) or finds none to stop (4, timeout).
+                byte status = cmd == NfcStart ? (byte)1 : nfcDetecting ? (byte)3 : (byte)4;
+                nfcDetecting = cmd == NfcStart;
+                Send(Frame(cmd, Data, status == 1 ? Concat(Field(T89, new[] { status }), Field(T235, Hex(Pan().Substring(0, 8)))) : Field(T89, new[] { status })));
+            }
             else
             {
                 // Any other command: each tag listed in a T85 or Tdom field, with a value made from
@@ -182,6 +242,38 @@ namespace SimulatedReaders
             if ((mode & 4) != 0)
                 return Concat(Field(T89, new byte[] { 7 }), pan);
             return Field(T89, new byte[] { 0 });
+        }
+
+        /// <summary>ISO 9564 format 0: the PIN field XOR the card number's 12 digits before its check digit.</summary>
+        private static byte[] PinBlock(string pin, string pan)
+        {
+            return Xor(Hex(("0" + pin.Length + pin).PadRight(16, 'F')), Hex("0000" + pan.Substring(pan.Length - 13, 12)));
+        }
+
+        private static byte[] Xor(byte[] a, byte[] b)
+        {
+            byte[] x = new byte[a.Length];
+            for (int i = 0; i < a.Length; i++)
+                x[i] = (byte)(a[i] ^ (i < b.Length ? b[i] : 0));
+            return x;
+        }
+
+        private static byte[] Encrypt(byte[] plain)
+        {
+            using (System.Security.Cryptography.TripleDES des = System.Security.Cryptography.TripleDES.Create())
+            {
+                des.Mode = System.Security.Cryptography.CipherMode.ECB;
+                des.Padding = System.Security.Cryptography.PaddingMode.None;
+                return des.CreateEncryptor(DataKey, null).TransformFinalBlock(plain, 0, plain.Length);
+            }
+        }
+
+        private static byte[] Hex(string hex)
+        {
+            byte[] b = new byte[hex.Length / 2];
+            for (int i = 0; i < b.Length; i++)
+                b[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
+            return b;
         }
 
         /// <summary>Whether an EMV tag 8A holding "00" sits anywhere in the TLV, nested or not.</summary>

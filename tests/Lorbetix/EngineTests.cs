@@ -36,7 +36,7 @@ namespace Tests.Lorbetix
             host.CheckCard(new Dictionary<string, object>());
             Assert.Equal("waiting SWIPE_OR_INSERT", events.Next());
             host.CancelCheckCard();
-            Assert.Equal("cancelCheckCard False", events.Next());
+            Assert.Equal("cancelCheckCard True", events.Next());
             Assert.Equal("nothing", events.Next(1000));
         }
 
@@ -87,6 +87,13 @@ namespace Tests.Lorbetix
             public void onReturnTransactionResult(TransactionData result) { seen.Add("transaction " + result); }
             public void onBatchData(Dictionary<string, string> tlv) { seen.Add("batch " + Text(tlv)); }
             public void onPrintResult(DataBlock result) { seen.Add("print " + result); }
+            public void onReturnPinEntryResult(ErrorKind result, Dictionary<string, string> data) { seen.Add("pin " + result); }
+            public void onReceiveMsgProcessCardResult(bool success, Dictionary<string, string> data) { seen.Add("encrypted " + success); }
+            public void onReturnInjectSessionKeyResult(bool success, string type) { seen.Add("sessionKey " + success); }
+            public void onReturnPowerOnIccResult(bool success, Dictionary<string, string> data) { seen.Add("iccOn " + success); }
+            public void onReturnPowerOffIccResult(bool success) { seen.Add("iccOff " + success); }
+            public void onLogServerURLResult(bool success, Dictionary<string, string> data) { seen.Add("apdu " + success); }
+            public void onReturnStatus(StatusCode status, Dictionary<string, object> data) { seen.Add("nfc " + status); }
         }
     }
 }

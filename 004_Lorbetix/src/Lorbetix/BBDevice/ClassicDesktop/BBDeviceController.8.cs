@@ -76,11 +76,15 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             deviceState.Reset();
         }
 
+        /// <summary>
+        /// The session-key result does have a listener method: it goes there as the remote key
+        /// injection's result (the same log entry), with no data.
+        /// </summary>
         internal void onSendSessionKeysResult(bool isSuccess, string encryptionType)
         {
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170994614), StringTable.Get(-1170987579) + isSuccess.ToString() + StringTable.Get(-1170992749) + encryptionType, LogCategory.CALLBACK);
 
-            deviceState.Reset();
+            sendRKICompletionResultInternal(isSuccess, new Dictionary<string, string>());
         }
 
         internal void onReturnEnableResult(bool isSuccess, string message)
