@@ -23,6 +23,8 @@ internal sealed partial class CardReaderController
     /// result, ToggleOn for the final confirmation. The result byte is tag 89, the check-card mode
     /// tag 88, the application labels tag 388. Any other reply is a raw command's result. The
     /// tags are looked up as TlvParser writes them, and a label is its value as the parser gives it.
+    /// A cancel's result 0 is a check-card canceled; a PIN entry, however it ends (canceled,
+    /// bypassed), answers with the PIN entry's code; result 0 is success for the other results.
     /// </summary>
     internal void HandleMessage(CommandMessage message, bool isResend)
     {
