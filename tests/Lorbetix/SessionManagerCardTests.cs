@@ -117,14 +117,22 @@ namespace Tests.Lorbetix
         [InlineData("usb2")]
         public void CancelCheckCardIsTheReadersAnswer(string route)
         {
-            Connect(route);
-            controller.checkCard(new Dictionary<string, object> { { Key(-1170988313), "30" } });
-            listener.Expect("onWaitingForCard", typeof(CheckCardMode));
-            controller.cancelCheckCard();
-            Assert.Equal(true, listener.Expect("onReturnCancelCheckCardResult", typeof(bool))[0]);
-            // Nothing left to cancel.
-            controller.cancelCheckCard();
-            Assert.Equal(false, listener.Expect("onReturnCancelCheckCardResult", typeof(bool))[0]);
+            Environment.SetEnvironmentVariable("LORBETIX_CARD_DELAY_MS", "10000");
+            try
+            {
+                Connect(route);
+                controller.checkCard(new Dictionary<string, object> { { Key(-1170988313), "30" } });
+                listener.Expect("onWaitingForCard", typeof(CheckCardMode));
+                controller.cancelCheckCard();
+                Assert.Equal(true, listener.Expect("onReturnCancelCheckCardResult", typeof(bool))[0]);
+                // Nothing left to cancel.
+                controller.cancelCheckCard();
+                Assert.Equal(false, listener.Expect("onReturnCancelCheckCardResult", typeof(bool))[0]);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("LORBETIX_CARD_DELAY_MS", null);
+            }
         }
     }
 }
