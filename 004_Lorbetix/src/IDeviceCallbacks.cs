@@ -55,4 +55,17 @@ internal interface IDeviceCallbacks
     void onReturnSetDimmerTimeResult(bool success, string message);
 
     void onReturnSettings(Dictionary<string, string> data);
+    void onReturnPinEntryResult(ErrorKind result, Dictionary<string, string> data);
+
+    void onReceiveMsgProcessCardResult(bool _isOnlineRequired, Dictionary<string, string> _dataJSON);
+
+    void onReturnInjectSessionKeyResult(bool _isSuccess, string _encryptionType);
+
+    void onReturnPowerOnIccResult(bool success, Dictionary<string, string> data);
+
+    void onReturnPowerOffIccResult(bool success);
+
+    void onLogServerURLResult(bool _success, Dictionary<string, string> data);
+
+    void onReturnStatus(StatusCode status, Dictionary<string, object> data);
 }
