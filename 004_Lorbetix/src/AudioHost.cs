@@ -755,22 +755,22 @@ internal sealed class AudioHost
 
     internal void SendHostRecord(string record)
     {
-        Unsupported("SendHostRecord");
+        updateTerminalSettings(record);
     }
 
     internal void SendHostText(string text)
     {
-        Unsupported("SendHostText");
+        readAID(text);
     }
 
     internal void SendHostMap(Dictionary<string, string> data)
     {
-        Unsupported("SendHostMap");
+        updateAID(data);
     }
 
     internal void SendHostValue(string value)
     {
-        Unsupported("SendHostValue");
+        updateAID(value);
     }
 
     internal void SendHostData(Dictionary<string, object> data)

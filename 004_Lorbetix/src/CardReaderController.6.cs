@@ -61,7 +61,7 @@ internal sealed partial class CardReaderController
             }
             callbacks.onReceiveMsgSelectApplication(applications, false);
         }
-        else if (TlvParser2.Matches(command, CommandCodes.eme))
+        else if (TlvParser2.Matches(command, CommandCodes.eme) && !Pending(CommandCodes.eme))
         {
             callbacks.onReceiveMsgRequestOnlineProcess();
         }
@@ -83,11 +83,125 @@ internal sealed partial class CardReaderController
         {
             callbacks.onReturnDeviceInfo(fields);
         }
+        else if (TlvParser2.Matches(command, CommandCodes.eme))
+        {
+            // A settings write's result (a reply to eme while a write is pending): the tags the
+            // reader refused, each with its ErrorCode. The write is known by what it carried: the
+            // GPRS record, the WiFi fields, an AID's index, else terminal settings.
+            Dictionary<string, ErrorCode> refused = new Dictionary<string, ErrorCode>();
+            foreach (KeyValuePair<string, string> field in fields)
+            {
+                refused[field.Key] = (ErrorCode)Convert.ToByte(field.Value, 16);
+            }
+            if (Sent(ResourceKeys.LookupText236))
+            {
+                callbacks.onArqcResult(refused.Count == 0, refused);
+            }
+            else if (Sent(ResourceKeys.LookupText237) || Sent(ResourceKeys.LookupText238)
+                || Sent(ResourceKeys.LookupText239) || Sent(ResourceKeys.LookupText240))
+            {
+                callbacks.onDiagnosticInfoResult(refused.Count == 0, refused);
+            }
+            else if (Sent(ResourceKeys.LookupText275))
+            {
+                callbacks.onReturnTerminalData(refused);
+            }
+            else
+            {
+                callbacks.onReturnEncryptDataResult(refused);
+            }
+        }
+        else if (TlvParser2.Matches(command, CommandCodes.FID_HIC_SETUPTAGS) && Pending(CommandCodes.FID_HIC_SETUPTAGS))
+        {
+            // A settings read's result: the tags the reader holds, with their values. The read is
+            // known by what it asked for: an AID's index, the GPRS record, the WiFi fields, else
+            // the terminal settings of the DOL.
+            Dictionary<string, object> values = new Dictionary<string, object>();
+            foreach (KeyValuePair<string, string> field in fields)
+            {
+                values[field.Key] = field.Value;
+            }
+            if (Sent(ResourceKeys.LookupText275))
+            {
+                callbacks.onReturnTerminalData(values);
+            }
+            else if (Reads(ResourceKeys.LookupText236))
+            {
+                callbacks.onArqcResult(values.Count > 0, values);
+            }
+            else if (Reads(ResourceKeys.LookupText237 + ResourceKeys.LookupText238 + ResourceKeys.LookupText240 + ResourceKeys.LookupText239))
+            {
+                callbacks.onDiagnosticInfoResult(values.Count > 0, values);
+            }
+            else
+            {
+                callbacks.onReturnUpdateTerminalSettingResult(fields.Count > 0 ? StatusInfo.SUCCESS : StatusInfo.TAG_NOT_FOUND, string.Concat(fields.Values));
+            }
+        }
+        else if (TlvParser2.Matches(command, CommandCodes.emy))
+        {
+            // The CAPK list: one constructed field per key, its fields the key's.
+            List<CapkRecord> capks = new List<CapkRecord>();
+            foreach (TlvNode node in TlvParser.ParseTlv(message.GetData()))
+            {
+                Dictionary<string, string> capk = new Dictionary<string, string>();
+                foreach (TlvNode child in node.afk)
+                {
+                    capk[child.afg] = child.afi;
+                }
+                capks.Add(Capk(capk));
+            }
+            callbacks.onReturnCapk(capks);
+        }
+        else if (TlvParser2.Matches(command, CommandCodes.ena))
+        {
+            callbacks.onReturnCapk(Capk(fields));
+        }
         else if (Session.CommandCallbacks != null)
         {
             Session.CommandCallbacks.__n2193ac897680239bc534cec8(true, hex);
             Session.CommandCallbacks.__n2193ac897680239bc534cec8(fields);
         }
+    }
+
+    /// <summary>
+    /// Whether the command the reply ends (previousPacket) had this code.
+    /// </summary>
+    private static bool Pending(byte[] code)
+    {
+        return previousPacket != null && TlvParser2.Matches(previousPacket.GetCommand(), code);
+    }
+
+    /// <summary>
+    /// Whether the pending command sent this tag (as hex, wrapped or not).
+    /// </summary>
+    private static bool Sent(string tag)
+    {
+        return TlvCodec2.BytesToHex(previousPacket.GetData()).IndexOf(tag, StringComparison.OrdinalIgnoreCase) >= 0;
+    }
+
+    /// <summary>
+    /// Whether the pending command was SendTlv's or SendTlvList's read of exactly these tags.
+    /// </summary>
+    private static bool Reads(string tags)
+    {
+        return TlvCodec2.BytesToHex(previousPacket.GetData()).Equals(ResourceKeys.LookupTextTagList + TlvCodec2.EncodeLength(tags.Length / 2) + tags, StringComparison.OrdinalIgnoreCase);
+    }
+
+    /// <summary>
+    /// A CAPK from its fields, by the tags SendTransactionRecord writes them under.
+    /// </summary>
+    private static CapkRecord Capk(Dictionary<string, string> fields)
+    {
+        CapkRecord capk = new CapkRecord();
+        capk.Rid = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText190)) ?? string.Empty;
+        capk.KeyType = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText188)) ?? string.Empty;
+        capk.KeyIndex = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText25)) ?? string.Empty;
+        capk.ExpiryDate = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText185)) ?? string.Empty;
+        capk.Modulus = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText189)) ?? string.Empty;
+        capk.Exponent = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText186)) ?? string.Empty;
+        capk.Checksum = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText191)) ?? string.Empty;
+        return capk;
     }
 
     /// <summary>

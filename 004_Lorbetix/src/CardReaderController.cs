@@ -197,15 +197,15 @@ internal sealed partial class CardReaderController
                 { 
                     CommandMessage message = new CommandMessage(packet);
                     // Poll replies and resent replies leave the pending command in place. Any
-                    // other valid reply ends it: its command code is kept in previousPacket and
-                    // CurrentMessage is cleared.
+                    // other valid reply ends it: its command code and data are kept in
+                    // previousPacket and CurrentMessage is cleared.
                     if(!TlvParser2.Matches(message.GetCommand(), 
                         CommandCodes.PollCommand) && !isResend) 
                     { 
                         if(CurrentMessage != null) 
                         { 
                             previousPacket = new CommandMessage(CurrentMessage.GetCommand(), DefaultFlag, DefaultFlag, 
-                                null);
+                                CurrentMessage.GetData());
                         }
                         CurrentMessage = null;
                     }

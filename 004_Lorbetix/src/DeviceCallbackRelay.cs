@@ -132,4 +132,78 @@ internal sealed class DeviceCallbackRelay : IDeviceCallbacks
     public void onPrintResult(DataBlock result)
     {
     }
+
+    /// <summary>
+    /// The settings and CAPK results: the statuses in the order both enums share, a refused tag's
+    /// ErrorCode as the status the facade gives it, a key by the fields Converter reads back.
+    /// </summary>
+    public void onReturnUpdateTerminalSettingResult(StatusInfo status, string tag)
+    {
+        controller.RaiseResult((ResultItem)status, tag);
+    }
+
+    public void onReturnEncryptDataResult(Dictionary<string, ErrorCode> encryptedResult)
+    {
+        controller.RaiseResult(Statuses(encryptedResult));
+    }
+
+    public void onReturnTerminalData(Dictionary<string, ErrorCode> data)
+    {
+        controller.RaiseUpdate(Statuses(data));
+    }
+
+    public void onReturnTerminalData(Dictionary<string, object> data)
+    {
+        controller.RaiseUpdate(data);
+    }
+
+    /// <summary>
+    /// The facade sends no GPRS or WiFi command through DeviceController.
+    /// </summary>
+    public void onArqcResult(bool success, Dictionary<string, ErrorCode> data)
+    {
+    }
+
+    public void onArqcResult(bool _success, Dictionary<string, object> _data)
+    {
+    }
+
+    public void onDiagnosticInfoResult(bool success, Dictionary<string, ErrorCode> data)
+    {
+    }
+
+    public void onDiagnosticInfoResult(bool _success, Dictionary<string, object> data)
+    {
+    }
+
+    public void onReturnCapk(CapkRecord entry)
+    {
+        controller.RaiseResult(Slots(entry));
+    }
+
+    public void onReturnCapk(List<CapkRecord> entries)
+    {
+        controller.RaiseResult(entries.ConvertAll(Slots));
+    }
+
+    private static Dictionary<string, ResultItem> Statuses(Dictionary<string, ErrorCode> data)
+    {
+        Dictionary<string, ResultItem> statuses = new Dictionary<string, ResultItem>();
+        foreach (KeyValuePair<string, ErrorCode> entry in data)
+        {
+            statuses[entry.Key] = entry.Value == ErrorCode.INVALID_TLV_FORMAT ? ResultItem.TLV_INCORRECT : ResultItem.TAG_NOT_ALLOWED_TO_ACCESS;
+        }
+        return statuses;
+    }
+
+    private static CardData Slots(CapkRecord capk)
+    {
+        CardData slots = new CardData();
+        slots.DataField02 = capk.Rid;
+        slots.DataField03 = capk.Index;
+        slots.DataField04 = capk.Exponent;
+        slots.DataField05 = capk.Modulus;
+        slots.DataField06 = capk.Checksum;
+        return slots;
+    }
 }

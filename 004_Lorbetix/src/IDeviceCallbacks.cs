@@ -35,4 +35,24 @@ internal interface IDeviceCallbacks
     void onBatchData(Dictionary<string, string> tlv);
 
     void onPrintResult(DataBlock result);
+
+    void onReturnUpdateTerminalSettingResult(StatusInfo status, string tag);
+
+    void onReturnEncryptDataResult(Dictionary<string, ErrorCode> encryptedResult);
+
+    void onReturnTerminalData(Dictionary<string, ErrorCode> data);
+
+    void onReturnTerminalData(Dictionary<string, object> data);
+
+    void onArqcResult(bool success, Dictionary<string, ErrorCode> data);
+
+    void onArqcResult(bool _success, Dictionary<string, object> _data);
+
+    void onDiagnosticInfoResult(bool success, Dictionary<string, ErrorCode> data);
+
+    void onDiagnosticInfoResult(bool _success, Dictionary<string, object> data);
+
+    void onReturnCapk(CapkRecord entry);
+
+    void onReturnCapk(List<CapkRecord> entries);
 }

@@ -25,6 +25,9 @@ namespace SimulatedReaders
         private static readonly string T85 = Tag(85), Tdom = Tag(1003), T88 = Tag(88), T89 = Tag(89),
             T90 = Tag(90), T169 = Tag(169), T170 = Tag(170), T110 = Tag(110), T119 = Tag(119), T37 = Tag(37), T387 = Tag(387), T388 = Tag(388);
 
+        private static readonly byte SetupTags = Cmd(12045), AddCapk = Cmd(12040), CapkList = Cmd(12101), CapkDetail = Cmd(12102);
+        private static readonly string T228 = Tag(228), T229 = Tag(229), T275 = Tag(275), TagList = Tag(1001), T185 = Tag(185), T190 = Tag(190), T25 = Tag(25);
+
         private static readonly byte[] Empty = new byte[0];
 
         private enum Stage { None, SelectApp, Online, Confirm }
@@ -38,6 +41,9 @@ namespace SimulatedReaders
         private string label;
         private bool hostApproved;
         private byte[] lastRequest, lastReply;
+        private readonly Dictionary<string, byte[]> settings = new Dictionary<string, byte[]>();   // terminal settings by tag
+        private readonly Dictionary<string, List<KeyValuePair<string, byte[]>>> aids = new Dictionary<string, List<KeyValuePair<string, byte[]>>>();   // AIDs by index
+        private readonly List<List<KeyValuePair<string, byte[]>>> capks = new List<List<KeyValuePair<string, byte[]>>>();   // CAPKs by location
 
         public TlvReader(Action<byte[]> send)
         {
@@ -143,6 +149,77 @@ namespace SimulatedReaders
                 stage = Stage.None;
                 Send(Frame(StartEmv, Data, Concat(Field(T89, new[] { result }), Field(T37, amount), Field(T90, Ascii(Pan())))));
             }
+            else if (cmd == OnlineResult && stage == Stage.None)
+            {
+                // A settings write outside the EMV dialogue: its fields, those inside a T228/T229
+                // wrapper in their place. An AID (it has a T275 index) is kept whole under its
+                // index; another field is kept under its tag, but one outside the reader's DF tags
+                // is refused (code 1). A request or wrapper that does not parse is refused as a
+                // malformed TLV (code 0). The reply names each refused tag with its code.
+                MemoryStream reply = new MemoryStream();
+                List<KeyValuePair<string, byte[]>> outer = ParseTlv(tlv);
+                if (outer == null)
+                    Write(reply, Field(T228, new byte[] { 0 }));
+                foreach (KeyValuePair<string, byte[]> wrapper in outer ?? fields)
+                {
+                    List<KeyValuePair<string, byte[]>> inner = wrapper.Key == T228 || wrapper.Key == T229 ? ParseTlv(wrapper.Value) : new List<KeyValuePair<string, byte[]>> { wrapper };
+                    byte[] index = inner == null ? null : Find(inner, T275);
+                    if (inner == null)
+                        Write(reply, Field(wrapper.Key, new byte[] { 0 }));
+                    else if (index != null)
+                        aids[BitConverter.ToString(index)] = inner;
+                    else
+                        foreach (KeyValuePair<string, byte[]> f in inner)
+                            if (f.Key.StartsWith("DF"))
+                                settings[f.Key] = f.Value;
+                            else
+                                Write(reply, Field(f.Key, new byte[] { 1 }));
+                }
+                Send(Frame(cmd, Data, reply.ToArray()));
+            }
+            else if (cmd == SetupTags)
+            {
+                // A settings read: each tag of the TagList field the reader holds, with its value;
+                // with a T275 index, from the AID kept under it (and the index, if there is one).
+                byte[] index = Find(fields, T275), list = Find(fields, TagList) ?? Empty;
+                List<KeyValuePair<string, byte[]>> aid = null;
+                MemoryStream reply = new MemoryStream();
+                if (index != null && aids.TryGetValue(BitConverter.ToString(index), out aid))
+                    Write(reply, Field(T275, index));
+                int p = 0;
+                string tag;
+                byte[] value;
+                while ((tag = ReadTag(list, ref p)) != null)
+                    if ((value = index != null ? (aid == null ? null : Find(aid, tag)) : settings.ContainsKey(tag) ? settings[tag] : null) != null)
+                        Write(reply, Field(tag, value));
+                Send(Frame(cmd, Data, reply.ToArray()));
+            }
+            else if (cmd == AddCapk)
+            {
+                // A CAPK is kept at the next location, or in place of the one with its RID and index.
+                int at = capks.FindIndex(c => Same(Find(c, T190), Find(fields, T190)) && Same(Find(c, T25), Find(fields, T25)));
+                if (at < 0)
+                    capks.Add(fields);
+                else
+                    capks[at] = fields;
+                Send(Frame(cmd, Data, Empty));
+            }
+            else if (cmd == CapkList)
+            {
+                // Each CAPK kept, its fields in one T228 field, by location.
+                MemoryStream reply = new MemoryStream();
+                foreach (List<KeyValuePair<string, byte[]>> capk in capks)
+                    Write(reply, Field(T228, Fields(capk)));
+                Send(Frame(cmd, Data, reply.ToArray()));
+            }
+            else if (cmd == CapkDetail)
+            {
+                // The CAPK at the T185 location (from 0); none there gives no fields.
+                int at = 0;
+                foreach (byte b in Find(fields, T185) ?? Empty)
+                    at = at << 8 | b;
+                Send(Frame(cmd, Data, at < capks.Count ? Fields(capks[at]) : Empty));
+            }
             else if (cmd == StartEmv || cmd == IndexCommand || cmd == OnlineResult || cmd == ToggleOn || cmd == ToggleOff)
             {
                 Send(Frame(cmd, Busy, Empty));   // out of dialogue order
@@ -166,6 +243,19 @@ namespace SimulatedReaders
                 }
                 Send(Frame(cmd, Data, reply.ToArray()));
             }
+        }
+
+        private static void Write(MemoryStream stream, byte[] bytes)
+        {
+            stream.Write(bytes, 0, bytes.Length);
+        }
+
+        private static byte[] Fields(List<KeyValuePair<string, byte[]>> fields)
+        {
+            MemoryStream all = new MemoryStream();
+            foreach (KeyValuePair<string, byte[]> f in fields)
+                Write(all, Field(f.Key, f.Value));
+            return all.ToArray();
         }
 
         /// <summary>The card event: T89 result byte, then the card's fields.</summary>

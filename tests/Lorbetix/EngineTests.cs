@@ -87,6 +87,16 @@ namespace Tests.Lorbetix
             public void onReturnTransactionResult(TransactionData result) { seen.Add("transaction " + result); }
             public void onBatchData(Dictionary<string, string> tlv) { seen.Add("batch " + Text(tlv)); }
             public void onPrintResult(DataBlock result) { seen.Add("print " + result); }
+            public void onReturnUpdateTerminalSettingResult(StatusInfo status, string value) { seen.Add("readSetting " + status + " " + value); }
+            public void onReturnEncryptDataResult(Dictionary<string, ErrorCode> refused) { seen.Add("updateSettings " + refused.Count); }
+            public void onReturnTerminalData(Dictionary<string, ErrorCode> refused) { seen.Add("updateAid " + refused.Count); }
+            public void onReturnTerminalData(Dictionary<string, object> data) { seen.Add("readAid " + data.Count); }
+            public void onArqcResult(bool success, Dictionary<string, ErrorCode> refused) { seen.Add("updateGprs " + success); }
+            public void onArqcResult(bool success, Dictionary<string, object> data) { seen.Add("readGprs " + success); }
+            public void onDiagnosticInfoResult(bool success, Dictionary<string, ErrorCode> refused) { seen.Add("updateWiFi " + success); }
+            public void onDiagnosticInfoResult(bool success, Dictionary<string, object> data) { seen.Add("readWiFi " + success); }
+            public void onReturnCapk(CapkRecord capk) { seen.Add("capk " + capk.Rid); }
+            public void onReturnCapk(List<CapkRecord> capks) { seen.Add("capks " + capks.Count); }
         }
     }
 }
