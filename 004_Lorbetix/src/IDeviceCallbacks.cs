@@ -68,4 +68,24 @@ internal interface IDeviceCallbacks
     void onLogServerURLResult(bool _success, Dictionary<string, string> data);
 
     void onReturnStatus(StatusCode status, Dictionary<string, object> data);
+
+    void onReturnUpdateTerminalSettingResult(StatusInfo status, string tag);
+
+    void onReturnEncryptDataResult(Dictionary<string, ErrorCode> encryptedResult);
+
+    void onReturnTerminalData(Dictionary<string, ErrorCode> data);
+
+    void onReturnTerminalData(Dictionary<string, object> data);
+
+    void onArqcResult(bool success, Dictionary<string, ErrorCode> data);
+
+    void onArqcResult(bool _success, Dictionary<string, object> _data);
+
+    void onDiagnosticInfoResult(bool success, Dictionary<string, ErrorCode> data);
+
+    void onDiagnosticInfoResult(bool _success, Dictionary<string, object> data);
+
+    void onReturnCapk(CapkRecord entry);
+
+    void onReturnCapk(List<CapkRecord> entries);
 }

@@ -104,6 +104,16 @@ namespace Tests.Lorbetix
             public void onReturnPowerOffIccResult(bool success) { seen.Add("iccOff " + success); }
             public void onLogServerURLResult(bool success, Dictionary<string, string> data) { seen.Add("apdu " + success); }
             public void onReturnStatus(StatusCode status, Dictionary<string, object> data) { seen.Add("nfc " + status); }
+            public void onReturnUpdateTerminalSettingResult(StatusInfo status, string value) { seen.Add("readSetting " + status + " " + value); }
+            public void onReturnEncryptDataResult(Dictionary<string, ErrorCode> refused) { seen.Add("updateSettings " + refused.Count); }
+            public void onReturnTerminalData(Dictionary<string, ErrorCode> refused) { seen.Add("updateAid " + refused.Count); }
+            public void onReturnTerminalData(Dictionary<string, object> data) { seen.Add("readAid " + data.Count); }
+            public void onArqcResult(bool success, Dictionary<string, ErrorCode> refused) { seen.Add("updateGprs " + success); }
+            public void onArqcResult(bool success, Dictionary<string, object> data) { seen.Add("readGprs " + success); }
+            public void onDiagnosticInfoResult(bool success, Dictionary<string, ErrorCode> refused) { seen.Add("updateWiFi " + success); }
+            public void onDiagnosticInfoResult(bool success, Dictionary<string, object> data) { seen.Add("readWiFi " + success); }
+            public void onReturnCapk(CapkRecord capk) { seen.Add("capk " + capk.Rid); }
+            public void onReturnCapk(List<CapkRecord> capks) { seen.Add("capks " + capks.Count); }
         }
     }
 }
