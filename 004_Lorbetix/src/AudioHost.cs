@@ -787,9 +787,12 @@ internal sealed class AudioHost
         stopNfcDetection(data);
     }
 
+    /// <summary>
+    /// DeviceController's nfcDataExchange.
+    /// </summary>
     internal void SendHostOptions(Dictionary<string, object> options)
     {
-        Unsupported("SendHostOptions");
+        nfcDataExchange(options);
     }
 
     internal void SendHostSettings(Dictionary<string, object> settings)
@@ -940,7 +943,7 @@ internal sealed class AudioHost
 
     internal void nfcDataExchange(Dictionary<string, object> data)
     {
-        Unsupported("nfcDataExchange");
+        controller.SendTransactionDetails(data);
     }
 
     internal void enterStandbyMode()

@@ -78,6 +78,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	
 	public void onComplete () {
 		Trace("Entry");
+		Controller.reportSessionInitializedInternal();
 	}
 	
 	public void onReceiveMsgIdle () {
@@ -432,6 +433,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	
 	public void onReturnSetMasterKeyResult (bool success, string message) {
 		Trace("Entry");
+		Controller.updateCardholderNameResultInternal(success, message);
 	}
 	
 	public void onReceiveMsgAmountConfirmResult (bool _isApproved, string _amount) {
@@ -774,6 +776,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	
 	public void onReturnKeys (bool success, Dictionary<string, string> data) {
 		Trace("Entry");
+		Controller.sendNfcExchangeResultInternal(success, data);
 	}
 	
 	public void onReceiveMsgBusy (bool flag) {
@@ -923,6 +926,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	}
 	
 	public void onReceiveMsgFlag (string message, bool flag) {
+		Controller.updateCardholderNamesInternal(flag, message);
 	}
 	
 	public void onReceiveMsgNotice (string message) {

@@ -712,6 +712,8 @@ internal sealed partial class CardReaderController {
         return;
       }
       AudioConfig.Begin (name);
+      // The reader is not asked: the engine reports the session once it has started.
+      if (Session.Callbacks != null) Session.Callbacks.onComplete ();
     }
 
     internal void StartBackgroundTask ()

@@ -159,6 +159,23 @@ internal sealed partial class CardReaderController
             }
             callbacks.onReturnStatus((StatusCode)Convert.ToByte(result, 16), nfc);
         }
+        else if (TlvParser2.Matches(command, CommandCodes.SwipeMode) && result != null)
+        {
+            // The last transaction's card: its number after EnableSwipeMode, its data (the reply's
+            // TLV) after DisableSwipeMode.
+            if (Compressed)
+            {
+                callbacks.onReceiveMsgFlag(StringUtil.foz(fields, Parsed(ResourceKeys.LookupText90)), Convert.ToByte(result, 16) == 0);
+            }
+            else
+            {
+                callbacks.onReturnSetMasterKeyResult(Convert.ToByte(result, 16) == 0, hex);
+            }
+        }
+        else if (TlvParser2.Matches(command, CommandCodes.TransactionDetails) && result != null)
+        {
+            callbacks.onReturnKeys(Convert.ToByte(result, 16) == 0, fields);
+        }
         else if (Session.CommandCallbacks != null)
         {
             Session.CommandCallbacks.__n2193ac897680239bc534cec8(true, hex);

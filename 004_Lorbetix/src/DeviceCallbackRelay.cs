@@ -226,4 +226,28 @@ internal sealed class DeviceCallbackRelay : IDeviceCallbacks
     public void onReturnStatus(StatusCode status, Dictionary<string, object> data)
     {
     }
+
+    public void onReturnSetMasterKeyResult(bool success, string message)
+    {
+        controller.RaiseUpdate(success, message);
+    }
+
+    public void onReceiveMsgFlag(string message, bool flag)
+    {
+        controller.RaiseStatus(flag, message);
+    }
+
+    /// <summary>
+    /// AudioRouteType has no NFC exchange event to raise.
+    /// </summary>
+    public void onReturnKeys(bool success, Dictionary<string, string> data)
+    {
+    }
+
+    /// <summary>
+    /// AudioRouteType has no session event to raise.
+    /// </summary>
+    public void onComplete()
+    {
+    }
 }

@@ -68,4 +68,12 @@ internal interface IDeviceCallbacks
     void onLogServerURLResult(bool _success, Dictionary<string, string> data);
 
     void onReturnStatus(StatusCode status, Dictionary<string, object> data);
+
+    void onReturnSetMasterKeyResult(bool success, string message);
+
+    void onReceiveMsgFlag(string message, bool flag);
+
+    void onReturnKeys(bool success, Dictionary<string, string> data);
+
+    void onComplete();
 }

@@ -42,6 +42,10 @@ namespace SimulatedReaders
         private static readonly string T76 = Tag(76), T103 = Tag(103), T112 = Tag(112), T217 = Tag(217), T235 = Tag(235), T271 = Tag(271),
             TPinBlock = "99", TEncrypted = "C0";
 
+        // The last transaction's card (its data or number), the NFC data exchange and its data.
+        private static readonly byte CardRead = Cmd(12079), NfcExchange = Cmd(12082);
+        private static readonly string TNfcData = Tag(247);
+
         // The reader's own data key (3DES, two keys) and the PIN its cardholder types.
         private static readonly byte[] DataKey = Hex("0123456789ABCDEFFEDCBA9876543210");
         private const string KeypadPin = "1234";
@@ -59,6 +63,7 @@ namespace SimulatedReaders
         private string label;
         private bool hostApproved;
         private bool iccPowered, nfcDetecting;
+        private byte[] lastTransaction;     // the last transaction's amount, application and card
         private byte[] lastRequest, lastReply;
         private byte[] accountOptions;      // the account selection enabled, if any
         private byte[] display;             // the display strings last shown
@@ -167,6 +172,7 @@ namespace SimulatedReaders
                 bool even = amount.Length > 0 && (amount[amount.Length - 1] & 1) == 0;
                 byte result = cmd == ToggleOff ? (byte)17 : hostApproved && even ? (byte)0 : (byte)2;
                 stage = Stage.None;
+                lastTransaction = Concat(Field(T37, amount), Field(T388, Ascii(label ?? "")), Field(T90, Ascii(Pan())));
                 Send(Frame(StartEmv, Data, Concat(Field(T89, new[] { result }), Field(T37, amount), Field(T90, Ascii(Pan())))));
             }
             else if (cmd == StartEmv || cmd == IndexCommand || cmd == OnlineResult || cmd == ToggleOn || cmd == ToggleOff)
@@ -291,6 +297,19 @@ namespace SimulatedReaders
                 byte status = cmd == NfcStart ? (byte)1 : nfcDetecting ? (byte)3 : (byte)4;
                 nfcDetecting = cmd == NfcStart;
                 Send(Frame(cmd, Data, status == 1 ? Concat(Field(T89, new[] { status }), Field(T235, Hex(Pan().Substring(0, 8)))) : Field(T89, new[] { status })));
+            }
+            else if (cmd == CardRead)
+            {
+                // The last transaction's fields (result 0), or result 1 before any transaction.
+                Send(Frame(cmd, Data, lastTransaction == null ? Field(T89, new byte[] { 1 }) : Concat(Field(T89, new byte[] { 0 }), lastTransaction)));
+            }
+            else if (cmd == NfcExchange)
+            {
+                // The data sent to the detected card comes back with status 9000; with no card
+                // detected or no data, result 1.
+                byte[] data = Find(fields, TNfcData);
+                bool ok = nfcDetecting && data != null && data.Length > 0;
+                Send(Frame(cmd, Data, ok ? Concat(Field(T89, new byte[] { 0 }), Field(TNfcData, Concat(data, new byte[] { 0x90, 0 }))) : Field(T89, new byte[] { 1 })));
             }
             else
             {

@@ -104,6 +104,10 @@ namespace Tests.Lorbetix
             public void onReturnPowerOffIccResult(bool success) { seen.Add("iccOff " + success); }
             public void onLogServerURLResult(bool success, Dictionary<string, string> data) { seen.Add("apdu " + success); }
             public void onReturnStatus(StatusCode status, Dictionary<string, object> data) { seen.Add("nfc " + status); }
+            public void onReturnSetMasterKeyResult(bool success, string data) { seen.Add("cardData " + success); }
+            public void onReceiveMsgFlag(string number, bool success) { seen.Add("cardNumber " + success); }
+            public void onReturnKeys(bool success, Dictionary<string, string> data) { seen.Add("nfcExchange " + success); }
+            public void onComplete() { seen.Add("session"); }
         }
     }
 }

@@ -112,6 +112,61 @@ namespace Tests.Lorbetix
             Assert.Equal(NfcDetectCardResult.CARD_REMOVED, listener.Expect("onReturnNfcDetectCardResult", typeof(NfcDetectCardResult), typeof(Dictionary<string, object>))[0]);
         }
 
+        [Fact]
+        public void SessionInitializedIsReported()
+        {
+            Connect("tlv");
+            controller.initSession("TOKEN");
+            listener.Expect("onSessionInitialized");
+            controller.resetSession();
+        }
+
+        [Theory]
+        [InlineData("tlv")]
+        [InlineData("usb2")]
+        public void EmvCardDataAndNumberAreThoseOfTheLastTransaction(string route)
+        {
+            Connect(route);
+            controller.getEmvCardNumber();
+            Assert.Equal(false, listener.Expect("onReturnEmvCardNumber", typeof(bool), typeof(string))[0]);
+            controller.startEmv(new Dictionary<string, object>());
+            listener.Expect("onRequestSelectApplication", typeof(List<string>));
+            controller.selectApplication(1);
+            listener.Expect("onRequestOnlineProcess", typeof(string));
+            controller.sendOnlineProcessResult("8A023030");
+            listener.Expect("onRequestFinalConfirm");
+            controller.sendFinalConfirmResult(true);
+            listener.Expect("onReturnTransactionResult", typeof(TransactionResult));
+            controller.getEmvCardData();
+            object[] data = listener.Expect("onReturnEmvCardDataResult", typeof(bool), typeof(string));
+            Assert.Equal(true, data[0]);
+            Assert.Contains(Hex("DEBIT 0119"), (string)data[1]);
+            Assert.Contains(Hex("4761739001010119"), (string)data[1]);
+            controller.getEmvCardNumber();
+            Assert.Equal(new object[] { true, BitConverter.ToString(System.Text.Encoding.ASCII.GetBytes("4761739001010119")) }, listener.Expect("onReturnEmvCardNumber", typeof(bool), typeof(string)));
+        }
+
+        private static string Hex(string text)
+        {
+            return BitConverter.ToString(System.Text.Encoding.ASCII.GetBytes(text)).Replace("-", string.Empty);
+        }
+
+        [Fact]
+        public void NfcDataExchangeEchoesTheDataWithItsStatus()
+        {
+            Connect("tlv");
+            Dictionary<string, object> exchange = new Dictionary<string, object> { { Key(-1170989896), ReadNdefRecord.READ_1ST }, { Key(-1170953180), "00B0000010" } };
+            // No card detected yet.
+            controller.nfcDataExchange(exchange);
+            Assert.Equal(false, listener.Expect("onReturnNfcDataExchangeResult", typeof(bool), typeof(Dictionary<string, string>))[0]);
+            controller.startNfcDetection(new Dictionary<string, object>());
+            listener.Expect("onReturnNfcDetectCardResult", typeof(NfcDetectCardResult), typeof(Dictionary<string, object>));
+            controller.nfcDataExchange(exchange);
+            object[] result = listener.Expect("onReturnNfcDataExchangeResult", typeof(bool), typeof(Dictionary<string, string>));
+            Assert.Equal(true, result[0]);
+            Assert.Contains("00-B0-00-00-10-90-00", ((Dictionary<string, string>)result[1]).Values);
+        }
+
         [Theory]
         [InlineData("tlv")]
         [InlineData("usb2")]
