@@ -172,7 +172,7 @@ namespace SimulatedReaders
                 bool even = amount.Length > 0 && (amount[amount.Length - 1] & 1) == 0;
                 byte result = cmd == ToggleOff ? (byte)17 : hostApproved && even ? (byte)0 : (byte)2;
                 stage = Stage.None;
-                lastTransaction = Concat(Field(T37, amount), Field(T388, Ascii(label ?? "")), Field(T90, Ascii(Pan())));
+                lastTransaction = Concat(Field(T37, amount), Field(T388, Ascii(label)), Field(T90, Ascii(Pan())));
                 Send(Frame(StartEmv, Data, Concat(Field(T89, new[] { result }), Field(T37, amount), Field(T90, Ascii(Pan())))));
             }
             else if (cmd == StartEmv || cmd == IndexCommand || cmd == OnlineResult || cmd == ToggleOn || cmd == ToggleOff)
