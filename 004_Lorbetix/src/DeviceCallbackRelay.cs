@@ -280,6 +280,30 @@ internal sealed class DeviceCallbackRelay : IDeviceCallbacks
         controller.RaiseResult(entries.ConvertAll(Slots));
     }
 
+    public void onReturnSetMasterKeyResult(bool success, string message)
+    {
+        controller.RaiseUpdate(success, message);
+    }
+
+    public void onReceiveMsgFlag(string message, bool flag)
+    {
+        controller.RaiseStatus(flag, message);
+    }
+
+    /// <summary>
+    /// AudioRouteType has no NFC exchange event to raise.
+    /// </summary>
+    public void onReturnKeys(bool success, Dictionary<string, string> data)
+    {
+    }
+
+    /// <summary>
+    /// AudioRouteType has no session event to raise.
+    /// </summary>
+    public void onComplete()
+    {
+    }
+
     private static Dictionary<string, ResultItem> Statuses(Dictionary<string, ErrorCode> data)
     {
         Dictionary<string, ResultItem> statuses = new Dictionary<string, ResultItem>();

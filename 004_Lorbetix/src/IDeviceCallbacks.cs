@@ -88,4 +88,12 @@ internal interface IDeviceCallbacks
     void onReturnCapk(CapkRecord entry);
 
     void onReturnCapk(List<CapkRecord> entries);
+
+    void onReturnSetMasterKeyResult(bool success, string message);
+
+    void onReceiveMsgFlag(string message, bool flag);
+
+    void onReturnKeys(bool success, Dictionary<string, string> data);
+
+    void onComplete();
 }

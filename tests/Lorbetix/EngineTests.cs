@@ -114,6 +114,10 @@ namespace Tests.Lorbetix
             public void onDiagnosticInfoResult(bool success, Dictionary<string, object> data) { seen.Add("readWiFi " + success); }
             public void onReturnCapk(CapkRecord capk) { seen.Add("capk " + capk.Rid); }
             public void onReturnCapk(List<CapkRecord> capks) { seen.Add("capks " + capks.Count); }
+            public void onReturnSetMasterKeyResult(bool success, string data) { seen.Add("cardData " + success); }
+            public void onReceiveMsgFlag(string number, bool success) { seen.Add("cardNumber " + success); }
+            public void onReturnKeys(bool success, Dictionary<string, string> data) { seen.Add("nfcExchange " + success); }
+            public void onComplete() { seen.Add("session"); }
         }
     }
 }
