@@ -673,9 +673,12 @@ internal sealed class AudioHost
         Unsupported("PowerOffIcc");
     }
 
+    /// <summary>
+    /// The amount SetAmount kept is dropped before a StartEmv sends it.
+    /// </summary>
     internal void CancelSetAmount()
     {
-        Unsupported("CancelSetAmount");
+        CardReaderController.currentOperation = string.Empty;
     }
 
     internal void CancelSelectApplication()
@@ -798,10 +801,22 @@ internal sealed class AudioHost
         Unsupported("SendHostName");
     }
 
+    /// <summary>
+    /// The amount, cashback, currency and transaction type become the amount block that
+    /// TransactionRequest2 sends with the next StartEmv carrying no amount of its own. Without an
+    /// exponent the currency's comes from TlvCodec2.TagTypes.
+    /// </summary>
     internal bool SetAmount(Dictionary<string, object> data)
     {
-        Unsupported("SetAmount");
-        return false;
+        string block = TlvCodec2.BuildTransactionData(StringUtil.foz(data, StringTable.fns(-1170985486)), StringUtil.foz(data, StringTable.fns(-1170988543)),
+            StringUtil.foz(data, StringTable.fns(-1170988524)), StringUtil.foz(data, StringTable.fns(-1170985596)), new int[1], StringUtil.foz(data, StringTable.fns(-1170987957)));
+        if (block == null)
+        {
+            fqz(LogLevel.InvalidInput, string.Empty);
+            return false;
+        }
+        CardReaderController.currentOperation = block;
+        return true;
     }
 
     internal void GetFirmwareAndSettings()
@@ -865,9 +880,19 @@ internal sealed class AudioHost
         controller.SendCancelRequest2();
     }
 
+    /// <summary>
+    /// The two forms of the one flag command: the table's on value for confirmed, off for not.
+    /// </summary>
     internal void SetAmountConfirmResult(bool isConfirmed)
     {
-        Unsupported("SetAmountConfirmResult");
+        if (isConfirmed)
+        {
+            controller.SendCurrencyCodeTwo();
+        }
+        else
+        {
+            controller.SendCurrencyCodeOne();
+        }
     }
 
     internal void DisplayPrompt(Dictionary<string, object> data)

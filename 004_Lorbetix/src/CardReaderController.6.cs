@@ -124,6 +124,10 @@ internal sealed partial class CardReaderController
         {
             callbacks.onReturnSettings(fields);
         }
+        else if (TlvParser2.Matches(command, CommandCodes.CurrencyCode) && result != null)
+        {
+            callbacks.onReturnConfirmAmountResult(Convert.ToByte(result, 16) == 0);
+        }
         else if (Session.CommandCallbacks != null)
         {
             Session.CommandCallbacks.__n2193ac897680239bc534cec8(true, hex);

@@ -182,4 +182,11 @@ internal sealed class DeviceCallbackRelay : IDeviceCallbacks
     {
         controller.RaiseUpdate(data);
     }
+
+    /// <summary>
+    /// AudioRouteType has no amount-confirmation result either; the facade sends none this way.
+    /// </summary>
+    public void onReturnConfirmAmountResult(bool _isApprove)
+    {
+    }
 }

@@ -55,4 +55,6 @@ internal interface IDeviceCallbacks
     void onReturnSetDimmerTimeResult(bool success, string message);
 
     void onReturnSettings(Dictionary<string, string> data);
+
+    void onReturnConfirmAmountResult(bool _isApprove);
 }

@@ -33,6 +33,10 @@ namespace SimulatedReaders
         private static readonly string T109 = Tag(109), T150 = Tag(150), T156 = Tag(156), T305 = Tag(305), T317 = Tag(317),
             T423 = Tag(423), T439 = Tag(439), T441 = Tag(441);
 
+        // The answer to the cardholder's amount, and the amount of an amount block (set before StartEmv).
+        private static readonly byte AmountConfirm = Cmd(12013);
+        private static readonly string T17 = Tag(17), T428 = Tag(428);
+
         private static readonly byte[] Empty = new byte[0];
 
         private enum Stage { None, SelectApp, Online, Confirm }
@@ -124,7 +128,7 @@ namespace SimulatedReaders
             }
             else if (cmd == StartEmv && stage == Stage.None)
             {
-                amount = Find(fields, T37) ?? new byte[6];
+                amount = Find(fields, T37) ?? Find(fields, T17) ?? new byte[6];
                 string pan = Pan();
                 string last4 = pan.Substring(Math.Max(0, pan.Length - 4));
                 labels = new[] { "CREDIT " + last4, "DEBIT " + last4 };
@@ -231,6 +235,15 @@ namespace SimulatedReaders
                     if (f.Key == T317)
                         groups++;
                 Send(Frame(cmd, Data, Field(T89, new[] { (byte)(count > 0 && count == groups ? 0 : 1) })));
+            }
+            else if (cmd == AmountConfirm)
+            {
+                // One flag byte, 1 confirmed (result 0) or 0 not (result 1); any other is refused.
+                byte[] flag = Find(fields, T428);
+                if (flag == null || flag.Length != 1 || flag[0] > 1)
+                    Send(Frame(cmd, Refused, Field(T150, new[] { Error01 })));
+                else
+                    Send(Frame(cmd, Data, Field(T89, new[] { (byte)(1 - flag[0]) })));
             }
             else
             {

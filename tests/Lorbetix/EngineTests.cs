@@ -97,6 +97,7 @@ namespace Tests.Lorbetix
             public void onReturnFlagText(bool success, string message) { seen.Add("displayString " + success); }
             public void onReturnSetDimmerTimeResult(bool success, string message) { seen.Add("led " + success); }
             public void onReturnSettings(Dictionary<string, string> data) { seen.Add("status " + Text(data)); }
+            public void onReturnConfirmAmountResult(bool isApprove) { seen.Add("amountConfirmed " + isApprove); }
         }
     }
 }

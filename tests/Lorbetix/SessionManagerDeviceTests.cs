@@ -73,6 +73,44 @@ namespace Tests.Lorbetix
         }
     
 
+        [Theory]
+        [InlineData("tlv")]
+        [InlineData("usb2")]
+        public void TheAmountSetGoesOutWithTheNextEmvRunUnlessCanceled(string route)
+        {
+            Connect(route);
+            Dictionary<string, object> amount = new Dictionary<string, object> { { Key(-1170985486), "12.35" }, { Key(-1170988524), "0840" }, { Key(-1170985596), TransactionType.GOODS } };
+            // Without an exponent the currency's is looked up in a hidden table.
+            Assert.False(controller.setAmount(new Dictionary<string, object>(amount)));
+            Assert.Equal(Error.INPUT_INVALID, listener.Expect("onError", typeof(Error), typeof(string))[0]);
+            amount[Key(-1170987957)] = "2";
+            Assert.True(controller.setAmount(new Dictionary<string, object>(amount)));
+            Assert.Equal(TransactionResult.DECLINED, EmvRun());   // the reader declines an odd amount
+            Assert.True(controller.setAmount(amount));
+            controller.cancelSetAmount();
+            Assert.Equal(TransactionResult.APPROVED, EmvRun());
+        }
+
+        [Fact]
+        public void TheAmountConfirmationIsStoppedByItsHiddenFlag()
+        {
+            Connect("tlv");
+            controller.setAmountConfirmResult(true);
+            listener.Expect("onError", typeof(Error), typeof(string));
+        }
+
+        private TransactionResult EmvRun()
+        {
+            controller.startEmv(new Dictionary<string, object>());
+            listener.Expect("onRequestSelectApplication", typeof(List<string>));
+            controller.selectApplication(0);
+            listener.Expect("onRequestOnlineProcess", typeof(string));
+            controller.sendOnlineProcessResult("8A023030");
+            listener.Expect("onRequestFinalConfirm");
+            controller.sendFinalConfirmResult(true);
+            return (TransactionResult)listener.Expect("onReturnTransactionResult", typeof(TransactionResult))[0];
+        }
+
         [Fact]
         public void EachResultClearsTheBusyMark()
         {
@@ -89,6 +127,7 @@ namespace Tests.Lorbetix
             Clears(state, true, () => controller.controlLED(Leds()), "onReturnControlLEDResult", typeof(bool), typeof(string));
             Clears(state, true, controller.enterStandbyMode, "onEnterStandbyMode");
             Clears(state, true, controller.powerDown, "onPowerDown");
+            Clears(state, true, () => controller.setAmountConfirmResult(false), "onError", typeof(Error), typeof(string));
         }
 
         /// <summary>One LED on, numbered from 1, after the count entry.</summary>
