@@ -36,6 +36,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 		Trace("Entry");
 		// Only the second stop flag is set on a print cancel. The first flag is passed as false.
 		Controller.SetStopFlags(false, true);
+		Controller.reportPrintCancelledInternal();
 	}
 	
 	public void onBluetoothDisconnected () {
