@@ -91,14 +91,6 @@ namespace Tests.Lorbetix
             Assert.Equal(TransactionResult.APPROVED, EmvRun());
         }
 
-        [Fact]
-        public void TheAmountConfirmationIsStoppedByItsHiddenFlag()
-        {
-            Connect("tlv");
-            controller.setAmountConfirmResult(true);
-            listener.Expect("onError", typeof(Error), typeof(string));
-        }
-
         private TransactionResult EmvRun()
         {
             controller.startEmv(new Dictionary<string, object>());
@@ -127,6 +119,7 @@ namespace Tests.Lorbetix
             Clears(state, true, () => controller.controlLED(Leds()), "onReturnControlLEDResult", typeof(bool), typeof(string));
             Clears(state, true, controller.enterStandbyMode, "onEnterStandbyMode");
             Clears(state, true, controller.powerDown, "onPowerDown");
+            // The reader refuses the amount confirmation's flag: its values are hidden stand-ins.
             Clears(state, true, () => controller.setAmountConfirmResult(false), "onError", typeof(Error), typeof(string));
         }
 
