@@ -304,6 +304,13 @@ internal sealed class DeviceCallbackRelay : IDeviceCallbacks
     {
     }
 
+    /// <summary>
+    /// AudioRouteType has no amount-confirmation result either; the facade sends none this way.
+    /// </summary>
+    public void onReturnConfirmAmountResult(bool _isApprove)
+    {
+    }
+
     private static Dictionary<string, ResultItem> Statuses(Dictionary<string, ErrorCode> data)
     {
         Dictionary<string, ResultItem> statuses = new Dictionary<string, ResultItem>();

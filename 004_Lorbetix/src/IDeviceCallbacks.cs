@@ -96,4 +96,6 @@ internal interface IDeviceCallbacks
     void onReturnKeys(bool success, Dictionary<string, string> data);
 
     void onComplete();
+
+    void onReturnConfirmAmountResult(bool _isApprove);
 }

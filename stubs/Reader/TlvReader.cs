@@ -49,8 +49,14 @@ namespace SimulatedReaders
         // The reader's own data key (3DES, two keys) and the PIN its cardholder types.
         private static readonly byte[] DataKey = Hex("0123456789ABCDEFFEDCBA9876543210");
         private const string KeypadPin = "1234";
+
+        // The settings reads, a CAPK added, the CAPK list and a CAPK's detail.
         private static readonly byte SetupTags = Cmd(12045), AddCapk = Cmd(12040), CapkList = Cmd(12101), CapkDetail = Cmd(12102);
         private static readonly string T228 = Tag(228), T229 = Tag(229), T275 = Tag(275), TagList = Tag(1001), T185 = Tag(185), T190 = Tag(190), T25 = Tag(25);
+
+        // The answer to the cardholder's amount, and the amount of an amount block (set before StartEmv).
+        private static readonly byte AmountConfirm = Cmd(12013);
+        private static readonly string T17 = Tag(17), T428 = Tag(428);
 
         private static readonly byte[] Empty = new byte[0];
 
@@ -150,7 +156,7 @@ namespace SimulatedReaders
             }
             else if (cmd == StartEmv && stage == Stage.None)
             {
-                amount = Find(fields, T37) ?? new byte[6];
+                amount = Find(fields, T37) ?? Find(fields, T17) ?? new byte[6];
                 string pan = Pan();
                 string last4 = pan.Substring(Math.Max(0, pan.Length - 4));
                 labels = new[] { "CREDIT " + last4, "DEBIT " + last4 };
@@ -386,6 +392,15 @@ namespace SimulatedReaders
                 byte[] data = Find(fields, TNfcData);
                 bool ok = nfcDetecting && data != null && data.Length > 0;
                 Send(Frame(cmd, Data, ok ? Concat(Field(T89, new byte[] { 0 }), Field(TNfcData, Concat(data, new byte[] { 0x90, 0 }))) : Field(T89, new byte[] { 1 })));
+            }
+            else if (cmd == AmountConfirm)
+            {
+                // One flag byte, 1 confirmed (result 0) or 0 not (result 1); any other is refused.
+                byte[] flag = Find(fields, T428);
+                if (flag == null || flag.Length != 1 || flag[0] > 1)
+                    Send(Frame(cmd, Refused, Field(T150, new[] { Error01 })));
+                else
+                    Send(Frame(cmd, Data, Field(T89, new[] { (byte)(1 - flag[0]) })));
             }
             else
             {

@@ -118,6 +118,7 @@ namespace Tests.Lorbetix
             public void onReceiveMsgFlag(string number, bool success) { seen.Add("cardNumber " + success); }
             public void onReturnKeys(bool success, Dictionary<string, string> data) { seen.Add("nfcExchange " + success); }
             public void onComplete() { seen.Add("session"); }
+            public void onReturnConfirmAmountResult(bool isApprove) { seen.Add("amountConfirmed " + isApprove); }
         }
     }
 }
