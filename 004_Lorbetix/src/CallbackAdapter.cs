@@ -903,6 +903,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	}
 	
 	public void onReturnModeFlag (bool flag) {
+		Controller.sendUpdateCapkResultInternal(flag);
 	}
 	
 	public void onConfirmationCodeVerified (bool success, string message) {
@@ -910,6 +911,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	}
 	
 	public void onReceiveMsgInfo (string message) {
+		Controller.setCapkLocationInternal(message);
 	}
 	
 	public void onReturnKeys (Dictionary<string, string> data) {

@@ -233,6 +233,15 @@ internal sealed partial class CardReaderController
         {
             callbacks.onReturnCapk(Capk(fields));
         }
+        else if (TlvParser2.Matches(command, CommandCodes.FID_EMV_ADD_CAPK))
+        {
+            callbacks.onReturnModeFlag(result != null && Convert.ToByte(result, 16) == 0);
+        }
+        else if (TlvParser2.Matches(command, CommandCodes.enc))
+        {
+            // The CAPK location found for the RID and index asked for; none found is empty.
+            callbacks.onReceiveMsgInfo(StringUtil.foz(fields, Parsed(ResourceKeys.LookupText185)) ?? string.Empty);
+        }
         else if (Session.CommandCallbacks != null)
         {
             Session.CommandCallbacks.__n2193ac897680239bc534cec8(true, hex);

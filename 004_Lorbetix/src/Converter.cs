@@ -22,10 +22,10 @@ internal static class Converter
         return state == ResultCode2.Connected ? ConnectionMode.Audio : state == ResultCode2.Session ? ConnectionMode.Bluetooth : ConnectionMode.None;
     }
 
-    /// <summary>The host's key record has no place for the key's location and size.</summary>
+    /// <summary>The key's location and size go where DataConverter.toLibraryType puts them.</summary>
     internal static CapkRecord Convert(TextSlots slots)
     {
-        return new CapkRecord { Rid = slots.DataField02, Index = slots.DataField03, Exponent = slots.DataField04, Modulus = slots.DataField05, Checksum = slots.DataField06 };
+        return new CapkRecord { HashAlgorithm = slots.DataField01, Rid = slots.DataField02, Index = slots.DataField03, Exponent = slots.DataField04, Modulus = slots.DataField05, Checksum = slots.DataField06, ExpiryDate = slots.DataField07 };
     }
 
     internal static almelor.TransactionType2 ToTransactionType(CurrencyModeCode type)

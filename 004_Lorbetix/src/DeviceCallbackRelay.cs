@@ -280,6 +280,19 @@ internal sealed class DeviceCallbackRelay : IDeviceCallbacks
         controller.RaiseResult(entries.ConvertAll(Slots));
     }
 
+    /// <summary>
+    /// The add-CAPK result and the CAPK location found.
+    /// </summary>
+    public void onReturnModeFlag(bool flag)
+    {
+        controller.RaiseNotify(flag);
+    }
+
+    public void onReceiveMsgInfo(string message)
+    {
+        controller.RaiseData(message);
+    }
+
     private static Dictionary<string, ResultItem> Statuses(Dictionary<string, ErrorCode> data)
     {
         Dictionary<string, ResultItem> statuses = new Dictionary<string, ResultItem>();

@@ -88,4 +88,8 @@ internal interface IDeviceCallbacks
     void onReturnCapk(CapkRecord entry);
 
     void onReturnCapk(List<CapkRecord> entries);
+
+    void onReturnModeFlag(bool flag);
+
+    void onReceiveMsgInfo(string message);
 }

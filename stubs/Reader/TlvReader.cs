@@ -48,6 +48,10 @@ namespace SimulatedReaders
         private static readonly byte SetupTags = Cmd(12045), AddCapk = Cmd(12040), CapkList = Cmd(12101), CapkDetail = Cmd(12102);
         private static readonly string T228 = Tag(228), T229 = Tag(229), T275 = Tag(275), TagList = Tag(1001), T185 = Tag(185), T190 = Tag(190), T25 = Tag(25);
 
+        // The CAPK location lookup; a CAPK's exponent (the lookup's RID), modulus and checksum.
+        private static readonly byte FindCapk = Cmd(12103);
+        private static readonly string T186 = Tag(186), T189 = Tag(189), T191 = Tag(191);
+
         private static readonly byte[] Empty = new byte[0];
 
         private enum Stage { None, SelectApp, Online, Confirm }
@@ -71,6 +75,8 @@ namespace SimulatedReaders
         public TlvReader(Action<byte[]> send)
         {
             this.send = send;
+            capks.Add(ShippedCapk(1));
+            capks.Add(ShippedCapk(2));
         }
 
         /// <summary>Takes one whole host message; the replies go out through send.</summary>
@@ -221,13 +227,22 @@ namespace SimulatedReaders
             }
             else if (cmd == AddCapk)
             {
-                // A CAPK is kept at the next location, or in place of the one with its RID and index.
+                // A CAPK is kept at the next location, or in place of the one with its RID and index:
+                // result 0. One without a RID or an index is not kept: result 1.
                 int at = capks.FindIndex(c => Same(Find(c, T190), Find(fields, T190)) && Same(Find(c, T25), Find(fields, T25)));
-                if (at < 0)
+                bool whole = Find(fields, T190) != null && Find(fields, T25) != null;
+                if (whole && at < 0)
                     capks.Add(fields);
-                else
+                else if (whole)
                     capks[at] = fields;
-                Send(Frame(cmd, Data, Empty));
+                Send(Frame(cmd, Data, Field(T89, new[] { (byte)(whole ? 0 : 1) })));
+            }
+            else if (cmd == FindCapk)
+            {
+                // The location (from 0) of the CAPK with the RID (the lookup's T186) and index
+                // asked for, as T185; none found gives no field.
+                int at = capks.FindIndex(c => Same(Find(c, T190), Find(fields, T186)) && Same(Find(c, T25), Find(fields, T25)));
+                Send(Frame(cmd, Data, at < 0 ? Empty : Field(T185, new[] { (byte)at })));
             }
             else if (cmd == CapkList)
             {
@@ -387,6 +402,22 @@ namespace SimulatedReaders
                 }
                 Send(Frame(cmd, Data, reply.ToArray()));
             }
+        }
+
+        /// <summary>
+        /// A CAPK the reader ships with: RID A0000000F0 + n, index n, exponent 3, a 64-byte modulus
+        /// counting down from FF less n, and its checksum, SHA-1 over RID, index, modulus, exponent.
+        /// </summary>
+        private static List<KeyValuePair<string, byte[]>> ShippedCapk(int n)
+        {
+            byte[] rid = { 0xA0, 0, 0, 0, (byte)(0xF0 + n) }, index = { (byte)n }, exponent = { 3 }, modulus = new byte[64];
+            for (int i = 0; i < modulus.Length; i++)
+                modulus[i] = (byte)(0xFF - n - i);
+            byte[] checksum;
+            using (System.Security.Cryptography.SHA1 sha = System.Security.Cryptography.SHA1.Create())
+                checksum = sha.ComputeHash(Concat(rid, index, modulus, exponent));
+            return new List<KeyValuePair<string, byte[]>> { new KeyValuePair<string, byte[]>(T190, rid), new KeyValuePair<string, byte[]>(T25, index),
+                new KeyValuePair<string, byte[]>(T186, exponent), new KeyValuePair<string, byte[]>(T189, modulus), new KeyValuePair<string, byte[]>(T191, checksum) };
         }
 
         private static void Write(MemoryStream stream, byte[] bytes)

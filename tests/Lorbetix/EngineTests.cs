@@ -114,6 +114,8 @@ namespace Tests.Lorbetix
             public void onDiagnosticInfoResult(bool success, Dictionary<string, object> data) { seen.Add("readWiFi " + success); }
             public void onReturnCapk(CapkRecord capk) { seen.Add("capk " + capk.Rid); }
             public void onReturnCapk(List<CapkRecord> capks) { seen.Add("capks " + capks.Count); }
+            public void onReturnModeFlag(bool success) { seen.Add("updateCapk " + success); }
+            public void onReceiveMsgInfo(string location) { seen.Add("capkLocation " + location); }
         }
     }
 }

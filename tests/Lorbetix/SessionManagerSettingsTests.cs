@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests.Lorbetix
 {
     /// <summary>
-    /// Terminal settings, AIDs, CAPKs and GPRS settings through the facade on the session manager's
+    /// Terminal settings, AIDs, CAPKs, GPRS and WiFi settings through the facade on the session manager's
     /// route ("tlv") and, where the facade sends them through DeviceController's host, on USB group
     /// 2: the reader keeps what is written and returns it when read.
     /// </summary>
@@ -53,16 +53,42 @@ namespace Tests.Lorbetix
             Assert.Contains("-41-50-4E-", (string)Assert.Single((Dictionary<string, object>)read[1]).Value);
         }
 
+        [Fact]
+        public void WiFiSettingsWritten()
+        {
+            Connect("tlv");
+            controller.updateWiFiSettings(new Dictionary<string, string> { { Key(-1170950468), "SSID" }, { Key(-1170950481), "" }, { Key(-1170950461), "300" } });
+            object[] written = listener.Expect("onReturnUpdateWiFiSettingsResult", typeof(bool), Statuses);
+            Assert.Equal(true, written[0]);
+            Assert.Empty((Dictionary<string, TerminalSettingStatus>)written[1]);
+        }
+
+        /// <summary>
+        /// The reader ships with two keys (RID A0000000F0 + n, index n, at location n - 1); one
+        /// updated joins them and is found by its RID and index; one not there is not removed. The
+        /// list's keys come without their fields: their wrapper's tag (a stand-in) is primitive.
+        /// </summary>
         [Theory]
         [InlineData("tlv")]
         [InlineData("usb2")]
-        public void CapkListAndDetailOfAnEmptyReader(string route)
+        public void CapkUpdatedIsListedFoundAndDetailed(string route)
         {
             Connect(route);
             controller.getCAPKList();
-            Assert.Empty((List<CAPK>)listener.Expect("onReturnCAPKList", typeof(List<CAPK>))[0]);
-            controller.getCAPKDetail("00");
-            Assert.Equal(string.Empty, ((CAPK)listener.Expect("onReturnCAPKDetail", typeof(CAPK))[0]).rid);
+            Assert.Equal(2, ((List<CAPK>)listener.Expect("onReturnCAPKList", typeof(List<CAPK>))[0]).Count);
+            controller.updateCAPK(new CAPK { location = "03", rid = "A000000003", index = "92", exponent = "03", size = "0008", modulus = "C1D2E3F4A5B6C7D8", checksum = new string('7', 40) });
+            Assert.Equal(true, listener.Expect("onReturnUpdateCAPKResult", typeof(bool))[0]);
+            controller.findCAPKLocation(new Dictionary<string, string> { { Key(-1170952609), "A000000003" }, { Key(-1170952599), "92" } });
+            string location = (string)listener.Expect("onReturnCAPKLocation", typeof(string))[0];
+            Assert.Equal("02", location);
+            controller.getCAPKDetail(location);
+            CAPK capk = (CAPK)listener.Expect("onReturnCAPKDetail", typeof(CAPK))[0];
+            Assert.Equal("A0-00-00-00-03", capk.rid);
+            Assert.Equal("C1-D2-E3-F4-A5-B6-C7-D8", capk.modulus);
+            controller.getCAPKDetail("01");
+            Assert.Equal("A0-00-00-00-F2", ((CAPK)listener.Expect("onReturnCAPKDetail", typeof(CAPK))[0]).rid);
+            controller.removeCAPK(new Dictionary<string, string> { { Key(-1170952609), "A000000009" }, { Key(-1170952599), "92" } });
+            Assert.Equal(false, listener.Expect("onReturnRemoveCAPKResult", typeof(bool))[0]);   // no such key
         }
 
         /// <summary>
