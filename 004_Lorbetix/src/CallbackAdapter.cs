@@ -907,6 +907,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	}
 	
 	public void onReturnModeFlag (bool flag) {
+		Controller.sendUpdateCapkResultInternal(flag);
 	}
 	
 	public void onConfirmationCodeVerified (bool success, string message) {
@@ -914,6 +915,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	}
 	
 	public void onReceiveMsgInfo (string message) {
+		Controller.setCapkLocationInternal(message);
 	}
 	
 	public void onReturnKeys (Dictionary<string, string> data) {

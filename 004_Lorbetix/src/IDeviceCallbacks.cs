@@ -98,4 +98,8 @@ internal interface IDeviceCallbacks
     void onComplete();
 
     void onReturnConfirmAmountResult(bool _isApprove);
+
+    void onReturnModeFlag(bool flag);
+
+    void onReceiveMsgInfo(string message);
 }

@@ -119,6 +119,8 @@ namespace Tests.Lorbetix
             public void onReturnKeys(bool success, Dictionary<string, string> data) { seen.Add("nfcExchange " + success); }
             public void onComplete() { seen.Add("session"); }
             public void onReturnConfirmAmountResult(bool isApprove) { seen.Add("amountConfirmed " + isApprove); }
+            public void onReturnModeFlag(bool success) { seen.Add("updateCapk " + success); }
+            public void onReceiveMsgInfo(string location) { seen.Add("capkLocation " + location); }
         }
     }
 }
