@@ -124,7 +124,7 @@ namespace Tests.Lorbetix
         [Theory]
         [InlineData("tlv")]
         [InlineData("usb2")]
-        public void EmvCardDataAndNumberAreThoseOfTheLastTransaction(string route)
+        public void BatchDataEmvCardDataAndNumberAreThoseOfTheLastTransaction(string route)
         {
             Connect(route);
             controller.startEmv(new Dictionary<string, object>());
@@ -135,13 +135,15 @@ namespace Tests.Lorbetix
             listener.Expect("onRequestFinalConfirm");
             controller.sendFinalConfirmResult(true);
             listener.Expect("onReturnTransactionResult", typeof(TransactionResult));
+            string number = BitConverter.ToString(System.Text.Encoding.ASCII.GetBytes("4761739001010119"));
+            Assert.Contains(number, (string)listener.Expect("onReturnBatchData", typeof(string))[0]);
             controller.getEmvCardData();
             object[] data = listener.Expect("onReturnEmvCardDataResult", typeof(bool), typeof(string));
             Assert.Equal(true, data[0]);
             Assert.Contains(Hex("DEBIT 0119"), (string)data[1]);
             Assert.Contains(Hex("4761739001010119"), (string)data[1]);
             controller.getEmvCardNumber();
-            Assert.Equal(new object[] { true, BitConverter.ToString(System.Text.Encoding.ASCII.GetBytes("4761739001010119")) }, listener.Expect("onReturnEmvCardNumber", typeof(bool), typeof(string)));
+            Assert.Equal(new object[] { true, number }, listener.Expect("onReturnEmvCardNumber", typeof(bool), typeof(string)));
         }
 
         private static string Hex(string text)

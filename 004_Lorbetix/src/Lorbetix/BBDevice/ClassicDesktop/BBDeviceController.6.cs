@@ -938,14 +938,10 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170992242), StringTable.Get(-1170992214) + popMessage, LogCategory.CALLBACK);
 
             deviceState.Reset();
-            new Thread(delegate()
-            {
-                if (listener != null)
-                {
-                    listener.onInternalFunction3(popMessage);
-                }
-
-            }).Start();
+            BatchDataContext context = new BatchDataContext();
+            context.Controller = this;
+            context.Data = popMessage;
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         /// <summary>
@@ -963,14 +959,10 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170992162), StringTable.Get(-1170992214) + msg, LogCategory.CALLBACK);
 
             deviceState.Reset();
-            new Thread(delegate()
-            {
-                if (listener != null)
-                {
-                    listener.onInternalFunction3(msg);
-                }
-
-            }).Start();
+            ReversalDataContext context = new ReversalDataContext();
+            context.Controller = this;
+            context.Data = msg;
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         internal void ReportBoolAsync(bool status)
@@ -1022,13 +1014,10 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170993019), StringTable.Get(-1170983980) + DictionaryHelper2.Format<string, string>(data), LogCategory.CALLBACK);
 
             deviceState.Reset();
-            new Thread(delegate()
-            {
-                if (listener != null)
-                {
-                    listener.onInternalFunction2(data);
-                }
-            }).Start();
+            BatchDataContext context = new BatchDataContext();
+            context.Controller = this;
+            context.Data = AudioHost.EncodeTlv(data);
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         internal void HandleTerminalData(Dictionary<string, TerminalSettingStatus> result)

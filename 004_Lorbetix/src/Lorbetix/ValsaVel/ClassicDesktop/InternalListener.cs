@@ -11,7 +11,6 @@ namespace Lorbetix.ValsaVel.ClassicDesktop
         void onInternalFunction1(Boolean arg0, String arg1);
         void onInternalFunction2(Dictionary<String, String> arg0);
         void onInternalFunction2(Boolean arg0);
-        void onInternalFunction3(String arg0);
         void onInternalFunction12(String arg0);
     }
 }
