@@ -835,14 +835,11 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 return;
             }
 
-            new Thread(delegate()
-            {
-                if (ControllerListener != null)
-                {
-                    ControllerListener.onReturnDeviceInfo(FilterDictionary(info, wantedKeys));
-                }
-
-            }).Start();
+            DeviceInfoContext context = new DeviceInfoContext();
+            context.Controller = this;
+            context.Info = info;
+            context.Keys = wantedKeys;
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         #region set/get functions
@@ -899,14 +896,10 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 DeviceInfoProvider.SetIsVerbose(false);
             }
 
-            new Thread(delegate()
-            {
-                if (ControllerListener != null)
-                {
-                    ControllerListener.onReturnTransactionResult(result);
-                }
-
-            }).Start();
+            TransactionResultContext context = new TransactionResultContext();
+            context.Controller = this;
+            context.Result = result;
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         /// <summary>
@@ -923,14 +916,10 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 DeviceInfoProvider.SetIsVerbose(false);
             }
 
-            new Thread(delegate()
-            {
-                if (ControllerListener != null)
-                {
-                    ControllerListener.onReturnTransactionResult(result);
-                }
-
-            }).Start();
+            TransactionContext context = new TransactionContext();
+            context.Controller = this;
+            context.Result = result;
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         internal void ReportDataString(string popMessage)
@@ -985,14 +974,11 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170993131), StringTable.Get(-1170993100) + result + StringTable.Get(-1170992430) + DictionaryHelper2.Format<string, string>(data), LogCategory.CALLBACK);
 
             deviceState.Reset();
-            new Thread(delegate()
-            {
-                if (ControllerListener != null)
-                {
-                    ControllerListener.onReturnPinEntryResult(result, data);
-                }
-
-            }).Start();
+            PinEntryResultContext context = new PinEntryResultContext();
+            context.Controller = this;
+            context.Result = result;
+            context.Data = data;
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         internal void ReportPrintResult(PrintResult result)
@@ -1000,13 +986,10 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170993057), StringTable.Get(-1170993027) + result, LogCategory.CALLBACK);
 
             deviceState.Reset();
-            new Thread(delegate()
-            {
-                if (ControllerListener != null)
-                {
-                    ControllerListener.onReturnPrintResult(result);
-                }
-            }).Start();
+            PrintResultContext context = new PrintResultContext();
+            context.Controller = this;
+            context.Result = result;
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         internal void ReportDictionary(Dictionary<string, string> data)
@@ -1207,13 +1190,10 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170991460), StringTable.Get(-1170991438) + result, LogCategory.CALLBACK);
 
             deviceState.Reset();
-            new Thread(delegate()
-            {
-                if (ControllerListener != null)
-                {
-                    ControllerListener.onReturnDisplayPromptResult(result);
-                }
-            }).Start();
+            DisplayPromptContext context = new DisplayPromptContext();
+            context.Controller = this;
+            context.Result = result;
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         internal void ReportFunctionKey(FunctionKey key)
@@ -1221,14 +1201,10 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             Logger3.Log(StringTable.Get(-1170981860) + CommandNames.MethodSeparator + StringTable.Get(-1170991419), StringTable.Get(-1170991389) + key, LogCategory.CALLBACK);
 
             deviceState.Reset();
-            new Thread(delegate()
-            {
-                if (ControllerListener != null)
-                {
-                    ControllerListener.onReturnFunctionKey(key);
-                }
-
-            }).Start();
+            FunctionKeyContext context = new FunctionKeyContext();
+            context.Controller = this;
+            context.Key = key;
+            new Thread(new ThreadStart(context.Run)).Start();
         }
 
         #endregion
