@@ -27,7 +27,6 @@ internal sealed class DeviceState
         U_GET_CAPK_DETAIL,
         U_GET_CAPK_LIST,
         U_READ_AID,
-        U_REMOVE_CAPK,
         U_RESET_DEVICE,
         U_UPDATE_CAPK,
         U_UPDATE_TERMINAL_SETTING,

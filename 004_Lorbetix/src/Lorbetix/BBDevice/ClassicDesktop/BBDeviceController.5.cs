@@ -968,8 +968,8 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 					return;
 				}
                 // Removal uses the same routing as findCAPKLocation. Only the recorded status
-                // U_REMOVE_CAPK differs, so the status must be set before the shared call.
-                deviceState.setStatus(DeviceState.DeviceCommand.U_REMOVE_CAPK);
+                // UPDATE_CAPK differs, so the status must be set before the shared call.
+                deviceState.setStatus(DeviceState.DeviceCommand.UPDATE_CAPK);
 
                 findCAPKLocationInternal (data);
 			}

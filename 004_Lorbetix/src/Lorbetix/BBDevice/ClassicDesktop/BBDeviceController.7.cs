@@ -125,9 +125,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			CapkLocationContext context = new CapkLocationContext();
 			context.Controller = this;
 			context.Location = location;
-			// While a U_REMOVE_CAPK command is pending, a location reply is not a user-facing
+			// While an UPDATE_CAPK command is pending, a location reply is not a user-facing
 			// callback. It drives the internal CAPK update instead.
-			if (deviceState.GetCommand() == DeviceState.DeviceCommand.U_REMOVE_CAPK)
+			if (deviceState.GetCommand() == DeviceState.DeviceCommand.UPDATE_CAPK)
 			{
 				// An empty location fails the pending update through the remove-CAPK result with
 				// false. The location callback is never raised in that case.
@@ -144,9 +144,9 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				capk.size = StringTable.fns(-1170991839);
 				capk.modulus = StringTable.fns(-1170983963);
 				capk.checksum = StringTable.fns(-1170991814);
-				// The command stays U_REMOVE_CAPK, with step 1, before updateCAPKInternal runs. That
+				// The command stays UPDATE_CAPK, with step 1, before updateCAPKInternal runs. That
 				// way the later update result is routed by sendUpdateCapkResultInternal.
-				deviceState.ChangeState(DeviceState.DeviceCommand.U_REMOVE_CAPK, 1);
+				deviceState.ChangeState(DeviceState.DeviceCommand.UPDATE_CAPK, 1);
 				this.updateCAPKInternal(capk);
 				return;
 			}
@@ -159,10 +159,10 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			UpdateCapkContext context = new UpdateCapkContext();
 			context.Controller = this;
 			context.Success = isSuccess;
-			// During a U_REMOVE_CAPK sequence, the update result is reported as a remove-CAPK
+			// During an UPDATE_CAPK sequence, the update result is reported as a remove-CAPK
 			// result and the update callback is never raised. sendRemoveCapkResultInternal is what
 			// clears the command state.
-			if (deviceState.GetCommand() == DeviceState.DeviceCommand.U_REMOVE_CAPK)
+			if (deviceState.GetCommand() == DeviceState.DeviceCommand.UPDATE_CAPK)
 			{
 				this.sendRemoveCapkResultInternal(context.Success);
 				return;
