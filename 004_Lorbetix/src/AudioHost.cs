@@ -684,9 +684,13 @@ internal sealed class AudioHost
         CardReaderController.currentOperation = string.Empty;
     }
 
+    /// <summary>
+    /// The cancel request: while the reader waits for the application, the transaction ends
+    /// canceled.
+    /// </summary>
     internal void CancelSelectApplication()
     {
-        Unsupported("CancelSelectApplication");
+        controller.SendCancelRequest();
     }
 
     internal void getEmvReportList()
@@ -714,12 +718,15 @@ internal sealed class AudioHost
 
     internal void SendAmountConfirmFlag(bool isConfirmed)
     {
-        Unsupported("SendAmountConfirmFlag");
+        SetAmountConfirmResult(isConfirmed);
     }
 
+    /// <summary>
+    /// The final confirmation's form with data: the flag picks the command, the TLV goes with it.
+    /// </summary>
     internal void SendFinalConfirmResult(bool isConfirmed, string tlv)
     {
-        Unsupported("SendFinalConfirmResult");
+        controller.SendFlaggedValue(isConfirmed ? 1 : 0, tlv);
     }
 
     internal void SendTaggedBlock(string block)
@@ -811,9 +818,12 @@ internal sealed class AudioHost
         initSession(text);
     }
 
+    /// <summary>
+    /// DeviceController's raw command (internalFunction3); its reply reaches ICommandCallbacks.
+    /// </summary>
     internal void SendHostName(string name)
     {
-        Unsupported("SendHostName");
+        SendCommand(name);
     }
 
     /// <summary>

@@ -62,6 +62,10 @@ namespace SimulatedReaders
         private static readonly byte FindCapk = Cmd(12103);
         private static readonly string T186 = Tag(186), T189 = Tag(189), T191 = Tag(191);
 
+        // The final confirmation with the host's TLV (T431), declined or confirmed.
+        private static readonly byte ConfirmDeclined = Cmd(12062), ConfirmConfirmed = Cmd(12063);
+        private static readonly string T431 = Tag(431);
+
         private static readonly byte[] Empty = new byte[0];
 
         private enum Stage { None, SelectApp, Online, Confirm }
@@ -145,6 +149,32 @@ namespace SimulatedReaders
                 });
                 cardTimer = timer;
                 timer.Change(EnvInt("LORBETIX_CARD_DELAY_MS", 300), Timeout.Infinite);
+            }
+            else if (cmd == Cancel && stage == Stage.SelectApp)
+            {
+                // The application choice canceled: the transaction ends CANCELED (17).
+                stage = Stage.None;
+                Send(Frame(StartEmv, Data, Concat(Field(T89, new byte[] { 17 }), Field(T37, amount))));
+            }
+            else if (cmd == ConfirmConfirmed && stage == Stage.Confirm || cmd == ConfirmDeclined && stage != Stage.None)
+            {
+                // As ToggleOn and ToggleOff, the host's TLV added to the result; a TLV that does
+                // not parse is refused and the dialogue still waits.
+                byte[] data = Find(fields, T431) ?? Empty;
+                if (ParseTlv(data) == null)
+                {
+                    Send(Frame(cmd, Refused, Field(T150, new[] { Error01 })));
+                    return;
+                }
+                bool even = amount.Length > 0 && (amount[amount.Length - 1] & 1) == 0;
+                byte result = cmd == ConfirmDeclined ? (byte)17 : hostApproved && even ? (byte)0 : (byte)2;
+                stage = Stage.None;
+                lastTransaction = Concat(Field(T37, amount), Field(T388, Ascii(label ?? string.Empty)), Field(T90, Ascii(Pan())));
+                Send(Frame(StartEmv, Data, Concat(Field(T89, new[] { result }), Field(T37, amount), Field(T90, Ascii(Pan())), data)));
+            }
+            else if (cmd == ConfirmConfirmed || cmd == ConfirmDeclined)
+            {
+                Send(Frame(cmd, Busy, Empty));   // out of dialogue order
             }
             else if (cmd == Cancel || cmd == CancelSlots || cmd == CancelSlotsAuth)
             {

@@ -146,6 +146,29 @@ namespace Tests.Lorbetix
             Assert.Equal(new object[] { true, number }, listener.Expect("onReturnEmvCardNumber", typeof(bool), typeof(string)));
         }
 
+        [Theory]
+        [InlineData("tlv")]
+        [InlineData("usb2")]
+        public void ApplicationChoiceIsCanceledAndTheFinalConfirmationCarriesTheHostsTlv(string route)
+        {
+            Connect(route);
+            controller.startEmv(new Dictionary<string, object>());
+            listener.Expect("onRequestSelectApplication", typeof(List<string>));
+            controller.cancelSelectApplication();
+            Assert.Equal(TransactionResult.CANCELED, listener.Expect("onReturnTransactionResult", typeof(TransactionResult))[0]);
+            listener.Expect("onReturnBatchData", typeof(string));
+            controller.startEmv(new Dictionary<string, object>());
+            listener.Expect("onRequestSelectApplication", typeof(List<string>));
+            controller.selectApplication(0);
+            listener.Expect("onRequestOnlineProcess", typeof(string));
+            controller.sendOnlineProcessResult("8A023030");
+            listener.Expect("onRequestFinalConfirm");
+            controller.sendFinalConfirmResult(true, "9F3602ABCD");
+            Assert.Equal(TransactionResult.APPROVED, listener.Expect("onReturnTransactionResult", typeof(TransactionResult))[0]);
+            // The host's 9F36 (in the parser's hex form) is in the batch data.
+            Assert.Contains("9F-3602AB-CD", (string)listener.Expect("onReturnBatchData", typeof(string))[0]);
+        }
+
         private static string Hex(string text)
         {
             return BitConverter.ToString(System.Text.Encoding.ASCII.GetBytes(text)).Replace("-", string.Empty);

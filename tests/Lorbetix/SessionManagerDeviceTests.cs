@@ -71,6 +71,17 @@ namespace Tests.Lorbetix
             Assert.Equal("00", info[CardReaderController.Parsed(Key(439))]);
             Assert.Null(listener.Next(1000, "onReturnDeviceInfo", typeof(Dictionary<string, string>)));
         }
+
+        [Fact]
+        public void GroupTwoRawCommandAnswersTheInternalListener()
+        {
+            Listener<InternalListener> internals = new Listener<InternalListener>();
+            controller.internalListener = internals.Proxy;
+            Connect("usb2");
+            // A frame the reader answers with a value for each tag of its T85 list (9F36).
+            controller.internalFunction3("7E00490009DF8080808055029F361F");
+            Assert.Equal(new object[] { true, "9F36055639463336" }, internals.Expect("onInternalFunction1", typeof(bool), typeof(string)));
+        }
     
 
         [Theory]
