@@ -76,6 +76,10 @@ namespace Tests.Lorbetix
         {
             Connect(route);
             controller.initSession("TOKEN");
+            if (route == "tlv")
+            {
+                listener.Expect("onSessionInitialized");   // group 2's relay has no session event
+            }
             Assert.True(controller.isSessionInitialized());
             controller.resetSession();
             Assert.False(controller.isSessionInitialized());
@@ -110,15 +114,6 @@ namespace Tests.Lorbetix
             Assert.Contains("47-61-73-90", ((Dictionary<string, object>)found[1]).Values);   // the card number's first 4 bytes
             controller.stopNfcDetection(new Dictionary<string, object>());
             Assert.Equal(NfcDetectCardResult.CARD_REMOVED, listener.Expect("onReturnNfcDetectCardResult", typeof(NfcDetectCardResult), typeof(Dictionary<string, object>))[0]);
-        }
-
-        [Fact]
-        public void SessionInitializedIsReported()
-        {
-            Connect("tlv");
-            controller.initSession("TOKEN");
-            listener.Expect("onSessionInitialized");
-            controller.resetSession();
         }
 
         [Theory]
