@@ -37,6 +37,7 @@ internal sealed partial class CardReaderController
             return;
         }
         string result = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText89));
+        bool success = result == "00";
         if (TlvParser2.Matches(command, CommandCodes.CheckCard) || TlvParser2.Matches(command, CommandCodes.eii) || TlvParser2.Matches(command, CommandCodes.eik))
         {
             string mode = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText88));
@@ -52,7 +53,7 @@ internal sealed partial class CardReaderController
         }
         else if (TlvParser2.Matches(command, CommandCodes.Cancel) || TlvParser2.Matches(command, CommandCodes.emg) || TlvParser2.Matches(command, CommandCodes.emi))
         {
-            callbacks.onCancelCheckCardResult(result != null && Convert.ToByte(result, 16) == 0);
+            callbacks.onCancelCheckCardResult(success);
         }
         else if (TlvParser2.Matches(command, CommandCodes.IndexCommand))
         {
@@ -99,7 +100,7 @@ internal sealed partial class CardReaderController
         }
         else if (TlvParser2.Matches(command, CommandCodes.Reset))
         {
-            callbacks.onDeviceReset(result != null && Convert.ToByte(result, 16) == 0, Lorbetix.ValsaVel.ClassicDesktop.DeviceResetReason.DEVICE_RESET);
+            callbacks.onDeviceReset(success, Lorbetix.ValsaVel.ClassicDesktop.DeviceResetReason.DEVICE_RESET);
         }
         else if ((TlvParser2.Matches(command, CommandCodes.FID_GET_EMV_DEVICAUTH) || TlvParser2.Matches(command, CommandCodes.ero)) && result != null)
         {
@@ -108,19 +109,19 @@ internal sealed partial class CardReaderController
         }
         else if (TlvParser2.Matches(command, CommandCodes.FID_SEND_KEY_VALUE_OPTION) && result != null)
         {
-            callbacks.onReturnEnableResult(Convert.ToByte(result, 16) == 0);
+            callbacks.onReturnEnableResult(success);
         }
         else if (TlvParser2.Matches(command, CommandCodes.FID_CANCEL) && result != null)
         {
-            callbacks.onReturnDisableResult(Convert.ToByte(result, 16) == 0);
+            callbacks.onReturnDisableResult(success);
         }
         else if (TlvParser2.Matches(command, CommandCodes.DisplayText) && result != null)
         {
-            callbacks.onReturnFlagText(Convert.ToByte(result, 16) == 0, string.Empty);
+            callbacks.onReturnFlagText(success, string.Empty);
         }
         else if (TlvParser2.Matches(command, CommandCodes.eov) && result != null)
         {
-            callbacks.onReturnSetDimmerTimeResult(Convert.ToByte(result, 16) == 0, string.Empty);
+            callbacks.onReturnSetDimmerTimeResult(success, string.Empty);
         }
         else if (TlvParser2.Matches(command, CommandCodes.FID_GET_STATUS))
         {
@@ -132,23 +133,23 @@ internal sealed partial class CardReaderController
         }
         else if ((TlvParser2.Matches(command, CommandCodes.ela) || TlvParser2.Matches(command, CommandCodes.ejg)) && result != null)
         {
-            callbacks.onReceiveMsgProcessCardResult(Convert.ToByte(result, 16) == 0, fields);
+            callbacks.onReceiveMsgProcessCardResult(success, fields);
         }
         else if ((TlvParser2.Matches(command, CommandCodes.Profile) || TlvParser2.Matches(command, CommandCodes.ProfileKeys)) && result != null)
         {
-            callbacks.onReturnInjectSessionKeyResult(Convert.ToByte(result, 16) == 0, hex);
+            callbacks.onReturnInjectSessionKeyResult(success, hex);
         }
         else if (TlvParser2.Matches(command, CommandCodes.epk) && result != null)
         {
-            callbacks.onReturnPowerOnIccResult(Convert.ToByte(result, 16) == 0, CardData(message, -1170972856, -1170972862));
+            callbacks.onReturnPowerOnIccResult(success, CardData(message, -1170972856, -1170972862));
         }
         else if (TlvParser2.Matches(command, CommandCodes.eri) && result != null)
         {
-            callbacks.onLogServerURLResult(Convert.ToByte(result, 16) == 0, CardData(message, -1170987424, -1170987395));
+            callbacks.onLogServerURLResult(success, CardData(message, -1170987424, -1170987395));
         }
         else if (TlvParser2.Matches(command, CommandCodes.erg) && result != null)
         {
-            callbacks.onReturnPowerOffIccResult(Convert.ToByte(result, 16) == 0);
+            callbacks.onReturnPowerOffIccResult(success);
         }
         else if ((TlvParser2.Matches(command, CommandCodes.FID_VAS_SET_MERCHANT_CONFIG) || TlvParser2.Matches(command, CommandCodes.FID_VAS_DEBIT)) && result != null)
         {
@@ -239,24 +240,24 @@ internal sealed partial class CardReaderController
             // TLV) after DisableSwipeMode.
             if (Compressed)
             {
-                callbacks.onReceiveMsgFlag(StringUtil.foz(fields, Parsed(ResourceKeys.LookupText90)), Convert.ToByte(result, 16) == 0);
+                callbacks.onReceiveMsgFlag(StringUtil.foz(fields, Parsed(ResourceKeys.LookupText90)), success);
             }
             else
             {
-                callbacks.onReturnSetMasterKeyResult(Convert.ToByte(result, 16) == 0, hex);
+                callbacks.onReturnSetMasterKeyResult(success, hex);
             }
         }
         else if (TlvParser2.Matches(command, CommandCodes.TransactionDetails) && result != null)
         {
-            callbacks.onReturnKeys(Convert.ToByte(result, 16) == 0, fields);
+            callbacks.onReturnKeys(success, fields);
         }
         else if (TlvParser2.Matches(command, CommandCodes.CurrencyCode) && result != null)
         {
-            callbacks.onReturnConfirmAmountResult(Convert.ToByte(result, 16) == 0);
+            callbacks.onReturnConfirmAmountResult(success);
         }
         else if (TlvParser2.Matches(command, CommandCodes.FID_EMV_ADD_CAPK))
         {
-            callbacks.onReturnModeFlag(result != null && Convert.ToByte(result, 16) == 0);
+            callbacks.onReturnModeFlag(success);
         }
         else if (TlvParser2.Matches(command, CommandCodes.enc))
         {
