@@ -627,11 +627,11 @@ internal sealed class AudioHost
 
     #endregion Commands
 
-    #region Commands without a builder
+    #region More commands
 
     /// <summary>
-    /// These commands have no builder in the reader's command set here: the reader is not asked,
-    /// and the caller hears CommandNotSupported.
+    /// A command that no builder in the reader's command set here carries: the reader is not
+    /// asked, and the caller hears CommandNotSupported.
     /// </summary>
     private void Unsupported(string command)
     {
@@ -986,5 +986,5 @@ internal sealed class AudioHost
         controller.SendCloseCommand();
     }
 
-    #endregion Commands without a builder
+    #endregion More commands
 }
