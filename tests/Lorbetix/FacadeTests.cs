@@ -96,6 +96,21 @@ namespace Tests.Lorbetix
         {
             return StringTable.Get(key);
         }
+
+        /// <summary>
+        /// An EMV run on the application chosen, approved by the host and confirmed; its result.
+        /// </summary>
+        internal TransactionResult EmvRun(int application)
+        {
+            controller.startEmv(new Dictionary<string, object>());
+            listener.Expect("onRequestSelectApplication", typeof(List<string>));
+            controller.selectApplication(application);
+            listener.Expect("onRequestOnlineProcess", typeof(string));
+            controller.sendOnlineProcessResult("8A023030");
+            listener.Expect("onRequestFinalConfirm");
+            controller.sendFinalConfirmResult(true);
+            return (TransactionResult)listener.Expect("onReturnTransactionResult", typeof(TransactionResult))[0];
+        }
     }
 
     /// <summary>One test a job group of the public API, each through a route that carries it.</summary>
@@ -235,14 +250,7 @@ namespace Tests.Lorbetix
         public void EmvCardDataIsThatOfTheLastTransaction(string route)
         {
             Connect(route);
-            controller.startEmv(new Dictionary<string, object>());
-            listener.Expect("onRequestSelectApplication", typeof(List<string>));
-            controller.selectApplication(0);
-            listener.Expect("onRequestOnlineProcess", typeof(string));
-            controller.sendOnlineProcessResult("8A023030");
-            listener.Expect("onRequestFinalConfirm");
-            controller.sendFinalConfirmResult(true);
-            listener.Expect("onReturnTransactionResult", typeof(TransactionResult));
+            EmvRun(0);
             controller.getEmvCardData();
             object[] data = listener.Expect("onReturnEmvCardDataResult", typeof(bool), typeof(string));
             Assert.Equal(true, data[0]);

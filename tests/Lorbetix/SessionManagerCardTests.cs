@@ -122,14 +122,7 @@ namespace Tests.Lorbetix
         public void BatchDataEmvCardDataAndNumberAreThoseOfTheLastTransaction(string route)
         {
             Connect(route);
-            controller.startEmv(new Dictionary<string, object>());
-            listener.Expect("onRequestSelectApplication", typeof(List<string>));
-            controller.selectApplication(1);
-            listener.Expect("onRequestOnlineProcess", typeof(string));
-            controller.sendOnlineProcessResult("8A023030");
-            listener.Expect("onRequestFinalConfirm");
-            controller.sendFinalConfirmResult(true);
-            listener.Expect("onReturnTransactionResult", typeof(TransactionResult));
+            EmvRun(1);
             string number = BitConverter.ToString(System.Text.Encoding.ASCII.GetBytes("4761739001010119"));
             Assert.Contains(number, (string)listener.Expect("onReturnBatchData", typeof(string))[0]);
             controller.getEmvCardData();

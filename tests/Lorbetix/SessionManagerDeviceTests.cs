@@ -96,22 +96,10 @@ namespace Tests.Lorbetix
             Assert.Equal(Error.INPUT_INVALID, listener.Expect("onError", typeof(Error), typeof(string))[0]);
             amount[Key(-1170987957)] = "2";
             Assert.True(controller.setAmount(new Dictionary<string, object>(amount)));
-            Assert.Equal(TransactionResult.DECLINED, EmvRun());   // the reader declines an odd amount
+            Assert.Equal(TransactionResult.DECLINED, EmvRun(0));   // the reader declines an odd amount
             Assert.True(controller.setAmount(amount));
             controller.cancelSetAmount();
-            Assert.Equal(TransactionResult.APPROVED, EmvRun());
-        }
-
-        private TransactionResult EmvRun()
-        {
-            controller.startEmv(new Dictionary<string, object>());
-            listener.Expect("onRequestSelectApplication", typeof(List<string>));
-            controller.selectApplication(0);
-            listener.Expect("onRequestOnlineProcess", typeof(string));
-            controller.sendOnlineProcessResult("8A023030");
-            listener.Expect("onRequestFinalConfirm");
-            controller.sendFinalConfirmResult(true);
-            return (TransactionResult)listener.Expect("onReturnTransactionResult", typeof(TransactionResult))[0];
+            Assert.Equal(TransactionResult.APPROVED, EmvRun(0));
         }
 
         [Fact]
