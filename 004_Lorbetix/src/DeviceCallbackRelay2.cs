@@ -221,10 +221,8 @@ internal sealed class DeviceCallbackRelay2 : AudioRouteType
         {
             Dictionary<string, string> allTLV = new Dictionary<string, string>();
             
-            // Dictionary.Add throws ArgumentException when a key appears in both batches, and then
-            // neither HandleTerminalData nor the cache reset runs.
             System.Linq.Enumerable.ToList(ctlsEmvTokenRecCache).ForEach( v => allTLV.Add(v.Key , v.Value) );
-            System.Linq.Enumerable.ToList(dict).ForEach( v => allTLV.Add(v.Key , v.Value) );
+            System.Linq.Enumerable.ToList(dict).ForEach( v => allTLV[v.Key] = v.Value );
             
             DeviceController.HandleTerminalData(allTLV);
             
