@@ -66,16 +66,6 @@ namespace Tests.Lorbetix
         public void GroupTwoDeviceInfoIsMergedOnce()
         {
             Connect("usb2");
-            controller.getDeviceInfo();
-            Dictionary<string, string> info = (Dictionary<string, string>)listener.Expect("onReturnDeviceInfo", typeof(Dictionary<string, string>))[0];
-            Assert.Equal("00", info[CardReaderController.Parsed(Key(439))]);
-            Assert.Null(listener.Next(1000, "onReturnDeviceInfo", typeof(Dictionary<string, string>)));
-        }
-
-        [Fact]
-        public void GroupTwoDeviceInfoOfAKeyListKeepsATagOfBothRepliesOnce()
-        {
-            Connect("usb2");
             controller.getDeviceInfo(new List<string> { FieldKeys.box, FieldKeys.boy });
             Dictionary<string, string> info = (Dictionary<string, string>)listener.Expect("onReturnDeviceInfo", typeof(Dictionary<string, string>))[0];
             // 51 is the first reply's alone, 439 the status reply's; 441 stands in both, with the later value.
@@ -84,7 +74,9 @@ namespace Tests.Lorbetix
             Assert.Equal("00", info[CardReaderController.Parsed(Key(441))]);
             Assert.Null(listener.Next(1000, "onReturnDeviceInfo", typeof(Dictionary<string, string>)));
             controller.getDeviceInfo();
-            listener.Expect("onReturnDeviceInfo", typeof(Dictionary<string, string>));
+            info = (Dictionary<string, string>)listener.Expect("onReturnDeviceInfo", typeof(Dictionary<string, string>))[0];
+            Assert.Equal("00", info[CardReaderController.Parsed(Key(439))]);
+            Assert.Null(listener.Next(1000, "onReturnDeviceInfo", typeof(Dictionary<string, string>)));
         }
 
         [Fact]
