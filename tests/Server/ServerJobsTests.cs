@@ -170,6 +170,9 @@ namespace Tests.Server
                 c.ReadLine();
                 server.UnplugReader();
                 c.ReadUntil("{\"ev\":\"usbRemoved\"}");
+                // Each watcher polls on its own every 2 s (WITHIN 2); a reader that is back before the
+                // insert watcher's next poll is never seen gone, so no insert would come.
+                Thread.Sleep(3000);
                 server.PlugReader();
                 c.ReadUntil("{\"ev\":\"usbInserted\"}");
                 Assert.Matches("^status\\{\"ev\":\"connected\",\"serial\":\"[0-9A-F]+\"\\}$", c.ReadUntil("\"ev\":\"connected\""));
