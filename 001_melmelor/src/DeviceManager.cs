@@ -149,7 +149,8 @@ namespace melmelor
         /// <summary>
         /// These are static, so they live beyond any single instance and stay reachable while a
         /// firmware download is running. Each InitializeDevice call replaces
-        /// nativeDownloadCallbackStatic, so only the most recent download callback is kept.
+        /// nativeDownloadCallbackStatic with the most recent download callback; each instance
+        /// also keeps its own download callback in a field.
         /// </summary>
         protected static DownloadCallback nativeDownloadCallbackStatic;
 
@@ -352,7 +353,9 @@ namespace melmelor
             del2 = new onErrorCallbackDel(setDeviceStatusError);
             // The download callback is created even when downloadCB is null, so the driver always
             // receives non-null download delegates.
-            nativeDownloadCallbackStatic = new DownloadCallback(downloadCB, false);
+            var downloadCallback = new DownloadCallback(downloadCB, false);
+            nativeDownloadCallbackStatic = downloadCallback;
+            this.downloadCallbackRef = downloadCallback;
 
             // With a listener, the pairing-aware native entry point is used, and its four pairing
             // delegates are also pinned in fields. Without one, the plain entry point is called,
@@ -366,11 +369,11 @@ namespace melmelor
                 del6 = new onPairCancelledCallbackDel(cbObj.onNativePairCancelled);
                 // Device accessors are evaluated inside the task, not before it starts. The device
                 // object must therefore stay valid until the task runs.
-                Task.Run(() => nativeInitializeDeviceWithPairingListener(device.getDeviceName(), device.getDeviceAddress(), device.getCommunicationType(), jsonProvisioningData, autoJsonProvisioning, del1, del2, del3, del4, del5, del6, nativeDownloadCallbackStatic.onDownloadProgressCallbackDel, nativeDownloadCallbackStatic.onDownloadErrorCallbackDel, nativeDownloadCallbackStatic.onDownloadCompleteCallbackDel));
+                Task.Run(() => nativeInitializeDeviceWithPairingListener(device.getDeviceName(), device.getDeviceAddress(), device.getCommunicationType(), jsonProvisioningData, autoJsonProvisioning, del1, del2, del3, del4, del5, del6, downloadCallback.onDownloadProgressCallbackDel, downloadCallback.onDownloadErrorCallbackDel, downloadCallback.onDownloadCompleteCallbackDel));
             }
             else
             {
-                Task.Run(() => nativeInitializeDevice(device.getDeviceName(), device.getDeviceAddress(), device.getCommunicationType(), jsonProvisioningData, autoJsonProvisioning, del1, del2, nativeDownloadCallbackStatic.onDownloadProgressCallbackDel, nativeDownloadCallbackStatic.onDownloadErrorCallbackDel, nativeDownloadCallbackStatic.onDownloadCompleteCallbackDel));
+                Task.Run(() => nativeInitializeDevice(device.getDeviceName(), device.getDeviceAddress(), device.getCommunicationType(), jsonProvisioningData, autoJsonProvisioning, del1, del2, downloadCallback.onDownloadProgressCallbackDel, downloadCallback.onDownloadErrorCallbackDel, downloadCallback.onDownloadCompleteCallbackDel));
             }
         }
 
@@ -436,6 +439,7 @@ namespace melmelor
         private onPairCancelledCallbackDel del6;
         private onDisConnectedCallbackDel del7;
         private onErrorCallbackDel delOnError;
+        private DownloadCallback downloadCallbackRef;
         private void setDeviceStatusConnected()
         {
             this.onConnectedCallbackEvent?.Invoke();
@@ -502,6 +506,7 @@ namespace melmelor
         /// </summary>
         private static List<nativeDeviceStatusHandler> registeredNativeCallbackHandlers = new List<nativeDeviceStatusHandler>();
         private static List<nativeProgressHandler> registeredProgressHandlers = new List<nativeProgressHandler>();
+        private static onProgressHandlerDel nativeProgressDelegate;
         public static List<nativeDeviceStatusHandler> getNativeDevicestatusHandlerList()
         {
             return registeredNativeCallbackHandlers;
@@ -553,6 +558,7 @@ namespace melmelor
             registeredProgressHandlers.Add(proxy);
             if (progressHandlerCount == 0)
             {
+                nativeProgressDelegate = proxy.del1;
                 nativeRegisterProgressHandler(proxy.del1);
             }
             progressHandlerCount++;
