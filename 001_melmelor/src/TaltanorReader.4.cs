@@ -319,7 +319,11 @@ namespace melmelor
                             LogUtils.enableWritingLogsToFile(false);
                             callback(true);
                         },
-                        null,
+                        responseData =>
+                        {
+                            LogUtils.enableWritingLogsToFile(false);
+                            callback(false);
+                        },
                         null);
 
                     // The logs are fetched only after the device confirms recording has stopped.
