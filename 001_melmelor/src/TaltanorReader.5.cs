@@ -51,6 +51,7 @@ namespace melmelor
             }, args).ContinueWith((Task task) =>
             {
                 Object asyncStatedelegates = task.AsyncState;
+                if (task.IsFaulted) tcs.TrySetException(task.Exception.InnerExceptions);
             });
 
             // The returned task is driven by the response callback, not by the worker task started
@@ -123,6 +124,7 @@ namespace melmelor
             }, args).ContinueWith((Task task) =>
             {
                 Object asyncStatedelegates = task.AsyncState;
+                if (task.IsFaulted) tcs.TrySetException(task.Exception.InnerExceptions);
             });
 
             return tcs.Task;
@@ -205,6 +207,7 @@ namespace melmelor
             }, args).ContinueWith((Task task) =>
             {
                 Object asyncStatedelegates = task.AsyncState;
+                if (task.IsFaulted) tcs.TrySetException(task.Exception.InnerExceptions);
             });
 
             return tcs.Task;
@@ -267,6 +270,7 @@ namespace melmelor
             }, args).ContinueWith((Task task) =>
             {
                 Object asyncStatedelegates = task.AsyncState;
+                if (task.IsFaulted) tcs.TrySetException(task.Exception.InnerExceptions);
             });
 
             return tcs.Task;
@@ -333,6 +337,7 @@ namespace melmelor
             }, args).ContinueWith((Task task) =>
             {
                 Object asyncStatedelegates = task.AsyncState;
+                if (task.IsFaulted) tcs.TrySetException(task.Exception.InnerExceptions);
             });
 
             return tcs.Task;
@@ -394,6 +399,7 @@ namespace melmelor
             }, args).ContinueWith((Task task) =>
             {
                 Object asyncStatedelegates = task.AsyncState;
+                if (task.IsFaulted) tcs.TrySetException(task.Exception.InnerExceptions);
             });
 
             return tcs.Task;
@@ -455,6 +461,7 @@ namespace melmelor
             }, args).ContinueWith((Task task) =>
             {
                 Object asyncStatedelegates = task.AsyncState;
+                if (task.IsFaulted) tcs.TrySetException(task.Exception.InnerExceptions);
             });
 
             return tcs.Task;
@@ -523,6 +530,7 @@ namespace melmelor
             }, args).ContinueWith((Task task) =>
             {
                 Object asyncStatedelegates = task.AsyncState;
+                if (task.IsFaulted) tcs.TrySetException(task.Exception.InnerExceptions);
             });
 
             return tcs.Task;
@@ -589,6 +597,7 @@ namespace melmelor
             }, args).ContinueWith((Task task) =>
             {
                 Object asyncStatedelegates = task.AsyncState;
+                if (task.IsFaulted) tcs.TrySetException(task.Exception.InnerExceptions);
             });
 
             return tcs.Task;
