@@ -99,7 +99,8 @@ namespace rua_server
             // Callback path is cold (reader op completed) — blocking here is fine.
             lock (writerLock)
             {
-                StreamWriter w = currentWriter;
+                StreamWriter w = CurrentPendingWriter();
+                if (w == null) return null;     // not a cpm's slot: it stays
                 currentWriter = null;
                 currentCommand = null;
                 return w;
@@ -388,7 +389,8 @@ namespace rua_server
             bool fastReturn = cardData.Contains("\"ContactlessFastReturn\":true");   // early answer: the command stays pending
             bool cpmCleanup = cardData.Contains("\"ContactlessFastCleanup\":true");
             // A fast return only peeks at the writer so the final card-data callback can still
-            // find and release it. All other card data takes the slot.
+            // find and release it. All other card data takes the slot. Only a cpm's slot, live or
+            // orphaned, is peeked at or taken.
             StreamWriter writer = fastReturn ? CurrentPendingWriter() : TakePendingWriter();
             if (writer != null)
             {
@@ -405,10 +407,10 @@ namespace rua_server
             }
         }
 
-        // Non-gated peek at the pending writer (no take semantics).
+        // Peek at the pending writer while it belongs to a cpm, live or orphaned (no take semantics).
         static StreamWriter CurrentPendingWriter()
         {
-            lock (writerLock) return currentWriter;
+            lock (writerLock) return currentCommand == "cpm" || currentCommand == "cpm(orphaned)" ? currentWriter : null;
         }
 
         // True while a watchdog reset is unanswered; after 90s the barrier is abandoned
