@@ -325,7 +325,7 @@ internal sealed partial class CardReaderController
 			// The inner record is wrapped twice: first in a LookupText236 TLV, then in a
 			// LookupText228 TLV. The outer length is taken from text5 before text5 is overwritten.
 			text5 = text5 + ResourceKeys.LookupText236 + TlvCodec2.EncodeLength(text6.Length / 2) + text6;
-			text5 = text5 + ResourceKeys.LookupText228 + TlvCodec2.EncodeLength(text5.Length / 2) + text5;
+			text5 = ResourceKeys.LookupText228 + TlvCodec2.EncodeLength(text5.Length / 2) + text5;
 			// SendCount is reset whenever a new CurrentMessage is built, so counting always starts
 			// fresh for each command.
 			SendCount = 0;
