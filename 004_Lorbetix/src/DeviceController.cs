@@ -148,16 +148,20 @@ internal sealed partial class DeviceController
 
     /// <summary>
     /// The None state is reported asynchronously as NotConnected and the command is dropped. The
-    /// listener check runs after that, so a missing listener still throws.
+    /// listener check runs before that, so a missing listener throws before anything is reported.
     /// </summary>
     private bool CheckReady()
     {
+        if (!EnsureListener())
+        {
+            return false;
+        }
         if (GetSessionState() == ConnectionMode.None)
         {
             this.RaiseResult(CardData2.NotConnected, String.Empty);
             return false;
         }
-        return EnsureListener();
+        return true;
     }
 
     /// <summary>
