@@ -665,14 +665,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 return;
             }
             deviceState.SetBusyCommand(DeviceState.DeviceCommand.CHECK_CARD, 0);
+            // Null data is read as an empty map on every path, so the default mode applies.
+            if (data == null)
+            {
+                data = new Dictionary<string, object>();
+            }
             if (IsAudioOrDirectUsb())
             {
-                // Only the audio path accepts null data, by making an empty map. The other paths
-                // call ContainsKey on data directly.
-                if (data == null)
-                {
-                    data = new Dictionary<string, object>();
-                }
                 if (data.ContainsKey(StringTable.Get(-1170988333)))
                 {
                     CheckCardMode checkCardMode;
