@@ -403,6 +403,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 
             // The link state is reset without a callback; the caller chooses what to report after
             // that.
+            bool wasDirectMode = DirectMode;
             ShutdownWithError(string.Empty, false);
 
             if (DeviceInfoProvider.GetIsCancelled())
@@ -424,7 +425,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             DeviceInfoProvider.ResetState();
             // DirectMode is cleared before the finalizer thread starts, so that a second call does
             // not finalize the same session twice.
-            if (DirectMode)
+            if (wasDirectMode)
             {
                 DirectMode = false;
                 new Thread(RunSessionFinalize).Start();
