@@ -473,6 +473,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                         mstream.WriteByte((byte)count);
                         count = 0;
                     }
+                    prevColor = 0;
                     mstream.WriteByte(0x0a);
 
                 }
@@ -1179,7 +1180,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                         return;
                     }
                 }
-                if (usb_hid.USB_HID_Detect(StringTable.Get(-1170986392), StringTable.Get(-1170986357)) || usb_hid.USB_HID_Detect(StringTable.Get(-1170986364), StringTable.Get(-1170986357)))
+                if (usb_hid.USB_HID_Detect(StringTable.Get(-1170986392), StringTable.Get(-1170986357)) || usb_hid.USB_HID_Detect(StringTable.Get(-1170986364), StringTable.Get(-1170986357)) || usb_hid.USB_HID_Detect(StringTable.Get(-1170986392), StringTable.Get(-1170986351)))
                 {
                     if ((DictionaryHelper2.AreEqual(VID, StringTable.Get(-1170986392)) && DictionaryHelper2.AreEqual(PID, StringTable.Get(-1170986357))) || (DictionaryHelper2.AreEqual(VID, StringTable.Get(-1170986364)) && DictionaryHelper2.AreEqual(PID, StringTable.Get(-1170986357))) || (DictionaryHelper2.AreEqual(VID, StringTable.Get(-1170986392)) && DictionaryHelper2.AreEqual(PID, StringTable.Get(-1170986351))))
                     {
