@@ -353,7 +353,8 @@ sealed class UsbHidReader : ReaderBase
 
     /// <summary>
     /// Reads feature reports until a full reply is reassembled, an empty acknowledgement arrives,
-    /// or about timeout/10 reads go by with no data. Every exit decrements pendingAcks once.
+    /// or about timeout/10 reads go by with no data. Every exit decrements pendingAcks once, except
+    /// that a timeout does not take it below zero.
     /// </summary>
     public bool ReadResponse(int timeout)
     {
@@ -396,6 +397,7 @@ sealed class UsbHidReader : ReaderBase
                     Array.Copy(data, 1, remain, 0, len + 4);
                     if (data[len + 5] != Checksum2.aam(remain))
                     {
+                        abl = 0;
                         host.fqz((LogLevel)2, ErrorMessages.edz);
                         pendingAcks--;
                         return false;
@@ -443,7 +445,8 @@ sealed class UsbHidReader : ReaderBase
                 --num;
         }
 
-        pendingAcks--;
+        if (pendingAcks > 0)
+            pendingAcks--;
         return false;
     }
 
@@ -499,6 +502,7 @@ sealed class UsbHidReader : ReaderBase
                     Array.Copy(data, 1, remain, 0, len + 4);
                     if (data[len + 5] != Checksum2.aam(remain))
                     {
+                        abl = 0;
                         host.fqz((LogLevel)2, ErrorMessages.eea);
                         return false;
                     }
