@@ -32,8 +32,7 @@ internal sealed class UsbHidSession
 	private Thread auxiliaryThread;
 
 	/// <summary>
-	/// Appended in Enqueue outside queueLock and read by SendLoop under it, so callers must not
-	/// enqueue concurrently.
+	/// Appended in Enqueue and read by SendLoop, both under queueLock.
 	/// </summary>
 	private List<OutboundMessage> queue = new List<OutboundMessage>();
 
@@ -213,10 +212,10 @@ internal sealed class UsbHidSession
 		}
 		else
 		{
-			this.queue.Add(message);
 			// The pulse wakes SendLoop if it is blocked waiting for work.
 			lock(this.queueLock)
 			{
+				this.queue.Add(message);
 				Monitor.Pulse(this.queueLock);
 			}
 			result = true;
@@ -415,7 +414,11 @@ internal sealed class UsbHidSession
 
 	internal void ClearHeartbeatTarget()
 	{
-		this.pendingFrame = null;
+		lock (this.queueLock)
+		{
+			this.pendingFrame = null;
+			Monitor.Pulse(this.queueLock);
+		}
 		this.StopHeartbeatTimer();
 	}
 
@@ -428,6 +431,7 @@ internal sealed class UsbHidSession
 		}
 		this.device.USB_HID_Dev_Close();
 		this.isRunning = false;
+		this.StopHeartbeatTimer();
 		// Setting isRunning before the pulse lets SendLoop leave its wait and exit, so the Join
 		// that follows can return.
 		lock (this.queueLock)
@@ -492,8 +496,12 @@ internal sealed class UsbHidSession
 			bool flag = !this.isRunning;
             if (flag == false)
 			{
-				OutboundMessage message = this.queue[0];
-				this.queue.RemoveAt(0);
+				OutboundMessage message;
+				lock (this.queueLock)
+				{
+					message = this.queue[0];
+					this.queue.RemoveAt(0);
+				}
 				this.SendFrame(message);
 			}
 		}
