@@ -412,6 +412,7 @@ namespace melmelor
             .ContinueWith(task =>
             {
                 var state = task.AsyncState as Tuple<onProgressCallbackDel, onResponseCallbackDel>;
+                if (task.IsFaulted) tcs.TrySetException(task.Exception.InnerExceptions);
             });
             
             return tcs.Task;
@@ -476,6 +477,7 @@ namespace melmelor
             .ContinueWith(task =>
             {
                 var state = task.AsyncState as Tuple<onProgressCallbackDel, onResponseCallbackDel>;
+                if (task.IsFaulted) tcs.TrySetException(task.Exception.InnerExceptions);
             });
             
             return tcs.Task;
@@ -550,6 +552,7 @@ namespace melmelor
             .ContinueWith(task =>
             {
                 var state = task.AsyncState as Tuple<onProgressCallbackDel, onResponseCallbackDel>;
+                if (task.IsFaulted) tcs.TrySetException(task.Exception.InnerExceptions);
             });
             
             return tcs.Task;
@@ -614,6 +617,7 @@ namespace melmelor
             .ContinueWith(task =>
             {
                 var state = task.AsyncState as Tuple<onProgressCallbackDel, onResponseCallbackDel>;
+                if (task.IsFaulted) tcs.TrySetException(task.Exception.InnerExceptions);
             });
             
             return tcs.Task;
@@ -675,6 +679,7 @@ namespace melmelor
             .ContinueWith(task =>
             {
                 var state = task.AsyncState as Tuple<onProgressCallbackDel, onResponseCallbackDel>;
+                if (task.IsFaulted) tcs.TrySetException(task.Exception.InnerExceptions);
             });
             
             return tcs.Task;
@@ -739,6 +744,7 @@ namespace melmelor
             .ContinueWith(task =>
             {
                 var state = task.AsyncState as Tuple<onProgressCallbackDel, onResponseCallbackDel>;
+                if (task.IsFaulted) tcs.TrySetException(task.Exception.InnerExceptions);
             });
             
             return tcs.Task;
@@ -800,6 +806,7 @@ namespace melmelor
             .ContinueWith(task =>
             {
                 var state = task.AsyncState as Tuple<onProgressCallbackDel, onResponseCallbackDel>;
+                if (task.IsFaulted) tcs.TrySetException(task.Exception.InnerExceptions);
             });
             
             return tcs.Task;
