@@ -65,6 +65,10 @@ namespace Tests.Lorbetix
             listener.Expect("onWaitingForCard", typeof(CheckCardMode));
             Assert.Null(listener.Next(500, "onError", typeof(Error), typeof(string)));
             listener.Expect("onReturnCheckCardResult", typeof(CheckCardResult), typeof(Dictionary<string, string>));
+            // No data at all is read as the empty map, not left busy on a thrown NullReferenceException.
+            controller.checkCard(null);
+            Assert.Equal(CheckCardMode.SWIPE_OR_INSERT, listener.Expect("onWaitingForCard", typeof(CheckCardMode))[0]);
+            listener.Expect("onReturnCheckCardResult", typeof(CheckCardResult), typeof(Dictionary<string, string>));
         }
 
         [Fact]
