@@ -5,11 +5,11 @@
 /// </summary>
 internal static class AudioConfig
 {
-    internal static double foi = 44100.0;
-    internal static int foj = 1;
-    internal static int fok = 0;
-    internal static int fol = 0;
-    internal static bool foc;
+    internal static double InputSampleRate = 44100.0;
+    internal static int ChannelCount = 1;
+    internal static int LeadingPaddingMs = 0;
+    internal static int TrailingPaddingMs = 0;
+    internal static bool IsAudioSessionOpen;
     internal static bool IsRunning;
     internal static string SessionName;
     internal static bool DisplayReady;
@@ -17,9 +17,9 @@ internal static class AudioConfig
     /// <summary>
     /// Ends the audio session.
     /// </summary>
-    internal static void fow()
+    internal static void End()
     {
-        foc = false;
+        IsAudioSessionOpen = false;
         IsRunning = false;
     }
 
@@ -30,7 +30,7 @@ internal static class AudioConfig
     {
         SessionName = name;
         IsRunning = true;
-        foc = true;
+        IsAudioSessionOpen = true;
     }
 
     internal static void SetDisplayReady(bool ready)

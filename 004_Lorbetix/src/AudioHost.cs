@@ -14,7 +14,7 @@ internal sealed class AudioHost
     /// <summary>
     /// The settings of the current connection, with the reader it reaches.
     /// </summary>
-    internal readonly ConnectionSettings fqy = new ConnectionSettings();
+    internal readonly ConnectionSettings Settings = new ConnectionSettings();
     internal IDeviceCallbacks Callbacks;
     internal ICommandCallbacks CommandCallbacks;
     private readonly CardReaderController controller;
@@ -93,7 +93,7 @@ internal sealed class AudioHost
         return sessionMode;
     }
 
-    internal static SessionMode hkv()
+    internal static SessionMode GetCurrentSessionMode()
     {
         return sessionMode;
     }
@@ -155,13 +155,13 @@ internal sealed class AudioHost
     private void Open(ConnectionState kind, JALDAZO.BluetoothPort port)
     {
         link = kind;
-        controller.CreateTransport(kind, new MemoryStream(), new MemoryStream(), new MemoryStream(), fqy.hdc(),
-            new CommandOptions(), fqy, false, null, new Dictionary<string, string>(), port, manager);
+        controller.CreateTransport(kind, new MemoryStream(), new MemoryStream(), new MemoryStream(), Settings.hdc(),
+            new CommandOptions(), Settings, false, null, new Dictionary<string, string>(), port, manager);
         controller.StartTransport();
         if (controller.GetConnectionState() != ConnectionState.Connected)
         {
             controller.ReleaseTransport(ConnectionState.Disconnected);
-            fqz(LogLevel.NotConnected, string.Empty);
+            Log(LogLevel.NotConnected, string.Empty);
         }
     }
 
@@ -221,7 +221,7 @@ internal sealed class AudioHost
     /// <summary>
     /// The kind of link the transport was opened on.
     /// </summary>
-    internal ConnectionState hkz()
+    internal ConnectionState GetLinkKind()
     {
         return link;
     }
@@ -234,7 +234,7 @@ internal sealed class AudioHost
     /// <summary>
     /// Whether the reader can take a command now.
     /// </summary>
-    internal bool hld()
+    internal bool IsConnected()
     {
         return controller.GetConnectionState() == ConnectionState.Connected;
     }
@@ -242,15 +242,15 @@ internal sealed class AudioHost
     /// <summary>
     /// What follows a command the reader could not take.
     /// </summary>
-    internal void fsc()
+    internal void ReportNotConnected()
     {
-        fqz(LogLevel.NotConnected, string.Empty);
+        Log(LogLevel.NotConnected, string.Empty);
     }
 
     /// <summary>
     /// The USB session has started.
     /// </summary>
-    internal void frm()
+    internal void NotifyConnected()
     {
         if (Callbacks != null)
         {
@@ -262,7 +262,7 @@ internal sealed class AudioHost
 
     #region Reports
 
-    internal void fqz(LogLevel level, string message)
+    internal void Log(LogLevel level, string message)
     {
         if (Callbacks != null)
         {
@@ -276,20 +276,20 @@ internal sealed class AudioHost
 
     internal void Notify(LogLevel level, string message)
     {
-        fqz(level, message);
+        Log(level, message);
     }
 
     internal void ReportError(LogLevel level, string message)
     {
-        fqz(level, message);
+        Log(level, message);
     }
 
     internal void getLog(LogLevel level, string message)
     {
-        fqz(level, message);
+        Log(level, message);
     }
 
-    internal void fqz(ErrorCode error)
+    internal void NotifyError(ErrorCode error)
     {
         getLog(error, string.Empty);
     }
@@ -310,11 +310,11 @@ internal sealed class AudioHost
     /// <summary>
     /// The statuses the reader gave for a run of entries, each reported with its entry number.
     /// </summary>
-    internal void fqz(Dictionary<int, string> statuses)
+    internal void ReportStatuses(Dictionary<int, string> statuses)
     {
         foreach (KeyValuePair<int, string> status in statuses)
         {
-            fqz(LogLevel.DEBUG, string.Concat(status.Key, " ", status.Value));
+            Log(LogLevel.DEBUG, string.Concat(status.Key, " ", status.Value));
         }
     }
 
@@ -337,7 +337,7 @@ internal sealed class AudioHost
     /// <summary>
     /// The audio output has changed its sample rate.
     /// </summary>
-    internal void fqz(AudioStream stream)
+    internal void OnSampleRateChanged(AudioStream stream)
     {
         printLog(string.Concat(stream.hex()));
     }
@@ -345,7 +345,7 @@ internal sealed class AudioHost
     /// <summary>
     /// The audio output has played out.
     /// </summary>
-    internal void hkx()
+    internal void OnPlaybackFinished()
     {
         printLog(string.Empty);
     }
@@ -635,7 +635,7 @@ internal sealed class AudioHost
     /// </summary>
     private void Unsupported(string command)
     {
-        fqz(LogLevel.CommandNotSupported, command);
+        Log(LogLevel.CommandNotSupported, command);
     }
 
     internal void UpdateUniParamDevice()
@@ -837,7 +837,7 @@ internal sealed class AudioHost
             StringUtil.foz(data, StringTable.fns(-1170988524)), StringUtil.foz(data, StringTable.fns(-1170985596)), new int[1], StringUtil.foz(data, StringTable.fns(-1170987957)));
         if (block == null)
         {
-            fqz(LogLevel.InvalidInput, string.Empty);
+            Log(LogLevel.InvalidInput, string.Empty);
             return false;
         }
         CardReaderController.currentOperation = block;
@@ -885,7 +885,7 @@ internal sealed class AudioHost
     /// <summary>
     /// The older layer's chunk form: one chunk, its index, the number of chunks and the checksum.
     /// </summary>
-    internal void fqz(string chunk, int index, int count, string checksum)
+    internal void SendDataChunk(string chunk, int index, int count, string checksum)
     {
         Unsupported("fqz");
     }
@@ -968,7 +968,7 @@ internal sealed class AudioHost
     /// </summary>
     internal void resetSession()
     {
-        AudioConfig.fow();
+        AudioConfig.End();
     }
 
     internal void stopNfcDetection(Dictionary<string, object> data)

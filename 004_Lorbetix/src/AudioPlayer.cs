@@ -94,8 +94,8 @@ internal sealed class AudioPlayer : IPortWriter
     }
     internal override void PlayBuffer(byte[] buffer)
     {
-        int leading = AudioConfig.fok;
-        int trailing = AudioConfig.fol;
+        int leading = AudioConfig.LeadingPaddingMs;
+        int trailing = AudioConfig.TrailingPaddingMs;
         // A tick is 100 ns, so dividing by 10000 gives milliseconds. DateTime.Now is local time,
         // so a clock change can make the gap look larger or negative.
         long nowMs = DateTime.Now.Ticks / 10000L;
@@ -110,13 +110,13 @@ internal sealed class AudioPlayer : IPortWriter
         lastPlayMs = nowMs;
         // At an input rate of 11025 both paddings are made four times larger, for example a
         // leading value of 16 becomes 64.
-        if (AudioConfig.foi == 11025.0)
+        if (AudioConfig.InputSampleRate == 11025.0)
         {
             leading *= 4;
             trailing *= 4;
         }
         Log(StringTable.fns(-1170958978));
-        byte[] resampled = AudioResampler.afb(buffer, AudioConfig.foi, false, leading, trailing, AudioConfig.foj);
+        byte[] resampled = AudioResampler.afb(buffer, AudioConfig.InputSampleRate, false, leading, trailing, AudioConfig.ChannelCount);
         // The length is computed at 2 bytes per output sample, plus 50 ms. For example 96000 bytes
         // at 48000 Hz gives 1000 + 50 = 1050 ms. The value is only logged.
         int durationMs = (int)Math.Ceiling(1000.0 * resampled.Length / (outputRate * 2.0)) + 50;
@@ -136,10 +136,10 @@ internal sealed class AudioPlayer : IPortWriter
     {
         outputRate = stream.hex();
         AudioResampler.afb(outputRate);
-        host.fqz(stream);
+        host.OnSampleRateChanged(stream);
     }
     internal void Finish()
     {
-        host.hkx();
+        host.OnPlaybackFinished();
     }
 }

@@ -16,7 +16,7 @@ internal sealed class AudioSink
     /// The buffer size the reader is told in its handshakes, per channel as hbw() numbers them:
     /// USB HID, Bluetooth, audio jack.
     /// </summary>
-    internal static readonly int[] alu = { 1024, 512, 256 };
+    internal static readonly int[] BufferSizes = { 1024, 512, 256 };
     /// <summary>
     /// The same sizes by connection state; a closed transport has none.
     /// </summary>
@@ -66,7 +66,7 @@ internal sealed class AudioSink
         {
             usb = new UsbHidReader(host);
             usb.SetResponseHandler(this);
-            if (usb.__n4a68b0bbec93da768b04de60())
+            if (usb.Connect())
             {
                 state = ConnectionState.Connected;
                 if (!usb.TryStartSession())
@@ -78,7 +78,7 @@ internal sealed class AudioSink
         else if (kind == ConnectionState.Serial)
         {
             channel = new BluetoothPortChannel(host, this, port);
-            port.setFunc(ank);
+            port.setFunc(OnMessageReceived);
             state = ConnectionState.Connected;
         }
         else
@@ -111,7 +111,7 @@ internal sealed class AudioSink
         }
     }
 
-    internal void anm()
+    internal void Close()
     {
         Stop();
     }
@@ -129,19 +129,19 @@ internal sealed class AudioSink
     /// <summary>
     /// The index of this transport's channel in alu.
     /// </summary>
-    internal int hbw()
+    internal int GetChannelIndex()
     {
         return kind == ConnectionState.Usb ? 0 : kind == ConnectionState.Serial ? 1 : 2;
     }
 
-    internal void anj(CommandMessage message)
+    internal void WriteMessage(CommandMessage message)
     {
         Write(message.ToBytes());
     }
 
     internal void Send(CommandMessage message)
     {
-        anj(message);
+        WriteMessage(message);
     }
 
     internal void SendHex(string hex)
@@ -162,13 +162,13 @@ internal sealed class AudioSink
                 return;
             }
         }
-        anj(message);
+        WriteMessage(message);
     }
 
     /// <summary>
     /// Sends the next queued message, if any.
     /// </summary>
-    internal void anj()
+    internal void SendNextQueued()
     {
         CommandMessage next = null;
         lock (queue)
@@ -184,17 +184,17 @@ internal sealed class AudioSink
         }
         if (next != null)
         {
-            anj(next);
+            WriteMessage(next);
         }
     }
 
     /// <summary>
     /// A whole message from the channel.
     /// </summary>
-    internal void ank(byte[] data)
+    internal void OnMessageReceived(byte[] data)
     {
         controller.OnPacketReceived(data, false);
-        anj();
+        SendNextQueued();
     }
 
     private void Write(byte[] data)
@@ -203,12 +203,12 @@ internal sealed class AudioSink
         {
             if (state != ConnectionState.Connected)
             {
-                host.fqz(LogLevel.NotConnected, string.Empty);
+                host.Log(LogLevel.NotConnected, string.Empty);
             }
             else if (usb != null)
             {
-                usb.abp(data);
-                usb.__n4a68b0bbec93da768b04de60(false, 1000);
+                usb.SetMessage(data);
+                usb.SendMessage(false, 1000);
             }
             else
             {

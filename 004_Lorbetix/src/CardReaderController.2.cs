@@ -21,7 +21,7 @@ internal sealed partial class CardReaderController
             // With no transport the message is stored but not sent, and no error is reported.
             if (transport != null)
             {
-                transport.anj(CurrentMessage);
+                transport.WriteMessage(CurrentMessage);
             }
         }
     }
@@ -48,13 +48,13 @@ internal sealed partial class CardReaderController
                 SendCount++;
                 // The retry is a copy of the current message with the new code set on it, so
                 // CurrentMessage keeps its original channel for later retries.
-                CommandMessage retry = CurrentMessage.hhc();
-                retry.czp(code);
+                CommandMessage retry = CurrentMessage.Clone();
+                retry.SetChannel(code);
                 lock (syncLock)
                 {
                     if (transport != null)
                     {
-                        transport.anj(retry);
+                        transport.WriteMessage(retry);
                     }
                 }
             }
@@ -65,10 +65,10 @@ internal sealed partial class CardReaderController
             // returns before the general error.
             if (code == Channel.fcv || code == Channel.fcw)
             {
-                Session.fqz(LogLevel.CommError, ErrorMessages.edx);
+                Session.Log(LogLevel.CommError, ErrorMessages.edx);
                 return;
             }
-            Session.fqz(LogLevel.CommError, ErrorMessages.edu);
+            Session.Log(LogLevel.CommError, ErrorMessages.edu);
         }
     }
 
@@ -82,14 +82,14 @@ internal sealed partial class CardReaderController
         // With no transport, NotConnected is reported with an empty message and nothing is sent.
         if (transport == null)
         {
-            Session.fqz(LogLevel.NotConnected, string.Empty);
+            Session.Log(LogLevel.NotConnected, string.Empty);
             return false;
         }
 
         // An offline reader is handled by Session.fsc(), and the caller must not send.
-        if (!Session.hld())
+        if (!Session.IsConnected())
         {
-            Session.fsc();
+            Session.ReportNotConnected();
             return false;
         }
 
@@ -113,16 +113,16 @@ internal sealed partial class CardReaderController
     {
         Log(StringTable.fns(-1170953361));
 
-        if (!Session.hld())
+        if (!Session.IsConnected())
         {
-            Session.fsc();
+            Session.ReportNotConnected();
             return false;
         }
 
         string data = string.Empty;
         // The first field advertises the buffer size of the current transport; the reader sees
         // this before any other field, so it must stay first.
-        string sizeField = TlvCodec2.EncodeField(AudioSink.alu[transport.hbw()], ResourceKeys.LookupText125);
+        string sizeField = TlvCodec2.EncodeField(AudioSink.BufferSizes[transport.GetChannelIndex()], ResourceKeys.LookupText125);
         data += sizeField;
 
         // The short handshake always sends exactly 10 padding bytes, 0 through 9, whatever the
@@ -136,8 +136,8 @@ internal sealed partial class CardReaderController
         }
         data += TlvCodec2.EncodeField(padding, ResourceKeys.LookupText137);
 
-        if (StringUtil.fpa(Session.fqy.hdc().hjj(), StringTable.fns(-1170979393))
-            || StringUtil.fpa(Session.fqy.hdc().hjj(), StringTable.fns(-1170979378)))
+        if (StringUtil.fpa(Session.Settings.hdc().hjj(), StringTable.fns(-1170979393))
+            || StringUtil.fpa(Session.Settings.hdc().hjj(), StringTable.fns(-1170979378)))
         {
             // For the two session values matched here, the transport flag is cleared before the
             // handshake is sent; every other value leaves it as it was.
@@ -153,7 +153,7 @@ internal sealed partial class CardReaderController
         CurrentMessage = new CommandMessage(CommandCodes.eid, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
         lock (syncLock)
         {
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
         }
 
         return true;
@@ -164,29 +164,29 @@ internal sealed partial class CardReaderController
     {
         Log(StringTable.fns(-1170953355));
 
-        if (!Session.hld())
+        if (!Session.IsConnected())
         {
-            Session.fsc();
+            Session.ReportNotConnected();
             return false;
         }
 
         string data = string.Empty;
-        string sizeField = TlvCodec2.EncodeField(AudioSink.alu[transport.hbw()], ResourceKeys.LookupText125);
+        string sizeField = TlvCodec2.EncodeField(AudioSink.BufferSizes[transport.GetChannelIndex()], ResourceKeys.LookupText125);
         data += sizeField;
 
         // The padding is sized so the whole block fills the transport buffer: buffer size minus
         // the size field already in data (data.Length / 2 bytes, since data is hex) minus 10 bytes
         // left for the padding field's own tag and length and the message framing. For example,
         // with a 256-byte buffer and a 6-byte size field, the padding is 256 - 10 - 6 = 240 bytes.
-        byte[] padding = new byte[AudioSink.alu[transport.hbw()] - 10 - data.Length / 2];
+        byte[] padding = new byte[AudioSink.BufferSizes[transport.GetChannelIndex()] - 10 - data.Length / 2];
         for (int i = 0; i < padding.Length; i++)
         {
             padding[i] = (byte)(i & 255);
         }
         data += TlvCodec2.EncodeField(padding, ResourceKeys.LookupText137);
 
-        if (StringUtil.fpa(Session.fqy.hdc().hjj(), StringTable.fns(-1170979393))
-            || StringUtil.fpa(Session.fqy.hdc().hjj(), StringTable.fns(-1170979378)))
+        if (StringUtil.fpa(Session.Settings.hdc().hjj(), StringTable.fns(-1170979393))
+            || StringUtil.fpa(Session.Settings.hdc().hjj(), StringTable.fns(-1170979378)))
         {
             transport.amq = false;
         }
@@ -196,7 +196,7 @@ internal sealed partial class CardReaderController
         CurrentMessage = new CommandMessage(CommandCodes.eid, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
         lock (syncLock)
         {
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
         }
 
         return true;
@@ -216,7 +216,7 @@ internal sealed partial class CardReaderController
 
             if (!TlvCodec2.IsValidHex(hex))
             {
-                Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170953320));
+                Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170953320));
                 return;
             }
 
@@ -226,7 +226,7 @@ internal sealed partial class CardReaderController
             Chunked = true;
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.eid, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
         }
     }
 
@@ -239,13 +239,13 @@ internal sealed partial class CardReaderController
         {
             if (transport == null)
             {
-                Session.fqz(LogLevel.NotConnected, string.Empty);
+                Session.Log(LogLevel.NotConnected, string.Empty);
                 return;
             }
 
-            if (!Session.hld())
+            if (!Session.IsConnected())
             {
-                Session.fsc();
+                Session.ReportNotConnected();
                 return;
             }
 
@@ -264,7 +264,7 @@ internal sealed partial class CardReaderController
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.eky, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
         }
     }
 
@@ -278,19 +278,19 @@ internal sealed partial class CardReaderController
         // report happens even when disconnected.
         if (Entries == null || ChunkIndex >= Entries.Length)
         {
-            Session.fqz(StatusMessages);
+            Session.ReportStatuses(StatusMessages);
             return;
         }
 
         if (transport == null)
         {
-            Session.fqz(LogLevel.NotConnected, string.Empty);
+            Session.Log(LogLevel.NotConnected, string.Empty);
             return;
         }
 
-        if (!Session.hld())
+        if (!Session.IsConnected())
         {
-            Session.fsc();
+            Session.ReportNotConnected();
             return;
         }
 
@@ -302,7 +302,7 @@ internal sealed partial class CardReaderController
 
         SendCount = 0;
         CurrentMessage = new CommandMessage(CommandCodes.eky, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
-        transport.anj(CurrentMessage);
+        transport.WriteMessage(CurrentMessage);
     }
 
     // Sends one chunk of the payload together with the last chunk index.
@@ -312,13 +312,13 @@ internal sealed partial class CardReaderController
         {
             if (transport == null)
             {
-                Session.fqz(LogLevel.NotConnected, string.Empty);
+                Session.Log(LogLevel.NotConnected, string.Empty);
                 return;
             }
 
-            if (!Session.hld())
+            if (!Session.IsConnected())
             {
-                Session.fsc();
+                Session.ReportNotConnected();
                 return;
             }
 
@@ -343,7 +343,7 @@ internal sealed partial class CardReaderController
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.eja, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
         }
     }
 
@@ -365,7 +365,7 @@ internal sealed partial class CardReaderController
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.ekg, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
         }
     }
 
@@ -375,10 +375,10 @@ internal sealed partial class CardReaderController
 
         // The transport is closed and the audio state is finished only when AudioConfig.foc is
         // set; otherwise this call only logs.
-        if (AudioConfig.foc)
+        if (AudioConfig.IsAudioSessionOpen)
         {
-            transport.anm();
-            AudioConfig.fow();
+            transport.Close();
+            AudioConfig.End();
         }
     }
 
@@ -400,7 +400,7 @@ internal sealed partial class CardReaderController
             // On a secure USB session with authentication pending, the authenticated identity
             // command is sent once. RequiresAuth is cleared first, so the next call sends the
             // normal request.
-            if (Session.hkz() == ConnectionState.Usb && AudioHost.hkv() == SessionMode.Secure && RequiresAuth)
+            if (Session.GetLinkKind() == ConnectionState.Usb && AudioHost.GetCurrentSessionMode() == SessionMode.Secure && RequiresAuth)
             {
                 RequiresAuth = false;
                 command = TlvCodec2.BytesToHex(CommandCodes.eik);
@@ -410,7 +410,7 @@ internal sealed partial class CardReaderController
 
                 SendCount = 0;
                 CurrentMessage = new CommandMessage(CommandCodes.emi, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
-                transport.anj(CurrentMessage);
+                transport.WriteMessage(CurrentMessage);
                 return;
             }
 
@@ -419,7 +419,7 @@ internal sealed partial class CardReaderController
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.emg, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
         }
     }
 
@@ -454,7 +454,7 @@ internal sealed partial class CardReaderController
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.emg, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
         }
     }
 
@@ -472,7 +472,7 @@ internal sealed partial class CardReaderController
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.emg, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
         }
     }
 
@@ -492,7 +492,7 @@ internal sealed partial class CardReaderController
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.emg, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
         }
     }
 
@@ -514,7 +514,7 @@ internal sealed partial class CardReaderController
 
             // The buffer-size field always leads, even when options is null; in that case only
             // this field is sent.
-            field = TlvCodec2.EncodeField(AudioSink.alu[transport.hbw()], ResourceKeys.LookupText125);
+            field = TlvCodec2.EncodeField(AudioSink.BufferSizes[transport.GetChannelIndex()], ResourceKeys.LookupText125);
             data += field;
             // RequiresAuth is cleared here and set again only by a slot value of zero below, so it
             // never carries over from an earlier call.
@@ -536,7 +536,7 @@ internal sealed partial class CardReaderController
                         }
                         else
                         {
-                            Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170977491));
+                            Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170977491));
                             return;
                         }
                     }
@@ -551,7 +551,7 @@ internal sealed partial class CardReaderController
                         }
                         else
                         {
-                            Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170977463));
+                            Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170977463));
                             return;
                         }
                     }
@@ -566,7 +566,7 @@ internal sealed partial class CardReaderController
                         }
                         else
                         {
-                            Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170977572));
+                            Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170977572));
                             return;
                         }
                     }
@@ -581,7 +581,7 @@ internal sealed partial class CardReaderController
                         }
                         else
                         {
-                            Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170977566));
+                            Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170977566));
                             return;
                         }
                     }
@@ -596,7 +596,7 @@ internal sealed partial class CardReaderController
                         }
                         else
                         {
-                            Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170980131));
+                            Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170980131));
                             return;
                         }
                     }
@@ -611,7 +611,7 @@ internal sealed partial class CardReaderController
                         }
                         else
                         {
-                            Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170980123));
+                            Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170980123));
                             return;
                         }
                     }
@@ -626,7 +626,7 @@ internal sealed partial class CardReaderController
                         }
                         else
                         {
-                            Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170980084));
+                            Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170980084));
                             return;
                         }
                     }
@@ -641,7 +641,7 @@ internal sealed partial class CardReaderController
                         }
                         else
                         {
-                            Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170977748));
+                            Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170977748));
                             return;
                         }
                     }
@@ -656,7 +656,7 @@ internal sealed partial class CardReaderController
                         }
                         else
                         {
-                            Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170980076));
+                            Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170980076));
                             return;
                         }
                     }
@@ -671,7 +671,7 @@ internal sealed partial class CardReaderController
                         }
                         else
                         {
-                            Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170954080));
+                            Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170954080));
                             return;
                         }
                     }
@@ -704,7 +704,7 @@ internal sealed partial class CardReaderController
                                 // On a secure USB session with slot zero, the slot field is left
                                 // out; the message is sent with the authenticated command code
                                 // instead.
-                                if (Session.hkz() != ConnectionState.Usb || AudioHost.hkv() != SessionMode.Secure || !RequiresAuth)
+                                if (Session.GetLinkKind() != ConnectionState.Usb || AudioHost.GetCurrentSessionMode() != SessionMode.Secure || !RequiresAuth)
                                 {
                                     // The slot is sent offset by two, so slot 0 goes out as 2 and
                                     // slot 3 as 5.
@@ -715,7 +715,7 @@ internal sealed partial class CardReaderController
                                     }
                                     else
                                     {
-                                        Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170954037));
+                                        Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170954037));
                                         return;
                                     }
                                 }
@@ -730,7 +730,7 @@ internal sealed partial class CardReaderController
                 {
                     // Any other exception while reading the options stops the send with a generic
                     // invalid-input error.
-                    Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170954032));
+                    Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170954032));
                     return;
                 }
             }
@@ -739,7 +739,7 @@ internal sealed partial class CardReaderController
             // above.
             Compressed = false;
             SendCount = 0;
-            if (Session.hkz() == ConnectionState.Usb && AudioHost.hkv() == SessionMode.Secure && RequiresAuth)
+            if (Session.GetLinkKind() == ConnectionState.Usb && AudioHost.GetCurrentSessionMode() == SessionMode.Secure && RequiresAuth)
             {
                 CurrentMessage = new CommandMessage(CommandCodes.eik, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
             }
@@ -747,7 +747,7 @@ internal sealed partial class CardReaderController
             {
                 CurrentMessage = new CommandMessage(CommandCodes.eii, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
             }
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
         }
     }
 
@@ -772,7 +772,7 @@ internal sealed partial class CardReaderController
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.emg, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
         }
     }
 
@@ -818,7 +818,7 @@ internal sealed partial class CardReaderController
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.eig, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
         }
     }
 
@@ -852,7 +852,7 @@ internal sealed partial class CardReaderController
             string field;
             // The profile always starts with the buffer-size field; the option fields that follow
             // are added in a fixed order.
-            data += TlvCodec2.EncodeField(AudioSink.alu[transport.hbw()], ResourceKeys.LookupText125);
+            data += TlvCodec2.EncodeField(AudioSink.BufferSizes[transport.GetChannelIndex()], ResourceKeys.LookupText125);
 
             object value = StringUtil.foz(profile, StringTable.fns(-1170988194));
             if (value != null)
@@ -864,7 +864,7 @@ internal sealed partial class CardReaderController
                 }
                 else
                 {
-                    Session.fqz(LogLevel.InvalidInput, string.Empty);
+                    Session.Log(LogLevel.InvalidInput, string.Empty);
                     return;
                 }
             }
@@ -879,7 +879,7 @@ internal sealed partial class CardReaderController
                 }
                 else
                 {
-                    Session.fqz(LogLevel.InvalidInput, string.Empty);
+                    Session.Log(LogLevel.InvalidInput, string.Empty);
                     return;
                 }
             }
@@ -895,7 +895,7 @@ internal sealed partial class CardReaderController
                 field = TlvCodec2.EncodeEncryptionParams(encryptionParam1, encryptionParam2, encryptionParam3, encryptionParam4);
                 if (field == null)
                 {
-                    Session.fqz(LogLevel.InvalidInput, string.Empty);
+                    Session.Log(LogLevel.InvalidInput, string.Empty);
                     return;
                 }
                 data += field;
@@ -910,7 +910,7 @@ internal sealed partial class CardReaderController
                 field = TlvCodec2.EncodeDataTlv(dataValue, dataOption);
                 if (field == null)
                 {
-                    Session.fqz(LogLevel.InvalidInput, string.Empty);
+                    Session.Log(LogLevel.InvalidInput, string.Empty);
                     return;
                 }
                 data += field;
@@ -926,7 +926,7 @@ internal sealed partial class CardReaderController
                 }
                 else
                 {
-                    Session.fqz(LogLevel.InvalidInput, string.Empty);
+                    Session.Log(LogLevel.InvalidInput, string.Empty);
                     return;
                 }
             }
@@ -941,14 +941,14 @@ internal sealed partial class CardReaderController
                 }
                 else
                 {
-                    Session.fqz(LogLevel.InvalidInput, string.Empty);
+                    Session.Log(LogLevel.InvalidInput, string.Empty);
                     return;
                 }
             }
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.ejg, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
         }
     }
 
@@ -983,7 +983,7 @@ internal sealed partial class CardReaderController
                         }
                         else
                         {
-                            Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170952681));
+                            Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170952681));
                             return;
                         }
                     }
@@ -998,7 +998,7 @@ internal sealed partial class CardReaderController
                         }
                         else
                         {
-                            Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170952647));
+                            Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170952647));
                             return;
                         }
                     }
@@ -1013,7 +1013,7 @@ internal sealed partial class CardReaderController
                         }
                         else
                         {
-                            Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170977566));
+                            Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170977566));
                             return;
                         }
                     }
@@ -1028,7 +1028,7 @@ internal sealed partial class CardReaderController
                         }
                         else
                         {
-                            Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170980131));
+                            Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170980131));
                             return;
                         }
                     }
@@ -1043,7 +1043,7 @@ internal sealed partial class CardReaderController
                         }
                         else
                         {
-                            Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170980123));
+                            Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170980123));
                             return;
                         }
                     }
@@ -1058,7 +1058,7 @@ internal sealed partial class CardReaderController
                         }
                         else
                         {
-                            Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170980084));
+                            Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170980084));
                             return;
                         }
                     }
@@ -1066,14 +1066,14 @@ internal sealed partial class CardReaderController
                 catch (Exception ex)
                 {
                     // The full exception text becomes the error message.
-                    Session.fqz(LogLevel.InvalidInput, ex.ToString() ?? string.Empty);
+                    Session.Log(LogLevel.InvalidInput, ex.ToString() ?? string.Empty);
                     return;
                 }
             }
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.ela, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
         }
     }
 
@@ -1091,7 +1091,7 @@ internal sealed partial class CardReaderController
             // sends nothing.
             if (!TlvCodec2.ValidateDeviceConfig(config))
             {
-                Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170952629));
+                Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170952629));
                 return;
             }
 
@@ -1111,7 +1111,7 @@ internal sealed partial class CardReaderController
                         }
                         else
                         {
-                            Session.fqz(LogLevel.InvalidInput, string.Empty);
+                            Session.Log(LogLevel.InvalidInput, string.Empty);
                             return;
                         }
                     }
@@ -1126,21 +1126,21 @@ internal sealed partial class CardReaderController
                         }
                         else
                         {
-                            Session.fqz(LogLevel.InvalidInput, string.Empty);
+                            Session.Log(LogLevel.InvalidInput, string.Empty);
                             return;
                         }
                     }
                 }
                 catch (Exception)
                 {
-                    Session.fqz(LogLevel.InvalidInput, string.Empty);
+                    Session.Log(LogLevel.InvalidInput, string.Empty);
                     return;
                 }
             }
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.enc, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
         }
     }
 
@@ -1156,7 +1156,7 @@ internal sealed partial class CardReaderController
 
             if (!TlvCodec2.IsValidHex(name))
             {
-                Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170953320));
+                Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170953320));
                 return;
             }
 
@@ -1166,7 +1166,7 @@ internal sealed partial class CardReaderController
             StringUtil.foz(config, StringTable.fns(-1170952603), name);
             if (!TlvCodec2.ValidateDeviceConfig(config))
             {
-                Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170952590));
+                Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170952590));
                 return;
             }
 
@@ -1174,7 +1174,7 @@ internal sealed partial class CardReaderController
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.ena, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
         }
     }
 
@@ -1205,7 +1205,7 @@ internal sealed partial class CardReaderController
                 PendingItems = null;
                 CurrentMessage = new CommandMessage(CommandCodes.emy, DefaultFlag, Channel.fcv, null);
             }
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
         }
     }
 
@@ -1276,7 +1276,7 @@ internal sealed partial class CardReaderController
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.ehj, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
             // Both flags are reset only after the request has been handed to the transport.
             SkipCheck = false;
             Aborted = false;
@@ -1300,7 +1300,7 @@ internal sealed partial class CardReaderController
             // that are always added.
             if (fields == null)
             {
-                Session.fqz(LogLevel.InvalidInput, string.Empty);
+                Session.Log(LogLevel.InvalidInput, string.Empty);
                 return;
             }
 
@@ -1337,7 +1337,7 @@ internal sealed partial class CardReaderController
                 {
                     unknown = StringTable.fns(-1170952501) + unknown;
                 }
-                Session.fqz(LogLevel.InvalidInput, unknown);
+                Session.Log(LogLevel.InvalidInput, unknown);
                 return;
             }
 
@@ -1438,7 +1438,7 @@ internal sealed partial class CardReaderController
             // even after other tags were collected.
             if (TlvCodec2.ListContains(fields, FieldKeys.bqc))
             {
-                Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170952540) + FieldKeys.bqc);
+                Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170952540) + FieldKeys.bqc);
                 return;
             }
             if (TlvCodec2.ListContains(fields, FieldKeys.bqd) || TlvCodec2.ListContains(fields, FieldKeys.bqe))
@@ -1457,12 +1457,12 @@ internal sealed partial class CardReaderController
             }
             if (TlvCodec2.ListContains(fields, FieldKeys.bqj))
             {
-                Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170952540) + FieldKeys.bqj);
+                Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170952540) + FieldKeys.bqj);
                 return;
             }
             if (TlvCodec2.ListContains(fields, FieldKeys.bqk))
             {
-                Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170952540) + FieldKeys.bqk);
+                Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170952540) + FieldKeys.bqk);
                 return;
             }
 
@@ -1507,7 +1507,7 @@ internal sealed partial class CardReaderController
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.ehj, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
             SkipCheck = false;
             Aborted = false;
         }
@@ -1566,7 +1566,7 @@ internal sealed partial class CardReaderController
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.ehj, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
-            transport.anj(CurrentMessage);
+            transport.WriteMessage(CurrentMessage);
             SkipCheck = false;
             Aborted = false;
         }

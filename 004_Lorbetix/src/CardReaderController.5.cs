@@ -32,7 +32,7 @@ internal sealed partial class CardReaderController
 				// below count hex digits, not bytes.
 				if (!TlvCodec2.IsValidHex(text2))
 				{
-					Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170955339));
+					Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170955339));
 					return;
 				}
 				// Longer values keep only their last 8 hex digits, so 0x123456789A becomes
@@ -51,7 +51,7 @@ internal sealed partial class CardReaderController
 			}
 			else
 			{
-				Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170955215));
+				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170955215));
 				return;
 			}
 			// Each optional field follows the same three-way rule. On Success its encoded TLV is
@@ -205,7 +205,7 @@ internal sealed partial class CardReaderController
 			// this point.
 			if (StringUtil.fpa(text, string.Empty))
 			{
-				Session.fqz(LogLevel.InvalidInput, string.Empty);
+				Session.Log(LogLevel.InvalidInput, string.Empty);
 			}
 			else
 			{
@@ -227,7 +227,7 @@ internal sealed partial class CardReaderController
 		{
 			if (StringUtil.fpa(payload, string.Empty))
 			{
-				Session.fqz(LogLevel.InvalidInput, string.Empty);
+				Session.Log(LogLevel.InvalidInput, string.Empty);
 			}
 			else
 			{
@@ -256,22 +256,22 @@ internal sealed partial class CardReaderController
 			// always reported ahead of a length error.
 			if (!values.ContainsKey(StringTable.fns(-1170950537)))
 			{
-				Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170955194));
+				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170955194));
 				return;
 			}
 			if (!values.ContainsKey(StringTable.fns(-1170950524)))
 			{
-				Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170955163));
+				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170955163));
 				return;
 			}
 			if (!values.ContainsKey(StringTable.fns(-1170950498)))
 			{
-				Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170955123));
+				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170955123));
 				return;
 			}
 			if (!values.ContainsKey(StringTable.fns(-1170950481)))
 			{
-				Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170955096));
+				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170955096));
 				return;
 			}
 			string text = StringUtil.foz(values, StringTable.fns(-1170950537));
@@ -279,7 +279,7 @@ internal sealed partial class CardReaderController
 			// must stay under 64.
 			if (text.Length <= 0)
 			{
-				Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170955081));
+				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170955081));
 				return;
 			}
 			// Staying under 64 characters keeps the casts to byte below from wrapping. Note that
@@ -287,30 +287,30 @@ internal sealed partial class CardReaderController
 			// non-ASCII text.
 			if (text.Length >= 64)
 			{
-				Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170955081));
+				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170955081));
 				return;
 			}
 			string text2 = StringUtil.foz(values, StringTable.fns(-1170950524));
 			if (text2.Length <= 0)
 			{
-				Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170954981));
+				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170954981));
 				return;
 			}
 			if (text2.Length >= 64)
 			{
-				Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170954981));
+				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170954981));
 				return;
 			}
 			string text3 = StringUtil.foz(values, StringTable.fns(-1170950498));
 			if (text3.Length >= 64)
 			{
-				Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170954904));
+				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170954904));
 				return;
 			}
 			string text4 = StringUtil.foz(values, StringTable.fns(-1170950481));
 			if (text4.Length >= 64)
 			{
-				Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170954838));
+				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170954838));
 				return;
 			}
 			string text5 = string.Empty;
@@ -330,7 +330,7 @@ internal sealed partial class CardReaderController
 			// fresh for each command.
 			SendCount = 0;
 			CurrentMessage = new CommandMessage(CommandCodes.eme, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text5));
-			transport.anj(CurrentMessage);
+			transport.WriteMessage(CurrentMessage);
 		}
 	}
 
@@ -349,7 +349,7 @@ internal sealed partial class CardReaderController
 			}
 			if (!TlvCodec2.IsValidHex(tlv))
 			{
-				Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170953320));
+				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170953320));
 				return;
 			}
 			Dictionary<string, string> dictionary = TlvParser.DecodeToTagMap(tlv);
@@ -357,12 +357,12 @@ internal sealed partial class CardReaderController
 			// different errors.
 			if (dictionary.Count > 1)
 			{
-				Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170957814));
+				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170957814));
 				return;
 			}
 			if (dictionary.Count == 0)
 			{
-				Session.fqz(ErrorCode.INVALID_TLV_FORMAT);
+				Session.NotifyError(ErrorCode.INVALID_TLV_FORMAT);
 				return;
 			}
 			List<string> list = Enumerable.ToList(dictionary.Keys);
@@ -380,7 +380,7 @@ internal sealed partial class CardReaderController
 				}
 				catch (Exception)
 				{
-					Session.fqz(LogLevel.InvalidInput, string.Empty);
+					Session.Log(LogLevel.InvalidInput, string.Empty);
 				}
 				// Whitelisted tags skip the numeric range check. Tags that are listed here but
 				// have no length rule below are passed through unchanged.
@@ -393,7 +393,7 @@ internal sealed partial class CardReaderController
 						// value.
 						if (text2.Length != 12)
 						{
-							Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170957793));
+							Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170957793));
 							return;
 						}
 					}
@@ -401,7 +401,7 @@ internal sealed partial class CardReaderController
 					{
 						if (text2.Length != 4)
 						{
-							Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170957752));
+							Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170957752));
 							return;
 						}
 					}
@@ -409,7 +409,7 @@ internal sealed partial class CardReaderController
 					{
 						if (text2.Length != 4)
 						{
-							Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170957723));
+							Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170957723));
 							return;
 						}
 					}
@@ -417,7 +417,7 @@ internal sealed partial class CardReaderController
 					{
 						if (text2.Length != 2)
 						{
-							Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170957666));
+							Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170957666));
 							return;
 						}
 					}
@@ -430,7 +430,7 @@ internal sealed partial class CardReaderController
 					{
 						if (text2.Length != 30)
 						{
-							Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170957621));
+							Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170957621));
 							return;
 						}
 						continue;
@@ -439,7 +439,7 @@ internal sealed partial class CardReaderController
 					{
 						if (text2.Length != 16)
 						{
-							Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170957593));
+							Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170957593));
 							return;
 						}
 						continue;
@@ -448,7 +448,7 @@ internal sealed partial class CardReaderController
 					{
 						if (text2.Length != 2)
 						{
-							Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170957552));
+							Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170957552));
 							return;
 						}
 						continue;
@@ -458,7 +458,7 @@ internal sealed partial class CardReaderController
 						// This tag allows either a 1-byte value or a 4-byte value.
 						if (text2.Length != 2 && text2.Length != 8)
 						{
-							Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170957489));
+							Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170957489));
 							return;
 						}
 						continue;
@@ -467,14 +467,14 @@ internal sealed partial class CardReaderController
 					{
 						continue;
 					}
-					Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170957455));
+					Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170957455));
 					return;
 				}
 				// 14648320 to 14648447 is 0xDF8500 to 0xDF857F, so any 3-byte tag from DF8500 to
 				// DF857F is allowed.
 				if (num < 14648320 || num > 14648447)
 				{
-					Session.fqz(ErrorCode.TAG_NOT_ALLOWED_TO_ACCESS);
+					Session.NotifyError(ErrorCode.TAG_NOT_ALLOWED_TO_ACCESS);
 					return;
 				}
 			}
@@ -484,7 +484,7 @@ internal sealed partial class CardReaderController
 			text3 = text3 + ResourceKeys.LookupText228 + TlvCodec2.EncodeLength(tlv.Length / 2) + tlv;
 			SendCount = 0;
 			CurrentMessage = new CommandMessage(CommandCodes.eme, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text3));
-			transport.anj(CurrentMessage);
+			transport.WriteMessage(CurrentMessage);
 		}
 	}
 
@@ -506,7 +506,7 @@ internal sealed partial class CardReaderController
 			}
 			if (!TlvCodec2.IsValidHex(tlv))
 			{
-				Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170953320));
+				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170953320));
 				return;
 			}
 			string text = string.Empty;
@@ -520,7 +520,7 @@ internal sealed partial class CardReaderController
 			}
 			SendCount = 0;
 			CurrentMessage = new CommandMessage(CommandCodes.eme, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text));
-			transport.anj(CurrentMessage);
+			transport.WriteMessage(CurrentMessage);
 		}
 	}
 
@@ -545,12 +545,12 @@ internal sealed partial class CardReaderController
 				string text2 = StringUtil.foz(values, StringTable.fns(-1170950468));
 				if (text2.Length <= 0)
 				{
-					Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170957396));
+					Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170957396));
 					return;
 				}
 				if (text2.Length >= 64)
 				{
-					Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170957396));
+					Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170957396));
 					return;
 				}
 				string text3 = TlvCodec2.Utf8StringToHex(StringUtil.foz(values, StringTable.fns(-1170950468)));
@@ -563,12 +563,12 @@ internal sealed partial class CardReaderController
 				// empty, unlike the other string entries here.
 				if (text4.Length < 0)
 				{
-					Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170957316));
+					Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170957316));
 					return;
 				}
 				if (text4.Length >= 64)
 				{
-					Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170957316));
+					Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170957316));
 					return;
 				}
 				string text5 = TlvCodec2.Utf8StringToHex(StringUtil.foz(values, StringTable.fns(-1170950481)));
@@ -579,12 +579,12 @@ internal sealed partial class CardReaderController
 				string text6 = StringUtil.foz(values, StringTable.fns(-1170950455));
 				if (text6.Length <= 0)
 				{
-					Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170958244));
+					Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170958244));
 					return;
 				}
 				if (text6.Length >= 64)
 				{
-					Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170958244));
+					Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170958244));
 					return;
 				}
 				string text7 = TlvCodec2.Utf8StringToHex(StringUtil.foz(values, StringTable.fns(-1170950455)));
@@ -600,14 +600,14 @@ internal sealed partial class CardReaderController
 					int num = Convert.ToInt32(text7);
 					if (num < 0)
 					{
-						Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170958163));
+						Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170958163));
 						return;
 					}
 					// The value must fit in 16 bits, from 0 to 65535, but it is still sent as 4
 					// bytes.
 					if (num >= 65536)
 					{
-						Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170958163));
+						Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170958163));
 						return;
 					}
 					byte[] array = new byte[4];
@@ -622,13 +622,13 @@ internal sealed partial class CardReaderController
 				}
 				catch (Exception)
 				{
-					Session.fqz(LogLevel.InvalidInput, StringTable.fns(-1170958073));
+					Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170958073));
 					return;
 				}
 			}
 			if (text.Equals(string.Empty, StringComparison.OrdinalIgnoreCase))
 			{
-				Session.fqz(LogLevel.InvalidInput, string.Empty);
+				Session.Log(LogLevel.InvalidInput, string.Empty);
 			}
 			else
 			{
@@ -657,7 +657,7 @@ internal sealed partial class CardReaderController
 			{
 				if (!StringUtil.fpa(text4, string.Empty) && !TlvCodec2.IsValidHex(text4))
 				{
-					Session.fqz(LogLevel.InvalidInput, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + text2);
+					Session.Log(LogLevel.InvalidInput, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + text2);
 					return;
 				}
 				string text5 = ((!StringUtil.fpa(text4, string.Empty)) ? TlvCodec2.EncodeField(text4, ResourceKeys.LookupText330) : (ResourceKeys.LookupText330 + StringTable.fns(-1170983963)));
@@ -667,13 +667,13 @@ internal sealed partial class CardReaderController
 				}
 				else
 				{
-					Session.fqz(LogLevel.InvalidInput, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + text2);
+					Session.Log(LogLevel.InvalidInput, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + text2);
 					return;
 				}
 			}
 			else
 			{
-				Session.fqz(LogLevel.InvalidInput, text2 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
+				Session.Log(LogLevel.InvalidInput, text2 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
 				return;
 			}
 			text2 = FieldKeys.boq;
@@ -682,7 +682,7 @@ internal sealed partial class CardReaderController
 			{
 				if (!TlvCodec2.IsValidHex(text4) || StringUtil.foz(text4) != 8)
 				{
-					Session.fqz(LogLevel.InvalidInput, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + text2);
+					Session.Log(LogLevel.InvalidInput, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + text2);
 					return;
 				}
 				string text6 = TlvCodec2.EncodeField(text4, ResourceKeys.LookupText406);
@@ -692,18 +692,18 @@ internal sealed partial class CardReaderController
 				}
 				else
 				{
-					Session.fqz(LogLevel.InvalidInput, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + text2);
+					Session.Log(LogLevel.InvalidInput, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + text2);
 					return;
 				}
 			}
 			else
 			{
-				Session.fqz(LogLevel.InvalidInput, text2 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
+				Session.Log(LogLevel.InvalidInput, text2 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
 				return;
 			}
 			SendCount = 0;
 			CurrentMessage = new CommandMessage(CommandCodes.eqm, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text3));
-			transport.anj(CurrentMessage);
+			transport.WriteMessage(CurrentMessage);
 		}
 	}
 
@@ -722,7 +722,7 @@ internal sealed partial class CardReaderController
 			}
 			if (slots == null || slots.Count == 0)
 			{
-				Session.fqz(LogLevel.InvalidInput, string.Empty);
+				Session.Log(LogLevel.InvalidInput, string.Empty);
 				return;
 			}
 			List<string> list = new List<string>();
@@ -735,14 +735,14 @@ internal sealed partial class CardReaderController
 				string[] array = slots[list4[i]];
 				if (array == null || array.Length < 3)
 				{
-					Session.fqz(LogLevel.InvalidInput, string.Empty);
+					Session.Log(LogLevel.InvalidInput, string.Empty);
 					return;
 				}
 				// Only an entry whose first element matches the special marker may carry more than
 				// three elements. The extra elements become Entries.
 				if (!array[0].Equals(StringTable.fns(-1170958015), StringComparison.OrdinalIgnoreCase) && array.Length != 3)
 				{
-					Session.fqz(LogLevel.InvalidInput, string.Empty);
+					Session.Log(LogLevel.InvalidInput, string.Empty);
 					return;
 				}
 				for (int j = 0; j < array.Length; j++)
@@ -750,25 +750,25 @@ internal sealed partial class CardReaderController
 					string text = array[j];
 					if (text == null || text.Length == 0)
 					{
-						Session.fqz(LogLevel.InvalidInput, string.Empty);
+						Session.Log(LogLevel.InvalidInput, string.Empty);
 						return;
 					}
 				}
 				if (array[0].Length != 2)
 				{
-					Session.fqz(LogLevel.InvalidInput, string.Empty);
+					Session.Log(LogLevel.InvalidInput, string.Empty);
 					return;
 				}
 				// The second element must be exactly 14 characters long. Unlike the third element,
 				// it is not checked to be hex.
 				if (array[1].Length != 14)
 				{
-					Session.fqz(LogLevel.InvalidInput, string.Empty);
+					Session.Log(LogLevel.InvalidInput, string.Empty);
 					return;
 				}
 				if (!TlvCodec2.IsValidHex(array[2]))
 				{
-					Session.fqz(LogLevel.InvalidInput, string.Empty);
+					Session.Log(LogLevel.InvalidInput, string.Empty);
 					return;
 				}
 				list.Add(array[0]);
@@ -783,7 +783,7 @@ internal sealed partial class CardReaderController
 					{
 						if (!TlvCodec2.IsValidHex(array[k + 3]))
 						{
-							Session.fqz(LogLevel.InvalidInput, string.Empty);
+							Session.Log(LogLevel.InvalidInput, string.Empty);
 							return;
 						}
 						Entries[k] = array[k + 3];
@@ -832,7 +832,7 @@ internal sealed partial class CardReaderController
 			}
 			if (!TlvCodec2.IsValidHex(data))
 			{
-				Session.fqz(LogLevel.InvalidInput, string.Empty);
+				Session.Log(LogLevel.InvalidInput, string.Empty);
 				return;
 			}
 			// Clearing Entries here means a later LoadSlotTable must supply the marker entry
@@ -843,7 +843,7 @@ internal sealed partial class CardReaderController
 			text = text + ResourceKeys.LookupText114 + TlvCodec2.EncodeLength(text2.Length / 2) + text2;
 			SendCount = 0;
 			CurrentMessage = new CommandMessage(CommandCodes.eky, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text));
-			transport.anj(CurrentMessage);
+			transport.WriteMessage(CurrentMessage);
 			isInitialized = false;
 		}
 	}
@@ -875,7 +875,7 @@ internal sealed partial class CardReaderController
 				{
 					if (!values.ContainsKey(StringTable.fns(-1170957961)))
 					{
-						Session.fqz(LogLevel.InvalidInput, string.Empty);
+						Session.Log(LogLevel.InvalidInput, string.Empty);
 						return;
 					}
 					object value = StringUtil.foz(values, StringTable.fns(-1170957961));
@@ -888,7 +888,7 @@ internal sealed partial class CardReaderController
 						}
 						else
 						{
-							Session.fqz(LogLevel.InvalidInput, string.Empty);
+							Session.Log(LogLevel.InvalidInput, string.Empty);
 							return;
 						}
 					}
@@ -905,7 +905,7 @@ internal sealed partial class CardReaderController
 						Dictionary<string, object> dictionary = (Dictionary<string, object>)StringUtil.foz(values, item);
 						if (!dictionary.ContainsKey(StringTable.fns(-1170989786)))
 						{
-							Session.fqz(LogLevel.InvalidInput, string.Empty);
+							Session.Log(LogLevel.InvalidInput, string.Empty);
 							return;
 						}
 						text2 = string.Empty;
@@ -922,7 +922,7 @@ internal sealed partial class CardReaderController
 							}
 							else
 							{
-								Session.fqz(LogLevel.InvalidInput, string.Empty);
+								Session.Log(LogLevel.InvalidInput, string.Empty);
 								return;
 							}
 						}
@@ -936,7 +936,7 @@ internal sealed partial class CardReaderController
 							}
 							else
 							{
-								Session.fqz(LogLevel.InvalidInput, string.Empty);
+								Session.Log(LogLevel.InvalidInput, string.Empty);
 								return;
 							}
 						}
@@ -950,7 +950,7 @@ internal sealed partial class CardReaderController
 							}
 							else
 							{
-								Session.fqz(LogLevel.InvalidInput, string.Empty);
+								Session.Log(LogLevel.InvalidInput, string.Empty);
 								return;
 							}
 						}
@@ -964,7 +964,7 @@ internal sealed partial class CardReaderController
 							}
 							else
 							{
-								Session.fqz(LogLevel.InvalidInput, string.Empty);
+								Session.Log(LogLevel.InvalidInput, string.Empty);
 								return;
 							}
 						}
@@ -974,7 +974,7 @@ internal sealed partial class CardReaderController
 					// error and nothing is sent.
 					if (num == 0)
 					{
-						Session.fqz(LogLevel.InvalidInput, string.Empty);
+						Session.Log(LogLevel.InvalidInput, string.Empty);
 						return;
 					}
 				}
@@ -985,7 +985,7 @@ internal sealed partial class CardReaderController
 			// If values is null, the command is sent with an empty payload.
 			SendCount = 0;
 			CurrentMessage = new CommandMessage(CommandCodes.eov, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text));
-			transport.anj(CurrentMessage);
+			transport.WriteMessage(CurrentMessage);
 		}
 	}
 
@@ -1003,7 +1003,7 @@ internal sealed partial class CardReaderController
 			}
 			SendCount = 0;
 			CurrentMessage = new CommandMessage(CommandCodes.epk, DefaultFlag, Channel.fcv, null);
-			transport.anj(CurrentMessage);
+			transport.WriteMessage(CurrentMessage);
 		}
 	}
 
@@ -1021,7 +1021,7 @@ internal sealed partial class CardReaderController
 			}
 			SendCount = 0;
 			CurrentMessage = new CommandMessage(CommandCodes.erg, DefaultFlag, Channel.fcv, null);
-			transport.anj(CurrentMessage);
+			transport.WriteMessage(CurrentMessage);
 		}
 	}
 
@@ -1042,7 +1042,7 @@ internal sealed partial class CardReaderController
 			text = text + ResourceKeys.LookupText235 + TlvCodec2.EncodeLength(text2.Length / 2) + text2;
 			SendCount = 0;
 			CurrentMessage = new CommandMessage(CommandCodes.eri, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text));
-			transport.anj(CurrentMessage);
+			transport.WriteMessage(CurrentMessage);
 		}
 	}
 
@@ -1063,7 +1063,7 @@ internal sealed partial class CardReaderController
 			text = text + ResourceKeys.LookupText37 + TlvCodec2.EncodeLength(text2.Length / 2) + text2;
 			SendCount = 0;
 			CurrentMessage = new CommandMessage(CommandCodes.erk, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text));
-			transport.anj(CurrentMessage);
+			transport.WriteMessage(CurrentMessage);
 		}
 	}
 
@@ -1081,7 +1081,7 @@ internal sealed partial class CardReaderController
 			}
 			SendCount = 0;
 			CurrentMessage = new CommandMessage(TlvCodec2.HexStringToBytes(hex));
-			transport.anj(CurrentMessage);
+			transport.WriteMessage(CurrentMessage);
 		}
 	}
 
@@ -1095,12 +1095,12 @@ internal sealed partial class CardReaderController
 		{
 			if (transport == null)
 			{
-				Session.fqz(LogLevel.NotConnected, string.Empty);
+				Session.Log(LogLevel.NotConnected, string.Empty);
 				return;
 			}
-			if (!Session.hld())
+			if (!Session.IsConnected())
 			{
-				Session.fsc();
+				Session.ReportNotConnected();
 				return;
 			}
 			string text = string.Empty;
@@ -1165,7 +1165,7 @@ internal sealed partial class CardReaderController
 			text = text + ResourceKeys.LookupText201 + TlvCodec2.EncodeLength(data.Length / 2) + data;
 			SendCount = 0;
 			CurrentMessage = new CommandMessage(CommandCodes.enk, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text));
-			transport.anj(CurrentMessage);
+			transport.WriteMessage(CurrentMessage);
 		}
 	}
 
@@ -1175,12 +1175,12 @@ internal sealed partial class CardReaderController
 		{
 			if (transport == null)
 			{
-				Session.fqz(LogLevel.NotConnected, string.Empty);
+				Session.Log(LogLevel.NotConnected, string.Empty);
 				return;
 			}
-			if (!Session.hld())
+			if (!Session.IsConnected())
 			{
-				Session.fsc();
+				Session.ReportNotConnected();
 				return;
 			}
 			string text2 = string.Empty;
@@ -1244,7 +1244,7 @@ internal sealed partial class CardReaderController
 			text2 = text2 + ResourceKeys.LookupText203 + TlvCodec2.EncodeLength(text4.Length / 2) + text4;
 			SendCount = 0;
 			CurrentMessage = new CommandMessage(CommandCodes.enk, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text2));
-			transport.anj(CurrentMessage);
+			transport.WriteMessage(CurrentMessage);
 		}
 	}
 
@@ -1269,12 +1269,12 @@ internal sealed partial class CardReaderController
 			}
 			else
 			{
-				Session.fqz(LogLevel.InvalidInput, string.Empty);
+				Session.Log(LogLevel.InvalidInput, string.Empty);
 				return;
 			}
 			SendCount = 0;
 			CurrentMessage = new CommandMessage(CommandCodes.erm, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text));
-			transport.anj(CurrentMessage);
+			transport.WriteMessage(CurrentMessage);
 		}
 	}
 
@@ -1292,7 +1292,7 @@ internal sealed partial class CardReaderController
 			}
 			SendCount = 0;
 			CurrentMessage = new CommandMessage(CommandCodes.ero, DefaultFlag, Channel.fcv, null);
-			transport.anj(CurrentMessage);
+			transport.WriteMessage(CurrentMessage);
 		}
 	}
 
@@ -1310,7 +1310,7 @@ internal sealed partial class CardReaderController
 			}
 			SendCount = 0;
 			CurrentMessage = new CommandMessage(CommandCodes.esc, DefaultFlag, Channel.fcv, null);
-			transport.anj(CurrentMessage);
+			transport.WriteMessage(CurrentMessage);
 		}
 	}
 

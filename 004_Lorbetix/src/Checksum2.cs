@@ -14,7 +14,7 @@ internal static class Checksum2
         return lrc;
     }
 
-    internal static byte aam(byte[] data)
+    internal static byte ComputeLrc(byte[] data)
     {
         return Compute(data);
     }

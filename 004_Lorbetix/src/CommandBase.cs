@@ -38,7 +38,7 @@ internal abstract class CommandBase
             }
             CardReaderController.SendCount = 0;
             CardReaderController.CurrentMessage = new CommandMessage(command, CardReaderController.DefaultFlag, Channel.Primary, TlvCodec2.HexStringToBytes(payload));
-            MessageBus.anj(CardReaderController.CurrentMessage);
+            MessageBus.WriteMessage(CardReaderController.CurrentMessage);
         }
     }
 

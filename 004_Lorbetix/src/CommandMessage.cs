@@ -57,12 +57,12 @@ internal sealed class CommandMessage
     /// <summary>
     /// A copy, so a resend can take another channel while the original keeps its own.
     /// </summary>
-    internal CommandMessage hhc()
+    internal CommandMessage Clone()
     {
         return new CommandMessage(command, status, channel, data);
     }
 
-    internal void czp(byte code)
+    internal void SetChannel(byte code)
     {
         channel = code;
     }

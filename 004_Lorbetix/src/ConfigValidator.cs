@@ -14,14 +14,14 @@ internal sealed class ConfigValidator : CommandBase
     {
         if (config == null)
         {
-            ErrorLogger.fqz(LogLevel.InvalidInput, string.Empty);
+            ErrorLogger.Log(LogLevel.InvalidInput, string.Empty);
             return false;
         }
         foreach (object value in config.Values)
         {
             if (TlvCodec2.EncodeByType(value, typeof(byte[])) == null)
             {
-                ErrorLogger.fqz(LogLevel.InvalidInput, string.Empty);
+                ErrorLogger.Log(LogLevel.InvalidInput, string.Empty);
                 return false;
             }
         }

@@ -15,18 +15,18 @@ internal static class NativeBridge
 
     private static MessageCallback callback;
 
-    internal static void bdp()
+    internal static void StartListening()
     {
         usb_hid.DeviceListChanged -= OnDeviceListChanged;
         usb_hid.DeviceListChanged += OnDeviceListChanged;
     }
 
-    internal static void bdp(MessageCallback handler)
+    internal static void SetCallback(MessageCallback handler)
     {
         callback = handler;
     }
 
-    internal static void bdq()
+    internal static void StopListening()
     {
         usb_hid.DeviceListChanged -= OnDeviceListChanged;
         callback = null;

@@ -6,31 +6,31 @@
 /// </summary>
 internal abstract class ReaderBase
 {
-    protected bool abf;
-    protected byte[] abk;
-    protected int abl;
+    protected bool isOpen;
+    protected byte[] replyBuffer;
+    protected int receivedLength;
     private byte[] outgoing = new byte[0];
     private int outgoingLength;
     private int replyLength;
 
-    public abstract bool __n4a68b0bbec93da768b04de60();
+    public abstract bool Connect();
 
-    public abstract bool __n4a68b0bbec93da768b04de60(bool last, int nextTimeout);
+    public abstract bool SendMessage(bool last, int nextTimeout);
 
-    public abstract bool __n4a68b0bbec93da768b04de60(int idleTimeOut);
+    public abstract bool WaitForIdle(int idleTimeOut);
 
-    public abstract void __n4a68b0bbec93da768b04de60(int remain, int current);
+    public abstract void SendAcknowledgement(int remain, int current);
 
     public abstract void Disconnect();
 
     public abstract bool IsAvailable();
 
-    internal bool abn()
+    internal bool IsOpen()
     {
-        return abf;
+        return isOpen;
     }
 
-    internal void abp(byte[] message)
+    internal void SetMessage(byte[] message)
     {
         outgoing = message;
         outgoingLength = message.Length;
@@ -39,27 +39,27 @@ internal abstract class ReaderBase
     /// <summary>
     /// Sets how many bytes of the message go out.
     /// </summary>
-    internal void abp(int length)
+    internal void SetMessageLength(int length)
     {
         outgoingLength = length;
     }
 
-    internal int abp()
+    internal int GetMessageLength()
     {
         return outgoingLength;
     }
 
-    internal byte[] hbo()
+    internal byte[] GetMessage()
     {
         return outgoing;
     }
 
-    internal void abq(int length)
+    internal void SetReplyLength(int length)
     {
         replyLength = length;
     }
 
-    internal int abq()
+    internal int GetReplyLength()
     {
         return replyLength;
     }

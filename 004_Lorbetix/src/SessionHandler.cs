@@ -31,7 +31,7 @@ internal sealed class SessionHandler : MessageHandlerBase
     /// </summary>
     internal void SendBytes(byte[] data)
     {
-        audioSink.ank(data);
+        audioSink.OnMessageReceived(data);
     }
 
     /// <summary>

@@ -864,7 +864,7 @@ internal sealed class TlvCodec2 {
             if (allowEmpty) {
                 if (HasValue (value)) {
                     if (!IsValidHex (value)) {
-                        host.fqz (LogLevel.ERROR_LOGIN, ReaderMessages.MessageText07 + StringTable.fns (-1170988880) + key);
+                        host.Log (LogLevel.ERROR_LOGIN, ReaderMessages.MessageText07 + StringTable.fns (-1170988880) + key);
                         response.bil (CommandResponse.ResultCode.ERROR);
                         response.bil (ReaderMessages.MessageText07 + StringTable.fns (-1170988880) + key);
                         return response;
@@ -879,7 +879,7 @@ internal sealed class TlvCodec2 {
             }
             else {
                 if (!IsValidHex (value)) {
-                    host.fqz (LogLevel.ERROR_LOGIN, ReaderMessages.MessageText07 + StringTable.fns (-1170988880) + key);
+                    host.Log (LogLevel.ERROR_LOGIN, ReaderMessages.MessageText07 + StringTable.fns (-1170988880) + key);
                     response.bil (CommandResponse.ResultCode.ERROR);
                     response.bil (ReaderMessages.MessageText07 + StringTable.fns (-1170988880) + key);
                     return response;
@@ -897,7 +897,7 @@ internal sealed class TlvCodec2 {
                 return response;
             }
             else {
-                host.fqz (LogLevel.ERROR_LOGIN, key + StringTable.fns (-1170988880) + ReaderMessages.MessageText06);
+                host.Log (LogLevel.ERROR_LOGIN, key + StringTable.fns (-1170988880) + ReaderMessages.MessageText06);
                 response.bil (CommandResponse.ResultCode.ERROR);
                 response.bil (key + StringTable.fns (-1170988880) + ReaderMessages.MessageText06);
                 return response;

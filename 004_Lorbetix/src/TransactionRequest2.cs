@@ -36,7 +36,7 @@ internal sealed class TransactionRequest2 : CommandBase
                 // The first field is always written and comes before every optional setting. Its
                 // value comes from AudioSink.alu at the index given by MessageBus.hbw(), not from
                 // Param.
-                str1 = TlvCodec2.EncodeField(AudioSink.alu[MessageBus.hbw()], ResourceKeys.LookupText125);
+                str1 = TlvCodec2.EncodeField(AudioSink.BufferSizes[MessageBus.GetChannelIndex()], ResourceKeys.LookupText125);
                 // str2 is the running payload, held as a hex string and turned into bytes only at
                 // the end.
                 str2 = str2 + str1;
@@ -57,7 +57,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170977609));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170977609));
                             return;
                         }
                     }
@@ -72,7 +72,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170977572));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170977572));
                             return;
                         }
                     }
@@ -87,7 +87,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170977566));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170977566));
                             return;
                         }
                     }
@@ -102,7 +102,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170977521));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170977521));
                             return;
                         }
                     }
@@ -117,7 +117,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170977491));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170977491));
                             return;
                         }
                     }
@@ -132,7 +132,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170977463));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170977463));
                             return;
                         }
                     }
@@ -147,7 +147,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170977450));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170977450));
                             return;
                         }
                     }
@@ -162,7 +162,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170977420));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170977420));
                             return;
                         }
                     }
@@ -177,7 +177,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170976884));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170976884));
                             return;
                         }
                     }
@@ -192,7 +192,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170977363));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170977363));
                             return;
                         }
                     }
@@ -207,7 +207,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170977330));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170977330));
                             return;
                         }
                     }
@@ -225,7 +225,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + ReaderMessages.MessageText63);
+                            ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + ReaderMessages.MessageText63);
                             return;
                         }
                     }
@@ -252,43 +252,43 @@ internal sealed class TransactionRequest2 : CommandBase
                         // logged as Error, each with its own message.
                         if (str1 == null && numArray[0] == 1)
                         {
-                            ErrorLogger.fqz(LogLevel.Critical, StringTable.fns(-1170977741));
+                            ErrorLogger.Log(LogLevel.Critical, StringTable.fns(-1170977741));
                             return;
                         }
 
                         if (str1 == null && numArray[0] == 2)
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170976851));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170976851));
                             return;
                         }
 
                         if (str1 == null && numArray[0] == 3)
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170977698));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170977698));
                             return;
                         }
 
                         if (str1 == null && numArray[0] == 4)
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170976821));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170976821));
                             return;
                         }
 
                         if (str1 == null && numArray[0] == 5)
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170976792));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170976792));
                             return;
                         }
 
                         if (str1 == null && numArray[0] == 6)
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170977791));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170977791));
                             return;
                         }
 
                         if (str1 == null && numArray[0] == 7)
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170977679));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170977679));
                             return;
                         }
 
@@ -296,7 +296,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         // code, still stops the build, with an empty message.
                         if (str1 == null)
                         {
-                            ErrorLogger.fqz(LogLevel.Error, string.Empty);
+                            ErrorLogger.Log(LogLevel.Error, string.Empty);
                             return;
                         }
 
@@ -321,7 +321,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170977312));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170977312));
                             return;
                         }
                     }
@@ -336,7 +336,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         // or when its value decoded from hex to UTF-8 matches MessageText20 or
                         // MessageText21. Otherwise LookupText404 stays. fck() is called again for
                         // each test.
-                        if (StringUtil.fpa(ErrorLogger.fqy.hdc().fck(), string.Empty) || StringUtil.foz(TlvCodec2.HexToUtf8String(ErrorLogger.fqy.hdc().fck()), ReaderMessages.MessageText20) || StringUtil.foz(TlvCodec2.HexToUtf8String(ErrorLogger.fqy.hdc().fck()), ReaderMessages.MessageText21))
+                        if (StringUtil.fpa(ErrorLogger.Settings.hdc().fck(), string.Empty) || StringUtil.foz(TlvCodec2.HexToUtf8String(ErrorLogger.Settings.hdc().fck()), ReaderMessages.MessageText20) || StringUtil.foz(TlvCodec2.HexToUtf8String(ErrorLogger.Settings.hdc().fck()), ReaderMessages.MessageText21))
                         {
                             str4 = ResourceKeys.LookupText120;
                         }
@@ -348,7 +348,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170985517));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170985517));
                             return;
                         }
                     }
@@ -363,7 +363,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170980339));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170980339));
                             return;
                         }
                     }
@@ -378,7 +378,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170980298));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170980298));
                             return;
                         }
                     }
@@ -393,7 +393,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170980240));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170980240));
                             return;
                         }
                     }
@@ -408,7 +408,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170980165));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170980165));
                             return;
                         }
                     }
@@ -423,7 +423,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170980131));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170980131));
                             return;
                         }
                     }
@@ -438,7 +438,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170980123));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170980123));
                             return;
                         }
                     }
@@ -453,7 +453,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170980084));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170980084));
                             return;
                         }
                     }
@@ -468,7 +468,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170980076));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170980076));
                             return;
                         }
                     }
@@ -483,7 +483,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170980039));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170980039));
                             return;
                         }
                     }
@@ -498,7 +498,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, StringTable.fns(-1170980011));
+                            ErrorLogger.Log(LogLevel.Error, StringTable.fns(-1170980011));
                             return;
                         }
                     }
@@ -515,7 +515,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, string.Empty);
+                            ErrorLogger.Log(LogLevel.Error, string.Empty);
                             return;
                         }
                     }
@@ -530,7 +530,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, string.Empty);
+                            ErrorLogger.Log(LogLevel.Error, string.Empty);
                             return;
                         }
                     }
@@ -545,7 +545,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, string.Empty);
+                            ErrorLogger.Log(LogLevel.Error, string.Empty);
                             return;
                         }
                     }
@@ -560,7 +560,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                         else
                         {
-                            ErrorLogger.fqz(LogLevel.Error, FieldKeys.bnf + StringTable.fns(-1170988880) + FieldKeys.brw);
+                            ErrorLogger.Log(LogLevel.Error, FieldKeys.bnf + StringTable.fns(-1170988880) + FieldKeys.brw);
                             return;
                         }
                     }
@@ -599,7 +599,7 @@ internal sealed class TransactionRequest2 : CommandBase
                             // check, so it is reported instead of being passed on silently.
                             if (!(nullable.GetValueOrDefault() == AmountInputType.AMOUNT_ONLY & nullable.HasValue) && !(nullable.GetValueOrDefault() == AmountInputType.AMOUNT_AND_TIPS & nullable.HasValue) && !(nullable.GetValueOrDefault() == AmountInputType.AMOUNT_AND_TIPS_IN_PERCENTAGE & nullable.HasValue) && !(nullable.GetValueOrDefault() == AmountInputType.AMOUNT_AND_CASHBACK & nullable.HasValue))
                             {
-                                ErrorLogger.fqz(LogLevel.Error, FieldKeys.bnf + StringTable.fns(-1170988880) + ReaderMessages.MessageText48);
+                                ErrorLogger.Log(LogLevel.Error, FieldKeys.bnf + StringTable.fns(-1170988880) + ReaderMessages.MessageText48);
                                 return;
                             }
 
@@ -611,7 +611,7 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                             else
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + ReaderMessages.MessageText48);
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + ReaderMessages.MessageText48);
                                 return;
                             }
                         }
@@ -636,7 +636,7 @@ internal sealed class TransactionRequest2 : CommandBase
                                 // slots.
                                 if (objArray.Length == 0)
                                 {
-                                    ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + FieldKeys.bos);
+                                    ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + FieldKeys.bos);
                                     return;
                                 }
 
@@ -660,7 +660,7 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                             else
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + FieldKeys.bos);
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + FieldKeys.bos);
                                 return;
                             }
                         }
@@ -677,25 +677,25 @@ internal sealed class TransactionRequest2 : CommandBase
                             // falls through to the generic message at the end of the block.
                             if (str1 == null && numArray1[0] == 2)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText58 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText58 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
                                 return;
                             }
 
                             if (str1 == null && numArray1[0] == 4)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + ReaderMessages.MessageText62);
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + ReaderMessages.MessageText62);
                                 return;
                             }
 
                             if (str1 == null && numArray1[0] == 5)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText62 + StringTable.fns(-1170977016));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText62 + StringTable.fns(-1170977016));
                                 return;
                             }
 
                             if (str1 == null && numArray1[0] == 6)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170977007));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170977007));
                                 return;
                             }
 
@@ -705,7 +705,7 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                             else
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976966));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976966));
                                 return;
                             }
                         }
@@ -717,25 +717,25 @@ internal sealed class TransactionRequest2 : CommandBase
                             str1 = TlvCodec2.FormatAmountField(obj, ResourceKeys.LookupText349, StringUtil.foz(Param, ReaderMessages.MessageText58), StringUtil.foz(Param, ReaderMessages.MessageText62), numArray2);
                             if (str1 == null && numArray2[0] == 2)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText58 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText58 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
                                 return;
                             }
 
                             if (str1 == null && numArray2[0] == 4)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + ReaderMessages.MessageText62);
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + ReaderMessages.MessageText62);
                                 return;
                             }
 
                             if (str1 == null && numArray2[0] == 5)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText62 + StringTable.fns(-1170977016));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText62 + StringTable.fns(-1170977016));
                                 return;
                             }
 
                             if (str1 == null && numArray2[0] == 6)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170977007));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170977007));
                                 return;
                             }
 
@@ -745,7 +745,7 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                             else
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976966));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976966));
                                 return;
                             }
                         }
@@ -757,25 +757,25 @@ internal sealed class TransactionRequest2 : CommandBase
                             str1 = TlvCodec2.FormatAmountField(obj, ResourceKeys.LookupText350, StringUtil.foz(Param, ReaderMessages.MessageText58), StringUtil.foz(Param, ReaderMessages.MessageText62), numArray3);
                             if (str1 == null && numArray3[0] == 2)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText58 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText58 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
                                 return;
                             }
 
                             if (str1 == null && numArray3[0] == 4)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + ReaderMessages.MessageText62);
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + ReaderMessages.MessageText62);
                                 return;
                             }
 
                             if (str1 == null && numArray3[0] == 5)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText62 + StringTable.fns(-1170977016));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText62 + StringTable.fns(-1170977016));
                                 return;
                             }
 
                             if (str1 == null && numArray3[0] == 6)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170977007));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170977007));
                                 return;
                             }
 
@@ -785,7 +785,7 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                             else
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976966));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976966));
                                 return;
                             }
                         }
@@ -800,7 +800,7 @@ internal sealed class TransactionRequest2 : CommandBase
                                 object[] objArray = (object[])obj;
                                 if (objArray.Length == 0)
                                 {
-                                    ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + FieldKeys.bot);
+                                    ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + FieldKeys.bot);
                                     return;
                                 }
 
@@ -820,7 +820,7 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                             else
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + FieldKeys.bot);
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + FieldKeys.bot);
                                 return;
                             }
                         }
@@ -835,7 +835,7 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                             else
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976945));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976945));
                                 return;
                             }
                         }
@@ -850,7 +850,7 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                             else
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976945));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976945));
                                 return;
                             }
                         }
@@ -865,7 +865,7 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                             else
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976945));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976945));
                                 return;
                             }
                         }
@@ -880,7 +880,7 @@ internal sealed class TransactionRequest2 : CommandBase
                                 object[] objArray = (object[])obj;
                                 if (objArray.Length == 0)
                                 {
-                                    ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + FieldKeys.bor);
+                                    ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + FieldKeys.bor);
                                     return;
                                 }
 
@@ -899,7 +899,7 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                             else
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + FieldKeys.bor);
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + FieldKeys.bor);
                                 return;
                             }
                         }
@@ -911,25 +911,25 @@ internal sealed class TransactionRequest2 : CommandBase
                             str1 = TlvCodec2.FormatAmountField(obj, ResourceKeys.LookupText354, StringUtil.foz(Param, ReaderMessages.MessageText58), StringUtil.foz(Param, ReaderMessages.MessageText62), numArray1);
                             if (str1 == null && numArray1[0] == 2)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText58 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText58 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
                                 return;
                             }
 
                             if (str1 == null && numArray1[0] == 4)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + ReaderMessages.MessageText62);
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + ReaderMessages.MessageText62);
                                 return;
                             }
 
                             if (str1 == null && numArray1[0] == 5)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText62 + StringTable.fns(-1170977016));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText62 + StringTable.fns(-1170977016));
                                 return;
                             }
 
                             if (str1 == null && numArray1[0] == 6)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976940));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976940));
                                 return;
                             }
 
@@ -939,7 +939,7 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                             else
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976900));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976900));
                                 return;
                             }
                         }
@@ -951,25 +951,25 @@ internal sealed class TransactionRequest2 : CommandBase
                             str1 = TlvCodec2.FormatAmountField(obj, ResourceKeys.LookupText355, StringUtil.foz(Param, ReaderMessages.MessageText58), StringUtil.foz(Param, ReaderMessages.MessageText62), numArray2);
                             if (str1 == null && numArray2[0] == 2)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText58 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText58 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
                                 return;
                             }
 
                             if (str1 == null && numArray2[0] == 4)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + ReaderMessages.MessageText62);
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + ReaderMessages.MessageText62);
                                 return;
                             }
 
                             if (str1 == null && numArray2[0] == 5)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText62 + StringTable.fns(-1170977016));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText62 + StringTable.fns(-1170977016));
                                 return;
                             }
 
                             if (str1 == null && numArray2[0] == 6)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976940));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976940));
                                 return;
                             }
 
@@ -979,7 +979,7 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                             else
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976900));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976900));
                                 return;
                             }
                         }
@@ -991,25 +991,25 @@ internal sealed class TransactionRequest2 : CommandBase
                             str1 = TlvCodec2.FormatAmountField(obj, ResourceKeys.LookupText356, StringUtil.foz(Param, ReaderMessages.MessageText58), StringUtil.foz(Param, ReaderMessages.MessageText62), numArray3);
                             if (str1 == null && numArray3[0] == 2)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText58 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText58 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
                                 return;
                             }
 
                             if (str1 == null && numArray3[0] == 4)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + ReaderMessages.MessageText62);
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + ReaderMessages.MessageText62);
                                 return;
                             }
 
                             if (str1 == null && numArray3[0] == 5)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText62 + StringTable.fns(-1170977016));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText62 + StringTable.fns(-1170977016));
                                 return;
                             }
 
                             if (str1 == null && numArray3[0] == 6)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976940));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976940));
                                 return;
                             }
 
@@ -1017,7 +1017,7 @@ internal sealed class TransactionRequest2 : CommandBase
                             // inverted form: it stops on failure and appends otherwise.
                             if (str1 == null)
                             {
-                                ErrorLogger.fqz(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976900));
+                                ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText07 + StringTable.fns(-1170976900));
                                 return;
                             }
 
@@ -1027,7 +1027,7 @@ internal sealed class TransactionRequest2 : CommandBase
                 }
                 catch (Exception)
                 {
-                    ErrorLogger.fqz(LogLevel.Error, string.Empty);
+                    ErrorLogger.Log(LogLevel.Error, string.Empty);
                     return;
                 }
 
@@ -1037,14 +1037,14 @@ internal sealed class TransactionRequest2 : CommandBase
                 CardReaderController.Compressed = false;
                 // MessageBus.anj() is called with no argument before the new message is made, and
                 // again with the message just after.
-                MessageBus.anj();
+                MessageBus.SendNextQueued();
                 // The send counter restarts for the new message, so retries are counted per
                 // command.
                 CardReaderController.SendCount = 0;
                 // The hex payload becomes the command body here. It is stored as CurrentMessage
                 // before it is queued.
                 CardReaderController.CurrentMessage = new CommandMessage(CommandCodes.ejo, CardReaderController.DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(str2));
-                MessageBus.anj(CardReaderController.CurrentMessage);
+                MessageBus.WriteMessage(CardReaderController.CurrentMessage);
             }
         }
     }

@@ -26,7 +26,7 @@ sealed class UsbHidReader : ReaderBase
         host = dev;
         // This buffer holds one reassembled reply. Readers reset and report an error if a reply
         // would exceed its size.
-        abk = new byte[2000];
+        replyBuffer = new byte[2000];
     }
 
     internal void LogDebug(string level)
@@ -51,18 +51,18 @@ sealed class UsbHidReader : ReaderBase
     /// </summary>
     public bool TryStartSession()
     {
-        this.abp(6);
+        this.SetMessageLength(6);
 
-        abp(TlvCodec2.HexStringToBytes(StringTable.fns(-1170933346)));
+        SetMessage(TlvCodec2.HexStringToBytes(StringTable.fns(-1170933346)));
 
-        if (__n4a68b0bbec93da768b04de60(false, 1000))
+        if (SendMessage(false, 1000))
         {
             StartPolling();
-            host.frm();
+            host.NotifyConnected();
             return true;
         }
 
-        host.fqz((LogLevel)16, string.Empty);
+        host.Log((LogLevel)16, string.Empty);
         return false;
     }
 
@@ -70,7 +70,7 @@ sealed class UsbHidReader : ReaderBase
     /// Prefers the feature-report device if it is detected, otherwise falls back to the other
     /// vendor and product IDs using output reports.
     /// </summary>
-    public override bool __n4a68b0bbec93da768b04de60()
+    public override bool Connect()
     {
         hidDevice = new usb_hid();
         hidDevice.Async_mode = true;
@@ -98,7 +98,7 @@ sealed class UsbHidReader : ReaderBase
 
             // Each report carries a five-byte header and one checksum byte around the payload.
             maxPayloadSize = reportSize - 5 - 1;
-            abf = true;
+            isOpen = true;
             return true;
         }
         return false;
@@ -114,7 +114,7 @@ sealed class UsbHidReader : ReaderBase
             pollingTask.Wait(1000);
             pollingTask = null;
         }
-        abf = false;
+        isOpen = false;
     }
 
     public override bool IsAvailable()
@@ -189,10 +189,10 @@ sealed class UsbHidReader : ReaderBase
         byte[] LRC_calc = new byte[len + 4];
         Array.Copy(hidreport, 1, LRC_calc, 0, 4 + len);
 
-        hidreport[5 + len] = Checksum2.aam(LRC_calc);
+        hidreport[5 + len] = Checksum2.ComputeLrc(LRC_calc);
     }
 
-    public override bool __n4a68b0bbec93da768b04de60(bool last, int nextTimeout)
+    public override bool SendMessage(bool last, int nextTimeout)
     {
         LogDebug(StringTable.fns(-1170933341));
 
@@ -201,10 +201,10 @@ sealed class UsbHidReader : ReaderBase
         int tosend, total;
         int start = 0;
 
-        total = abp();
-        if (!abf)
+        total = GetMessageLength();
+        if (!isOpen)
         {
-            host.fqz((LogLevel)3, string.Empty);
+            host.Log((LogLevel)3, string.Empty);
             return false;
         }
 
@@ -237,7 +237,7 @@ sealed class UsbHidReader : ReaderBase
 
             if (total > maxPayloadSize)
             {
-                BuildReport(dirrc, maxPayloadSize, hbo(), start, out payload);
+                BuildReport(dirrc, maxPayloadSize, GetMessage(), start, out payload);
                 start += maxPayloadSize;
                 total -= maxPayloadSize;
 
@@ -256,7 +256,7 @@ sealed class UsbHidReader : ReaderBase
                     LogDebug(StringTable.fns(-1170932220) + TlvCodec2.BytesToHex(payload));
                     if (!hidDevice.USB_WriteData(ref payload))
                     {
-                        host.fqz((LogLevel)2, string.Empty);
+                        host.Log((LogLevel)2, string.Empty);
                         return false;
                     }
                     pendingAcks++;
@@ -267,7 +267,7 @@ sealed class UsbHidReader : ReaderBase
             {
                 if (connectionType == ConnectionType.MAGTEK)
                 {
-                    BuildReport(dirrc, total, hbo(), start, out bytemf);
+                    BuildReport(dirrc, total, GetMessage(), start, out bytemf);
                     LogDebug(StringTable.fns(-1170932118) + TlvCodec2.BytesToHex(bytemf));
                     if (!hidDevice.USB_WriteFeatureReport(ref bytemf))
                         return false;
@@ -282,7 +282,7 @@ sealed class UsbHidReader : ReaderBase
                 }
                 else
                 {
-                    BuildReport(dirrc, total, hbo(), start, out bytemf);
+                    BuildReport(dirrc, total, GetMessage(), start, out bytemf);
                     LogDebug(StringTable.fns(-1170932036) + TlvCodec2.BytesToHex(bytemf));
 
                     shortpayload = new byte[reportSize];
@@ -309,7 +309,7 @@ sealed class UsbHidReader : ReaderBase
         return true;
     }
 
-    public override bool __n4a68b0bbec93da768b04de60(int idleTimeOut)
+    public override bool WaitForIdle(int idleTimeOut)
     {
         return false;
     }
@@ -386,19 +386,19 @@ sealed class UsbHidReader : ReaderBase
                     num = 500;
                     // Oversized lengths are rejected before copying, which keeps the indexes
                     // inside data and abk.
-                    if (len + 6 > data.Length || abl + len > abk.Length)
+                    if (len + 6 > data.Length || receivedLength + len > replyBuffer.Length)
                     {
-                        abl = 0;
-                        host.fqz((LogLevel)2, ErrorMessages.edz);
+                        receivedLength = 0;
+                        host.Log((LogLevel)2, ErrorMessages.edz);
                         pendingAcks--;
                         return false;
                     }
                     remain = new byte[len + 4];
                     Array.Copy(data, 1, remain, 0, len + 4);
-                    if (data[len + 5] != Checksum2.aam(remain))
+                    if (data[len + 5] != Checksum2.ComputeLrc(remain))
                     {
-                        abl = 0;
-                        host.fqz((LogLevel)2, ErrorMessages.edz);
+                        receivedLength = 0;
+                        host.Log((LogLevel)2, ErrorMessages.edz);
                         pendingAcks--;
                         return false;
                     }
@@ -410,30 +410,30 @@ sealed class UsbHidReader : ReaderBase
                     DecodeControlWord(dirrc, out more, out ack, out lastDirection, out additional, out remainCount, out current);
                     if (additional != 0)
                     {
-                        host.fqz((LogLevel)2, String.Empty);
+                        host.Log((LogLevel)2, String.Empty);
                         pendingAcks--;
                         return false;
                     }
                     packet = new byte[len];
                     Array.Copy(remain, 4, packet, 0, len);
-                    Array.Copy(packet, 0, abk, abl, len);
-                    abl += len;
+                    Array.Copy(packet, 0, replyBuffer, receivedLength, len);
+                    receivedLength += len;
                     // When the current index equals the last index, this is the final piece. The
                     // full message is then handed to responseHandler and the buffer is reset.
                     if (current == remainCount) // Last packet
                     {
                         if (remainCount > 0)
-                            __n4a68b0bbec93da768b04de60(remainCount, current);
-                        abq(abl);
-                        abl = 0;
+                            SendAcknowledgement(remainCount, current);
+                        SetReplyLength(receivedLength);
+                        receivedLength = 0;
                         pendingAcks--;
-                        message = new byte[abq()];
-                        Array.Copy(abk, message, abq());
-                        responseHandler.ank(message);
+                        message = new byte[GetReplyLength()];
+                        Array.Copy(replyBuffer, message, GetReplyLength());
+                        responseHandler.OnMessageReceived(message);
                         return true;    // return true if current packet is last packet of message
                     }
                     // Acknowledges an intermediate packet so that the device sends the next one.
-                    __n4a68b0bbec93da768b04de60(remainCount, current);
+                    SendAcknowledgement(remainCount, current);
                 }
                 else
                 {
@@ -469,7 +469,7 @@ sealed class UsbHidReader : ReaderBase
             num = 100;
 
         data = new byte[reportSize];
-        while (this.abn())
+        while (this.IsOpen())
         {
             Array.Clear(data, 0, data.Length);
             LogDebug(StringTable.fns(-1170931780));
@@ -492,18 +492,18 @@ sealed class UsbHidReader : ReaderBase
                 len = (data[3] << 8) + data[4];
                 if (len > 0)
                 {
-                    if (len + 6 > data.Length || abl + len > abk.Length)
+                    if (len + 6 > data.Length || receivedLength + len > replyBuffer.Length)
                     {
-                        abl = 0;
-                        host.fqz((LogLevel)2, ErrorMessages.eea);
+                        receivedLength = 0;
+                        host.Log((LogLevel)2, ErrorMessages.eea);
                         return false;
                     }
                     remain = new byte[len + 4];
                     Array.Copy(data, 1, remain, 0, len + 4);
-                    if (data[len + 5] != Checksum2.aam(remain))
+                    if (data[len + 5] != Checksum2.ComputeLrc(remain))
                     {
-                        abl = 0;
-                        host.fqz((LogLevel)2, ErrorMessages.eea);
+                        receivedLength = 0;
+                        host.Log((LogLevel)2, ErrorMessages.eea);
                         return false;
                     }
                     int current;
@@ -515,22 +515,22 @@ sealed class UsbHidReader : ReaderBase
                     DecodeControlWord(dirrc, out more, out ack, out lastDirection, out additional, out remainCount, out current);
                     dataBuffer = new byte[len];
                     Array.Copy(remain, 4, dataBuffer, 0, len);
-                    Array.Copy(dataBuffer, 0, abk, abl, len);
-                    abl += len;
+                    Array.Copy(dataBuffer, 0, replyBuffer, receivedLength, len);
+                    receivedLength += len;
                     if (current == remainCount) // Last packet
                     {
                         if (remainCount > 0)
-                            __n4a68b0bbec93da768b04de60(remainCount, current);
-                        abq(abl);
-                        abl = 0;
+                            SendAcknowledgement(remainCount, current);
+                        SetReplyLength(receivedLength);
+                        receivedLength = 0;
                         pendingAcks--;
-                        message = new byte[abq()];
-                        Array.Copy(abk, message, abq());
-                        responseHandler.ank(message);
+                        message = new byte[GetReplyLength()];
+                        Array.Copy(replyBuffer, message, GetReplyLength());
+                        responseHandler.OnMessageReceived(message);
                         return true;    // return true if current packet is last packet of message
                     }
                     else
-                        __n4a68b0bbec93da768b04de60(remainCount, current);
+                        SendAcknowledgement(remainCount, current);
                 }
                 else
                 {
@@ -542,7 +542,7 @@ sealed class UsbHidReader : ReaderBase
             else
             {
                 if (System.Text.Encoding.UTF8.GetString(data, 0, data.Length).Replace(StringTable.fns(-1170951369), string.Empty) != string.Empty)
-                    host.fqz((LogLevel)2, string.Empty);
+                    host.Log((LogLevel)2, string.Empty);
                 hidDevice.USB_HID_Dev_Open(vendorId, productId);
                 pendingAcks = 0;
                 return false;
@@ -557,12 +557,12 @@ sealed class UsbHidReader : ReaderBase
     /// <summary>
     /// Sends an empty acknowledgement report that echoes the last and current packet indexes.
     /// </summary>
-    public override void __n4a68b0bbec93da768b04de60(int remain, int current)
+    public override void SendAcknowledgement(int remain, int current)
     {
         int dirrc;
         EncodeControlWord(false, false, 0, 0, remain, current, out dirrc);
         byte[] sndresponse;
-        BuildReport(dirrc, 0, hbo(), 0, out sndresponse);
+        BuildReport(dirrc, 0, GetMessage(), 0, out sndresponse);
         if (connectionType == ConnectionType.MAGTEK)
         {
             LogDebug(StringTable.fns(-1170932641) + TlvCodec2.BytesToHex(sndresponse));
@@ -581,7 +581,7 @@ sealed class UsbHidReader : ReaderBase
     /// </summary>
     private async Task PollLoop()
     {
-        while (this.abn())
+        while (this.IsOpen())
         {
             if (connectionType == ConnectionType.MAGTEK)
             {

@@ -169,8 +169,8 @@ internal sealed class UsbHidSession
 		try
 		{
 			// Bridge failures are swallowed so a missing message hook does not stop the session.
-			NativeBridge.bdp();
-			NativeBridge.bdp(new NativeBridge.MessageCallback(this.HandleDeviceMessage));
+			NativeBridge.StartListening();
+			NativeBridge.SetCallback(new NativeBridge.MessageCallback(this.HandleDeviceMessage));
 		}
 		catch (Exception)
 		{
@@ -440,7 +440,7 @@ internal sealed class UsbHidSession
 		}
 		try
 		{
-			NativeBridge.bdq();
+			NativeBridge.StopListening();
 		}
 		catch (Exception)
 		{

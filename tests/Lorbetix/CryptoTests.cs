@@ -105,7 +105,7 @@ namespace Tests.Lorbetix
         public void FrameCheckIsTheXorOfTheBytesAndCardDataCheckIs85LessTheirSum()
         {
             Assert.Equal(0x0F, Checksum2.Compute(new byte[] { 0x01, 0x02, 0x04, 0x08 }));
-            Assert.Equal(0x00, Checksum2.aam(new byte[] { 0xA5, 0xA5 }));
+            Assert.Equal(0x00, Checksum2.ComputeLrc(new byte[] { 0xA5, 0xA5 }));
             Assert.Equal("0F", Checksum.Compute("01020408"));
             Assert.Equal(0x00, Checksum3.eew(new byte[] { 0x50, 0x05 }));
             Assert.Equal(0x25, Checksum3.eew(new byte[] { 0x10, 0x20 }));

@@ -348,7 +348,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 					// This sends the slice for the updated index, together with the index and the
 					// total chunk count. The early return leaves the SEND_DATA state in place so
 					// the next prompt response lands back in this branch.
-					this.sessionManager.fqz(DeviceState.cyx(deviceState.GetCommandData(), deviceState.GetStep(), FieldKeys.bnc), deviceState.GetStep(), DeviceState.cyx(deviceState.GetCommandData(), FieldKeys.bnc), deviceState.GetCommandParameter());
+					this.sessionManager.SendDataChunk(DeviceState.cyx(deviceState.GetCommandData(), deviceState.GetStep(), FieldKeys.bnc), deviceState.GetStep(), DeviceState.cyx(deviceState.GetCommandData(), FieldKeys.bnc), deviceState.GetCommandParameter());
 					return;
 				}
 				// This runs on the last chunk or at the cap. It closes the SEND_DATA command

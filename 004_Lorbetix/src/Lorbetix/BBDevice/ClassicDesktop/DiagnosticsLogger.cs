@@ -45,7 +45,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                         {
                             byte[] buf = buffer.ToArray();
                             buffer.SetLength(0);
-                            sink.ank(buf);
+                            sink.OnMessageReceived(buf);
                         }
                     }
                 }
