@@ -708,7 +708,7 @@ internal sealed class AudioHost
     /// </summary>
     internal void SendApdu(Dictionary<string, object> data)
     {
-        controller.SendHexCommand(System.Convert.ToString(StringUtil.foz(data, StringTable.fns(-1170987424))));
+        controller.SendHexCommand(System.Convert.ToString(StringUtil.Get(data, StringTable.fns(-1170987424))));
     }
 
     internal void getEmvReport(string index)
@@ -833,8 +833,8 @@ internal sealed class AudioHost
     /// </summary>
     internal bool SetAmount(Dictionary<string, object> data)
     {
-        string block = TlvCodec2.BuildTransactionData(StringUtil.foz(data, StringTable.fns(-1170985486)), StringUtil.foz(data, StringTable.fns(-1170988543)),
-            StringUtil.foz(data, StringTable.fns(-1170988524)), StringUtil.foz(data, StringTable.fns(-1170985596)), new int[1], StringUtil.foz(data, StringTable.fns(-1170987957)));
+        string block = TlvCodec2.BuildTransactionData(StringUtil.Get(data, StringTable.fns(-1170985486)), StringUtil.Get(data, StringTable.fns(-1170988543)),
+            StringUtil.Get(data, StringTable.fns(-1170988524)), StringUtil.Get(data, StringTable.fns(-1170985596)), new int[1], StringUtil.Get(data, StringTable.fns(-1170987957)));
         if (block == null)
         {
             Log(LogLevel.InvalidInput, string.Empty);

@@ -16,18 +16,18 @@ internal sealed class CapkRecord
 
     internal string KeyIndex { get { return Index; } set { Index = value; } }
     internal string KeyType { get { return HashAlgorithm; } set { HashAlgorithm = value; } }
-    internal string fco { get { return HashAlgorithm; } set { HashAlgorithm = value; } }
-    internal string fcp { get { return Rid; } set { Rid = value; } }
-    internal string fcq { get { return Index; } set { Index = value; } }
-    internal string fcr { get { return Exponent; } set { Exponent = value; } }
-    internal string fcs { get { return Modulus; } set { Modulus = value; } }
-    internal string fct { get { return Checksum; } set { Checksum = value; } }
-    internal string fcu { get { return ExpiryDate; } set { ExpiryDate = value; } }
-    internal string eeb { get { return Rid; } set { Rid = value; } }
-    internal string eec { get { return Index; } set { Index = value; } }
-    internal string eed { get { return HashAlgorithm; } set { HashAlgorithm = value; } }
-    internal string eee { get { return Exponent; } set { Exponent = value; } }
-    internal string eef { get { return Modulus; } set { Modulus = value; } }
-    internal string eeg { get { return Checksum; } set { Checksum = value; } }
-    internal string eeh { get { return ExpiryDate; } set { ExpiryDate = value; } }
+    internal string EntryKeyType { get { return HashAlgorithm; } set { HashAlgorithm = value; } }
+    internal string EntryRid { get { return Rid; } set { Rid = value; } }
+    internal string EntryIndex { get { return Index; } set { Index = value; } }
+    internal string EntryExponent { get { return Exponent; } set { Exponent = value; } }
+    internal string EntryModulus { get { return Modulus; } set { Modulus = value; } }
+    internal string EntryChecksum { get { return Checksum; } set { Checksum = value; } }
+    internal string EntryExpiryDate { get { return ExpiryDate; } set { ExpiryDate = value; } }
+    internal string CapkRid { get { return Rid; } set { Rid = value; } }
+    internal string CapkIndex { get { return Index; } set { Index = value; } }
+    internal string CapkHashAlgorithm { get { return HashAlgorithm; } set { HashAlgorithm = value; } }
+    internal string CapkExponent { get { return Exponent; } set { Exponent = value; } }
+    internal string CapkModulus { get { return Modulus; } set { Modulus = value; } }
+    internal string CapkChecksum { get { return Checksum; } set { Checksum = value; } }
+    internal string CapkExpiryDate { get { return ExpiryDate; } set { ExpiryDate = value; } }
 }

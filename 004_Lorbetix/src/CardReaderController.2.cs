@@ -136,8 +136,8 @@ internal sealed partial class CardReaderController
         }
         data += TlvCodec2.EncodeField(padding, ResourceKeys.LookupText137);
 
-        if (StringUtil.fpa(Session.Settings.hdc().hjj(), StringTable.fns(-1170979393))
-            || StringUtil.fpa(Session.Settings.hdc().hjj(), StringTable.fns(-1170979378)))
+        if (StringUtil.SameText(Session.Settings.hdc().hjj(), StringTable.fns(-1170979393))
+            || StringUtil.SameText(Session.Settings.hdc().hjj(), StringTable.fns(-1170979378)))
         {
             // For the two session values matched here, the transport flag is cleared before the
             // handshake is sent; every other value leaves it as it was.
@@ -185,8 +185,8 @@ internal sealed partial class CardReaderController
         }
         data += TlvCodec2.EncodeField(padding, ResourceKeys.LookupText137);
 
-        if (StringUtil.fpa(Session.Settings.hdc().hjj(), StringTable.fns(-1170979393))
-            || StringUtil.fpa(Session.Settings.hdc().hjj(), StringTable.fns(-1170979378)))
+        if (StringUtil.SameText(Session.Settings.hdc().hjj(), StringTable.fns(-1170979393))
+            || StringUtil.SameText(Session.Settings.hdc().hjj(), StringTable.fns(-1170979378)))
         {
             transport.amq = false;
         }
@@ -222,7 +222,7 @@ internal sealed partial class CardReaderController
 
             // The length is hex characters divided by two, i.e. bytes; an 8-character hex string
             // gives a length of 4.
-            string data = ResourceKeys.LookupText137 + TlvCodec2.EncodeLength(StringUtil.foz(hex) / 2) + hex;
+            string data = ResourceKeys.LookupText137 + TlvCodec2.EncodeLength(StringUtil.GetLength(hex) / 2) + hex;
             Chunked = true;
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.eid, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
@@ -406,7 +406,7 @@ internal sealed partial class CardReaderController
                 command = TlvCodec2.BytesToHex(CommandCodes.eik);
                 // The wrapped command code goes in as a hex field: its byte length followed by its
                 // hex.
-                data = ResourceKeys.LookupText150 + TlvCodec2.EncodeLength(StringUtil.foz(command) / 2) + command;
+                data = ResourceKeys.LookupText150 + TlvCodec2.EncodeLength(StringUtil.GetLength(command) / 2) + command;
 
                 SendCount = 0;
                 CurrentMessage = new CommandMessage(CommandCodes.emi, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
@@ -468,7 +468,7 @@ internal sealed partial class CardReaderController
             }
 
             string command = TlvCodec2.BytesToHex(CommandCodes.eqi);
-            string data = ResourceKeys.LookupText150 + TlvCodec2.EncodeLength(StringUtil.foz(command) / 2) + command;
+            string data = ResourceKeys.LookupText150 + TlvCodec2.EncodeLength(StringUtil.GetLength(command) / 2) + command;
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.emg, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
@@ -526,7 +526,7 @@ internal sealed partial class CardReaderController
                 {
                     // Each option is optional. A missing key adds nothing, but a value that cannot
                     // be encoded reports its own error and stops the whole send.
-                    value = StringUtil.foz(options, StringTable.fns(-1170988333));
+                    value = StringUtil.Get(options, StringTable.fns(-1170988333));
                     if (value != null)
                     {
                         field = TlvCodec2.EncodeField(value, ResourceKeys.LookupText88);
@@ -541,7 +541,7 @@ internal sealed partial class CardReaderController
                         }
                     }
 
-                    value = StringUtil.foz(options, StringTable.fns(-1170988313));
+                    value = StringUtil.Get(options, StringTable.fns(-1170988313));
                     if (value != null)
                     {
                         field = TlvCodec2.EncodeField(value, ResourceKeys.LookupText156);
@@ -556,7 +556,7 @@ internal sealed partial class CardReaderController
                         }
                     }
 
-                    value = StringUtil.foz(options, StringTable.fns(-1170988276));
+                    value = StringUtil.Get(options, StringTable.fns(-1170988276));
                     if (value != null)
                     {
                         field = TlvCodec2.EncodeField(value, ResourceKeys.dpi);
@@ -571,7 +571,7 @@ internal sealed partial class CardReaderController
                         }
                     }
 
-                    value = StringUtil.foz(options, StringTable.fns(-1170988262));
+                    value = StringUtil.Get(options, StringTable.fns(-1170988262));
                     if (value != null)
                     {
                         field = TlvCodec2.EncodeField(value, ResourceKeys.LookupText37);
@@ -586,7 +586,7 @@ internal sealed partial class CardReaderController
                         }
                     }
 
-                    value = StringUtil.foz(options, StringTable.fns(-1170988241));
+                    value = StringUtil.Get(options, StringTable.fns(-1170988241));
                     if (value != null)
                     {
                         field = TlvCodec2.EncodeField(value, ResourceKeys.dst);
@@ -601,7 +601,7 @@ internal sealed partial class CardReaderController
                         }
                     }
 
-                    value = StringUtil.foz(options, StringTable.fns(-1170988225));
+                    value = StringUtil.Get(options, StringTable.fns(-1170988225));
                     if (value != null)
                     {
                         field = TlvCodec2.EncodeField(value, ResourceKeys.LookupText196);
@@ -616,7 +616,7 @@ internal sealed partial class CardReaderController
                         }
                     }
 
-                    value = StringUtil.foz(options, StringTable.fns(-1170988210));
+                    value = StringUtil.Get(options, StringTable.fns(-1170988210));
                     if (value != null)
                     {
                         field = TlvCodec2.EncodeField(value, ResourceKeys.LookupText197);
@@ -631,7 +631,7 @@ internal sealed partial class CardReaderController
                         }
                     }
 
-                    value = StringUtil.foz(options, StringTable.fns(-1170985486));
+                    value = StringUtil.Get(options, StringTable.fns(-1170985486));
                     if (value != null)
                     {
                         field = TlvCodec2.EncodeField(value, ResourceKeys.LookupText17);
@@ -646,7 +646,7 @@ internal sealed partial class CardReaderController
                         }
                     }
 
-                    value = StringUtil.foz(options, StringTable.fns(-1170988194));
+                    value = StringUtil.Get(options, StringTable.fns(-1170988194));
                     if (value != null)
                     {
                         field = TlvCodec2.EncodeField(value, ResourceKeys.LookupText223);
@@ -661,7 +661,7 @@ internal sealed partial class CardReaderController
                         }
                     }
 
-                    value = StringUtil.foz(options, StringTable.fns(-1170988181));
+                    value = StringUtil.Get(options, StringTable.fns(-1170988181));
                     if (value != null)
                     {
                         field = TlvCodec2.EncodeField(value, ResourceKeys.LookupText328);
@@ -677,7 +677,7 @@ internal sealed partial class CardReaderController
                     }
 
                     // A slot value of zero requires authentication on a secure USB session.
-                    value = StringUtil.foz(options, StringTable.fns(-1170988166));
+                    value = StringUtil.Get(options, StringTable.fns(-1170988166));
                     if (value != null)
                     {
                         try
@@ -854,7 +854,7 @@ internal sealed partial class CardReaderController
             // are added in a fixed order.
             data += TlvCodec2.EncodeField(AudioSink.BufferSizes[transport.GetChannelIndex()], ResourceKeys.LookupText125);
 
-            object value = StringUtil.foz(profile, StringTable.fns(-1170988194));
+            object value = StringUtil.Get(profile, StringTable.fns(-1170988194));
             if (value != null)
             {
                 field = TlvCodec2.EncodeField(value, ResourceKeys.LookupText103);
@@ -869,7 +869,7 @@ internal sealed partial class CardReaderController
                 }
             }
 
-            value = StringUtil.foz(profile, StringTable.fns(-1170988262));
+            value = StringUtil.Get(profile, StringTable.fns(-1170988262));
             if (value != null)
             {
                 field = TlvCodec2.EncodeField(value, ResourceKeys.LookupText37);
@@ -884,10 +884,10 @@ internal sealed partial class CardReaderController
                 }
             }
 
-            object encryptionParam1 = StringUtil.foz(profile, StringTable.fns(-1170989181));
-            object encryptionParam2 = StringUtil.foz(profile, StringTable.fns(-1170989144));
-            object encryptionParam3 = StringUtil.foz(profile, StringTable.fns(-1170989134));
-            object encryptionParam4 = StringUtil.foz(profile, StringTable.fns(-1170953778));
+            object encryptionParam1 = StringUtil.Get(profile, StringTable.fns(-1170989181));
+            object encryptionParam2 = StringUtil.Get(profile, StringTable.fns(-1170989144));
+            object encryptionParam3 = StringUtil.Get(profile, StringTable.fns(-1170989134));
+            object encryptionParam4 = StringUtil.Get(profile, StringTable.fns(-1170953778));
             // The four encryption parameters are encoded together, and only when at least one of
             // them is present.
             if (encryptionParam1 != null || encryptionParam2 != null || encryptionParam3 != null || encryptionParam4 != null)
@@ -901,8 +901,8 @@ internal sealed partial class CardReaderController
                 data += field;
             }
 
-            object dataValue = StringUtil.foz(profile, StringTable.fns(-1170978677));
-            object dataOption = StringUtil.foz(profile, StringTable.fns(-1170953762));
+            object dataValue = StringUtil.Get(profile, StringTable.fns(-1170978677));
+            object dataOption = StringUtil.Get(profile, StringTable.fns(-1170953762));
             if (dataValue != null)
             {
                 // The data option is used only together with the data value; an option given
@@ -916,7 +916,7 @@ internal sealed partial class CardReaderController
                 data += field;
             }
 
-            value = StringUtil.foz(profile, StringTable.fns(-1170989104));
+            value = StringUtil.Get(profile, StringTable.fns(-1170989104));
             if (value != null)
             {
                 field = TlvCodec2.EncodeField(value, ResourceKeys.LookupText151);
@@ -931,7 +931,7 @@ internal sealed partial class CardReaderController
                 }
             }
 
-            value = StringUtil.foz(profile, StringTable.fns(-1170953756));
+            value = StringUtil.Get(profile, StringTable.fns(-1170953756));
             if (value != null)
             {
                 field = TlvCodec2.EncodeField(value, ResourceKeys.LookupText102);
@@ -973,7 +973,7 @@ internal sealed partial class CardReaderController
             {
                 try
                 {
-                    value = StringUtil.foz(limits, StringTable.fns(-1170952675));
+                    value = StringUtil.Get(limits, StringTable.fns(-1170952675));
                     if (value != null)
                     {
                         field = TlvCodec2.EncodeField(value, ResourceKeys.LookupText112);
@@ -988,7 +988,7 @@ internal sealed partial class CardReaderController
                         }
                     }
 
-                    value = StringUtil.foz(limits, StringTable.fns(-1170977832));
+                    value = StringUtil.Get(limits, StringTable.fns(-1170977832));
                     if (value != null)
                     {
                         field = TlvCodec2.EncodeField(value, ResourceKeys.LookupText76);
@@ -1003,7 +1003,7 @@ internal sealed partial class CardReaderController
                         }
                     }
 
-                    value = StringUtil.foz(limits, StringTable.fns(-1170988262));
+                    value = StringUtil.Get(limits, StringTable.fns(-1170988262));
                     if (value != null)
                     {
                         field = TlvCodec2.EncodeField(value, ResourceKeys.LookupText37);
@@ -1018,7 +1018,7 @@ internal sealed partial class CardReaderController
                         }
                     }
 
-                    value = StringUtil.foz(limits, StringTable.fns(-1170988241));
+                    value = StringUtil.Get(limits, StringTable.fns(-1170988241));
                     if (value != null)
                     {
                         field = TlvCodec2.EncodeField(value, ResourceKeys.dst);
@@ -1033,7 +1033,7 @@ internal sealed partial class CardReaderController
                         }
                     }
 
-                    value = StringUtil.foz(limits, StringTable.fns(-1170988225));
+                    value = StringUtil.Get(limits, StringTable.fns(-1170988225));
                     if (value != null)
                     {
                         field = TlvCodec2.EncodeField(value, ResourceKeys.LookupText196);
@@ -1048,7 +1048,7 @@ internal sealed partial class CardReaderController
                         }
                     }
 
-                    value = StringUtil.foz(limits, StringTable.fns(-1170988210));
+                    value = StringUtil.Get(limits, StringTable.fns(-1170988210));
                     if (value != null)
                     {
                         field = TlvCodec2.EncodeField(value, ResourceKeys.LookupText197);
@@ -1101,7 +1101,7 @@ internal sealed partial class CardReaderController
                 try
                 {
                     string field;
-                    object value = StringUtil.foz(config, StringTable.fns(-1170952609));
+                    object value = StringUtil.Get(config, StringTable.fns(-1170952609));
                     if (value != null)
                     {
                         field = TlvCodec2.EncodeField(value, ResourceKeys.LookupText186);
@@ -1116,7 +1116,7 @@ internal sealed partial class CardReaderController
                         }
                     }
 
-                    value = StringUtil.foz(config, StringTable.fns(-1170952599));
+                    value = StringUtil.Get(config, StringTable.fns(-1170952599));
                     if (value != null)
                     {
                         field = TlvCodec2.EncodeField(value, ResourceKeys.LookupText25);
@@ -1163,7 +1163,7 @@ internal sealed partial class CardReaderController
             Dictionary<string, string> config = new Dictionary<string, string>();
             // The name is wrapped in a one-entry config so it passes the same validation as the
             // full device config.
-            StringUtil.foz(config, StringTable.fns(-1170952603), name);
+            StringUtil.Put(config, StringTable.fns(-1170952603), name);
             if (!TlvCodec2.ValidateDeviceConfig(config))
             {
                 Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170952590));
@@ -1272,7 +1272,7 @@ internal sealed partial class CardReaderController
             tags += ResourceKeys.LookupText410;
             tags += ResourceKeys.LookupText394;
             tags += ResourceKeys.LookupText395;
-            data = data + ResourceKeys.dom + TlvCodec2.EncodeLength(StringUtil.foz(tags) / 2) + tags;
+            data = data + ResourceKeys.dom + TlvCodec2.EncodeLength(StringUtil.GetLength(tags) / 2) + tags;
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.ehj, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
@@ -1309,18 +1309,18 @@ internal sealed partial class CardReaderController
             int unknownCount = 0;
             // Every unknown name is collected and joined with a separator, so all of them are
             // reported in one error rather than just the first.
-            for (int i = 0; i < StringUtil.foz(fields); i++)
+            for (int i = 0; i < StringUtil.GetCount(fields); i++)
             {
-                if (!TlvCodec2.IsKnownField(StringUtil.foz(fields, i)))
+                if (!TlvCodec2.IsKnownField(StringUtil.ItemAt(fields, i)))
                 {
                     allKnown = false;
                     if (unknownCount == 0)
                     {
-                        unknown += StringUtil.foz(fields, i);
+                        unknown += StringUtil.ItemAt(fields, i);
                     }
                     else
                     {
-                        unknown = unknown + StringTable.fns(-1170978015) + StringUtil.foz(fields, i);
+                        unknown = unknown + StringTable.fns(-1170978015) + StringUtil.ItemAt(fields, i);
                     }
                     unknownCount++;
                 }
@@ -1503,7 +1503,7 @@ internal sealed partial class CardReaderController
 
             // The tag list is sent as a single field whose length is its hex length divided by
             // two.
-            data = data + ResourceKeys.dom + TlvCodec2.EncodeLength(StringUtil.foz(tags) / 2) + tags;
+            data = data + ResourceKeys.dom + TlvCodec2.EncodeLength(StringUtil.GetLength(tags) / 2) + tags;
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.ehj, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
@@ -1559,10 +1559,10 @@ internal sealed partial class CardReaderController
             tags += ResourceKeys.LookupText323;
             tags += ResourceKeys.LookupText345;
             tags += ResourceKeys.LookupText346;
-            data = data + ResourceKeys.dom + TlvCodec2.EncodeLength(StringUtil.foz(tags) / 2) + tags;
+            data = data + ResourceKeys.dom + TlvCodec2.EncodeLength(StringUtil.GetLength(tags) / 2) + tags;
             // The named tag block follows the standard tag list as its own field. It is not
             // validated as hex here.
-            data = data + ResourceKeys.LookupText347 + TlvCodec2.EncodeLength(StringUtil.foz(tag) / 2) + tag;
+            data = data + ResourceKeys.LookupText347 + TlvCodec2.EncodeLength(StringUtil.GetLength(tag) / 2) + tag;
 
             SendCount = 0;
             CurrentMessage = new CommandMessage(CommandCodes.ehj, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));

@@ -27,7 +27,7 @@ internal sealed partial class CardReaderController
 			// read, so no partial command is ever sent.
 			if (values.ContainsKey(ReaderMessages.MessageText30))
 			{
-				string text2 = StringUtil.foz(values, ReaderMessages.MessageText30);
+				string text2 = StringUtil.Get(values, ReaderMessages.MessageText30);
 				// The value must be hex before it is trimmed or padded, because the length rules
 				// below count hex digits, not bytes.
 				if (!TlvCodec2.IsValidHex(text2))
@@ -58,152 +58,152 @@ internal sealed partial class CardReaderController
 			// appended. On Failure the method returns, with the error already reported through
 			// Session. Any other result skips the field and carries on.
 			CommandResponse fg = TlvCodec2.ReadField(values, ReaderMessages.MessageText32, ResourceKeys.LookupText276, true, true, 0, Session);
-			if (fg.bil() == CommandResponse.ResultCode.Success)
+			if (fg.GetCode() == CommandResponse.ResultCode.Success)
 			{
-				text += fg.hds();
+				text += fg.GetText();
 			}
-			else if (fg.bil() == CommandResponse.ResultCode.Failure)
+			else if (fg.GetCode() == CommandResponse.ResultCode.Failure)
 			{
 				return;
 			}
 			fg = TlvCodec2.ReadField(values, ReaderMessages.MessageText33, ResourceKeys.LookupText277, true, true, 0, Session);
-			if (fg.bil() == CommandResponse.ResultCode.Success)
+			if (fg.GetCode() == CommandResponse.ResultCode.Success)
 			{
-				text += fg.hds();
+				text += fg.GetText();
 			}
-			else if (fg.bil() == CommandResponse.ResultCode.Failure)
+			else if (fg.GetCode() == CommandResponse.ResultCode.Failure)
 			{
 				return;
 			}
 			fg = TlvCodec2.ReadField(values, ReaderMessages.MessageText34, ResourceKeys.LookupText278, true, true, 0, Session);
-			if (fg.bil() == CommandResponse.ResultCode.Success)
+			if (fg.GetCode() == CommandResponse.ResultCode.Success)
 			{
-				text += fg.hds();
+				text += fg.GetText();
 			}
-			else if (fg.bil() == CommandResponse.ResultCode.Failure)
+			else if (fg.GetCode() == CommandResponse.ResultCode.Failure)
 			{
 				return;
 			}
 			fg = TlvCodec2.ReadField(values, ReaderMessages.MessageText35, ResourceKeys.LookupText279, true, true, 0, Session);
-			if (fg.bil() == CommandResponse.ResultCode.Success)
+			if (fg.GetCode() == CommandResponse.ResultCode.Success)
 			{
-				text += fg.hds();
+				text += fg.GetText();
 			}
-			else if (fg.bil() == CommandResponse.ResultCode.Failure)
+			else if (fg.GetCode() == CommandResponse.ResultCode.Failure)
 			{
 				return;
 			}
 			fg = TlvCodec2.ReadField(values, ReaderMessages.MessageText36, ResourceKeys.LookupText280, true, true, 0, Session);
-			if (fg.bil() == CommandResponse.ResultCode.Success)
+			if (fg.GetCode() == CommandResponse.ResultCode.Success)
 			{
-				text += fg.hds();
+				text += fg.GetText();
 			}
-			else if (fg.bil() == CommandResponse.ResultCode.Failure)
+			else if (fg.GetCode() == CommandResponse.ResultCode.Failure)
 			{
 				return;
 			}
 			fg = TlvCodec2.ReadField(values, ReaderMessages.MessageText37, ResourceKeys.LookupText281, true, true, 0, Session);
-			if (fg.bil() == CommandResponse.ResultCode.Success)
+			if (fg.GetCode() == CommandResponse.ResultCode.Success)
 			{
-				text += fg.hds();
+				text += fg.GetText();
 			}
-			else if (fg.bil() == CommandResponse.ResultCode.Failure)
+			else if (fg.GetCode() == CommandResponse.ResultCode.Failure)
 			{
 				return;
 			}
 			fg = TlvCodec2.ReadField(values, ReaderMessages.MessageText38, ResourceKeys.LookupText282, true, true, 0, Session);
-			if (fg.bil() == CommandResponse.ResultCode.Success)
+			if (fg.GetCode() == CommandResponse.ResultCode.Success)
 			{
-				text += fg.hds();
+				text += fg.GetText();
 			}
-			else if (fg.bil() == CommandResponse.ResultCode.Failure)
+			else if (fg.GetCode() == CommandResponse.ResultCode.Failure)
 			{
 				return;
 			}
 			fg = TlvCodec2.ReadField(values, ReaderMessages.MessageText39, ResourceKeys.LookupText283, true, true, 0, Session);
-			if (fg.bil() == CommandResponse.ResultCode.Success)
+			if (fg.GetCode() == CommandResponse.ResultCode.Success)
 			{
-				text += fg.hds();
+				text += fg.GetText();
 			}
-			else if (fg.bil() == CommandResponse.ResultCode.Failure)
+			else if (fg.GetCode() == CommandResponse.ResultCode.Failure)
 			{
 				return;
 			}
 			fg = TlvCodec2.ReadField(values, ReaderMessages.MessageText40, ResourceKeys.LookupText284, true, true, 0, Session);
-			if (fg.bil() == CommandResponse.ResultCode.Success)
+			if (fg.GetCode() == CommandResponse.ResultCode.Success)
 			{
-				text += fg.hds();
+				text += fg.GetText();
 			}
-			else if (fg.bil() == CommandResponse.ResultCode.Failure)
+			else if (fg.GetCode() == CommandResponse.ResultCode.Failure)
 			{
 				return;
 			}
 			fg = TlvCodec2.ReadField(values, ReaderMessages.MessageText41, ResourceKeys.LookupText285, true, true, 0, Session);
-			if (fg.bil() == CommandResponse.ResultCode.Success)
+			if (fg.GetCode() == CommandResponse.ResultCode.Success)
 			{
-				text += fg.hds();
+				text += fg.GetText();
 			}
-			else if (fg.bil() == CommandResponse.ResultCode.Failure)
+			else if (fg.GetCode() == CommandResponse.ResultCode.Failure)
 			{
 				return;
 			}
 			fg = TlvCodec2.ReadField(values, ReaderMessages.MessageText42, ResourceKeys.LookupText286, true, true, 0, Session);
-			if (fg.bil() == CommandResponse.ResultCode.Success)
+			if (fg.GetCode() == CommandResponse.ResultCode.Success)
 			{
-				text += fg.hds();
+				text += fg.GetText();
 			}
-			else if (fg.bil() == CommandResponse.ResultCode.Failure)
+			else if (fg.GetCode() == CommandResponse.ResultCode.Failure)
 			{
 				return;
 			}
 			fg = TlvCodec2.ReadField(values, ReaderMessages.MessageText43, ResourceKeys.LookupText287, true, true, 0, Session);
-			if (fg.bil() == CommandResponse.ResultCode.Success)
+			if (fg.GetCode() == CommandResponse.ResultCode.Success)
 			{
-				text += fg.hds();
+				text += fg.GetText();
 			}
-			else if (fg.bil() == CommandResponse.ResultCode.Failure)
+			else if (fg.GetCode() == CommandResponse.ResultCode.Failure)
 			{
 				return;
 			}
 			fg = TlvCodec2.ReadField(values, ReaderMessages.MessageText44, ResourceKeys.LookupText288, true, true, 0, Session);
-			if (fg.bil() == CommandResponse.ResultCode.Success)
+			if (fg.GetCode() == CommandResponse.ResultCode.Success)
 			{
-				text += fg.hds();
+				text += fg.GetText();
 			}
-			else if (fg.bil() == CommandResponse.ResultCode.Failure)
+			else if (fg.GetCode() == CommandResponse.ResultCode.Failure)
 			{
 				return;
 			}
 			fg = TlvCodec2.ReadField(values, ReaderMessages.MessageText45, ResourceKeys.LookupText289, true, true, 0, Session);
-			if (fg.bil() == CommandResponse.ResultCode.Success)
+			if (fg.GetCode() == CommandResponse.ResultCode.Success)
 			{
-				text += fg.hds();
+				text += fg.GetText();
 			}
-			else if (fg.bil() == CommandResponse.ResultCode.Failure)
+			else if (fg.GetCode() == CommandResponse.ResultCode.Failure)
 			{
 				return;
 			}
 			fg = TlvCodec2.ReadField(values, ReaderMessages.MessageText46, ResourceKeys.LookupText445, true, true, 0, Session);
-			if (fg.bil() == CommandResponse.ResultCode.Success)
+			if (fg.GetCode() == CommandResponse.ResultCode.Success)
 			{
-				text += fg.hds();
+				text += fg.GetText();
 			}
-			else if (fg.bil() == CommandResponse.ResultCode.Failure)
+			else if (fg.GetCode() == CommandResponse.ResultCode.Failure)
 			{
 				return;
 			}
 			fg = TlvCodec2.ReadField(values, ReaderMessages.MessageText47, ResourceKeys.LookupText446, true, true, 0, Session);
-			if (fg.bil() == CommandResponse.ResultCode.Success)
+			if (fg.GetCode() == CommandResponse.ResultCode.Success)
 			{
-				text += fg.hds();
+				text += fg.GetText();
 			}
-			else if (fg.bil() == CommandResponse.ResultCode.Failure)
+			else if (fg.GetCode() == CommandResponse.ResultCode.Failure)
 			{
 				return;
 			}
 			// This check is kept as a guard, although text always holds the MessageText30 TLV by
 			// this point.
-			if (StringUtil.fpa(text, string.Empty))
+			if (StringUtil.SameText(text, string.Empty))
 			{
 				Session.Log(LogLevel.InvalidInput, string.Empty);
 			}
@@ -225,7 +225,7 @@ internal sealed partial class CardReaderController
 		Log(StringTable.fns(-1170955217));
 		if (CanSend() && IsReady())
 		{
-			if (StringUtil.fpa(payload, string.Empty))
+			if (StringUtil.SameText(payload, string.Empty))
 			{
 				Session.Log(LogLevel.InvalidInput, string.Empty);
 			}
@@ -274,7 +274,7 @@ internal sealed partial class CardReaderController
 				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170955096));
 				return;
 			}
-			string text = StringUtil.foz(values, StringTable.fns(-1170950537));
+			string text = StringUtil.Get(values, StringTable.fns(-1170950537));
 			// The first two strings must hold 1 to 63 characters. The last two may be empty but
 			// must stay under 64.
 			if (text.Length <= 0)
@@ -290,7 +290,7 @@ internal sealed partial class CardReaderController
 				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170955081));
 				return;
 			}
-			string text2 = StringUtil.foz(values, StringTable.fns(-1170950524));
+			string text2 = StringUtil.Get(values, StringTable.fns(-1170950524));
 			if (text2.Length <= 0)
 			{
 				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170954981));
@@ -301,13 +301,13 @@ internal sealed partial class CardReaderController
 				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170954981));
 				return;
 			}
-			string text3 = StringUtil.foz(values, StringTable.fns(-1170950498));
+			string text3 = StringUtil.Get(values, StringTable.fns(-1170950498));
 			if (text3.Length >= 64)
 			{
 				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170954904));
 				return;
 			}
-			string text4 = StringUtil.foz(values, StringTable.fns(-1170950481));
+			string text4 = StringUtil.Get(values, StringTable.fns(-1170950481));
 			if (text4.Length >= 64)
 			{
 				Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170954838));
@@ -384,9 +384,9 @@ internal sealed partial class CardReaderController
 				}
 				// Whitelisted tags skip the numeric range check. Tags that are listed here but
 				// have no length rule below are passed through unchanged.
-				if (StringUtil.fpa(item, StringTable.fns(-1170955275)) || StringUtil.fpa(item, StringTable.fns(-1170956274)) || StringUtil.fpa(item, StringTable.fns(-1170956261)) || StringUtil.fpa(item, StringTable.fns(-1170956268)) || StringUtil.fpa(item, StringTable.fns(-1170956255)) || StringUtil.fpa(item, StringTable.fns(-1170956230)) || StringUtil.fpa(item, StringTable.fns(-1170956233)) || StringUtil.fpa(item, ResourceKeys.LookupText236) || StringUtil.fpa(item, StringTable.fns(-1170956224)) || StringUtil.fpa(item, StringTable.fns(-1170956193)) || StringUtil.fpa(item, StringTable.fns(-1170956182)) || StringUtil.fpa(item, StringTable.fns(-1170956167)) || StringUtil.fpa(item, StringTable.fns(-1170956172)) || StringUtil.fpa(item, StringTable.fns(-1170956157)) || StringUtil.fpa(item, ResourceKeys.LookupText265) || StringUtil.fpa(item, ResourceKeys.LookupText266) || StringUtil.fpa(item, ResourceKeys.LookupText268) || StringUtil.fpa(item, StringTable.fns(-1170956124)) || StringUtil.fpa(item, StringTable.fns(-1170956109)) || StringUtil.fpa(item, StringTable.fns(-1170956082)) || StringUtil.fpa(item, StringTable.fns(-1170956067)))
+				if (StringUtil.SameText(item, StringTable.fns(-1170955275)) || StringUtil.SameText(item, StringTable.fns(-1170956274)) || StringUtil.SameText(item, StringTable.fns(-1170956261)) || StringUtil.SameText(item, StringTable.fns(-1170956268)) || StringUtil.SameText(item, StringTable.fns(-1170956255)) || StringUtil.SameText(item, StringTable.fns(-1170956230)) || StringUtil.SameText(item, StringTable.fns(-1170956233)) || StringUtil.SameText(item, ResourceKeys.LookupText236) || StringUtil.SameText(item, StringTable.fns(-1170956224)) || StringUtil.SameText(item, StringTable.fns(-1170956193)) || StringUtil.SameText(item, StringTable.fns(-1170956182)) || StringUtil.SameText(item, StringTable.fns(-1170956167)) || StringUtil.SameText(item, StringTable.fns(-1170956172)) || StringUtil.SameText(item, StringTable.fns(-1170956157)) || StringUtil.SameText(item, ResourceKeys.LookupText265) || StringUtil.SameText(item, ResourceKeys.LookupText266) || StringUtil.SameText(item, ResourceKeys.LookupText268) || StringUtil.SameText(item, StringTable.fns(-1170956124)) || StringUtil.SameText(item, StringTable.fns(-1170956109)) || StringUtil.SameText(item, StringTable.fns(-1170956082)) || StringUtil.SameText(item, StringTable.fns(-1170956067)))
 				{
-					string text2 = StringUtil.foz(dictionary, item);
+					string text2 = StringUtil.Get(dictionary, item);
 					if (item.Equals(StringTable.fns(-1170955275), StringComparison.OrdinalIgnoreCase))
 					{
 						// The lengths below count hex characters. For example, 12 means a 6-byte
@@ -542,7 +542,7 @@ internal sealed partial class CardReaderController
 			string text = string.Empty;
 			if (values.ContainsKey(StringTable.fns(-1170950468)))
 			{
-				string text2 = StringUtil.foz(values, StringTable.fns(-1170950468));
+				string text2 = StringUtil.Get(values, StringTable.fns(-1170950468));
 				if (text2.Length <= 0)
 				{
 					Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170957396));
@@ -553,12 +553,12 @@ internal sealed partial class CardReaderController
 					Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170957396));
 					return;
 				}
-				string text3 = TlvCodec2.Utf8StringToHex(StringUtil.foz(values, StringTable.fns(-1170950468)));
+				string text3 = TlvCodec2.Utf8StringToHex(StringUtil.Get(values, StringTable.fns(-1170950468)));
 				text = text + ResourceKeys.LookupText237 + TlvCodec2.EncodeLength(text3.Length / 2) + text3;
 			}
 			if (values.ContainsKey(StringTable.fns(-1170950481)))
 			{
-				string text4 = StringUtil.foz(values, StringTable.fns(-1170950481));
+				string text4 = StringUtil.Get(values, StringTable.fns(-1170950481));
 				// A string length can never be negative, so the value held under this key may be
 				// empty, unlike the other string entries here.
 				if (text4.Length < 0)
@@ -571,12 +571,12 @@ internal sealed partial class CardReaderController
 					Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170957316));
 					return;
 				}
-				string text5 = TlvCodec2.Utf8StringToHex(StringUtil.foz(values, StringTable.fns(-1170950481)));
+				string text5 = TlvCodec2.Utf8StringToHex(StringUtil.Get(values, StringTable.fns(-1170950481)));
 				text = text + ResourceKeys.LookupText238 + TlvCodec2.EncodeLength(text5.Length / 2) + text5;
 			}
 			if (values.ContainsKey(StringTable.fns(-1170950455)))
 			{
-				string text6 = StringUtil.foz(values, StringTable.fns(-1170950455));
+				string text6 = StringUtil.Get(values, StringTable.fns(-1170950455));
 				if (text6.Length <= 0)
 				{
 					Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170958244));
@@ -587,12 +587,12 @@ internal sealed partial class CardReaderController
 					Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170958244));
 					return;
 				}
-				string text7 = TlvCodec2.Utf8StringToHex(StringUtil.foz(values, StringTable.fns(-1170950455)));
+				string text7 = TlvCodec2.Utf8StringToHex(StringUtil.Get(values, StringTable.fns(-1170950455)));
 				text = text + ResourceKeys.LookupText240 + TlvCodec2.EncodeLength(text7.Length / 2) + text7;
 			}
 			if (values.ContainsKey(StringTable.fns(-1170950461)))
 			{
-				string text7 = StringUtil.foz(values, StringTable.fns(-1170950461));
+				string text7 = StringUtil.Get(values, StringTable.fns(-1170950461));
 				try
 				{
 					// Convert.ToInt32 throws on input that is not numeric or is out of range, and
@@ -652,15 +652,15 @@ internal sealed partial class CardReaderController
 			}
 			string text2 = FieldKeys.bop;
 			string text3 = string.Empty;
-			string text4 = StringUtil.foz(values, text2);
+			string text4 = StringUtil.Get(values, text2);
 			if (text4 != null)
 			{
-				if (!StringUtil.fpa(text4, string.Empty) && !TlvCodec2.IsValidHex(text4))
+				if (!StringUtil.SameText(text4, string.Empty) && !TlvCodec2.IsValidHex(text4))
 				{
 					Session.Log(LogLevel.InvalidInput, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + text2);
 					return;
 				}
-				string text5 = ((!StringUtil.fpa(text4, string.Empty)) ? TlvCodec2.EncodeField(text4, ResourceKeys.LookupText330) : (ResourceKeys.LookupText330 + StringTable.fns(-1170983963)));
+				string text5 = ((!StringUtil.SameText(text4, string.Empty)) ? TlvCodec2.EncodeField(text4, ResourceKeys.LookupText330) : (ResourceKeys.LookupText330 + StringTable.fns(-1170983963)));
 				if (text5 != null)
 				{
 					text3 += text5;
@@ -677,10 +677,10 @@ internal sealed partial class CardReaderController
 				return;
 			}
 			text2 = FieldKeys.boq;
-			text4 = StringUtil.foz(values, text2);
+			text4 = StringUtil.Get(values, text2);
 			if (text4 != null)
 			{
-				if (!TlvCodec2.IsValidHex(text4) || StringUtil.foz(text4) != 8)
+				if (!TlvCodec2.IsValidHex(text4) || StringUtil.GetLength(text4) != 8)
 				{
 					Session.Log(LogLevel.InvalidInput, ReaderMessages.MessageText07 + StringTable.fns(-1170988880) + text2);
 					return;
@@ -878,7 +878,7 @@ internal sealed partial class CardReaderController
 						Session.Log(LogLevel.InvalidInput, string.Empty);
 						return;
 					}
-					object value = StringUtil.foz(values, StringTable.fns(-1170957961));
+					object value = StringUtil.Get(values, StringTable.fns(-1170957961));
 					if (value != null)
 					{
 						text2 = TlvCodec2.EncodeField(value, ResourceKeys.LookupText305);
@@ -902,7 +902,7 @@ internal sealed partial class CardReaderController
 							continue;
 						}
 						num++;
-						Dictionary<string, object> dictionary = (Dictionary<string, object>)StringUtil.foz(values, item);
+						Dictionary<string, object> dictionary = (Dictionary<string, object>)StringUtil.Get(values, item);
 						if (!dictionary.ContainsKey(StringTable.fns(-1170989786)))
 						{
 							Session.Log(LogLevel.InvalidInput, string.Empty);
@@ -926,7 +926,7 @@ internal sealed partial class CardReaderController
 								return;
 							}
 						}
-						value = StringUtil.foz(dictionary, StringTable.fns(-1170989786));
+						value = StringUtil.Get(dictionary, StringTable.fns(-1170989786));
 						if (value != null)
 						{
 							text3 = TlvCodec2.EncodeField(value, ResourceKeys.LookupText304);
@@ -940,7 +940,7 @@ internal sealed partial class CardReaderController
 								return;
 							}
 						}
-						value = StringUtil.foz(dictionary, StringTable.fns(-1170957948));
+						value = StringUtil.Get(dictionary, StringTable.fns(-1170957948));
 						if (value != null)
 						{
 							text3 = TlvCodec2.EncodeField(value, ResourceKeys.LookupText306);
@@ -954,7 +954,7 @@ internal sealed partial class CardReaderController
 								return;
 							}
 						}
-						value = StringUtil.foz(dictionary, StringTable.fns(-1170957910));
+						value = StringUtil.Get(dictionary, StringTable.fns(-1170957910));
 						if (value != null)
 						{
 							text3 = TlvCodec2.EncodeField(value, ResourceKeys.LookupText307);

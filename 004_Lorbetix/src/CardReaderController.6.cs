@@ -36,11 +36,11 @@ internal sealed partial class CardReaderController
         {
             return;
         }
-        string result = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText89));
+        string result = StringUtil.Get(fields, Parsed(ResourceKeys.LookupText89));
         bool success = result == "00";
         if (TlvParser2.Matches(command, CommandCodes.CheckCard) || TlvParser2.Matches(command, CommandCodes.eii) || TlvParser2.Matches(command, CommandCodes.eik))
         {
-            string mode = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText88));
+            string mode = StringUtil.Get(fields, Parsed(ResourceKeys.LookupText88));
             int code = mode == null ? 0 : Convert.ToByte(mode, 16);
             if (result != null)
             {
@@ -60,7 +60,7 @@ internal sealed partial class CardReaderController
             List<string> applications = new List<string>();
             foreach (TlvNode node in TlvParser.ParseTlv(message.GetData()))
             {
-                applications.Add(node.afi);
+                applications.Add(node.ValueHex);
             }
             callbacks.onReceiveMsgSelectApplication(applications, false);
         }
@@ -104,7 +104,7 @@ internal sealed partial class CardReaderController
         }
         else if ((TlvParser2.Matches(command, CommandCodes.FID_GET_EMV_DEVICAUTH) || TlvParser2.Matches(command, CommandCodes.ero)) && result != null)
         {
-            string account = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText423));
+            string account = StringUtil.Get(fields, Parsed(ResourceKeys.LookupText423));
             callbacks.onReceiveMsgProgress((ProgressInfo)Convert.ToByte(result, 16), account == null ? 0 : Convert.ToByte(account, 16));
         }
         else if (TlvParser2.Matches(command, CommandCodes.FID_SEND_KEY_VALUE_OPTION) && result != null)
@@ -222,9 +222,9 @@ internal sealed partial class CardReaderController
             foreach (TlvNode node in TlvParser.ParseTlv(message.GetData()))
             {
                 Dictionary<string, string> capk = new Dictionary<string, string>();
-                foreach (TlvNode child in node.afk)
+                foreach (TlvNode child in node.Children)
                 {
-                    capk[child.afg] = child.afi;
+                    capk[child.Tag] = child.ValueHex;
                 }
                 capks.Add(Capk(capk));
             }
@@ -240,7 +240,7 @@ internal sealed partial class CardReaderController
             // TLV) after DisableSwipeMode.
             if (Compressed)
             {
-                callbacks.onReceiveMsgFlag(StringUtil.foz(fields, Parsed(ResourceKeys.LookupText90)), success);
+                callbacks.onReceiveMsgFlag(StringUtil.Get(fields, Parsed(ResourceKeys.LookupText90)), success);
             }
             else
             {
@@ -262,7 +262,7 @@ internal sealed partial class CardReaderController
         else if (TlvParser2.Matches(command, CommandCodes.enc))
         {
             // The CAPK location found for the RID and index asked for; none found is empty.
-            callbacks.onReceiveMsgInfo(StringUtil.foz(fields, Parsed(ResourceKeys.LookupText185)) ?? string.Empty);
+            callbacks.onReceiveMsgInfo(StringUtil.Get(fields, Parsed(ResourceKeys.LookupText185)) ?? string.Empty);
         }
         else if (Session.CommandCallbacks != null)
         {
@@ -280,10 +280,10 @@ internal sealed partial class CardReaderController
         Dictionary<string, string> card = new Dictionary<string, string>();
         foreach (TlvNode node in TlvParser.ParseTlv(message.GetData()))
         {
-            if (node.afg == Parsed(ResourceKeys.LookupText235))
+            if (node.Tag == Parsed(ResourceKeys.LookupText235))
             {
-                card.Add(StringTable.Get(dataKey), node.afi);
-                card.Add(StringTable.Get(lengthKey), Convert.ToInt32(node.afh, 16).ToString());
+                card.Add(StringTable.Get(dataKey), node.ValueHex);
+                card.Add(StringTable.Get(lengthKey), Convert.ToInt32(node.Length, 16).ToString());
             }
         }
         return card;
@@ -319,13 +319,13 @@ internal sealed partial class CardReaderController
     private static CapkRecord Capk(Dictionary<string, string> fields)
     {
         CapkRecord capk = new CapkRecord();
-        capk.Rid = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText190)) ?? string.Empty;
-        capk.KeyType = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText188)) ?? string.Empty;
-        capk.KeyIndex = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText25)) ?? string.Empty;
-        capk.ExpiryDate = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText185)) ?? string.Empty;
-        capk.Modulus = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText189)) ?? string.Empty;
-        capk.Exponent = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText186)) ?? string.Empty;
-        capk.Checksum = StringUtil.foz(fields, Parsed(ResourceKeys.LookupText191)) ?? string.Empty;
+        capk.Rid = StringUtil.Get(fields, Parsed(ResourceKeys.LookupText190)) ?? string.Empty;
+        capk.KeyType = StringUtil.Get(fields, Parsed(ResourceKeys.LookupText188)) ?? string.Empty;
+        capk.KeyIndex = StringUtil.Get(fields, Parsed(ResourceKeys.LookupText25)) ?? string.Empty;
+        capk.ExpiryDate = StringUtil.Get(fields, Parsed(ResourceKeys.LookupText185)) ?? string.Empty;
+        capk.Modulus = StringUtil.Get(fields, Parsed(ResourceKeys.LookupText189)) ?? string.Empty;
+        capk.Exponent = StringUtil.Get(fields, Parsed(ResourceKeys.LookupText186)) ?? string.Empty;
+        capk.Checksum = StringUtil.Get(fields, Parsed(ResourceKeys.LookupText191)) ?? string.Empty;
         return capk;
     }
 

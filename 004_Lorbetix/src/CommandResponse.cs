@@ -19,22 +19,22 @@ internal sealed class CommandResponse
         this.text = text;
     }
 
-    internal ResultCode bil()
+    internal ResultCode GetCode()
     {
         return code;
     }
 
-    internal void bil(ResultCode code)
+    internal void SetCode(ResultCode code)
     {
         this.code = code;
     }
 
-    internal void bil(string text)
+    internal void SetText(string text)
     {
         this.text = text;
     }
 
-    internal string hds()
+    internal string GetText()
     {
         return text;
     }

@@ -58,7 +58,7 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(wisepad_pcwd_ver1.CheckCardMode mode)
     {
         this.Log(StringTable.fns(-1170971146));
-        this.Controller.ReportCheckCardMode(DataConverter.ezf(mode));
+        this.Controller.ReportCheckCardMode(DataConverter.FromWisepad(mode));
     }
 
     void IBluetoothEvents.__nf35803fcc012470596320b74()
@@ -74,7 +74,7 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(CardReadInfo info, Dictionary<string, string> data)
     {
         this.Log(StringTable.fns(-1170974494));
-        this.Controller.ReportCardResultDetails(DataConverter.ezf(info), data);
+        this.Controller.ReportCardResultDetails(DataConverter.FromWisepad(info), data);
     }
 
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(bool value)
@@ -107,7 +107,7 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(TrackRecord record, Dictionary<string, string> data)
     {
         this.Log(StringTable.fns(-1170972733));
-        this.Controller.ReportTransactionDetails(DataConverter.ezf(record), data);
+        this.Controller.ReportTransactionDetails(DataConverter.FromWisepad(record), data);
     }
 
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(string text)
@@ -137,13 +137,13 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(ChipInfo info, Dictionary<string, string> data)
     {
         this.Log(StringTable.fns(-1170972970));
-        this.Controller.ReportPinEntry(DataConverter.ezf(info), data);
+        this.Controller.ReportPinEntry(DataConverter.FromWisepad(info), data);
     }
 
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(EmvRecord record)
     {
         this.Log(StringTable.fns(-1170972820));
-        this.Controller.ReportPrintResult(DataConverter.ezf(record));
+        this.Controller.ReportPrintResult(DataConverter.FromWisepad(record));
     }
 
     void IBluetoothEvents.__n10f1cd21146c19a00a396456(Dictionary<string, string> data)
@@ -155,13 +155,13 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(TransactionRequest request)
     {
         this.Log(StringTable.fns(-1170972699));
-        this.Controller.ReportSettingStatus(DataConverter.ezf(request));
+        this.Controller.ReportSettingStatus(DataConverter.FromWisepad(request));
     }
 
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(TransactionRequest request, string text)
     {
         this.Log(StringTable.fns(-1170972790));
-        this.Controller.ReportSettingWithText(DataConverter.ezf(request), text);
+        this.Controller.ReportSettingWithText(DataConverter.FromWisepad(request), text);
     }
 
     void IBluetoothEvents.__n771b1f8e10e926fe48ddbf9d(bool value)
@@ -179,7 +179,7 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(PinRecord record, string text)
     {
         this.Log(StringTable.fns(-1170972982));
-        this.Controller.sendPhoneEntryResultInternal(DataConverter.ezf(record), text);
+        this.Controller.sendPhoneEntryResultInternal(DataConverter.FromWisepad(record), text);
     }
 
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(bool value, string text)
@@ -235,7 +235,7 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(CardSummary summary)
     {
         this.Log(StringTable.fns(-1170973855));
-        this.Controller.setDisplayTextInternal(DataConverter.ezf(summary));
+        this.Controller.setDisplayTextInternal(DataConverter.FromWisepad(summary));
     }
 
     void IBluetoothEvents.__n9ddeac432c19922dbd6dee91(string text)
@@ -253,7 +253,7 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(PayloadInfo payload)
     {
         this.Log(StringTable.fns(-1170975437));
-        this.Controller.sendBatteryStatusInternal(DataConverter.ezf(payload));
+        this.Controller.sendBatteryStatusInternal(DataConverter.FromWisepad(payload));
     }
 
     void IBluetoothEvents.__nc3b0a0c1bd7f7ea0d36eda51()
@@ -303,7 +303,7 @@ internal sealed class ControllerForwarder : IBluetoothEvents
         this.Log(StringTable.fns(-1170973444));
         if (!this.Controller.ReportSettingAcknowledged(state))
         {
-            this.Controller.setContactlessStatusToneInternal(DataConverter.ezf(state));
+            this.Controller.setContactlessStatusToneInternal(DataConverter.FromWisepad(state));
         }
     }
 
@@ -321,7 +321,7 @@ internal sealed class ControllerForwarder : IBluetoothEvents
             this.Controller.TryInitializeConnection();
             return;
         }
-        this.Controller.reportErrorCommInternal(DataConverter.ezf(error), text);
+        this.Controller.reportErrorCommInternal(DataConverter.FromWisepad(error), text);
     }
 
     void IBluetoothEvents.__n10f1cd21146c19a00a396456(bool value, string text)
@@ -340,7 +340,7 @@ internal sealed class ControllerForwarder : IBluetoothEvents
         List<CAPK> list = new List<CAPK>();
         for (int i = 0; i < records.Count; i++)
         {
-            list.Add(DataConverter.ezf(records[i]));
+            list.Add(DataConverter.FromWisepad(records[i]));
         }
         this.Controller.updateCAPKListInternal(list);
     }
@@ -348,7 +348,7 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(CapkRecord record)
     {
         this.Log(StringTable.fns(-1170976163));
-        this.Controller.sendCapkDetailInternal(DataConverter.ezf(record));
+        this.Controller.sendCapkDetailInternal(DataConverter.FromWisepad(record));
     }
 
     void IBluetoothEvents.__n1b60ca3e97a4fd9462187048(string text)
@@ -388,6 +388,6 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     void IBluetoothEvents.__n916181db89e131eb3f7b86ae(AuthRecord record, string text)
     {
         this.Log(StringTable.fns(-1170976763));
-        this.Controller.reportSessionErrorInternal(DataConverter.ezf(record), text);
+        this.Controller.reportSessionErrorInternal(DataConverter.FromWisepad(record), text);
     }
 }

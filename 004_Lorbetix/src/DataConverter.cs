@@ -177,27 +177,27 @@ internal static class DataConverter
 
     #region Wisepad results to public ones
 
-    internal static CheckCardMode ezf(wisepad_pcwd_ver1.CheckCardMode mode)
+    internal static CheckCardMode FromWisepad(wisepad_pcwd_ver1.CheckCardMode mode)
     {
         return ByName<CheckCardMode>(mode);
     }
 
-    internal static CheckCardResult ezf(CardReadInfo info)
+    internal static CheckCardResult FromWisepad(CardReadInfo info)
     {
         return ByName<CheckCardResult>(info);
     }
 
-    internal static TransactionResult ezf(TrackRecord record)
+    internal static TransactionResult FromWisepad(TrackRecord record)
     {
         return ByName<TransactionResult>(record);
     }
 
-    internal static PinEntryResult ezf(ChipInfo info)
+    internal static PinEntryResult FromWisepad(ChipInfo info)
     {
         return ByName<PinEntryResult>(info);
     }
 
-    internal static PrintResult ezf(EmvRecord record)
+    internal static PrintResult FromWisepad(EmvRecord record)
     {
         return ByName<PrintResult>(record);
     }
@@ -206,22 +206,22 @@ internal static class DataConverter
     /// A tag request without tags is an incorrect TLV; an unsupported tag is one the terminal does
     /// not allow; the others have a public status of the same name.
     /// </summary>
-    internal static TerminalSettingStatus ezf(TransactionRequest request)
+    internal static TerminalSettingStatus FromWisepad(TransactionRequest request)
     {
         return request == TransactionRequest.NO_TAGS ? TerminalSettingStatus.TLV_INCORRECT : request == TransactionRequest.TAG_NOT_SUPPORTED ? TerminalSettingStatus.TAG_NOT_ALLOWED_TO_ACCESS : ByName<TerminalSettingStatus>(request);
     }
 
-    internal static PhoneEntryResult ezf(PinRecord record)
+    internal static PhoneEntryResult FromWisepad(PinRecord record)
     {
         return ByName<PhoneEntryResult>(record);
     }
 
-    internal static DisplayText ezf(CardSummary summary)
+    internal static DisplayText FromWisepad(CardSummary summary)
     {
         return ByName<DisplayText>(summary);
     }
 
-    internal static BatteryStatus ezf(PayloadInfo payload)
+    internal static BatteryStatus FromWisepad(PayloadInfo payload)
     {
         return ByName<BatteryStatus>(payload);
     }
@@ -229,7 +229,7 @@ internal static class DataConverter
     /// <summary>
     /// An accepted request sounds the success tone, a rejected one the alert tone.
     /// </summary>
-    internal static ContactlessStatusTone ezf(ReaderState state)
+    internal static ContactlessStatusTone FromWisepad(ReaderState state)
     {
         return state == ReaderState.ACCEPTED ? ContactlessStatusTone.SUCCESS : ContactlessStatusTone.ALERT;
     }
@@ -238,7 +238,7 @@ internal static class DataConverter
     /// A confirmed authorisation is a session that is OK; the others have a public error of the same
     /// name.
     /// </summary>
-    internal static SessionError ezf(AuthRecord record)
+    internal static SessionError FromWisepad(AuthRecord record)
     {
         return record == AuthRecord.CONFIRMED ? SessionError.OK : ByName<SessionError>(record);
     }
@@ -247,7 +247,7 @@ internal static class DataConverter
     /// Most device errors have a public error of the same name; the renamed ones are mapped here,
     /// and those with no public counterpart (reset, already started, invalid protocol) are UNKNOWN.
     /// </summary>
-    internal static Error ezf(DeviceError error)
+    internal static Error FromWisepad(DeviceError error)
     {
         switch (error)
         {
@@ -261,7 +261,7 @@ internal static class DataConverter
         return Enum.IsDefined(typeof(Error), error.ToString()) ? ByName<Error>(error) : Error.UNKNOWN;
     }
 
-    internal static CAPK ezf(CapkRecord record)
+    internal static CAPK FromWisepad(CapkRecord record)
     {
         return AsShared(record);
     }
@@ -486,12 +486,12 @@ internal static class DataConverter
         return string.Join(FieldKeys.Separator, new string[] { capk.location, capk.rid, capk.index, capk.exponent, capk.modulus, capk.checksum, capk.size });
     }
 
-    internal static string hix(CAPK capk)
+    internal static string CapkToString(CAPK capk)
     {
         return capkToString(capk);
     }
 
-    internal static string ezf(List<CAPK> capks)
+    internal static string CapkListToString(List<CAPK> capks)
     {
         return string.Join(Environment.NewLine, capks.Select(capkToString));
     }
@@ -504,7 +504,7 @@ internal static class DataConverter
         return TlvCodec2.EncodeField(value, tag);
     }
 
-    internal static string ezf(object value, string tag)
+    internal static string EncodeField(object value, string tag)
     {
         return BuildTlv(value, tag);
     }
@@ -519,7 +519,7 @@ internal static class DataConverter
         return TlvCodec2.HasValue(text);
     }
 
-    internal static bool ezg(string text)
+    internal static bool HasValue(string text)
     {
         return TlvCodec2.HasValue(text);
     }

@@ -237,7 +237,7 @@ internal sealed partial class DeviceSession2 {
         // The sink stays as it was until SetEventSink is called from outside.
         this.SetEventSink(GetEventSink());
         CommandHelper.Reset();
-        ByteConverter.bte = this;
+        ByteConverter.Session = this;
         frameSender = new FrameSender(this);
         powerController = new PowerController(this);
         usbSession = new UsbHidSession(this);
@@ -340,7 +340,7 @@ internal sealed partial class DeviceSession2 {
         }
         for ( ; serialTime.Length < numPadding; serialTime += StringTable.fns(-1170984096)) {}
         serialNum = serialDate + serialTime;
-        serialDateBytes = ByteConverter.btf(serialNum);
+        serialDateBytes = ByteConverter.HexToBytes(serialNum);
         // Same 12-character layout as above, applied to the second amount.
         serialNumValue = serialTimeNum.IndexOf(StringTable.fns(-1170984362));
         serialDate = string.Empty;
@@ -356,9 +356,9 @@ internal sealed partial class DeviceSession2 {
         }
         for ( ; serialTime.Length < numPadding; serialTime += StringTable.fns(-1170984096)) {}
         serialTimeNum = serialDate + serialTime;
-        serialTimeBytes = ByteConverter.btf(serialTimeNum);
+        serialTimeBytes = ByteConverter.HexToBytes(serialTimeNum);
         os = new MemoryStream();
-        dataBytes = ByteConverter.btf(txnID);
+        dataBytes = ByteConverter.HexToBytes(txnID);
         // Every mode except None writes the same fields and differs only in its trailing byte.
         if (cardType == CryptoMode.Single04) {
             os.Write(serialDateBytes, 0, serialDateBytes.Length);
@@ -429,7 +429,7 @@ internal sealed partial class DeviceSession2 {
         }
         ret = new byte[len];
         Array.Copy(dataBuffer, this.chunkIndex * 240, ret, 0, len);
-        responseQueue.etv();
+        responseQueue.Reset();
         os = new MemoryStream();
         os.WriteByte(16);
         // The chunk count is written as a single byte, so a buffer over 255 * 240 = 61200 bytes
@@ -469,7 +469,7 @@ internal sealed partial class DeviceSession2 {
         os.Write(ret, 0, len);
         // Here the queue is reset after the frame is built, while SendNextDataChunk resets it
         // before copying. In both cases this happens before the send.
-        responseQueue.etv();
+        responseQueue.Reset();
         if (!this.SendFrame(new Frame((byte)104, os.ToArray()))) {
             this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
         }
@@ -480,13 +480,13 @@ internal sealed partial class DeviceSession2 {
     /// upload without recording a result for this page.
     /// </summary>
     internal void SendNextPage() {
-        responseQueue.etv();
-        if (!InputValidator.hkc(pageData[pageIndex])) {
+        responseQueue.Reset();
+        if (!InputValidator.IsHex(pageData[pageIndex])) {
             this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320));
             return;
         }
         MemoryStream os = new MemoryStream();
-        byte[] module = ByteConverter.btf(pageData[pageIndex]);
+        byte[] module = ByteConverter.HexToBytes(pageData[pageIndex]);
         os.WriteByte((byte)16);
         os.WriteByte((byte)33);
         os.WriteByte((byte)255);
@@ -590,10 +590,10 @@ internal sealed partial class DeviceSession2 {
         if (isAborted) {
             return;
         }
-        if ((responseQueue.hid() != arg.bdf()) || (arg.bdg() == 0)) {
+        if ((responseQueue.GetCommand() != arg.bdf()) || (arg.bdg() == 0)) {
             this.frameSender.aov();
         }
-        this.responseQueue.etv(arg);
+        this.responseQueue.AddFrame(arg);
     }
     /// <summary>
     /// Each notification runs on a new thread, so the sink is called off the caller's thread and
@@ -875,13 +875,13 @@ internal sealed partial class DeviceSession2 {
     internal void OnReservedText(string arg0) {
     }
     internal void SendGetStatus() {
-        responseQueue.etv();
+        responseQueue.Reset();
         if (!this.SendFrame(new Frame((byte)8, new byte[] {16}))) {
             this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
         }
     }
     internal void SendGetInfo() {
-        responseQueue.etv();
+        responseQueue.Reset();
         if (!this.SendFrame(new Frame((byte)96, new byte[] {16}))) {
             this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
         }
@@ -892,18 +892,18 @@ internal sealed partial class DeviceSession2 {
     /// 6, which is 3 bytes, so the length field encodes 3.
     /// </summary>
     internal void SendHexPayload(string arg0) {
-        if (!InputValidator.hkc(arg0)) { this.StartErrorAsync(ErrorCode2.InputInvalid, string.Empty); return; }
+        if (!InputValidator.IsHex(arg0)) { this.StartErrorAsync(ErrorCode2.InputInvalid, string.Empty); return; }
         Dictionary<string, string> tlvs = new Dictionary<string, string>();
-        KeyValueHelper.aby(tlvs, StringTable.fns(-1170952603), arg0);
-        if (!InputValidator.fnh(tlvs)) { this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170952590)); return; }
+        KeyValueHelper.PutText(tlvs, StringTable.fns(-1170952603), arg0);
+        if (!InputValidator.AllValuesHex(tlvs)) { this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170952590)); return; }
         string s = arg0;
         if ((s.Length % 2) != 0) { s = StringTable.fns(-1170984096) + s; }
         string res = FieldTags.aup + TlvDecoder.EncodeLength(s.Length / 2) + s;
         MemoryStream os = new MemoryStream();
         os.WriteByte(16);
         // Writes res.Length/2 bytes, which assumes btf returns one byte per two hex characters.
-        os.Write(ByteConverter.btf(res), 0, res.Length/2);
-        responseQueue.etv();
+        os.Write(ByteConverter.HexToBytes(res), 0, res.Length/2);
+        responseQueue.Reset();
         if (!this.SendFrame(new Frame((byte)100, os.ToArray()))) {
             this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
         }
@@ -915,10 +915,10 @@ internal sealed partial class DeviceSession2 {
     internal void SendKeyParts(Dictionary<string, string> arg0) {
         string value, hex;
         MemoryStream os;
-        string track1 = KeyValueHelper.aby(arg0, StringTable.fns(-1170952609));
-        string track2 = KeyValueHelper.aby(arg0, StringTable.fns(-1170952599));
+        string track1 = KeyValueHelper.Get(arg0, StringTable.fns(-1170952609));
+        string track2 = KeyValueHelper.Get(arg0, StringTable.fns(-1170952599));
         if ((track1 == null) || (track2 == null)) { this.StartErrorAsync(ErrorCode2.InputInvalid, string.Empty); return; }
-        if (!InputValidator.fnh(arg0)) { this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170952629)); return; }
+        if (!InputValidator.AllValuesHex(arg0)) { this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170952629)); return; }
         hex = string.Empty;
         value = string.Empty;
         value = track2;
@@ -929,8 +929,8 @@ internal sealed partial class DeviceSession2 {
         hex = hex + FieldTags.auq + TlvDecoder.EncodeLength(value.Length / 2) + value;
         os = new MemoryStream();
         os.WriteByte(16);
-        os.Write(ByteConverter.btf(hex), 0, hex.Length / 2);
-        this.responseQueue.etv();
+        os.Write(ByteConverter.HexToBytes(hex), 0, hex.Length / 2);
+        this.responseQueue.Reset();
         if (!this.SendFrame(new Frame((byte)102, os.ToArray()))) { this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty); }
     }
     /// <summary>
@@ -939,7 +939,7 @@ internal sealed partial class DeviceSession2 {
     /// frame.
     /// </summary>
     internal void SendKeySet(CardData arg0) {
-        if (!InputValidator.fnh(arg0)) { this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170954250)); return; }
+        if (!InputValidator.AllFieldsHex(arg0)) { this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170954250)); return; }
         string dataHex = string.Empty, dataString = string.Empty;
         dataString = arg0.DataField01;
         if ((dataString.Length % 2) != 0) { dataString = StringTable.fns(-1170984096) + dataString; }
@@ -962,26 +962,26 @@ internal sealed partial class DeviceSession2 {
         dataString = arg0.DataField06;
         if ((dataString.Length % 2) != 0) { dataString = StringTable.fns(-1170984096) + dataString; }
         dataHex = dataHex + FieldTags.auu + TlvDecoder.EncodeLength(dataString.Length / 2) + dataString;
-        if (!InputValidator.hkc(dataHex)) { this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320)); return; }
-        bulkBuffer = ByteConverter.btf(dataHex);
+        if (!InputValidator.IsHex(dataHex)) { this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320)); return; }
+        bulkBuffer = ByteConverter.HexToBytes(dataHex);
         chunkIndex = 0;
         SendNextBulkChunk();
     }
     internal void SendGetVersion() {
-        responseQueue.etv();
+        responseQueue.Reset();
         if (!this.SendFrame(new Frame((byte)106, new byte[] {16}))) {
             this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
         }
     }
     internal void SendSessionData(string arg0) {
-        if (!InputValidator.hkc(arg0)) { this.StartErrorAsync(ErrorCode2.InputInvalid, string.Empty); return; }
+        if (!InputValidator.IsHex(arg0)) { this.StartErrorAsync(ErrorCode2.InputInvalid, string.Empty); return; }
         string s = arg0;
         if ((s.Length % 2) != 0) { s = StringTable.fns(-1170984096) + s; }
         string res = FieldTags.asg + TlvDecoder.EncodeLength(s.Length/2) + s;
         MemoryStream os = new MemoryStream();
         os.WriteByte(16);
-        os.Write(ByteConverter.btf(res), 0, res.Length/2);
-        responseQueue.etv();
+        os.Write(ByteConverter.HexToBytes(res), 0, res.Length/2);
+        responseQueue.Reset();
         if (!this.SendFrame(new Frame((byte)108, os.ToArray()))) {
             this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
         }
@@ -1060,7 +1060,7 @@ internal sealed partial class DeviceSession2 {
         }
     }
     internal void SendGetKeyInfo() {
-        this.responseQueue.etv();
+        this.responseQueue.Reset();
         if (!this.SendFrame(new Frame((byte)122, new byte[] {16}))) {
             this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
         }
@@ -1090,15 +1090,15 @@ internal sealed partial class DeviceSession2 {
             this.StartErrorAsync(ErrorCode2.InputOutOfRange, string.Empty);
             return;
         }
-        this.responseQueue.etv();
+        this.responseQueue.Reset();
         os = new MemoryStream();
         os.WriteByte(16);
         // Big-endian port. Example: 8080 is written as 0x1F, 0x90.
         os.WriteByte((byte)(value3 >> 8));
         os.WriteByte((byte)value3);
         if (value2 != null) {
-            if (!InputValidator.hkc(value2)) { this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320)); return; }
-            b = ByteConverter.btf(value2);
+            if (!InputValidator.IsHex(value2)) { this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320)); return; }
+            b = ByteConverter.HexToBytes(value2);
             // The length is a single byte, so a field over 255 bytes gets a wrapped length.
             os.WriteByte((byte)b.Length);
             os.Write(b, 0, b.Length);
@@ -1106,7 +1106,7 @@ internal sealed partial class DeviceSession2 {
             os.WriteByte(0);
         }
         if (value1 != null) {
-            b = ByteConverter.btf(value1);
+            b = ByteConverter.HexToBytes(value1);
             os.WriteByte((byte)b.Length);
             os.Write(b, 0, b.Length);
         } else {
@@ -1117,7 +1117,7 @@ internal sealed partial class DeviceSession2 {
         }
     }
     internal void SendSelfTest() {
-        this.responseQueue.etv();
+        this.responseQueue.Reset();
         if (!this.SendFrame(new Frame((byte)126, new byte[] {16}))) {
             this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
         }
@@ -1128,17 +1128,17 @@ internal sealed partial class DeviceSession2 {
     /// ignore the padding. Example: a 16-character arg1 gets 4 fill characters and length byte 16.
     /// </summary>
     internal void SendDataPair(string arg0, string arg1) {
-        responseQueue.etv();
+        responseQueue.Reset();
         if (arg0 == null || arg1 == null) { StartErrorAsync(ErrorCode2.InputInvalid, string.Empty); return; }
         int oriLen = arg1.Length, newLen = arg0.Length;
         if ((oriLen < 13) || (oriLen > 19)) { this.StartErrorAsync(ErrorCode2.InputInvalid, string.Empty); return; }
         if ((newLen < 4) || (newLen > 12)) { this.StartErrorAsync(ErrorCode2.InputInvalid, string.Empty); return; }
         while (arg1.Length < 20) { arg1 += StringTable.fns(-1170984096); }
         for ( ; arg0.Length < 12; arg0 += StringTable.fns(-1170984096)) { }
-        if (!InputValidator.hkc(arg1)) { this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320)); return; }
-        if (!InputValidator.hkc(arg0)) { this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320)); return; }
-        byte[] origPamBytes = ByteConverter.btf(arg1);
-        byte[] newPamBytes = ByteConverter.btf(arg0);
+        if (!InputValidator.IsHex(arg1)) { this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320)); return; }
+        if (!InputValidator.IsHex(arg0)) { this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320)); return; }
+        byte[] origPamBytes = ByteConverter.HexToBytes(arg1);
+        byte[] newPamBytes = ByteConverter.HexToBytes(arg0);
         MemoryStream os = new MemoryStream();
         os.WriteByte((byte)16);
         os.WriteByte((byte)oriLen);
@@ -1154,19 +1154,19 @@ internal sealed partial class DeviceSession2 {
     /// chunks through SendNextDataChunk.
     /// </summary>
     internal void LoadHexData(string arg0) {
-        this.responseQueue.etv();
+        this.responseQueue.Reset();
         if (arg0.Length % 16 != 0) {
             this.StartErrorAsync(ErrorCode2.InputInvalid, string.Empty);
-        } else if (!InputValidator.hkc(arg0)) {
+        } else if (!InputValidator.IsHex(arg0)) {
             this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320));
         } else {
-            this.dataBuffer = ByteConverter.btf(arg0);
+            this.dataBuffer = ByteConverter.HexToBytes(arg0);
             this.chunkIndex = 0;
             this.SendNextDataChunk();
         }
     }
     internal void SetBeepMode(BeepMode arg0) {
-        this.responseQueue.etv();
+        this.responseQueue.Reset();
         bool ok;
         if (arg0 == BeepMode.Off) {
             ok = this.SendFrame(new Frame((byte)134, new byte[] {16, 0}));
@@ -1217,7 +1217,7 @@ internal sealed partial class DeviceSession2 {
         // The values are parsed in a fixed order, and the first one that does not parse stops the
         // call with InputInvalidFormat.
         if ((data2 != null) || (tim1 != null) || (tim2 != null) || (tim4 != null) || (tim3 != null)) {
-            if ((data2 != null) && !KeyValueHelper.aby(data2, string.Empty)) {
+            if ((data2 != null) && !KeyValueHelper.AreEqual(data2, string.Empty)) {
                 try {
                     port = Int32.Parse(data2, CultureInfo.InvariantCulture);
                 } catch (Exception) {
@@ -1227,7 +1227,7 @@ internal sealed partial class DeviceSession2 {
             } else {
                 port = 60;
             }
-            if ((tim1 != null) && !KeyValueHelper.aby(tim1, string.Empty)) {
+            if ((tim1 != null) && !KeyValueHelper.AreEqual(tim1, string.Empty)) {
                 try {
                     oritype = Int32.Parse(tim1, CultureInfo.InvariantCulture);
                 } catch (Exception) {
@@ -1237,7 +1237,7 @@ internal sealed partial class DeviceSession2 {
             } else {
                 oritype = 30;
             }
-            if ((tim2 != null) && !KeyValueHelper.aby(tim2, string.Empty)) {
+            if ((tim2 != null) && !KeyValueHelper.AreEqual(tim2, string.Empty)) {
                 try {
                     dataIndex = Int32.Parse(tim2, CultureInfo.InvariantCulture);
                 } catch (Exception) {
@@ -1247,7 +1247,7 @@ internal sealed partial class DeviceSession2 {
             } else {
                 dataIndex = 10;
             }
-            if ((tim3 != null) && !KeyValueHelper.aby(tim3, string.Empty)) {
+            if ((tim3 != null) && !KeyValueHelper.AreEqual(tim3, string.Empty)) {
                 try {
                     datatype = Int32.Parse(tim3, CultureInfo.InvariantCulture);
                 } catch (Exception) {
@@ -1257,7 +1257,7 @@ internal sealed partial class DeviceSession2 {
             } else {
                 datatype = 10;
             }
-            if ((tim4 != null) && !KeyValueHelper.aby(tim4, string.Empty)) {
+            if ((tim4 != null) && !KeyValueHelper.AreEqual(tim4, string.Empty)) {
                 try {
                     timeout = Int32.Parse(tim4, CultureInfo.InvariantCulture);
                 } catch (Exception) {
@@ -1289,7 +1289,7 @@ internal sealed partial class DeviceSession2 {
                 return;
             }
         }
-        this.responseQueue.etv();
+        this.responseQueue.Reset();
         os = new MemoryStream();
         os.WriteByte(16);
         if (networkType == StringTable.fns(-1170987318)) {
@@ -1315,11 +1315,11 @@ internal sealed partial class DeviceSession2 {
                 os.WriteByte((byte)(timeout & 255));
             }
             if (key != null) {
-                if (!InputValidator.hkc(key)) {
+                if (!InputValidator.IsHex(key)) {
                     this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320));
                     return;
                 } else {
-                    ar = ByteConverter.btf(key);
+                    ar = ByteConverter.HexToBytes(key);
                     os.WriteByte((byte)ar.Length);
                     os.Write(ar, 0, ar.Length);
                 }
@@ -1327,11 +1327,11 @@ internal sealed partial class DeviceSession2 {
                 os.WriteByte(0);
             }
             if (data != null) {
-                if (!InputValidator.hkc(data)) {
+                if (!InputValidator.IsHex(data)) {
                     this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320));
                     return;
                 } else {
-                    ar = ByteConverter.btf(data);
+                    ar = ByteConverter.HexToBytes(data);
                     os.WriteByte((byte)ar.Length);
                     os.Write(ar, 0, ar.Length);
                 }
@@ -1369,11 +1369,11 @@ internal sealed partial class DeviceSession2 {
                 os.WriteByte((byte)(timeout & 255));
             }
             if (key != null) {
-                if (!InputValidator.hkc(key)) {
+                if (!InputValidator.IsHex(key)) {
                     this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320));
                     return;
                 } else {
-                    ar = ByteConverter.btf(key);
+                    ar = ByteConverter.HexToBytes(key);
                     os.WriteByte((byte)ar.Length);
                     os.Write(ar, 0, ar.Length);
                 }
@@ -1381,11 +1381,11 @@ internal sealed partial class DeviceSession2 {
                 os.WriteByte((byte)0);
             }
             if (data != null) {
-                if (!InputValidator.hkc(data)) {
+                if (!InputValidator.IsHex(data)) {
                     this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320));
                     return;
                 } else {
-                    ar = ByteConverter.btf(data);
+                    ar = ByteConverter.HexToBytes(data);
                     os.WriteByte((byte)ar.Length);
                     os.Write(ar, 0, ar.Length);
                 }
@@ -1477,11 +1477,11 @@ internal sealed partial class DeviceSession2 {
     internal void SendOptionalData(string arg0) {
         bool ok;
         if (arg0 != null) {
-            if (!InputValidator.hkc(arg0)) {
+            if (!InputValidator.IsHex(arg0)) {
                 this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320));
                 return;
             }
-            ok = this.SendFrame(new Frame((byte)18, ByteConverter.btf(arg0)));
+            ok = this.SendFrame(new Frame((byte)18, ByteConverter.HexToBytes(arg0)));
         } else {
             ok = this.SendFrame(new Frame((byte)18, (byte[])null));
         }
@@ -1540,13 +1540,13 @@ internal sealed partial class DeviceSession2 {
         }
     }
     internal void SendInitCode38() {
-        this.responseQueue.etv();
+        this.responseQueue.Reset();
         if (!this.SendFrame(new Frame((byte)38, new byte[] { 16 }))) {
             this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
         }
     }
     internal void SendInitCode40() {
-        this.responseQueue.etv();
+        this.responseQueue.Reset();
         if (!this.SendFrame(new Frame((byte)40, new byte[] { 16 }))) {
             this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
         }
@@ -1561,15 +1561,15 @@ internal sealed partial class DeviceSession2 {
             return;
         }
         this.isRecordWrite = false;
-        this.responseQueue.etv();
+        this.responseQueue.Reset();
         MemoryStream os = new MemoryStream();
         os.WriteByte((byte) ((arg1 >> 8) & 255));
         os.WriteByte((byte) (arg1 & 255));
-        if (!InputValidator.hkc(arg0)) {
+        if (!InputValidator.IsHex(arg0)) {
             this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320));
             return;
         }
-        byte[] ar = ByteConverter.btf(arg0);
+        byte[] ar = ByteConverter.HexToBytes(arg0);
         os.Write(ar, 0, ar.Length);
         if (!this.SendFrame(new Frame((byte)120, os.ToArray()))) {
             this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
@@ -1581,29 +1581,29 @@ internal sealed partial class DeviceSession2 {
     /// </summary>
     internal void SendPlainBlock(string arg0) {
         this.isRecordWrite = true;
-        this.responseQueue.etv();
+        this.responseQueue.Reset();
         MemoryStream os = new MemoryStream();
         int num = 0;
         os.WriteByte((byte) ((num >> 8) & 255));
         os.WriteByte((byte) (num & 255));
-        if (!InputValidator.hkc(arg0)) {
+        if (!InputValidator.IsHex(arg0)) {
             this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320));
             return;
         }
-        byte[] ar = ByteConverter.btf(arg0);
+        byte[] ar = ByteConverter.HexToBytes(arg0);
         os.Write(ar, 0, ar.Length);
         if (!this.SendFrame(new Frame((byte)120, os.ToArray()))) {
             this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
         }
     }
     internal void SendTaggedBlock(string arg0) {
-        this.responseQueue.etv();
-        if (!InputValidator.hkc(arg0)) {
+        this.responseQueue.Reset();
+        if (!InputValidator.IsHex(arg0)) {
             this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320));
             return;
         }
         MemoryStream os = new MemoryStream();
-        byte[] ar = ByteConverter.btf(arg0);
+        byte[] ar = ByteConverter.HexToBytes(arg0);
         os.WriteByte(16);
         os.WriteByte(27);
         os.WriteByte(255);
@@ -1654,7 +1654,7 @@ internal sealed partial class DeviceSession2 {
         SendNextPage();
     }
     internal void DisableVerification() {
-        this.responseQueue.etv();
+        this.responseQueue.Reset();
         bool ok = this.SendFrame(new Frame((byte)44, new byte[] { 16 }));
         // The flag is changed whether or not the send succeeds. After a failed send,
         // StartVerifiedOrPlainAsync still uses the new setting.
@@ -1664,7 +1664,7 @@ internal sealed partial class DeviceSession2 {
         }
     }
     internal void EnableVerification() {
-        this.responseQueue.etv();
+        this.responseQueue.Reset();
         bool ok = this.SendFrame(new Frame((byte)44, new byte[] { 16 }));
         this.verificationEnabled = true;
         if (!ok) {
@@ -1672,21 +1672,21 @@ internal sealed partial class DeviceSession2 {
         }
     }
     internal void SendCommandData54(string arg0) {
-        this.responseQueue.etv();
-        if (!InputValidator.hkc(arg0)) {
+        this.responseQueue.Reset();
+        if (!InputValidator.IsHex(arg0)) {
             this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320));
             return;
         }
         MemoryStream os = new MemoryStream();
         os.WriteByte((byte) 16);
-        byte[] ar = ByteConverter.btf(arg0);
+        byte[] ar = ByteConverter.HexToBytes(arg0);
         os.Write(ar, 0, ar.Length);
         if (!this.SendFrame(new Frame((byte)54, os.ToArray()))) {
             this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
         }
     }
     internal void SendCode56Command() {
-        this.responseQueue.etv();
+        this.responseQueue.Reset();
         if (!this.SendFrame(new Frame((byte)56, new byte[] { 16 }))) {
             this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
         }
@@ -1696,32 +1696,32 @@ internal sealed partial class DeviceSession2 {
             this.StartErrorAsync(ErrorCode2.InputOutOfRange, string.Empty);
             return;
         }
-        this.responseQueue.etv();
+        this.responseQueue.Reset();
         MemoryStream os = new MemoryStream();
         os.WriteByte((byte) ((arg1 >> 8) & 255));
         os.WriteByte((byte) (arg1 & 255));
-        if (!InputValidator.hkc(arg0)) {
+        if (!InputValidator.IsHex(arg0)) {
             this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320));
             return;
         }
-        byte[] ar = ByteConverter.btf(arg0);
+        byte[] ar = ByteConverter.HexToBytes(arg0);
         os.Write(ar, 0, ar.Length);
         if (!this.SendFrame(new Frame((byte)58, os.ToArray()))) {
             this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
         }
     }
     internal void SendCommandBlock60(string arg0) {
-        byte[] ar = ByteConverter.btf(arg0);
+        byte[] ar = ByteConverter.HexToBytes(arg0);
         MemoryStream os = new MemoryStream();
         os.WriteByte(16);
         os.Write(ar, 0, ar.Length);
-        this.responseQueue.etv();
+        this.responseQueue.Reset();
         if (!this.SendFrame(new Frame((byte)60, os.ToArray()))) {
             this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
         }
     }
     internal void SendCode42Command() {
-        this.responseQueue.etv();
+        this.responseQueue.Reset();
         if (!this.SendFrame(new Frame((byte)42, new byte[] { 16 }))) {
             this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
         }
@@ -1736,7 +1736,7 @@ internal sealed partial class DeviceSession2 {
             this.StartErrorAsync(ErrorCode2.InputOutOfRange, string.Empty);
         } else if (arg0.Length % 2 != 0) {
             this.StartErrorAsync(ErrorCode2.InputInvalidFormat, string.Empty);
-        } else if (!InputValidator.hkc(arg0)) {
+        } else if (!InputValidator.IsHex(arg0)) {
             this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320));
         } else {
             Dictionary<string, string> tlvs = TlvDecoder.BuildTagDictionary(arg0);
@@ -1756,14 +1756,14 @@ internal sealed partial class DeviceSession2 {
 				}catch(Exception){
 				    this.StartErrorAsync(ErrorCode2.InputInvalid, string.Empty);
 				}
-                if (KeyValueHelper.aby(key, StringTable.fns(-1170955275)) || KeyValueHelper.aby(key, StringTable.fns(-1170956274)) || KeyValueHelper.aby(key, StringTable.fns(-1170956261)) ||
-                        KeyValueHelper.aby(key, StringTable.fns(-1170956268)) || KeyValueHelper.aby(key, StringTable.fns(-1170956255)) || KeyValueHelper.aby(key, StringTable.fns(-1170956230)) ||
-                        KeyValueHelper.aby(key, StringTable.fns(-1170956233)) || KeyValueHelper.aby(key, FieldTags.avd) || KeyValueHelper.aby(key, StringTable.fns(-1170956224)) ||
-                        KeyValueHelper.aby(key, StringTable.fns(-1170956193)) || KeyValueHelper.aby(key, StringTable.fns(-1170956182)) || KeyValueHelper.aby(key, StringTable.fns(-1170956167)) ||
-                        KeyValueHelper.aby(key, StringTable.fns(-1170956172)) || KeyValueHelper.aby(key, StringTable.fns(-1170956157)) || KeyValueHelper.aby(key, FieldTags.avi) ||
-                        KeyValueHelper.aby(key, FieldTags.avj) || KeyValueHelper.aby(key, FieldTags.avl) || KeyValueHelper.aby(key, StringTable.fns(-1170956124)) ||
-                        KeyValueHelper.aby(key, StringTable.fns(-1170956109)) || KeyValueHelper.aby(key, StringTable.fns(-1170956082)) || KeyValueHelper.aby(key, StringTable.fns(-1170956067))) {
-                    string value = KeyValueHelper.aby(tlvs, key);
+                if (KeyValueHelper.AreEqual(key, StringTable.fns(-1170955275)) || KeyValueHelper.AreEqual(key, StringTable.fns(-1170956274)) || KeyValueHelper.AreEqual(key, StringTable.fns(-1170956261)) ||
+                        KeyValueHelper.AreEqual(key, StringTable.fns(-1170956268)) || KeyValueHelper.AreEqual(key, StringTable.fns(-1170956255)) || KeyValueHelper.AreEqual(key, StringTable.fns(-1170956230)) ||
+                        KeyValueHelper.AreEqual(key, StringTable.fns(-1170956233)) || KeyValueHelper.AreEqual(key, FieldTags.avd) || KeyValueHelper.AreEqual(key, StringTable.fns(-1170956224)) ||
+                        KeyValueHelper.AreEqual(key, StringTable.fns(-1170956193)) || KeyValueHelper.AreEqual(key, StringTable.fns(-1170956182)) || KeyValueHelper.AreEqual(key, StringTable.fns(-1170956167)) ||
+                        KeyValueHelper.AreEqual(key, StringTable.fns(-1170956172)) || KeyValueHelper.AreEqual(key, StringTable.fns(-1170956157)) || KeyValueHelper.AreEqual(key, FieldTags.avi) ||
+                        KeyValueHelper.AreEqual(key, FieldTags.avj) || KeyValueHelper.AreEqual(key, FieldTags.avl) || KeyValueHelper.AreEqual(key, StringTable.fns(-1170956124)) ||
+                        KeyValueHelper.AreEqual(key, StringTable.fns(-1170956109)) || KeyValueHelper.AreEqual(key, StringTable.fns(-1170956082)) || KeyValueHelper.AreEqual(key, StringTable.fns(-1170956067))) {
+                    string value = KeyValueHelper.Get(tlvs, key);
                     if (key.Equals(StringTable.fns(-1170955275), StringComparison.OrdinalIgnoreCase)) {
                         if (value.Length != 12) {
                             this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170957793));
@@ -1816,18 +1816,18 @@ internal sealed partial class DeviceSession2 {
                     return;
                 }
             }
-            if (!InputValidator.hkc(arg0)) {
+            if (!InputValidator.IsHex(arg0)) {
                 this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320));
                 return;
             }
             byte[] databuf;
             try {
-                databuf = ByteConverter.btf(arg0);
+                databuf = ByteConverter.HexToBytes(arg0);
             } catch {
                 this.StartErrorAsync(ErrorCode2.InputInvalidFormat, string.Empty);
                 return;
             }
-            this.responseQueue.etv();
+            this.responseQueue.Reset();
             MemoryStream os = new MemoryStream();
             os.WriteByte(16);
             os.Write(databuf, 0, databuf.Length);
@@ -1844,12 +1844,12 @@ internal sealed partial class DeviceSession2 {
     internal void SendValidatedRecord(string arg0) {
         if (arg0.Length == 0 || arg0.Length % 2 != 0) {
             this.StartErrorAsync(ErrorCode2.InputInvalidFormat, string.Empty);
-        } else if (!InputValidator.hkc(arg0)) {
+        } else if (!InputValidator.IsHex(arg0)) {
             this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170953320));
         } else if (arg0.Length == 0 || arg0.Length % 2 != 0) {
             this.StartErrorAsync(ErrorCode2.InputInvalidFormat, string.Empty);
         } else {
-            List<string> keyList = InputValidator.hkd(arg0);
+            List<string> keyList = InputValidator.SplitTags(arg0);
             if (keyList.Count > 1) {
                 this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170937871));
                 return;
@@ -1863,15 +1863,15 @@ internal sealed partial class DeviceSession2 {
 			}catch(Exception){
 			    this.StartErrorAsync(ErrorCode2.InputInvalid, string.Empty);
 			}
-            if (!KeyValueHelper.aby(arg0, StringTable.fns(-1170955275)) && !KeyValueHelper.aby(arg0, StringTable.fns(-1170956274)) && !KeyValueHelper.aby(arg0, StringTable.fns(-1170956261)) &&
-                    !KeyValueHelper.aby(arg0, StringTable.fns(-1170956268)) && !KeyValueHelper.aby(arg0, StringTable.fns(-1170956255)) && !KeyValueHelper.aby(arg0, StringTable.fns(-1170956230)) &&
-                    !KeyValueHelper.aby(arg0, StringTable.fns(-1170956233)) && !KeyValueHelper.aby(arg0, FieldTags.avd) && !KeyValueHelper.aby(arg0, StringTable.fns(-1170956224)) &&
-                    !KeyValueHelper.aby(arg0, StringTable.fns(-1170956193)) && !KeyValueHelper.aby(arg0, StringTable.fns(-1170956182)) && !KeyValueHelper.aby(arg0, StringTable.fns(-1170956167)) &&
-                    !KeyValueHelper.aby(arg0, StringTable.fns(-1170956172)) && !KeyValueHelper.aby(arg0, StringTable.fns(-1170956157)) && !KeyValueHelper.aby(arg0, StringTable.fns(-1170956130)) &&
-                    !KeyValueHelper.aby(arg0, StringTable.fns(-1170956117)) && !KeyValueHelper.aby(arg0, FieldTags.avi) && !KeyValueHelper.aby(arg0, FieldTags.avj) &&
-                    !KeyValueHelper.aby(arg0, FieldTags.avl) && !KeyValueHelper.aby(arg0, StringTable.fns(-1170956124)) && !KeyValueHelper.aby(arg0, StringTable.fns(-1170956109)) &&
-                    !KeyValueHelper.aby(arg0, StringTable.fns(-1170956082)) && !KeyValueHelper.aby(arg0, StringTable.fns(-1170956067)) &&
-                    !KeyValueHelper.aby(arg0, FieldTags.avm) && !KeyValueHelper.aby(arg0, FieldTags.avn)) {
+            if (!KeyValueHelper.AreEqual(arg0, StringTable.fns(-1170955275)) && !KeyValueHelper.AreEqual(arg0, StringTable.fns(-1170956274)) && !KeyValueHelper.AreEqual(arg0, StringTable.fns(-1170956261)) &&
+                    !KeyValueHelper.AreEqual(arg0, StringTable.fns(-1170956268)) && !KeyValueHelper.AreEqual(arg0, StringTable.fns(-1170956255)) && !KeyValueHelper.AreEqual(arg0, StringTable.fns(-1170956230)) &&
+                    !KeyValueHelper.AreEqual(arg0, StringTable.fns(-1170956233)) && !KeyValueHelper.AreEqual(arg0, FieldTags.avd) && !KeyValueHelper.AreEqual(arg0, StringTable.fns(-1170956224)) &&
+                    !KeyValueHelper.AreEqual(arg0, StringTable.fns(-1170956193)) && !KeyValueHelper.AreEqual(arg0, StringTable.fns(-1170956182)) && !KeyValueHelper.AreEqual(arg0, StringTable.fns(-1170956167)) &&
+                    !KeyValueHelper.AreEqual(arg0, StringTable.fns(-1170956172)) && !KeyValueHelper.AreEqual(arg0, StringTable.fns(-1170956157)) && !KeyValueHelper.AreEqual(arg0, StringTable.fns(-1170956130)) &&
+                    !KeyValueHelper.AreEqual(arg0, StringTable.fns(-1170956117)) && !KeyValueHelper.AreEqual(arg0, FieldTags.avi) && !KeyValueHelper.AreEqual(arg0, FieldTags.avj) &&
+                    !KeyValueHelper.AreEqual(arg0, FieldTags.avl) && !KeyValueHelper.AreEqual(arg0, StringTable.fns(-1170956124)) && !KeyValueHelper.AreEqual(arg0, StringTable.fns(-1170956109)) &&
+                    !KeyValueHelper.AreEqual(arg0, StringTable.fns(-1170956082)) && !KeyValueHelper.AreEqual(arg0, StringTable.fns(-1170956067)) &&
+                    !KeyValueHelper.AreEqual(arg0, FieldTags.avm) && !KeyValueHelper.AreEqual(arg0, FieldTags.avn)) {
                 if ((key < 0xDF8400) || (key > 0xDF847F)) {
                     this.StartErrorAsync(ErrorCode2.InputInvalid, StringTable.fns(-1170990668) + arg0 + StringTable.fns(-1170990655));
                     return;
@@ -1879,7 +1879,7 @@ internal sealed partial class DeviceSession2 {
             }
             byte[] databuf;
             try {
-                databuf = ByteConverter.btf(arg0);
+                databuf = ByteConverter.HexToBytes(arg0);
             } catch {
                 this.StartErrorAsync(ErrorCode2.InputInvalid, string.Empty);
                 return;
@@ -1887,7 +1887,7 @@ internal sealed partial class DeviceSession2 {
             MemoryStream os = new MemoryStream();
             os.WriteByte(16);
             os.Write(databuf, 0, databuf.Length);
-            this.responseQueue.etv();
+            this.responseQueue.Reset();
             if (!this.SendFrame(new Frame((byte)72, os.ToArray()))) {
                 this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
             }
@@ -1897,7 +1897,7 @@ internal sealed partial class DeviceSession2 {
     /// The sender is flushed only after a send that succeeded.
     /// </summary>
     internal void SendCode8AndFlush() {
-        this.responseQueue.etv();
+        this.responseQueue.Reset();
         if (!this.SendFrame(new Frame((byte)8, new byte[] { 16 }))) {
             this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
         } else {
@@ -1966,8 +1966,8 @@ internal sealed partial class DeviceSession2 {
         List<TlvEntry> list = TlvDecoder.ParseHexNodes(arg0);
         for (int index = 0; index < list.Count; index++) {
             TlvEntry a = list[index];
-            if (a.fna.ToUpper() == StringTable.fns(-1170938844) || a.fna.ToUpper() == StringTable.fns(-1170962458) || a.fna.ToUpper() == StringTable.fns(-1170938831) || a.fna.ToUpper() == StringTable.fns(-1170938806) || a.fna.ToUpper() == StringTable.fns(-1170938809) || a.fna.ToUpper() == StringTable.fns(-1170938800) || a.fna.ToUpper() == StringTable.fns(-1170938773) || a.fna.ToUpper() == StringTable.fns(-1170961998) || a.fna.ToUpper() == StringTable.fns(-1170961971) || a.fna.ToUpper() == StringTable.fns(-1170956261) || a.fna.ToUpper() == StringTable.fns(-1170938782) || a.fna.ToUpper() == StringTable.fns(-1170956274) || a.fna.ToUpper() == StringTable.fns(-1170961978) || a.fna.ToUpper() == StringTable.fns(-1170956130) || a.fna.ToUpper() == StringTable.fns(-1170961965) || a.fna.ToUpper() == StringTable.fns(-1170956117) || a.fna.ToUpper() == StringTable.fns(-1170938755) || a.fna.ToUpper() == StringTable.fns(-1170938762) || a.fna.ToUpper() == StringTable.fns(-1170962826) || a.fna.ToUpper() == StringTable.fns(-1170938751) || a.fna.ToUpper() == StringTable.fns(-1170938726) || a.fna.ToUpper() == StringTable.fns(-1170938731) || a.fna.ToUpper() == StringTable.fns(-1170938708) || a.fna.ToUpper() == StringTable.fns(-1170961375) || a.fna.ToUpper() == StringTable.fns(-1170938713) || a.fna.ToUpper() == StringTable.fns(-1170938704)) {
-                buf = buf + list[index].fna + list[index].fnb + list[index].fnc;
+            if (a.EntryTag.ToUpper() == StringTable.fns(-1170938844) || a.EntryTag.ToUpper() == StringTable.fns(-1170962458) || a.EntryTag.ToUpper() == StringTable.fns(-1170938831) || a.EntryTag.ToUpper() == StringTable.fns(-1170938806) || a.EntryTag.ToUpper() == StringTable.fns(-1170938809) || a.EntryTag.ToUpper() == StringTable.fns(-1170938800) || a.EntryTag.ToUpper() == StringTable.fns(-1170938773) || a.EntryTag.ToUpper() == StringTable.fns(-1170961998) || a.EntryTag.ToUpper() == StringTable.fns(-1170961971) || a.EntryTag.ToUpper() == StringTable.fns(-1170956261) || a.EntryTag.ToUpper() == StringTable.fns(-1170938782) || a.EntryTag.ToUpper() == StringTable.fns(-1170956274) || a.EntryTag.ToUpper() == StringTable.fns(-1170961978) || a.EntryTag.ToUpper() == StringTable.fns(-1170956130) || a.EntryTag.ToUpper() == StringTable.fns(-1170961965) || a.EntryTag.ToUpper() == StringTable.fns(-1170956117) || a.EntryTag.ToUpper() == StringTable.fns(-1170938755) || a.EntryTag.ToUpper() == StringTable.fns(-1170938762) || a.EntryTag.ToUpper() == StringTable.fns(-1170962826) || a.EntryTag.ToUpper() == StringTable.fns(-1170938751) || a.EntryTag.ToUpper() == StringTable.fns(-1170938726) || a.EntryTag.ToUpper() == StringTable.fns(-1170938731) || a.EntryTag.ToUpper() == StringTable.fns(-1170938708) || a.EntryTag.ToUpper() == StringTable.fns(-1170961375) || a.EntryTag.ToUpper() == StringTable.fns(-1170938713) || a.EntryTag.ToUpper() == StringTable.fns(-1170938704)) {
+                buf = buf + list[index].EntryTag + list[index].EntryLength + list[index].EntryValue;
             }
         }
         return buf;

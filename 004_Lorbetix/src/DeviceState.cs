@@ -70,7 +70,7 @@ internal sealed class DeviceState
         this.step = step;
     }
 
-    internal void cyx(DeviceCommand command, int step)
+    internal void MoveTo(DeviceCommand command, int step)
     {
         ChangeState(command, step);
     }
@@ -78,7 +78,7 @@ internal sealed class DeviceState
     /// <summary>
     /// Moves the current command to the given step.
     /// </summary>
-    internal void cyx(int step)
+    internal void SetStep(int step)
     {
         ChangeState(command, step);
     }
@@ -98,7 +98,7 @@ internal sealed class DeviceState
         Reset();
     }
 
-    internal void cyx()
+    internal void Clear()
     {
         Reset();
     }
@@ -108,7 +108,7 @@ internal sealed class DeviceState
         return command;
     }
 
-    internal DeviceCommand hgu()
+    internal DeviceCommand GetCurrentCommand()
     {
         return GetCommand();
     }
@@ -118,7 +118,7 @@ internal sealed class DeviceState
         return step;
     }
 
-    internal int hgv()
+    internal int GetCurrentStep()
     {
         return GetStep();
     }
@@ -170,7 +170,7 @@ internal sealed class DeviceState
         return GetValue(0) as string;
     }
 
-    internal string hgw()
+    internal string GetData()
     {
         return GetCommandData();
     }
@@ -193,7 +193,7 @@ internal sealed class DeviceState
         return GetValue(1) as string;
     }
 
-    internal string cyy()
+    internal string GetParameter()
     {
         return GetCommandParameter();
     }
@@ -223,7 +223,7 @@ internal sealed class DeviceState
     /// <summary>
     /// The number of chunks of chunkSize units that data is sent in; the last one may be shorter.
     /// </summary>
-    internal static int cyx(string data, string chunkSize)
+    internal static int GetChunkCount(string data, string chunkSize)
     {
         int size = IntegerParser.ParseInt(chunkSize);
         return (data.Length + size - 1) / size;
@@ -232,7 +232,7 @@ internal sealed class DeviceState
     /// <summary>
     /// Chunk number index of data, cut in chunks of chunkSize units.
     /// </summary>
-    internal static string cyx(string data, int index, string chunkSize)
+    internal static string GetChunk(string data, int index, string chunkSize)
     {
         return Slice(data, index * IntegerParser.ParseInt(chunkSize), chunkSize);
     }

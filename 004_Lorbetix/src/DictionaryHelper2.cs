@@ -5,29 +5,29 @@ using System.Collections.Generic;
 /// </summary>
 internal static class DictionaryHelper2
 {
-    internal static bool exi(string first, string second)
+    internal static bool EqualsOrdinal(string first, string second)
     {
         return string.Equals(first, second);
     }
 
-    internal static bool exh(string first, string second)
+    internal static bool TextEquals(string first, string second)
     {
-        return exi(first, second);
+        return EqualsOrdinal(first, second);
     }
 
     internal static bool AreEqual(string first, string second)
     {
-        return exi(first, second);
+        return EqualsOrdinal(first, second);
     }
 
     internal static bool StringEquals(string first, string second)
     {
-        return exi(first, second);
+        return EqualsOrdinal(first, second);
     }
 
     internal static bool isEqual(string first, string second)
     {
-        return exi(first, second);
+        return EqualsOrdinal(first, second);
     }
 
     /// <summary>
@@ -35,17 +35,17 @@ internal static class DictionaryHelper2
     /// </summary>
     internal static T Get<T>(Dictionary<string, T> map, string key)
     {
-        return StringUtil.foz(map, key);
+        return StringUtil.Get(map, key);
     }
 
     internal static T GetValue<T>(Dictionary<string, T> map, string key)
     {
-        return StringUtil.foz(map, key);
+        return StringUtil.Get(map, key);
     }
 
     internal static T getValue<T>(Dictionary<string, T> map, string key)
     {
-        return StringUtil.foz(map, key);
+        return StringUtil.Get(map, key);
     }
 
     /// <summary>
@@ -53,22 +53,22 @@ internal static class DictionaryHelper2
     /// </summary>
     internal static void Put<T>(Dictionary<string, T> map, string key, T value)
     {
-        StringUtil.foz(map, key, value);
+        StringUtil.Put(map, key, value);
     }
 
     internal static void PutValue<T>(Dictionary<string, T> map, string key, T value)
     {
-        StringUtil.foz(map, key, value);
+        StringUtil.Put(map, key, value);
     }
 
     internal static void SetValue<T>(Dictionary<string, T> map, string key, T value)
     {
-        StringUtil.foz(map, key, value);
+        StringUtil.Put(map, key, value);
     }
 
     internal static void setValue<T>(Dictionary<string, T> map, string key, T value)
     {
-        StringUtil.foz(map, key, value);
+        StringUtil.Put(map, key, value);
     }
 
     /// <summary>
@@ -122,12 +122,12 @@ internal static class DictionaryHelper2
 
     internal static int Length(string text)
     {
-        return StringUtil.foz(text);
+        return StringUtil.GetLength(text);
     }
 
     internal static int GetLength(string text)
     {
-        return StringUtil.foz(text);
+        return StringUtil.GetLength(text);
     }
 
     /// <summary>
@@ -135,32 +135,32 @@ internal static class DictionaryHelper2
     /// </summary>
     internal static string Substring(string text, int start, int end)
     {
-        return StringUtil.foz(text, start, end);
+        return StringUtil.Slice(text, start, end);
     }
 
     internal static string Slice(string text, int start, int end)
     {
-        return StringUtil.foz(text, start, end);
+        return StringUtil.Slice(text, start, end);
     }
 
     internal static string ItemAt(List<string> list, int index)
     {
-        return StringUtil.foz(list, index);
+        return StringUtil.ItemAt(list, index);
     }
 
     internal static string GetList(List<string> list, int index)
     {
-        return StringUtil.foz(list, index);
+        return StringUtil.ItemAt(list, index);
     }
 
     internal static int Count(List<string> list)
     {
-        return StringUtil.foz(list);
+        return StringUtil.GetCount(list);
     }
 
     internal static int CountList(List<string> list)
     {
-        return StringUtil.foz(list);
+        return StringUtil.GetCount(list);
     }
 
     internal static void AddList(List<string> list, string item)
@@ -209,7 +209,7 @@ internal static class DictionaryHelper2
         return Format(map);
     }
 
-    internal static string exh<K, V>(Dictionary<K, V> map)
+    internal static string FormatMap<K, V>(Dictionary<K, V> map)
     {
         return Format(map);
     }

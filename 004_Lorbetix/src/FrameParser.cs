@@ -105,7 +105,7 @@ internal sealed class FrameParser
 			this.expiryDate = BitConverter.ToString(field).Replace(StringTable.fns(-1170978182), string.Empty);
 			field = new byte[26];
 			Array.Copy(data, 8, field, 0, field.Length);
-			this.rawName = ByteDecoder.fbv(field);
+			this.rawName = ByteDecoder.ToText(field);
 			// Only the text before the first space is kept as the cardholder name, while the full
 			// decoded text is kept separately as the raw name.
 			int spaceIndex = this.rawName.IndexOf(" ");
@@ -186,7 +186,7 @@ internal sealed class FrameParser
 			{
 				field = new byte[26];
 				Array.Copy(data, offset, field, 0, field.Length);
-				this.cardholderName = ByteDecoder.fbv(field);
+				this.cardholderName = ByteDecoder.ToText(field);
 				offset = offset + field.Length;
 			}
 			if ((presence & 16) != 0)
@@ -252,7 +252,7 @@ internal sealed class FrameParser
 			this.expiryDate = BitConverter.ToString(field).Replace(StringTable.fns(-1170978182), string.Empty);
 			field = new byte[26];
 			Array.Copy(data, 9, field, 0, field.Length);
-			this.cardholderName = ByteDecoder.fbv(field);
+			this.cardholderName = ByteDecoder.ToText(field);
 			field = new byte[10];
 			Array.Copy(data, 35, field, 0, field.Length);
 			this.ksn = BitConverter.ToString(field).Replace(StringTable.fns(-1170978182), string.Empty);
@@ -286,7 +286,7 @@ internal sealed class FrameParser
 				byte[] cipherText = new byte[data.Length - 8];
 				Array.Copy(data, 7, cipherText, 0, cipherText.Length);
 				byte[] plain = new byte[cipherText.Length];
-				RetailMacCipher.DecryptWithTripleDes(cipherText, ByteDecoder.fbv(StringTable.fns(-1170939473)), out plain);
+				RetailMacCipher.DecryptWithTripleDes(cipherText, ByteDecoder.ParseHex(StringTable.fns(-1170939473)), out plain);
 				if (plain == null || plain.Length == 0)
 				{
 					terminal.StartErrorRequest(DeviceError.COMM_ERROR, Messages.eft);
@@ -446,7 +446,7 @@ internal sealed class FrameParser
 					}
 					field = new byte[26];
 					Array.Copy(plain, offset, field, 0, field.Length);
-					this.cardholderName = ByteDecoder.fbv(field);
+					this.cardholderName = ByteDecoder.ToText(field);
 					offset = offset + 26;
 				}
 				if ((flags & 2048) != 0)
@@ -583,7 +583,7 @@ internal sealed class FrameParser
 			this.expiryDate = BitConverter.ToString(field).Replace(StringTable.fns(-1170978182), string.Empty);
 			field = new byte[26];
 			Array.Copy(data, 9, field, 0, field.Length);
-			this.cardholderName = ByteDecoder.fbv(field);
+			this.cardholderName = ByteDecoder.ToText(field);
 			field = new byte[10];
 			Array.Copy(data, 35, field, 0, field.Length);
 			this.ksn = BitConverter.ToString(field).Replace(StringTable.fns(-1170978182), string.Empty);
@@ -637,13 +637,13 @@ internal sealed class FrameParser
 		values.Add("6181", this.trackStatus1);
 		values.Add("6182", this.trackStatus2);
 		values.Add("6183", this.trackStatus3);
-		if (this.optionalValue1 != null && !DictionaryHelper2.exi(this.optionalValue1, string.Empty))
+		if (this.optionalValue1 != null && !DictionaryHelper2.EqualsOrdinal(this.optionalValue1, string.Empty))
 		{
-			DictionaryHelper.eua(values, FieldKeys.bpu, this.optionalValue1);
+			DictionaryHelper.Put(values, FieldKeys.bpu, this.optionalValue1);
 		}
-		if (this.optionalValue2 != null && !DictionaryHelper2.exi(this.optionalValue2, string.Empty))
+		if (this.optionalValue2 != null && !DictionaryHelper2.EqualsOrdinal(this.optionalValue2, string.Empty))
 		{
-			DictionaryHelper.eua(values, FieldKeys.bpz, this.optionalValue2);
+			DictionaryHelper.Put(values, FieldKeys.bpz, this.optionalValue2);
 		}
 		return values;
 	}

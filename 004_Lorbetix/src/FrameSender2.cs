@@ -34,17 +34,17 @@ internal sealed class FrameSender2 : ReplyBuffer
         this.terminal = terminal;
     }
 
-    internal byte dla()
+    internal byte GetCommand()
     {
         return Command;
     }
 
-    internal void hhk()
+    internal void Reset()
     {
         Clear();
     }
 
-    internal void hhj(OutgoingFrame frame)
+    internal void AddFrame(OutgoingFrame frame)
     {
         Add(frame.eex, frame.eey, frame.GetData());
     }

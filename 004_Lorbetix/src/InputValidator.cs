@@ -9,22 +9,22 @@ using System.Linq;
 internal static class InputValidator
 {
     /// <summary>Only hex digits, at least one; an odd count is allowed (the callers pad it).</summary>
-    internal static bool hkc(string text)
+    internal static bool IsHex(string text)
     {
         return !string.IsNullOrEmpty(text) && text.All(Uri.IsHexDigit);
     }
 
-    internal static bool fnh(Dictionary<string, string> values)
+    internal static bool AllValuesHex(Dictionary<string, string> values)
     {
-        return values.Values.All(hkc);
+        return values.Values.All(IsHex);
     }
 
-    internal static bool fnh(CardData record)
+    internal static bool AllFieldsHex(CardData record)
     {
-        return new[] { record.DataField01, record.DataField02, record.DataField03, record.DataField04, record.DataField05, record.DataField06, record.DataField07 }.All(hkc);
+        return new[] { record.DataField01, record.DataField02, record.DataField03, record.DataField04, record.DataField05, record.DataField06, record.DataField07 }.All(IsHex);
     }
 
-    internal static List<string> hkd(string tlv)
+    internal static List<string> SplitTags(string tlv)
     {
         return MessageCodec.SplitTlvTags(tlv);
     }

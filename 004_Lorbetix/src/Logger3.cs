@@ -27,7 +27,7 @@ internal static class Logger3
         Log(tag, message, category);
     }
 
-    internal static void abu(string tag, string message, LogCategory category)
+    internal static void LogTagged(string tag, string message, LogCategory category)
     {
         Log(tag, message, category);
     }

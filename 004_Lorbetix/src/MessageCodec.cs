@@ -1046,16 +1046,16 @@ internal sealed class MessageCodec {
     /// BytesToText or ByteToHex by its argument, and with two bytes gives the bytes of a bare reply
     /// packet (DerivedKeyProvider), the command byte, then the status byte.
     /// </summary>
-    internal static byte[] fbv(byte command, byte status) {
+    internal static byte[] BuildReplyPacket(byte command, byte status) {
         return new byte[] { command, status };
     }
-    internal static byte[] fbv(string hex) {
+    internal static byte[] ParseHex(string hex) {
         return HexToBytes(hex);
     }
-    internal static string fbv(byte[] data) {
+    internal static string ToText(byte[] data) {
         return BytesToText(data);
     }
-    internal static string fbv(byte value) {
+    internal static string ToHex(byte value) {
         return ByteToHex(value);
     }
 }

@@ -34,10 +34,10 @@ internal sealed class PacketDecoder
             int length = data [1] & 255;
             var prefixBytes = new byte[2];
             System.Array.Copy ((System.Array)data, 2, (System.Array)prefixBytes, 0, prefixBytes.Length);
-            var prefix = ByteConverter.hfb (prefixBytes);
+            var prefix = ByteConverter.BytesToHex (prefixBytes);
             var suffixBytes = new byte[2];
             System.Array.Copy ((System.Array)data, 4, (System.Array)suffixBytes, 0, suffixBytes.Length);
-            string numberText = ByteConverter.hfb(suffixBytes);
+            string numberText = ByteConverter.BytesToHex(suffixBytes);
             this.maskedPan = prefix;
             for (int j = 0; j < (length - prefix.Length) - numberText.Length; j++) {
                 this.maskedPan += StringTable.fns(-1170970625);
@@ -45,10 +45,10 @@ internal sealed class PacketDecoder
             this.maskedPan += numberText;
             byte[] expiryBytes = new byte[2];
             System.Array.Copy((System.Array)data, 6, (System.Array)expiryBytes, 0, expiryBytes.Length);
-            this.expiryDate = ByteConverter.hfb(expiryBytes);
+            this.expiryDate = ByteConverter.BytesToHex(expiryBytes);
             byte[] destinationArray = new byte[26];
             System.Array.Copy((System.Array)data, 8, (System.Array)destinationArray, 0, destinationArray.Length);
-            this.rawCardholderName = ByteConverter.btg(destinationArray);
+            this.rawCardholderName = ByteConverter.BytesToText(destinationArray);
             int index = this.rawCardholderName.IndexOf(StringTable.fns(-1170977926));
             if (index > -1) {
                 this.cardholderName = this.rawCardholderName.Substring(0, index);
@@ -58,14 +58,14 @@ internal sealed class PacketDecoder
             }
             byte[] byteData = new byte[10];
             System.Array.Copy((System.Array)data, 34, (System.Array)byteData, 0, byteData.Length);
-            this.ksn = ByteConverter.hfb(byteData);
+            this.ksn = ByteConverter.BytesToHex(byteData);
             byte[] trackBytes = new byte[0x40];
             System.Array.Copy((System.Array)data, 0x2c, (System.Array)trackBytes, 0, trackBytes.Length);
-            this.encTracks = ByteConverter.hfb(trackBytes);
+            this.encTracks = ByteConverter.BytesToHex(trackBytes);
             return;
         }
         if (data[0] == 0x54) {
-            this.formatId = ByteConverter.btf(data[0]) ?? string.Empty;
+            this.formatId = ByteConverter.ByteToHex(data[0]) ?? string.Empty;
             byte flags = data[2];
             int offset = 3;
             if ((flags & 128) != 0) {
@@ -73,11 +73,11 @@ internal sealed class PacketDecoder
                 offset++;
                 byte[] panBytes = new byte[3];
                 System.Array.Copy((System.Array)data, offset, (System.Array)panBytes, 0, panBytes.Length);
-                string panPrefix = ByteConverter.hfb(panBytes);
+                string panPrefix = ByteConverter.BytesToHex(panBytes);
                 offset += panBytes.Length;
                 panBytes = new byte[2];
                 System.Array.Copy((System.Array)data, offset, (System.Array)panBytes, 0, panBytes.Length);
-                string panSuffix = ByteConverter.hfb(panBytes);
+                string panSuffix = ByteConverter.BytesToHex(panBytes);
                 offset += panBytes.Length;
                 this.maskedPan = panPrefix;
                 for (int k = 0; k < (panLength - panPrefix.Length) - panSuffix.Length; k++) {
@@ -88,57 +88,57 @@ internal sealed class PacketDecoder
             if ((flags & 64) != 0) {
                 bytes = new byte[2];
                 System.Array.Copy((System.Array)data, offset, (System.Array)bytes, 0, bytes.Length);
-                this.expiryDate = ByteConverter.hfb(bytes);
+                this.expiryDate = ByteConverter.BytesToHex(bytes);
                 offset += bytes.Length;
             }
             if ((flags & 32) != 0) {
                 bytes = new byte[26];
                 System.Array.Copy((System.Array)data, offset, (System.Array)bytes, 0, bytes.Length);
-                this.cardholderName = ByteConverter.btg(bytes);
+                this.cardholderName = ByteConverter.BytesToText(bytes);
                 offset += bytes.Length;
             }
             if ((flags & 16) != 0) {
                 bytes = new byte[10];
                 System.Array.Copy((System.Array)data, offset, (System.Array)bytes, 0, bytes.Length);
-                this.ksn = ByteConverter.hfb(bytes);
+                this.ksn = ByteConverter.BytesToHex(bytes);
                 offset += bytes.Length;
             }
             if ((flags & 8) != 0) {
                 bytes = new byte[2];
                 System.Array.Copy((System.Array)data, offset, (System.Array)bytes, 0, bytes.Length);
-                this.serviceCode = ByteConverter.hfb(bytes).Substring(1);
+                this.serviceCode = ByteConverter.BytesToHex(bytes).Substring(1);
                 offset += bytes.Length;
             }
             if ((flags & 4) != 0) {
                 bytes = new byte[0x40];
                 System.Array.Copy((System.Array)data, offset, (System.Array)bytes, 0, bytes.Length);
-                this.encTrack1 = ByteConverter.hfb(bytes);
+                this.encTrack1 = ByteConverter.BytesToHex(bytes);
                 offset += bytes.Length;
             }
             if ((flags & 2) != 0) {
                 bytes = new byte[0x18];
                 System.Array.Copy((System.Array)data, offset, (System.Array)bytes, 0, bytes.Length);
-                this.encTrack2 = ByteConverter.hfb(bytes);
+                this.encTrack2 = ByteConverter.BytesToHex(bytes);
                 offset += bytes.Length;
             }
             if ((flags & 1) != 0) {
                 bytes = new byte[0x38];
                 System.Array.Copy((System.Array)data, offset, (System.Array)bytes, 0, bytes.Length);
-                this.encTrack3 = ByteConverter.hfb(bytes);
+                this.encTrack3 = ByteConverter.BytesToHex(bytes);
                 offset += bytes.Length;
             }
         }
         else {
             if (data[0] == 0x36) {
                 int i;
-                this.formatId = ByteConverter.btf(data[0]) ?? string.Empty;
+                this.formatId = ByteConverter.ByteToHex(data[0]) ?? string.Empty;
                 var numberText = data[1] & 255;
                 var prefixBytes = new byte[3];
                 System.Array.Copy((System.Array)data, 2, (System.Array)prefixBytes, 0, prefixBytes.Length);
-                var prefix = ByteConverter.hfb(prefixBytes);
+                var prefix = ByteConverter.BytesToHex(prefixBytes);
                 var suffixBytes = new byte[2];
                 System.Array.Copy((System.Array)data, 5, (System.Array)suffixBytes, 0, suffixBytes.Length);
-                var suffix = ByteConverter.hfb(suffixBytes);
+                var suffix = ByteConverter.BytesToHex(suffixBytes);
                 this.maskedPan = prefix;
                 for (i = 0; i < (numberText - prefix.Length) - suffix.Length; i++) {
                     this.maskedPan += StringTable.fns(-1170970625);
@@ -146,90 +146,90 @@ internal sealed class PacketDecoder
                 this.maskedPan += suffix;
                 var array = new byte[2];
                 System.Array.Copy((System.Array)data, 7, (System.Array)array, 0, array.Length);
-                this.expiryDate = ByteConverter.hfb(array);
+                this.expiryDate = ByteConverter.BytesToHex(array);
                 var nameBytes = new byte[26];
                 System.Array.Copy((System.Array)data, 9, (System.Array)nameBytes, 0, nameBytes.Length);
-                this.cardholderName = ByteConverter.btg(nameBytes);
+                this.cardholderName = ByteConverter.BytesToText(nameBytes);
                 var ksnBytes = new byte[10];
                 System.Array.Copy((System.Array)data, 0x23, (System.Array)ksnBytes, 0, ksnBytes.Length);
-                this.ksn = ByteConverter.hfb(ksnBytes);
+                this.ksn = ByteConverter.BytesToHex(ksnBytes);
                 i = (data[0x2d] == 0xff) ? 0 : (data[0x2d] & 255);
                 var track2Len = (data[0x2e] == 0xff) ? 0 : (data[0x2e] & 255);
                 this.track1Length = string.Concat((object)i);
                 this.track2Length = string.Concat((object)track2Len);
                 var trackBytes = new byte[120];
                 System.Array.Copy((System.Array)data, 0x2f, (System.Array)trackBytes, 0, trackBytes.Length);
-                this.encTracks = ByteConverter.hfb(trackBytes);
+                this.encTracks = ByteConverter.BytesToHex(trackBytes);
                 return;
             }
             if (data[0] == 70)
             {
-                this.formatId = ByteConverter.btf(data[0]) ?? string.Empty;
+                this.formatId = ByteConverter.ByteToHex(data[0]) ?? string.Empty;
                 var panLength = data[1] & 255;
                 var panBytes = new byte[10];
                 System.Array.Copy((System.Array)data, 2, (System.Array)panBytes, 0, panBytes.Length);
-                this.pan = ByteConverter.hfb(panBytes).Substring(0, panLength);
+                this.pan = ByteConverter.BytesToHex(panBytes).Substring(0, panLength);
                 var expiryBytes = new byte[2];
                 System.Array.Copy((System.Array)data, 12, (System.Array)expiryBytes, 0, expiryBytes.Length);
-                this.expiryDate = ByteConverter.hfb(expiryBytes);
+                this.expiryDate = ByteConverter.BytesToHex(expiryBytes);
                 var buffer = new byte[10];
                 System.Array.Copy((System.Array)data, 14, (System.Array)buffer, 0, buffer.Length);
-                this.ksn = ByteConverter.hfb(buffer);
+                this.ksn = ByteConverter.BytesToHex(buffer);
                 string track2Len = string.Concat((object)(data[0x18] & 255));
                 string track3Len = string.Concat((object)(data[0x19] & 255));
                 this.track2Length = track2Len;
                 this.track3Length = track3Len;
                 var track2Bytes = new byte[40];
                 System.Array.Copy((System.Array)data, 0x1a, (System.Array)track2Bytes, 0, track2Bytes.Length);
-                this.encTrack2 = ByteConverter.btg(track2Bytes).Substring(0, (((data[0x18] & 255) + 1) / 2 + 1) * 2);
+                this.encTrack2 = ByteConverter.BytesToText(track2Bytes).Substring(0, (((data[0x18] & 255) + 1) / 2 + 1) * 2);
                 byte[] track3Bytes = new byte[108];
                 System.Array.Copy((System.Array)data, 0x42, (System.Array)track3Bytes, 0, track3Bytes.Length);
-                this.encTrack3 = ByteConverter.btg(track3Bytes).Substring(0, (((data[0x19] & 255) + 1) / 2 + 2) * 2);
+                this.encTrack3 = ByteConverter.BytesToText(track3Bytes).Substring(0, (((data[0x19] & 255) + 1) / 2 + 2) * 2);
                 byte[] destinationArray = new byte[8];
                 System.Array.Copy((System.Array)data, 0xae, (System.Array)destinationArray, 0, destinationArray.Length);
-                this.randomNumber = ByteConverter.hfb(destinationArray);
+                this.randomNumber = ByteConverter.BytesToHex(destinationArray);
                 if (data.Length > 0xb6) {
                     var serviceCodeBytes = new byte[2];
                     System.Array.Copy((System.Array)data, 0xb6, (System.Array)serviceCodeBytes, 0, serviceCodeBytes.Length);
-                    this.serviceCode = ByteConverter.hfb(serviceCodeBytes).Substring(0, 3);
+                    this.serviceCode = ByteConverter.BytesToHex(serviceCodeBytes).Substring(0, 3);
                 }
             }
             else {
                 if (data[0] == 0x55) {
-                    this.formatId = ByteConverter.btf(data[0]) ?? string.Empty;
+                    this.formatId = ByteConverter.ByteToHex(data[0]) ?? string.Empty;
                     var panLength = data[1] & 255;
                     var panBytes = new byte[10];
                     System.Array.Copy((System.Array)data, 2, (System.Array)panBytes, 0, panBytes.Length);
-                    this.pan = ByteConverter.hfb(panBytes).Substring(0, panLength);
+                    this.pan = ByteConverter.BytesToHex(panBytes).Substring(0, panLength);
                     var expiryBytes = new byte[2];
                     System.Array.Copy((System.Array)data, 12, (System.Array)expiryBytes, 0, expiryBytes.Length);
-                    this.expiryDate = ByteConverter.hfb(expiryBytes);
+                    this.expiryDate = ByteConverter.BytesToHex(expiryBytes);
                     var dataKsnBytes = new byte[0x10];
                     System.Array.Copy((System.Array)data, 14, (System.Array)dataKsnBytes, 0, dataKsnBytes.Length);
-                    this.dataKsn = ByteConverter.hfb(dataKsnBytes);
+                    this.dataKsn = ByteConverter.BytesToHex(dataKsnBytes);
                     var ksnBytes = new byte[0x10];
                     System.Array.Copy((System.Array)data, 30, (System.Array)ksnBytes, 0, ksnBytes.Length);
-                    this.ksn = ByteConverter.hfb(ksnBytes);
+                    this.ksn = ByteConverter.BytesToHex(ksnBytes);
                     var track2Len = string.Concat((object)(data[0x2e] & 255));
                     var track3Len = string.Concat((object)(data[0x2f] & 255));
                     this.track2Length = track2Len;
                     this.track3Length = track3Len;
                     var track2Bytes = new byte[40];
                     System.Array.Copy((System.Array)data, 0x30, (System.Array)track2Bytes, 0, track2Bytes.Length);
-                    this.encTrack2 = ByteConverter.hfb(track2Bytes);
+                    this.encTrack2 = ByteConverter.BytesToHex(track2Bytes);
                     var track3Bytes = new byte[0x68];
                     System.Array.Copy((System.Array)data, 0x58, (System.Array)track3Bytes, 0, track3Bytes.Length);
-                    this.encTrack3 = ByteConverter.hfb(track3Bytes);
+                    this.encTrack3 = ByteConverter.BytesToHex(track3Bytes);
                 }
                 else if (data[0] == 0x60)
                 {
-                    this.formatId = ByteConverter.btf (data[0]) ?? string.Empty;
+                    this.formatId = ByteConverter.ByteToHex (data[0]) ?? string.Empty;
                     this.packetVersion = string.Concat ((object)(data [1] & 255));
                     int mask = ((data[5] & 255) << 8) | (data[6] & 255);
                     var encrypted = new byte[data.Length - 8];
                     System.Array.Copy((System.Array)data, 7, (System.Array)encrypted, 0, encrypted.Length);
                     byte[] outData = new byte[encrypted.Length];
-                    RetailMacCipher.DecryptWithTripleDes (encrypted, ByteConverter.btf (StringTable.fns (-1170939473)), out outData);
+                    RetailMacCipher.DecryptWithTripleDes (encrypted, ByteConverter.HexToBytes (StringTable.fns (-1170939473)), out outData);
                     for (int j = 8; j < outData.Length; j++) {
                         outData [j] = (byte)(outData[j] ^ encrypted[j - 8]);
                     }
@@ -307,11 +307,11 @@ internal sealed class PacketDecoder
                             int panLength = outData[position] & 255;
                             fieldBytes = new byte[3];
                             System.Array.Copy((System.Array)outData, position + 1, (System.Array)fieldBytes, 0, fieldBytes.Length);
-                            string panPrefix = ByteConverter.hfb(fieldBytes);
+                            string panPrefix = ByteConverter.BytesToHex(fieldBytes);
                             panPrefix  = panPrefix.ToLower().EndsWith (StringTable.fns (-1170977871)) ? panPrefix.Substring (0, 4) : panPrefix;
                             fieldBytes = new byte[2];
                             System.Array.Copy((System.Array)outData, position + 4, (System.Array)fieldBytes, 0, fieldBytes.Length);
-                            string panSuffix = ByteConverter.hfb(fieldBytes);
+                            string panSuffix = ByteConverter.BytesToHex(fieldBytes);
                             this.maskedPan = panPrefix;
                             for (int j = 0; j < (panLength - panPrefix.Length) - panSuffix.Length; j++) {
                                 this.maskedPan += StringTable.fns(-1170970625);
@@ -322,33 +322,33 @@ internal sealed class PacketDecoder
                         if ((mask & 0x2000) != 0) {
                             fieldBytes = new byte[2];
                             System.Array.Copy((System.Array)outData, position, (System.Array)fieldBytes, 0, fieldBytes.Length);
-                            this.expiryDate = ByteConverter.hfb(fieldBytes);
+                            this.expiryDate = ByteConverter.BytesToHex(fieldBytes);
                             position += 2;
                         }
                         if ((mask & 0x1000) != 0) {
                             fieldBytes = new byte[0x1a];
                             System.Array.Copy((System.Array)outData, position, (System.Array)fieldBytes, 0, fieldBytes.Length);
-                            this.cardholderName = ByteConverter.btg(fieldBytes);
+                            this.cardholderName = ByteConverter.BytesToText(fieldBytes);
                             position += 0x1a;
                         }
                         if ((mask & 0x800) != 0) {
                             fieldBytes = new byte[2];
                             System.Array.Copy((System.Array)outData, position, (System.Array)fieldBytes, 0, fieldBytes.Length);
-                            this.serviceCode = ByteConverter.hfb(fieldBytes).Substring(0, 3);
+                            this.serviceCode = ByteConverter.BytesToHex(fieldBytes).Substring(0, 3);
                             position += fieldBytes.Length;
                         }
                         if ((mask & 0x400) != 0) {
                             int ksnLength = outData[position] & 255;
                             fieldBytes = new byte[(int)System.Math.Ceiling ((double)(((double)ksnLength) / 2.0))];
                             System.Array.Copy((System.Array)outData, position + 1, (System.Array)fieldBytes, 0, fieldBytes.Length);
-                            this.ksn = ByteConverter.hfb(fieldBytes).Substring(0, ksnLength);
+                            this.ksn = ByteConverter.BytesToHex(fieldBytes).Substring(0, ksnLength);
                             position += 1 + fieldBytes.Length;
                         }
                         if ((mask & 0x200) != 0) {
                             this.track1Length = string.Concat((object)(outData[position] & 255));
                             fieldBytes = new byte[80];
                             System.Array.Copy((System.Array)outData, position + 1, (System.Array)fieldBytes, 0, fieldBytes.Length);
-                            this.encTrack1 = ByteConverter.hfb(fieldBytes);
+                            this.encTrack1 = ByteConverter.BytesToHex(fieldBytes);
                             position += 0x51;
                         }
                         if ((mask & 0x100) != 0) {
@@ -356,48 +356,48 @@ internal sealed class PacketDecoder
                             int track2Size = (this.encryptionMode == StringTable.fns(-1170939398)) ? 0x30 : 40;
                             fieldBytes = new byte[track2Size];
                             System.Array.Copy((System.Array)outData, position + 1, (System.Array)fieldBytes, 0, fieldBytes.Length);
-                            this.encTrack2 = ByteConverter.hfb(fieldBytes);
+                            this.encTrack2 = ByteConverter.BytesToHex(fieldBytes);
                             position += 1 + track2Size;
                         }
                         if ((mask & 0x80) != 0) {
                             this.track3Length = string.Concat((object)(outData[position] & 255));
                             fieldBytes = new byte[0x70];
                             System.Array.Copy((System.Array)outData, position + 1, (System.Array)fieldBytes, 0, fieldBytes.Length);
-                            this.encTrack3 = ByteConverter.hfb(fieldBytes);
+                            this.encTrack3 = ByteConverter.BytesToHex(fieldBytes);
                             position += 0x71;
                         }
                         if ((mask & 0x40) != 0) {
                             int panLength = outData[position] & 255;
                             fieldBytes = new byte[10];
                             System.Array.Copy((System.Array)outData, position + 1, (System.Array)fieldBytes, 0, fieldBytes.Length);
-                            this.pan = ByteConverter.hfb(fieldBytes).Substring(0, panLength);
+                            this.pan = ByteConverter.BytesToHex(fieldBytes).Substring(0, panLength);
                         }
                     }
                 }
                 else if (data[0] == 0x61) {
                     int position;
                     position = 0;
-                    this.formatId = ByteConverter.btf(data[position]) ?? string.Empty;
+                    this.formatId = ByteConverter.ByteToHex(data[position]) ?? string.Empty;
                     position++;
                     int length = data[position] & 255;
                     position++;
                     var valueBytes = new byte[length];
                     System.Array.Copy((System.Array)data, position, (System.Array)valueBytes, 0, valueBytes.Length);
-                    System.Collections.Generic.Dictionary<string, string> dictionary = DeviceSession2.ParseKeyValues(ByteConverter.hfb(valueBytes));
-                    this.maskedPan = ByteConverter.btg(ByteConverter.btf(dictionary[StringTable.fns(-1170977848)]));
+                    System.Collections.Generic.Dictionary<string, string> dictionary = DeviceSession2.ParseKeyValues(ByteConverter.BytesToHex(valueBytes));
+                    this.maskedPan = ByteConverter.BytesToText(ByteConverter.HexToBytes(dictionary[StringTable.fns(-1170977848)]));
                     this.additionalData = dictionary[StringTable.fns(-1170978714)];
                     this.serviceCode = dictionary[StringTable.fns(-1170978808)];
                 }
                 else if (data[0] == 100) {
                     int i;
-                    this.formatId = ByteConverter.btf(data[0]) ?? string.Empty;
+                    this.formatId = ByteConverter.ByteToHex(data[0]) ?? string.Empty;
                     var numberText = data[1] & 255;
                     var prefixBytes = new byte[3];
                     System.Array.Copy((System.Array)data, 2, (System.Array)prefixBytes, 0, prefixBytes.Length);
-                    var prefix = ByteConverter.hfb(prefixBytes);
+                    var prefix = ByteConverter.BytesToHex(prefixBytes);
                     var suffixBytes = new byte[2];
                     System.Array.Copy((System.Array)data, 5, (System.Array)suffixBytes, 0, suffixBytes.Length);
-                    var suffix = ByteConverter.hfb(suffixBytes);
+                    var suffix = ByteConverter.BytesToHex(suffixBytes);
                     this.maskedPan = prefix;
                     for (i = 0; i < (numberText - prefix.Length) - suffix.Length; i++) {
                         this.maskedPan += StringTable.fns(-1170970625);
@@ -405,27 +405,27 @@ internal sealed class PacketDecoder
                     this.maskedPan += suffix;
                     var expiryBytes = new byte[2];
                     System.Array.Copy((System.Array)data, 7, (System.Array)expiryBytes, 0, expiryBytes.Length);
-                    this.expiryDate = ByteConverter.hfb(expiryBytes);
+                    this.expiryDate = ByteConverter.BytesToHex(expiryBytes);
                     var randomBytes = new byte[8];
                     System.Array.Copy((System.Array)data, 9, (System.Array)randomBytes, 0, randomBytes.Length);
-                    this.randomNumber = ByteConverter.hfb(randomBytes);
+                    this.randomNumber = ByteConverter.BytesToHex(randomBytes);
                     var ksnBytes = new byte[0x10];
                     System.Array.Copy((System.Array)data, 0x11, (System.Array)ksnBytes, 0, ksnBytes.Length);
-                    this.ksn = ByteConverter.hfb(ksnBytes);
+                    this.ksn = ByteConverter.BytesToHex(ksnBytes);
                     var track2Len = string.Concat((object)(data[0x21] & 255));
                     var track3Len = string.Concat((object)(data[0x22] & 255));
                     this.track2Length = track2Len;
                     this.track3Length = track3Len;
                     var track2Bytes = new byte[0x18];
                     System.Array.Copy((System.Array)data, 0x23, (System.Array)track2Bytes, 0, track2Bytes.Length);
-                    this.encTrack2 = ByteConverter.hfb(track2Bytes);
+                    this.encTrack2 = ByteConverter.BytesToHex(track2Bytes);
                     var track3Bytes = new byte[0x38];
                     System.Array.Copy((System.Array)data, 0x3b, (System.Array)track3Bytes, 0, track3Bytes.Length);
-                    this.encTrack3 = ByteConverter.hfb(track3Bytes);
+                    this.encTrack3 = ByteConverter.BytesToHex(track3Bytes);
                     if (data.Length >= 0x75) {
                         var serviceCodeBytes = new byte[2];
                         System.Array.Copy((System.Array)data, 0x73, (System.Array)serviceCodeBytes, 0, serviceCodeBytes.Length);
-                        this.serviceCode = ByteConverter.hfb(serviceCodeBytes).Substring(0, 3);
+                        this.serviceCode = ByteConverter.BytesToHex(serviceCodeBytes).Substring(0, 3);
                     }
                 }
             }

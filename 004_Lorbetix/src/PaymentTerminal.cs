@@ -92,176 +92,176 @@ internal sealed partial class PaymentTerminal
 	/// </summary>
 	static PaymentTerminal()
 	{
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932602), 0);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932589), 0);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932564), 0);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932558), 0);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932529), 0);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932520), 0);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932523), 0);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932498), 0);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932485), 0);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932492), 0);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932479), 0);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932454), 0);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932457), 0);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932448), 0);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932419), 0);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932426), 0);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932413), 0);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932388), 0);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932375), 0);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170991839), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932382), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932353), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932344), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932347), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932322), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170959221), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932309), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932316), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932303), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932278), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932281), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932272), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932243), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932250), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170932237), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935284), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935271), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170959897), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170958688), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935278), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935249), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935240), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935243), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935218), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935205), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170957209), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170957140), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935212), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935199), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170956892), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170956854), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935174), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935177), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935168), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935139), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935146), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935133), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935108), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935095), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935102), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935073), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935064), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935067), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935042), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935029), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935036), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935023), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934998), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935001), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934992), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934963), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934970), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934957), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934932), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934919), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934926), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934897), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934888), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934891), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934866), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934853), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934860), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934847), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934822), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934825), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934816), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934787), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934794), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935805), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935780), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935767), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935774), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935745), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935736), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935739), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935714), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935701), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935708), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935695), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935670), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935673), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935664), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935635), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935642), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935629), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935604), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935591), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935598), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935569), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935560), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935563), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935538), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935525), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935532), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935519), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935494), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935497), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935488), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935459), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935466), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935453), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935428), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935415), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935422), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935393), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935384), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935387), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935362), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935349), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935356), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935343), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935318), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935321), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170935312), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934259), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934266), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934253), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934228), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934215), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934222), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934193), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934184), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934187), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934162), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934149), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934156), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934143), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934118), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934121), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934112), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934083), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934090), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934077), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934052), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934039), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934046), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934017), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934008), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170934011), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170933986), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170933973), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170933980), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170933967), 2);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170933942), 3);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170933945), 3);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170933936), 3);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170933907), 3);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170933914), 3);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170933901), 3);
-		DictionaryHelper.eua(TagLengths, StringTable.fns(-1170933876), 3);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932602), 0);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932589), 0);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932564), 0);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932558), 0);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932529), 0);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932520), 0);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932523), 0);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932498), 0);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932485), 0);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932492), 0);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932479), 0);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932454), 0);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932457), 0);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932448), 0);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932419), 0);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932426), 0);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932413), 0);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932388), 0);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932375), 0);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170991839), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932382), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932353), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932344), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932347), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932322), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170959221), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932309), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932316), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932303), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932278), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932281), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932272), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932243), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932250), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170932237), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935284), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935271), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170959897), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170958688), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935278), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935249), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935240), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935243), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935218), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935205), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170957209), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170957140), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935212), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935199), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170956892), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170956854), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935174), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935177), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935168), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935139), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935146), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935133), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935108), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935095), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935102), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935073), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935064), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935067), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935042), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935029), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935036), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935023), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934998), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935001), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934992), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934963), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934970), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934957), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934932), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934919), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934926), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934897), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934888), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934891), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934866), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934853), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934860), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934847), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934822), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934825), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934816), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934787), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934794), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935805), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935780), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935767), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935774), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935745), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935736), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935739), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935714), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935701), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935708), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935695), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935670), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935673), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935664), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935635), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935642), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935629), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935604), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935591), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935598), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935569), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935560), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935563), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935538), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935525), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935532), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935519), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935494), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935497), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935488), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935459), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935466), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935453), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935428), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935415), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935422), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935393), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935384), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935387), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935362), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935349), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935356), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935343), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935318), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935321), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170935312), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934259), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934266), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934253), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934228), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934215), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934222), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934193), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934184), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934187), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934162), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934149), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934156), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934143), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934118), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934121), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934112), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934083), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934090), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934077), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934052), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934039), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934046), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934017), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934008), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170934011), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170933986), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170933973), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170933980), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170933967), 2);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170933942), 3);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170933945), 3);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170933936), 3);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170933907), 3);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170933914), 3);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170933901), 3);
+		DictionaryHelper.Put(TagLengths, StringTable.fns(-1170933876), 3);
 	}
 
 	/// <summary>
@@ -608,7 +608,7 @@ internal sealed partial class PaymentTerminal
 	/// </summary>
 	internal void Transmit(OutgoingFrame frame)
 	{
-		if (this.frameSender.dla() != frame.eex || frame.eey == 0)
+		if (this.frameSender.GetCommand() != frame.eex || frame.eey == 0)
 		{
 			if (this.linkMode == LinkMode.BLUETOOTH)
 			{
@@ -620,7 +620,7 @@ internal sealed partial class PaymentTerminal
 			}
 		}
 
-		this.frameSender.hhj(frame);
+		this.frameSender.AddFrame(frame);
 	}
 
 	/// <summary>
@@ -716,8 +716,8 @@ internal sealed partial class PaymentTerminal
 			exponent = TagLengths[currency];
 		}
 
-		byte[] amountBytes = ByteDecoder.fbv(PadAmount(this.amount, exponent));
-		byte[] cashbackBytes = ByteDecoder.fbv(PadAmount(this.cashbackAmount, exponent));
+		byte[] amountBytes = ByteDecoder.ParseHex(PadAmount(this.amount, exponent));
+		byte[] cashbackBytes = ByteDecoder.ParseHex(PadAmount(this.cashbackAmount, exponent));
 
 		MemoryStream stream = new MemoryStream();
 
@@ -730,7 +730,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		byte[] currencyBytes = ByteDecoder.fbv(currency);
+		byte[] currencyBytes = ByteDecoder.ParseHex(currency);
 
 		// Type codes are single bytes written as-is. A type not listed leaves -1, so the amount,
 		// currency and type bytes are left out entirely.
@@ -801,7 +801,7 @@ internal sealed partial class PaymentTerminal
 			}
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 		this.SendPacket(new OutgoingFrame((byte)4, stream.ToArray()));
 		// Cleared after sending so that a later StartTransactionRequest sends command 124 again
 		// instead of replaying the data straight away.
@@ -835,7 +835,7 @@ internal sealed partial class PaymentTerminal
 		byte[] page = new byte[size];
 		Array.Copy(this.pageData, this.pageIndex * 240, page, 0, size);
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		MemoryStream stream = new MemoryStream();
 		stream.WriteByte(commandPrefix);
@@ -885,7 +885,7 @@ internal sealed partial class PaymentTerminal
 		stream.WriteByte((byte)this.pageIndex);
 		stream.Write(page, 0, size);
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame((byte)104, stream.ToArray())))
 		{
@@ -924,7 +924,7 @@ internal sealed partial class PaymentTerminal
 		stream.WriteByte((byte)this.ChunkIndex);
 		stream.Write(chunk, 0, chunk.Length);
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		// The send runs on a new thread after a 100 ms pause, so the method returns before the
 		// chunk is sent. ChunkIndex has already moved on by then.
@@ -965,7 +965,7 @@ internal sealed partial class PaymentTerminal
 
 		MemoryStream stream = new MemoryStream();
 		stream.WriteByte(commandPrefix);
-		byte[] data = ByteDecoder.fbv(payload);
+		byte[] data = ByteDecoder.ParseHex(payload);
 		stream.Write(data, 0, data.Length);
 
 		if (!this.SendPacket(new OutgoingFrame((byte)144, stream.ToArray())))
@@ -986,7 +986,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 		SilentMode = true;
 
 		if (!this.SendPacket(new OutgoingFrame((byte)8, new byte[] { commandPrefix })))
@@ -1101,7 +1101,7 @@ internal sealed partial class PaymentTerminal
 		{
 			try
 			{
-				DictionaryHelper.eua(data, StringTable.fns(-1170964620), false.ToString());
+				DictionaryHelper.Put(data, StringTable.fns(-1170964620), false.ToString());
 				this.GetResultListener().__n9c1bcabdb51dcb78547f21f0(data);
 			}
 			catch (Exception)
@@ -1236,7 +1236,7 @@ internal sealed partial class PaymentTerminal
 				return;
 			}
 
-			string value = DictionaryHelper.eua(PaymentTerminal.DecodeTagMap(text), StringTable.fns(-1170977848));
+			string value = DictionaryHelper.Get(PaymentTerminal.DecodeTagMap(text), StringTable.fns(-1170977848));
 
 			if (value == null)
 			{
@@ -1250,7 +1250,7 @@ internal sealed partial class PaymentTerminal
 			// string.
 			while (value.EndsWith(StringTable.fns(-1170970625)))
 			{
-				value = DictionaryHelper.eua(value, 0, value.Length - 1);
+				value = DictionaryHelper.Substring(value, 0, value.Length - 1);
 			}
 
 			this.GetListener().__n10f1cd21146c19a00a396456(true, value);
@@ -1431,7 +1431,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 		SilentMode = false;
 
 		if (!this.SendPacket(new OutgoingFrame((byte)8, new byte[] { commandPrefix })))
@@ -1573,7 +1573,7 @@ internal sealed partial class PaymentTerminal
 		}
 		else
 		{
-			this.frameSender.hhk();
+			this.frameSender.Reset();
 
 			if (!this.SendPacket(new OutgoingFrame((byte)124, new byte[] { commandPrefix })))
 			{
@@ -1595,7 +1595,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 		this.amountRequested = false;
 		this.amount = StringTable.fns(-1170984096);
 		this.cashbackAmount = StringTable.fns(-1170984096);
@@ -1614,7 +1614,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame((byte)122, new byte[] { commandPrefix })))
 		{
@@ -1670,7 +1670,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame((byte)122, stream.ToArray())))
 		{
@@ -1685,7 +1685,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame((byte)250, new byte[] { commandPrefix })))
 		{
@@ -1700,7 +1700,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame((byte)126, (byte[])null)))
 		{
@@ -1715,7 +1715,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame((byte)112, new byte[] { commandPrefix })))
 		{
@@ -1735,7 +1735,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		bool sent;
 
@@ -1745,7 +1745,7 @@ internal sealed partial class PaymentTerminal
 
 			try
 			{
-				object value = DictionaryHelper.eua(options, StringTable.fns(-1170977832));
+				object value = DictionaryHelper.Get(options, StringTable.fns(-1170977832));
 
 				if (value != null)
 				{
@@ -1792,7 +1792,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame((byte)10, new byte[] { 254 })))
 		{
@@ -1807,7 +1807,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame((byte)10, new byte[] { 255 })))
 		{
@@ -1822,7 +1822,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame((byte)114, new byte[] { commandPrefix })))
 		{
@@ -1844,7 +1844,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame((byte)116, new byte[] { commandPrefix })))
 		{
@@ -1863,7 +1863,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (data.Length % 16 != 0)
 		{
@@ -1871,7 +1871,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.pageData = ByteDecoder.fbv(data);
+		this.pageData = ByteDecoder.ParseHex(data);
 		this.pageIndex = 0;
 		this.SendNextDataPage();
 	}
@@ -1883,7 +1883,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame((byte)38, new byte[] { commandPrefix })))
 		{
@@ -1898,7 +1898,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame((byte)40, new byte[] { commandPrefix })))
 		{
@@ -1922,13 +1922,13 @@ internal sealed partial class PaymentTerminal
 		string data = string.Empty;
 		int length = 0;
 
-		if (options.ContainsKey(dataKey) && DictionaryHelper.eua(options, dataKey) is string)
+		if (options.ContainsKey(dataKey) && DictionaryHelper.Get(options, dataKey) is string)
 		{
-			data = (string)DictionaryHelper.eua(options, dataKey);
+			data = (string)DictionaryHelper.Get(options, dataKey);
 
 			if (options.ContainsKey(lengthKey))
 			{
-				object lengthValue = DictionaryHelper.eua(options, lengthKey);
+				object lengthValue = DictionaryHelper.Get(options, lengthKey);
 
 				if (lengthValue is string)
 				{
@@ -1967,14 +1967,14 @@ internal sealed partial class PaymentTerminal
 
 		ManualEntry = !options.ContainsKey(lengthKey);
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		MemoryStream stream = new MemoryStream();
 		// The length is sent as 2 big-endian bytes. For example, 300 gives 0x01 0x2C. Values above
 		// 65535 lose their high bits.
 		stream.WriteByte((byte)(length >> 8 & 255));
 		stream.WriteByte((byte)(length & 255));
-		byte[] payload = ByteDecoder.fbv(data);
+		byte[] payload = ByteDecoder.ParseHex(data);
 		stream.Write(payload, 0, payload.Length);
 
 		if (!this.SendPacket(new OutgoingFrame((byte)120, stream.ToArray())))
@@ -1995,12 +1995,12 @@ internal sealed partial class PaymentTerminal
 
 		ManualEntry = false;
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		MemoryStream stream = new MemoryStream();
 		stream.WriteByte((byte)(length >> 8 & 255));
 		stream.WriteByte((byte)(length & 255));
-		byte[] payload = ByteDecoder.fbv(data);
+		byte[] payload = ByteDecoder.ParseHex(data);
 		stream.Write(payload, 0, payload.Length);
 
 		if (!this.SendPacket(new OutgoingFrame((byte)120, stream.ToArray())))
@@ -2021,13 +2021,13 @@ internal sealed partial class PaymentTerminal
 
 		ManualEntry = true;
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		int length = 0;
 		MemoryStream stream = new MemoryStream();
 		stream.WriteByte((byte)(length >> 8 & 255));
 		stream.WriteByte((byte)(length & 255));
-		byte[] payload = ByteDecoder.fbv(data);
+		byte[] payload = ByteDecoder.ParseHex(data);
 		stream.Write(payload, 0, payload.Length);
 
 		if (!this.SendPacket(new OutgoingFrame((byte)120, stream.ToArray())))
@@ -2048,17 +2048,17 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		string tagData = DictionaryHelper.eua(options, StringTable.fns(-1170988194));
-		string keyIndexText = DictionaryHelper.eua(options, StringTable.fns(-1170952599));
-		string keyText = DictionaryHelper.eua(options, StringTable.fns(-1170952295));
-		string checkText = DictionaryHelper.eua(options, StringTable.fns(-1170952299));
+		string tagData = DictionaryHelper.Get(options, StringTable.fns(-1170988194));
+		string keyIndexText = DictionaryHelper.Get(options, StringTable.fns(-1170952599));
+		string keyText = DictionaryHelper.Get(options, StringTable.fns(-1170952295));
+		string checkText = DictionaryHelper.Get(options, StringTable.fns(-1170952299));
 
 		if (tagData != null && !tagData.Equals(string.Empty, StringComparison.OrdinalIgnoreCase))
 		{
-			this.frameSender.hhk();
+			this.frameSender.Reset();
 
 			string hex = string.Empty;
-			object value = DictionaryHelper.eua(options, StringTable.fns(-1170988194));
+			object value = DictionaryHelper.Get(options, StringTable.fns(-1170988194));
 
 			if (value != null)
 			{
@@ -2082,7 +2082,7 @@ internal sealed partial class PaymentTerminal
 			}
 
 			MemoryStream tagStream = new MemoryStream();
-			byte[] tagBytes = ByteDecoder.fbv(hex);
+			byte[] tagBytes = ByteDecoder.ParseHex(hex);
 			tagStream.WriteByte(commandPrefix);
 			tagStream.Write(tagBytes, 0, tagBytes.Length);
 
@@ -2125,7 +2125,7 @@ internal sealed partial class PaymentTerminal
 
 		try
 		{
-			key = ByteDecoder.fbv(keyText);
+			key = ByteDecoder.ParseHex(keyText);
 
 			if (key.Length != 16)
 			{
@@ -2143,7 +2143,7 @@ internal sealed partial class PaymentTerminal
 
 		try
 		{
-			check = ByteDecoder.fbv(checkText);
+			check = ByteDecoder.ParseHex(checkText);
 
 			if (check.Length != 3)
 			{
@@ -2157,12 +2157,12 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		MemoryStream stream = new MemoryStream();
 		// The header is a fixed tag followed by a one-byte length covering the index, key and
 		// check. With the sizes checked above, that is 1 + 16 + 3 = 20.
-		byte[] header = ByteDecoder.fbv(StringTable.fns(-1170939922) + ByteDecoder.fbv((byte)(1 + key.Length + check.Length)));
+		byte[] header = ByteDecoder.ParseHex(StringTable.fns(-1170939922) + ByteDecoder.ToHex((byte)(1 + key.Length + check.Length)));
 		stream.WriteByte(commandPrefix);
 		stream.Write(header, 0, header.Length);
 		stream.WriteByte((byte)(keyIndex & 255));
@@ -2185,7 +2185,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		bool sent;
 
@@ -2212,7 +2212,7 @@ internal sealed partial class PaymentTerminal
 	/// </summary>
 	private static bool AppendField(Dictionary<string, object> options, string key, string encoding, int requiredLength, ref string hex)
 	{
-		object value = DictionaryHelper.eua(options, key);
+		object value = DictionaryHelper.Get(options, key);
 
 		if (value == null)
 		{
@@ -2248,10 +2248,10 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		StartMode mode;
-		object modeValue = DictionaryHelper.eua(options, StringTable.fns(-1170987334));
+		object modeValue = DictionaryHelper.Get(options, StringTable.fns(-1170987334));
 
 		// A missing mode, an empty string or the default text all mean START. Any other type or
 		// text is rejected.
@@ -2289,7 +2289,7 @@ internal sealed partial class PaymentTerminal
 
 		bool sent;
 
-		if (CompareBytes(DeviceId, ByteDecoder.fbv(StringTable.fns(-1170939905))) >= 0)
+		if (CompareBytes(DeviceId, ByteDecoder.ParseHex(StringTable.fns(-1170939905))) >= 0)
 		{
 			string hex = string.Empty;
 			hex += MessageCodec.FormatField(100, EncodedStrings.EncodedText078);
@@ -2315,15 +2315,15 @@ internal sealed partial class PaymentTerminal
 					return;
 				}
 
-				object first = DictionaryHelper.eua(options, StringTable.fns(-1170985486));
-				object second = DictionaryHelper.eua(options, StringTable.fns(-1170988543));
+				object first = DictionaryHelper.Get(options, StringTable.fns(-1170985486));
+				object second = DictionaryHelper.Get(options, StringTable.fns(-1170988543));
 
 				// The four values are combined into one record, but only when at least one of the
 				// first two is present.
 				if (first != null || second != null)
 				{
-					object third = DictionaryHelper.eua(options, StringTable.fns(-1170988524));
-					object fourth = DictionaryHelper.eua(options, StringTable.fns(-1170985596));
+					object third = DictionaryHelper.Get(options, StringTable.fns(-1170988524));
+					object fourth = DictionaryHelper.Get(options, StringTable.fns(-1170985596));
 					string record = MessageCodec.BuildTransactionRecord(first, second, third, fourth);
 
 					if (record == null)
@@ -2409,7 +2409,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		byte[] data = new byte[1];
 		data[0] = (byte)(slot + 1);
@@ -2427,7 +2427,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame((byte)6, new byte[1])))
 		{
@@ -2445,7 +2445,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		byte value = enabled ? (byte)0 : (byte)1;
 
@@ -2462,7 +2462,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		bool sent;
 
@@ -2474,7 +2474,7 @@ internal sealed partial class PaymentTerminal
 				return;
 			}
 
-			sent = this.SendPacket(new OutgoingFrame((byte)18, ByteDecoder.fbv(data)));
+			sent = this.SendPacket(new OutgoingFrame((byte)18, ByteDecoder.ParseHex(data)));
 		}
 		else
 		{
@@ -2494,7 +2494,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		byte value = 0;
 
@@ -2516,7 +2516,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame((byte)28, new byte[] { 2 })))
 		{
@@ -2559,7 +2559,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame((byte)128, data)))
 		{
@@ -2574,7 +2574,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		bool sent;
 
@@ -2600,7 +2600,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		bool sent;
 
@@ -2636,7 +2636,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		MemoryStream stream = new MemoryStream();
 		stream.WriteByte(commandPrefix);
@@ -2695,7 +2695,7 @@ internal sealed partial class PaymentTerminal
 		{
 			// A missing or non-string value gives null or throws. Null then fails on .Length
 			// below, with no error reported first.
-			currency = (string)DictionaryHelper.eua(options, StringTable.fns(-1170988524));
+			currency = (string)DictionaryHelper.Get(options, StringTable.fns(-1170988524));
 		}
 		catch (Exception)
 		{
@@ -2705,7 +2705,7 @@ internal sealed partial class PaymentTerminal
 
 		try
 		{
-			elements = (DataElement[])DictionaryHelper.eua(options, StringTable.fns(-1170985528));
+			elements = (DataElement[])DictionaryHelper.Get(options, StringTable.fns(-1170985528));
 		}
 		catch (Exception)
 		{
@@ -2717,7 +2717,7 @@ internal sealed partial class PaymentTerminal
 		{
 			try
 			{
-				level = (SecurityLevel)DictionaryHelper.eua(options, StringTable.fns(-1170991099));
+				level = (SecurityLevel)DictionaryHelper.Get(options, StringTable.fns(-1170991099));
 			}
 			catch (Exception)
 			{
@@ -2736,7 +2736,7 @@ internal sealed partial class PaymentTerminal
 		try
 		{
 			// After left-padding, the currency must convert to exactly 2 bytes, so 4 hex digits.
-			currencyBytes = ByteDecoder.fbv(currency);
+			currencyBytes = ByteDecoder.ParseHex(currency);
 
 			if (currencyBytes.Length != 2)
 			{
@@ -2792,7 +2792,7 @@ internal sealed partial class PaymentTerminal
 		// The security byte is added only on devices at or above a fixed version, and only when
 		// the caller supplied the key. Otherwise the device receives no level byte, even though a
 		// default of LOW is held here.
-		if (CompareBytes(DeviceId, ByteDecoder.fbv(StringTable.fns(-1170940920))) >= 0 && options.ContainsKey(StringTable.fns(-1170991099)))
+		if (CompareBytes(DeviceId, ByteDecoder.ParseHex(StringTable.fns(-1170940920))) >= 0 && options.ContainsKey(StringTable.fns(-1170991099)))
 		{
 			if (level == SecurityLevel.LOW)
 			{
@@ -2880,7 +2880,7 @@ internal sealed partial class PaymentTerminal
 		known.Add(StringTable.fns(-1170956082));
 		known.Add(StringTable.fns(-1170956067));
 
-		return known.Any(candidate => DictionaryHelper.eua(tag, candidate));
+		return known.Any(candidate => DictionaryHelper.AreEqual(tag, candidate));
 	}
 
 	/// <summary>
@@ -2947,7 +2947,7 @@ internal sealed partial class PaymentTerminal
 
 			if (IsKnownTag(tag, false))
 			{
-				string value = DictionaryHelper.eua(parsed, tag);
+				string value = DictionaryHelper.Get(parsed, tag);
 				string error = null;
 
 				if (tag.Equals(StringTable.fns(-1170955275), StringComparison.OrdinalIgnoreCase))
@@ -3033,12 +3033,12 @@ internal sealed partial class PaymentTerminal
 			}
 		}
 
-		byte[] payload = ByteDecoder.fbv(tags);
+		byte[] payload = ByteDecoder.ParseHex(tags);
 		MemoryStream stream = new MemoryStream();
 		stream.WriteByte(commandPrefix);
 		stream.Write(payload, 0, payload.Length);
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame((byte)70, stream.ToArray())))
 		{
@@ -3105,12 +3105,12 @@ internal sealed partial class PaymentTerminal
 			}
 		}
 
-		byte[] payload = ByteDecoder.fbv(tag);
+		byte[] payload = ByteDecoder.ParseHex(tag);
 		MemoryStream stream = new MemoryStream();
 		stream.WriteByte(commandPrefix);
 		stream.Write(payload, 0, payload.Length);
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame((byte)72, stream.ToArray())))
 		{
@@ -3129,7 +3129,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 		DecodeEnabled = false;
 
 		if (!this.SendPacket(new OutgoingFrame((byte)44, new byte[] { commandPrefix })))
@@ -3145,7 +3145,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 		DecodeEnabled = true;
 
 		if (!this.SendPacket(new OutgoingFrame((byte)44, new byte[] { commandPrefix })))
@@ -3161,7 +3161,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame((byte)110, new byte[] { commandPrefix })))
 		{
@@ -3197,9 +3197,9 @@ internal sealed partial class PaymentTerminal
 
 		MemoryStream stream = new MemoryStream();
 		stream.WriteByte(commandPrefix);
-		stream.Write(ByteDecoder.fbv(hex), 0, hex.Length / 2);
+		stream.Write(ByteDecoder.ParseHex(hex), 0, hex.Length / 2);
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame(command, stream.ToArray())))
 		{
@@ -3221,7 +3221,7 @@ internal sealed partial class PaymentTerminal
 		}
 
 		Dictionary<string, string> fields = new Dictionary<string, string>();
-		DictionaryHelper.eua(fields, StringTable.fns(-1170952603), value);
+		DictionaryHelper.Put(fields, StringTable.fns(-1170952603), value);
 
 		if (!MessageCodec.HasRequiredFields(fields))
 		{
@@ -3239,8 +3239,8 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		string first = DictionaryHelper.eua(fields, StringTable.fns(-1170952609));
-		string second = DictionaryHelper.eua(fields, StringTable.fns(-1170952599));
+		string first = DictionaryHelper.Get(fields, StringTable.fns(-1170952609));
+		string second = DictionaryHelper.Get(fields, StringTable.fns(-1170952599));
 
 		if (first == null || second == null)
 		{
@@ -3279,13 +3279,13 @@ internal sealed partial class PaymentTerminal
 		}
 
 		string hex = string.Empty;
-		hex = AppendTlv(hex, EncodedStrings.EncodedText133, record.eeb);
-		hex = AppendTlv(hex, EncodedStrings.EncodedText134, record.eec);
-		hex = AppendTlv(hex, EncodedStrings.EncodedText012, record.eed);
-		hex = AppendTlv(hex, EncodedStrings.EncodedText136, record.eee);
-		hex = AppendTlv(hex, EncodedStrings.EncodedText139, record.eeh);
-		hex = AppendTlv(hex, EncodedStrings.EncodedText137, record.eef);
-		hex = AppendTlv(hex, EncodedStrings.EncodedText138, record.eeg);
+		hex = AppendTlv(hex, EncodedStrings.EncodedText133, record.CapkRid);
+		hex = AppendTlv(hex, EncodedStrings.EncodedText134, record.CapkIndex);
+		hex = AppendTlv(hex, EncodedStrings.EncodedText012, record.CapkHashAlgorithm);
+		hex = AppendTlv(hex, EncodedStrings.EncodedText136, record.CapkExponent);
+		hex = AppendTlv(hex, EncodedStrings.EncodedText139, record.CapkExpiryDate);
+		hex = AppendTlv(hex, EncodedStrings.EncodedText137, record.CapkModulus);
+		hex = AppendTlv(hex, EncodedStrings.EncodedText138, record.CapkChecksum);
 
 		if (!MessageCodec.IsValidHex(hex))
 		{
@@ -3295,7 +3295,7 @@ internal sealed partial class PaymentTerminal
 
 		// receiptData is static, so a second structured request started before the first finishes
 		// replaces the pages the first is still sending.
-		receiptData = ByteDecoder.fbv(hex);
+		receiptData = ByteDecoder.ParseHex(hex);
 		this.pageIndex = 0;
 		this.SendNextReceiptPage();
 	}
@@ -3307,7 +3307,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		if (!this.SendPacket(new OutgoingFrame((byte)106, new byte[] { commandPrefix })))
 		{
@@ -3337,7 +3337,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.frameSender.hhk();
+		this.frameSender.Reset();
 
 		string hex = string.Empty;
 

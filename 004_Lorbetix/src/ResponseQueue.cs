@@ -18,17 +18,17 @@ internal sealed class ResponseQueue : ReplyBuffer
         this.owner = owner;
     }
 
-    internal byte hid()
+    internal byte GetCommand()
     {
         return Command;
     }
 
-    internal void etv()
+    internal void Reset()
     {
         Clear();
     }
 
-    internal void etv(Frame frame)
+    internal void AddFrame(Frame frame)
     {
         Add(frame.bdf(), frame.bdg(), frame.GetData());
     }

@@ -9,7 +9,7 @@ internal static class StringUtil
     /// <summary>
     /// Puts the value under the key, replacing any earlier value.
     /// </summary>
-    internal static void foz<T>(Dictionary<string, T> map, string key, T value)
+    internal static void Put<T>(Dictionary<string, T> map, string key, T value)
     {
         map[key] = value;
     }
@@ -17,7 +17,7 @@ internal static class StringUtil
     /// <summary>
     /// The text from index start up to, not including, index end.
     /// </summary>
-    internal static string foz(string text, int start, int end)
+    internal static string Slice(string text, int start, int end)
     {
         return text.Substring(start, end - start);
     }
@@ -25,7 +25,7 @@ internal static class StringUtil
     /// <summary>
     /// The value under the key, or the type's default when the map or the key is missing.
     /// </summary>
-    internal static T foz<T>(Dictionary<string, T> map, string key)
+    internal static T Get<T>(Dictionary<string, T> map, string key)
     {
         T value;
         if (map == null || key == null || !map.TryGetValue(key, out value))
@@ -35,17 +35,17 @@ internal static class StringUtil
         return value;
     }
 
-    internal static int foz(List<string> list)
+    internal static int GetCount(List<string> list)
     {
         return list.Count;
     }
 
-    internal static string foz(List<string> list, int index)
+    internal static string ItemAt(List<string> list, int index)
     {
         return list[index];
     }
 
-    internal static int foz(string text)
+    internal static int GetLength(string text)
     {
         return text.Length;
     }
@@ -53,39 +53,39 @@ internal static class StringUtil
     /// <summary>
     /// Ordinal equality; two nulls are equal.
     /// </summary>
-    internal static bool foz(string first, string second)
+    internal static bool IsEqual(string first, string second)
     {
         return string.Equals(first, second);
     }
 
     internal static T GetValue<T>(Dictionary<string, T> map, string key)
     {
-        return foz(map, key);
+        return Get(map, key);
     }
 
     internal static string GetItem(List<string> list, int index)
     {
-        return foz(list, index);
+        return ItemAt(list, index);
     }
 
     internal static bool AreEqual(string first, string second)
     {
-        return foz(first, second);
+        return IsEqual(first, second);
     }
 
     internal static bool EqualsText(string first, string second)
     {
-        return foz(first, second);
+        return IsEqual(first, second);
     }
 
-    internal static bool fpa(string first, string second)
+    internal static bool SameText(string first, string second)
     {
-        return foz(first, second);
+        return IsEqual(first, second);
     }
 
     internal static bool Matches(string first, string second)
     {
-        return foz(first, second);
+        return IsEqual(first, second);
     }
 
     /// <summary>
@@ -98,15 +98,15 @@ internal static class StringUtil
 
     internal static string Substring(string text, int start, int end)
     {
-        return foz(text, start, end);
+        return Slice(text, start, end);
     }
 
-    internal static bool hkq(Dictionary<string, object> map, string key)
+    internal static bool ContainsKey(Dictionary<string, object> map, string key)
     {
         return map.ContainsKey(key);
     }
 
-    internal static void hkr(Dictionary<string, object> map, string key)
+    internal static void RemoveKey(Dictionary<string, object> map, string key)
     {
         map.Remove(key);
     }
@@ -114,27 +114,27 @@ internal static class StringUtil
 
 internal static class KeyValueHelper
 {
-    internal static void aby(Dictionary<string, string> map, string key, string value)
+    internal static void PutText(Dictionary<string, string> map, string key, string value)
     {
-        StringUtil.foz(map, key, value);
+        StringUtil.Put(map, key, value);
     }
 
-    internal static string aby(string text, int start, int end)
+    internal static string Substring(string text, int start, int end)
     {
-        return StringUtil.foz(text, start, end);
+        return StringUtil.Slice(text, start, end);
     }
 
-    internal static T aby<T>(Dictionary<string, T> map, string key)
+    internal static T Get<T>(Dictionary<string, T> map, string key)
     {
-        return StringUtil.foz(map, key);
+        return StringUtil.Get(map, key);
     }
 
-    internal static void aby<T>(Dictionary<string, T> map, string key, T value)
+    internal static void Put<T>(Dictionary<string, T> map, string key, T value)
     {
-        StringUtil.foz(map, key, value);
+        StringUtil.Put(map, key, value);
     }
 
-    internal static bool aby(string first, string second)
+    internal static bool AreEqual(string first, string second)
     {
         return StringUtil.AreEqual(first, second);
     }
@@ -147,33 +147,33 @@ internal static class DictionaryHelper3
 {
     internal static T Get<T>(Dictionary<string, T> map, string key)
     {
-        return StringUtil.foz(map, key);
+        return StringUtil.Get(map, key);
     }
 
     internal static void Set<T>(Dictionary<string, T> map, string key, T value)
     {
-        StringUtil.foz(map, key, value);
+        StringUtil.Put(map, key, value);
     }
 }
 
 internal static class DictionaryHelper
 {
-    internal static void eua<T>(Dictionary<string, T> map, string key, T value)
+    internal static void Put<T>(Dictionary<string, T> map, string key, T value)
     {
-        StringUtil.foz(map, key, value);
+        StringUtil.Put(map, key, value);
     }
 
-    internal static T eua<T>(Dictionary<string, T> map, string key)
+    internal static T Get<T>(Dictionary<string, T> map, string key)
     {
-        return StringUtil.foz(map, key);
+        return StringUtil.Get(map, key);
     }
 
-    internal static string eua(string text, int start, int end)
+    internal static string Substring(string text, int start, int end)
     {
-        return StringUtil.foz(text, start, end);
+        return StringUtil.Slice(text, start, end);
     }
 
-    internal static bool eua(string first, string second)
+    internal static bool AreEqual(string first, string second)
     {
         return StringUtil.AreEqual(first, second);
     }

@@ -865,28 +865,28 @@ internal sealed class TlvCodec2 {
                 if (HasValue (value)) {
                     if (!IsValidHex (value)) {
                         host.Log (LogLevel.ERROR_LOGIN, ReaderMessages.MessageText07 + StringTable.fns (-1170988880) + key);
-                        response.bil (CommandResponse.ResultCode.ERROR);
-                        response.bil (ReaderMessages.MessageText07 + StringTable.fns (-1170988880) + key);
+                        response.SetCode (CommandResponse.ResultCode.ERROR);
+                        response.SetText (ReaderMessages.MessageText07 + StringTable.fns (-1170988880) + key);
                         return response;
                     }
                 }
                 else {
                     value = String.Empty;
                 }
-                response.bil (CommandResponse.ResultCode.OK);
-                response.bil (tag + EncodeLength (value.Length / 2) + value);
+                response.SetCode (CommandResponse.ResultCode.OK);
+                response.SetText (tag + EncodeLength (value.Length / 2) + value);
                 return response;
             }
             else {
                 if (!IsValidHex (value)) {
                     host.Log (LogLevel.ERROR_LOGIN, ReaderMessages.MessageText07 + StringTable.fns (-1170988880) + key);
-                    response.bil (CommandResponse.ResultCode.ERROR);
-                    response.bil (ReaderMessages.MessageText07 + StringTable.fns (-1170988880) + key);
+                    response.SetCode (CommandResponse.ResultCode.ERROR);
+                    response.SetText (ReaderMessages.MessageText07 + StringTable.fns (-1170988880) + key);
                     return response;
                 }
 
-                response.bil (CommandResponse.ResultCode.OK);
-                response.bil (tag + EncodeLength (value.Length / 2) + value);
+                response.SetCode (CommandResponse.ResultCode.OK);
+                response.SetText (tag + EncodeLength (value.Length / 2) + value);
                 return response;
             }
         }
@@ -898,8 +898,8 @@ internal sealed class TlvCodec2 {
             }
             else {
                 host.Log (LogLevel.ERROR_LOGIN, key + StringTable.fns (-1170988880) + ReaderMessages.MessageText06);
-                response.bil (CommandResponse.ResultCode.ERROR);
-                response.bil (key + StringTable.fns (-1170988880) + ReaderMessages.MessageText06);
+                response.SetCode (CommandResponse.ResultCode.ERROR);
+                response.SetText (key + StringTable.fns (-1170988880) + ReaderMessages.MessageText06);
                 return response;
             }
         }
@@ -2118,46 +2118,46 @@ internal sealed class TlvCodec2 {
         entries = new List<CapkEntry> ();
         for (index = 0; index < nodes.Count; index++) {
             node = nodes[index];
-            if (node.afg.Equals (ResourceKeys.LookupText177, StringComparison.OrdinalIgnoreCase)) {
-                List<TlvNode> children = node.afk;
+            if (node.Tag.Equals (ResourceKeys.LookupText177, StringComparison.OrdinalIgnoreCase)) {
+                List<TlvNode> children = node.Children;
                 entry = new CapkEntry ();
                 for (childIndex = 0; childIndex < children.Count; childIndex++) {
                     child = children[childIndex];
-                    if (child.afg.Equals (ResourceKeys.LookupText185, StringComparison.OrdinalIgnoreCase)) {
-                        entry.fco = child.afi;
+                    if (child.Tag.Equals (ResourceKeys.LookupText185, StringComparison.OrdinalIgnoreCase)) {
+                        entry.EntryKeyType = child.ValueHex;
                     }
-                    else if (child.afg.Equals (ResourceKeys.LookupText186, StringComparison.OrdinalIgnoreCase)) {
-                        entry.fcp = child.afi;
+                    else if (child.Tag.Equals (ResourceKeys.LookupText186, StringComparison.OrdinalIgnoreCase)) {
+                        entry.EntryRid = child.ValueHex;
                     }
-                    else if (child.afg.Equals (ResourceKeys.LookupText188, StringComparison.OrdinalIgnoreCase)) {
-                        entry.fcr = child.afi;
+                    else if (child.Tag.Equals (ResourceKeys.LookupText188, StringComparison.OrdinalIgnoreCase)) {
+                        entry.EntryExponent = child.ValueHex;
                         // Only the first 3 bytes are kept, so longer values are cut on the right.
-                        if (entry.fcr.Length > 6) {
-                            entry.fcr = entry.fcr.Substring (0, 6);
+                        if (entry.EntryExponent.Length > 6) {
+                            entry.EntryExponent = entry.EntryExponent.Substring (0, 6);
                         }
                     }
-                    else if (child.afg.Equals (ResourceKeys.LookupText189, StringComparison.OrdinalIgnoreCase)) {
-                        entry.fcs = child.afi;
+                    else if (child.Tag.Equals (ResourceKeys.LookupText189, StringComparison.OrdinalIgnoreCase)) {
+                        entry.EntryModulus = child.ValueHex;
                     }
-                    else if (child.afg.Equals (ResourceKeys.LookupText190, StringComparison.OrdinalIgnoreCase)) {
-                        entry.fct = child.afi;
+                    else if (child.Tag.Equals (ResourceKeys.LookupText190, StringComparison.OrdinalIgnoreCase)) {
+                        entry.EntryChecksum = child.ValueHex;
                     }
-                    else if (child.afg.Equals (ResourceKeys.LookupText191, StringComparison.OrdinalIgnoreCase)) {
-                        entry.fcu = child.afi;
+                    else if (child.Tag.Equals (ResourceKeys.LookupText191, StringComparison.OrdinalIgnoreCase)) {
+                        entry.EntryExpiryDate = child.ValueHex;
                     }
-                    else if (child.afg.Equals (ResourceKeys.LookupText25, StringComparison.OrdinalIgnoreCase)) {
-                        entry.fcq = child.afi;
+                    else if (child.Tag.Equals (ResourceKeys.LookupText25, StringComparison.OrdinalIgnoreCase)) {
+                        entry.EntryIndex = child.ValueHex;
                         // Only the last byte is kept, so "0001" becomes "01".
-                        if (entry.fcq.Length > 2) {
-                            entry.fcq = entry.fcq.Substring (entry.fcq.Length - 2);
+                        if (entry.EntryIndex.Length > 2) {
+                            entry.EntryIndex = entry.EntryIndex.Substring (entry.EntryIndex.Length - 2);
                         }
                     }
                 }
 
                 entries.Add (entry);
             }
-            else if (node.afg.Equals (ResourceKeys.LookupText176, StringComparison.OrdinalIgnoreCase)) {
-                entries.AddRange (ParseEmvTags (node.afk));
+            else if (node.Tag.Equals (ResourceKeys.LookupText176, StringComparison.OrdinalIgnoreCase)) {
+                entries.AddRange (ParseEmvTags (node.Children));
             }
         }
 
@@ -2174,17 +2174,17 @@ internal sealed class TlvCodec2 {
         Dictionary<String, String> result = new Dictionary<String, String> ();
         for (index = 0; index < nodes.Count; index++) {
             TlvNode node = nodes[index];
-            if (node.afg.Equals (ResourceKeys.LookupText175, StringComparison.OrdinalIgnoreCase)) {
-                List<TlvNode> children = node.afk;
+            if (node.Tag.Equals (ResourceKeys.LookupText175, StringComparison.OrdinalIgnoreCase)) {
+                List<TlvNode> children = node.Children;
                 String key = String.Empty;
                 String value = String.Empty;
                 for (childIndex = 0; childIndex < children.Count; childIndex++) {
                     child = children[childIndex];
-                    if (child.afg.Equals (ResourceKeys.LookupText109, StringComparison.OrdinalIgnoreCase)) {
-                        key = child.afi;
+                    if (child.Tag.Equals (ResourceKeys.LookupText109, StringComparison.OrdinalIgnoreCase)) {
+                        key = child.ValueHex;
                     }
-                    else if (child.afg.Equals (ResourceKeys.LookupText23, StringComparison.OrdinalIgnoreCase)) {
-                        value = child.afi;
+                    else if (child.Tag.Equals (ResourceKeys.LookupText23, StringComparison.OrdinalIgnoreCase)) {
+                        value = child.ValueHex;
                     }
                 }
                 result.Add (key, value);
@@ -2973,43 +2973,43 @@ internal sealed class TlvCodec2 {
     /// it may be any even length but not empty. A null field throws NullReferenceException.
     /// </summary>
     internal static Boolean IsValidKeySet (CapkEntry entry) {
-        if (entry.fco.Length != 2) {
+        if (entry.EntryKeyType.Length != 2) {
             return false;
         }
-        if (entry.fcp.Length != 10) {
+        if (entry.EntryRid.Length != 10) {
             return false;
         }
-        if (entry.fcr.Length != 2 && entry.fcr.Length != 6) {
+        if (entry.EntryExponent.Length != 2 && entry.EntryExponent.Length != 6) {
             return false;
         }
-        if (entry.fct.Length != 40) {
+        if (entry.EntryChecksum.Length != 40) {
             return false;
         }
-        if (entry.fcu.Length != 4) {
+        if (entry.EntryExpiryDate.Length != 4) {
             return false;
         }
-        if (entry.fcq.Length != 2) {
+        if (entry.EntryIndex.Length != 2) {
             return false;
         }
-        if (!IsValidHex (entry.fco)) {
+        if (!IsValidHex (entry.EntryKeyType)) {
             return false;
         }
-        if (!IsValidHex (entry.fcp)) {
+        if (!IsValidHex (entry.EntryRid)) {
             return false;
         }
-        if (!IsValidHex (entry.fcr)) {
+        if (!IsValidHex (entry.EntryExponent)) {
             return false;
         }
-        if (!IsValidHex (entry.fct)) {
+        if (!IsValidHex (entry.EntryChecksum)) {
             return false;
         }
-        if (!IsValidHex (entry.fcu)) {
+        if (!IsValidHex (entry.EntryExpiryDate)) {
             return false;
         }
-        if (!IsValidHex (entry.fcq)) {
+        if (!IsValidHex (entry.EntryIndex)) {
             return false;
         }
-        if (!IsValidHex (entry.fcs)) {
+        if (!IsValidHex (entry.EntryModulus)) {
             return false;
         }
 
@@ -3078,7 +3078,7 @@ internal sealed class TlvCodec2 {
     /// is bad, the plain concatenation is returned instead of a hash.
     /// </summary>
     internal static String ComputeKeyDigest (CapkEntry entry) {
-        String hash = entry.fcp + entry.fcq + entry.fcs + entry.fcr;
+        String hash = entry.EntryRid + entry.EntryIndex + entry.EntryModulus + entry.EntryExponent;
 
         try {
             SHA1 md = new SHA1CryptoServiceProvider ();

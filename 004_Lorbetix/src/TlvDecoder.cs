@@ -20,25 +20,25 @@ internal sealed class TlvDecoder
         {
             entry = nodes[i];
             fieldName = string.Empty;
-            KeyValueHelper.aby(result, entry.fna.ToUpper(), entry.fnc.ToUpper());
-            KeyValueHelper.aby(result, entry.fna.ToLower(), entry.fnc.ToUpper());
-            if (entry.fna.Equals(StringTable.fns(-1170958871), System.StringComparison.OrdinalIgnoreCase))
+            KeyValueHelper.PutText(result, entry.EntryTag.ToUpper(), entry.EntryValue.ToUpper());
+            KeyValueHelper.PutText(result, entry.EntryTag.ToLower(), entry.EntryValue.ToUpper());
+            if (entry.EntryTag.Equals(StringTable.fns(-1170958871), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170951754);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170958880), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170958880), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170958853);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961920), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961920), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170961893);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961876), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961876), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170961881);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961844), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961844), System.StringComparison.OrdinalIgnoreCase))
             {
                 if (FindNodeRecursive(nodes, StringTable.fns(-1170961849)) != null)
                 {
@@ -53,161 +53,161 @@ internal sealed class TlvDecoder
                     fieldName = StringTable.fns(-1170961818);
                 }
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170950532), System.StringComparison.OrdinalIgnoreCase) || entry.fna.Equals(StringTable.fns(-1170961784), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170950532), System.StringComparison.OrdinalIgnoreCase) || entry.EntryTag.Equals(StringTable.fns(-1170961784), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170977848);
-                while (entry.fnc.ToUpper().EndsWith(StringTable.fns(-1170961787)))
+                while (entry.EntryValue.ToUpper().EndsWith(StringTable.fns(-1170961787)))
                 {
-                    entry.fnc = KeyValueHelper.aby(entry.fnc, 0, entry.fnc.Length - 1);
+                    entry.EntryValue = KeyValueHelper.Substring(entry.EntryValue, 0, entry.EntryValue.Length - 1);
                 }
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961849), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961849), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170961763);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961809), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961809), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170961757);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961718), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961718), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170961723);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961705), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961705), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170961682);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961680), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961680), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170952044);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961653), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961653), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170961662);
-                KeyValueHelper.aby(result, StringTable.fns(-1170988262), entry.fnc);
+                KeyValueHelper.PutText(result, StringTable.fns(-1170988262), entry.EntryValue);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961632), System.StringComparison.OrdinalIgnoreCase) || entry.fna.Equals(StringTable.fns(-1170961605), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961632), System.StringComparison.OrdinalIgnoreCase) || entry.EntryTag.Equals(StringTable.fns(-1170961605), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170978714);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961612), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961612), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170978808);
-                entry.fnc = KeyValueHelper.aby(entry.fnc, 0, 3);
+                entry.EntryValue = KeyValueHelper.Substring(entry.EntryValue, 0, 3);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961585), System.StringComparison.OrdinalIgnoreCase) || entry.fna.Equals(StringTable.fns(-1170961594), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961585), System.StringComparison.OrdinalIgnoreCase) || entry.EntryTag.Equals(StringTable.fns(-1170961594), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170978657);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961581), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961581), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170966366);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961558), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961558), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170978677);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961543), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961543), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170961548);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961510), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961510), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170987292);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961495), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961495), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170988194);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961500), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961500), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170966399);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961485), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961485), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170966305);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170961458), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170961458), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170961445);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170952375), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170952375), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170961415);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170962418), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170962418), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170962405);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170962375), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170962375), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170978808);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170962382), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170962382), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170962353);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170962321), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170962321), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170977819);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170962312), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170962312), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170962315);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170950555), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170950555), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170962287);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170962261), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170962261), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170962268);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170962228), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170962228), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170962233);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170962223), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170962223), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170962200);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170962191), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170962191), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170962166);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170962147), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170962147), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170962136);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170962115), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170962115), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170962104);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170962083), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170962083), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170978647);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170962090), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170962090), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170978636);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170962077), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170962077), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170978605);
             }
-            else if (entry.fna.Equals(StringTable.fns(-1170962052), System.StringComparison.OrdinalIgnoreCase))
+            else if (entry.EntryTag.Equals(StringTable.fns(-1170962052), System.StringComparison.OrdinalIgnoreCase))
             {
                 fieldName = StringTable.fns(-1170962057);
             }
             else
             {
-                if (!entry.fna.Equals(StringTable.fns(-1170962032), System.StringComparison.OrdinalIgnoreCase))
+                if (!entry.EntryTag.Equals(StringTable.fns(-1170962032), System.StringComparison.OrdinalIgnoreCase))
                 {
                     continue;
                 }
                 fieldName = StringTable.fns(-1170962005);
             }
-            KeyValueHelper.aby(result, fieldName, entry.fnc);
+            KeyValueHelper.PutText(result, fieldName, entry.EntryValue);
         }
         return result;
     }
@@ -223,7 +223,7 @@ internal sealed class TlvDecoder
         for (int i = 0; i < nodes.Count; i++)
         {
             TlvEntry node = nodes[i];
-            KeyValueHelper.aby(result, node.fna.ToUpper(), node.fnc.ToUpper());
+            KeyValueHelper.PutText(result, node.EntryTag.ToUpper(), node.EntryValue.ToUpper());
         }
         return result;
     }
@@ -322,13 +322,13 @@ internal sealed class TlvDecoder
                 System.Array.Copy(data, offset, valueBytes, 0, valueBytes.Length);
                 offset = offset + valueBytes.Length;
                 node = new TlvEntry();
-                node.fna = System.BitConverter.ToString(tagBytes).Replace(StringTable.fns(-1170978182), string.Empty);
-                node.fnb = System.BitConverter.ToString(lengthBytes).Replace(StringTable.fns(-1170978182), string.Empty);
-                node.fnc = System.BitConverter.ToString(valueBytes).Replace(StringTable.fns(-1170978182), string.Empty);
-                node.fnd = constructed;
+                node.EntryTag = System.BitConverter.ToString(tagBytes).Replace(StringTable.fns(-1170978182), string.Empty);
+                node.EntryLength = System.BitConverter.ToString(lengthBytes).Replace(StringTable.fns(-1170978182), string.Empty);
+                node.EntryValue = System.BitConverter.ToString(valueBytes).Replace(StringTable.fns(-1170978182), string.Empty);
+                node.EntryConstructed = constructed;
                 if (constructed)
                 {
-                    node.fne = ParseNodesCore(valueBytes);
+                    node.EntryChildren = ParseNodesCore(valueBytes);
                 }
                 nodes.Add(node);
             }
@@ -369,7 +369,7 @@ internal sealed class TlvDecoder
     internal static TlvEntry FindNodeByTag(System.Collections.Generic.List<TlvEntry> nodes, string tag)
     {
         TlvEntry probe = new TlvEntry();
-        probe.fna = tag;
+        probe.EntryTag = tag;
         int index = nodes.BinarySearch(probe);
         if (index >= 0)
         {
@@ -387,13 +387,13 @@ internal sealed class TlvDecoder
         for (int i = 0; i < nodes.Count; i++)
         {
             TlvEntry node = nodes[i];
-            if (node.fna.ToUpper() == tag.ToUpper())
+            if (node.EntryTag.ToUpper() == tag.ToUpper())
             {
                 return node;
             }
-            if (node.fnd)
+            if (node.EntryConstructed)
             {
-                TlvEntry child = FindNodeRecursive(node.fne, tag);
+                TlvEntry child = FindNodeRecursive(node.EntryChildren, tag);
                 if (child != null)
                 {
                     return child;

@@ -9,11 +9,11 @@ using System.Collections.Generic;
 /// </summary>
 internal sealed class TlvNode : IComparable<TlvNode>
 {
-    internal string afg = string.Empty;
-    internal string afh = string.Empty;
-    internal string afi = string.Empty;
-    internal bool afj;
-    internal List<TlvNode> afk = new List<TlvNode>();
+    internal string Tag = string.Empty;
+    internal string Length = string.Empty;
+    internal string ValueHex = string.Empty;
+    internal bool IsConstructed;
+    internal List<TlvNode> Children = new List<TlvNode>();
 
     /// <summary>
     /// Marks the item as not found: it keeps its tag and loses length, value and children.
@@ -23,30 +23,30 @@ internal sealed class TlvNode : IComparable<TlvNode>
     /// </summary>
     internal string Value
     {
-        get { return afh.Length == 0 ? null : afi; }
+        get { return Length.Length == 0 ? null : ValueHex; }
     }
 
-    internal void afl()
+    internal void MarkNotFound()
     {
-        afh = string.Empty;
-        afi = string.Empty;
-        afj = false;
-        afk = new List<TlvNode>();
+        Length = string.Empty;
+        ValueHex = string.Empty;
+        IsConstructed = false;
+        Children = new List<TlvNode>();
     }
 
     public int CompareTo(TlvNode other)
     {
-        return StringComparer.OrdinalIgnoreCase.Compare(afg, other.afg);
+        return StringComparer.OrdinalIgnoreCase.Compare(Tag, other.Tag);
     }
 
-    internal string fna { get { return afg; } set { afg = value; } }
-    internal string fnb { get { return afh; } set { afh = value; } }
-    internal string fnc { get { return afi; } set { afi = value; } }
-    internal bool fnd { get { return afj; } set { afj = value; } }
-    internal List<TlvNode> fne { get { return afk; } set { afk = value; } }
-    internal string apq { get { return afg; } set { afg = value; } }
-    internal string apr { get { return afh; } set { afh = value; } }
-    internal string aps { get { return afi; } set { afi = value; } }
-    internal bool apt { get { return afj; } set { afj = value; } }
-    internal List<TlvNode> apu { get { return afk; } set { afk = value; } }
+    internal string EntryTag { get { return Tag; } set { Tag = value; } }
+    internal string EntryLength { get { return Length; } set { Length = value; } }
+    internal string EntryValue { get { return ValueHex; } set { ValueHex = value; } }
+    internal bool EntryConstructed { get { return IsConstructed; } set { IsConstructed = value; } }
+    internal List<TlvNode> EntryChildren { get { return Children; } set { Children = value; } }
+    internal string NodeTag { get { return Tag; } set { Tag = value; } }
+    internal string NodeLength { get { return Length; } set { Length = value; } }
+    internal string NodeValue { get { return ValueHex; } set { ValueHex = value; } }
+    internal bool NodeConstructed { get { return IsConstructed; } set { IsConstructed = value; } }
+    internal List<TlvNode> NodeChildren { get { return Children; } set { Children = value; } }
 }

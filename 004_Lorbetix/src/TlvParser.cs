@@ -37,17 +37,17 @@ sealed class TlvParser
             interestedInKey = string.Empty;
             // Both case spellings are added so callers can look up a tag either way. The value is
             // always uppercased.
-            StringUtil.foz(interestingTags, baseStructure.afg.ToUpper(), baseStructure.afi.ToUpper());
-            StringUtil.foz(interestingTags, baseStructure.afg.ToLower(), baseStructure.afi.ToUpper());
-            if (baseStructure.afg.Equals(StringTable.fns(-1170958871), StringComparison.OrdinalIgnoreCase))
+            StringUtil.Put(interestingTags, baseStructure.Tag.ToUpper(), baseStructure.ValueHex.ToUpper());
+            StringUtil.Put(interestingTags, baseStructure.Tag.ToLower(), baseStructure.ValueHex.ToUpper());
+            if (baseStructure.Tag.Equals(StringTable.fns(-1170958871), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170951754);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170958880), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170958880), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170958853);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961920), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961920), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170961893);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961876), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961876), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170961881);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961844), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961844), StringComparison.OrdinalIgnoreCase))
             {
                 // This tag is only mapped when one of the two related tags appears somewhere in
                 // the tree, searched recursively. Otherwise it is skipped with no second key.
@@ -58,102 +58,102 @@ sealed class TlvParser
                 else
                     continue;
             }
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170950532), StringComparison.OrdinalIgnoreCase) ||
-                baseStructure.afg.Equals(StringTable.fns(-1170961784), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170950532), StringComparison.OrdinalIgnoreCase) ||
+                baseStructure.Tag.Equals(StringTable.fns(-1170961784), StringComparison.OrdinalIgnoreCase))
             {
                 interestedInKey = StringTable.fns(-1170977848);
                 // Trailing characters matching the table string are stripped one at a time until
                 // none remain, and the trimmed value is stored back into the node.
-                while (baseStructure.afi.ToUpper().EndsWith(StringTable.fns(-1170961787)))
-                    baseStructure.afi = StringUtil.foz(baseStructure.afi, 0, baseStructure.afi.Length - 1);
+                while (baseStructure.ValueHex.ToUpper().EndsWith(StringTable.fns(-1170961787)))
+                    baseStructure.ValueHex = StringUtil.Slice(baseStructure.ValueHex, 0, baseStructure.ValueHex.Length - 1);
             }
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961849), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961849), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170961763);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961809), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961809), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170961757);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961718), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961718), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170961723);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961705), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961705), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170961682);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961680), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961680), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170952044);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961653), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961653), StringComparison.OrdinalIgnoreCase))
             {
                 interestedInKey = StringTable.fns(-1170961662);
                 // Besides the mapped key, this value is also stored under an extra key, unchanged
                 // in case.
-                StringUtil.foz(interestingTags, StringTable.fns(-1170988262), baseStructure.afi);
+                StringUtil.Put(interestingTags, StringTable.fns(-1170988262), baseStructure.ValueHex);
             }
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961632), StringComparison.OrdinalIgnoreCase) ||
-                baseStructure.afg.Equals(StringTable.fns(-1170961605), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961632), StringComparison.OrdinalIgnoreCase) ||
+                baseStructure.Tag.Equals(StringTable.fns(-1170961605), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170978714);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961612), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961612), StringComparison.OrdinalIgnoreCase))
             {
                 interestedInKey = StringTable.fns(-1170978808);
                 // Only the first characters of the value, as cut by StringUtil.foz with 0 and 3,
                 // are kept under this key.
-                baseStructure.afi = StringUtil.foz(baseStructure.afi, 0, 3);
+                baseStructure.ValueHex = StringUtil.Slice(baseStructure.ValueHex, 0, 3);
             }
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961585), StringComparison.OrdinalIgnoreCase) ||
-                baseStructure.afg.Equals(StringTable.fns(-1170961594), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961585), StringComparison.OrdinalIgnoreCase) ||
+                baseStructure.Tag.Equals(StringTable.fns(-1170961594), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170978657);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961581), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961581), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170966366);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961558), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961558), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170978677);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961543), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961543), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170961548);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961510), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961510), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170987292);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961495), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961495), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170988194);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961500), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961500), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170966399);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961485), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961485), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170966305);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170961458), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170961458), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170961445);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170952375), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170952375), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170961415);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170962418), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170962418), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170962405);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170962375), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170962375), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170978808);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170962382), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170962382), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170962353);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170962321), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170962321), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170977819);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170962312), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170962312), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170962315);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170950555), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170950555), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170962287);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170962261), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170962261), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170962268);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170962228), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170962228), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170962233);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170962223), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170962223), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170962200);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170962191), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170962191), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170962166);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170962147), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170962147), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170962136);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170962115), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170962115), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170962104);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170962083), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170962083), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170978647);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170962090), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170962090), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170978636);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170962077), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170962077), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170978605);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170962052), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170962052), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170962057);
-            else if (baseStructure.afg.Equals(StringTable.fns(-1170962032), StringComparison.OrdinalIgnoreCase))
+            else if (baseStructure.Tag.Equals(StringTable.fns(-1170962032), StringComparison.OrdinalIgnoreCase))
                 interestedInKey = StringTable.fns(-1170962005);
             else
                 continue;
             // Reached only for recognised tags, because every unmatched branch continues the loop
             // first.
-            StringUtil.foz(interestingTags, interestedInKey, baseStructure.afi);
+            StringUtil.Put(interestingTags, interestedInKey, baseStructure.ValueHex);
         }
         return interestingTags;
     }
@@ -171,7 +171,7 @@ sealed class TlvParser
         for (int i = 0; i < root.Count; i++)
         {
             TlvNode structure = root[i];
-            StringUtil.foz(output, structure.afg.ToUpper(), structure.afi.ToUpper());
+            StringUtil.Put(output, structure.Tag.ToUpper(), structure.ValueHex.ToUpper());
         }
         return output;
     }
@@ -282,12 +282,12 @@ sealed class TlvParser
                 Array.Copy(emvTLV, pos, content, 0, content.Length);
                 pos += content.Length;
                 structure = new TlvNode();
-                structure.afg = BitConverter.ToString(tag).Replace(StringTable.fns(-1170978182), string.Empty);
-                structure.afh = BitConverter.ToString(length).Replace(StringTable.fns(-1170978182), string.Empty);
-                structure.afi = BitConverter.ToString(content).Replace(StringTable.fns(-1170978182), string.Empty);
-                structure.afj = constructed;
+                structure.Tag = BitConverter.ToString(tag).Replace(StringTable.fns(-1170978182), string.Empty);
+                structure.Length = BitConverter.ToString(length).Replace(StringTable.fns(-1170978182), string.Empty);
+                structure.ValueHex = BitConverter.ToString(content).Replace(StringTable.fns(-1170978182), string.Empty);
+                structure.IsConstructed = constructed;
                 if (constructed)
-                    structure.afk = DecodeNodes(content);
+                    structure.Children = DecodeNodes(content);
                 structures.Add(structure);
             }
             // Sorting is required for the BinarySearch in FindTagNode.
@@ -325,12 +325,12 @@ sealed class TlvParser
     internal static TlvNode FindTagNode(List<TlvNode> structures, string tag)
     {
         TlvNode structure = new TlvNode();
-        structure.afg = tag;
+        structure.Tag = tag;
         int pos = structures.BinarySearch(structure);
         if (pos >= 0)
             structure = structures[pos];
         else
-            structure.afl();
+            structure.MarkNotFound();
         return structure;
     }
 
@@ -342,11 +342,11 @@ sealed class TlvParser
         for (int i = 0; i < structures.Count; i++)
         {
             TlvNode structure = structures[i];
-            if (structure.afg.ToUpper() == tag.ToUpper())
+            if (structure.Tag.ToUpper() == tag.ToUpper())
                 return structure;
-            if (structure.afj)
+            if (structure.IsConstructed)
             {
-                TlvNode foundStruct = FindTagNodeRecursive(structure.afk, tag);
+                TlvNode foundStruct = FindTagNodeRecursive(structure.Children, tag);
                 if (foundStruct != null)
                     return foundStruct;
             }

@@ -47,7 +47,7 @@ internal sealed class TransactionRequest2 : CommandBase
                     // Each block below follows the same pattern: look up one key, skip it if it is
                     // null, encode it under its own resource key, and on a null encoding log that
                     // field's message and stop.
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170987334));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170987334));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText105);
@@ -62,7 +62,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170988276));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170988276));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.dpi);
@@ -77,7 +77,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170988262));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170988262));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText37);
@@ -92,7 +92,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170987292));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170987292));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText227);
@@ -107,7 +107,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170988333));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170988333));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText88);
@@ -122,7 +122,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170988313));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170988313));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText156);
@@ -137,7 +137,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170987254));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170987254));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText157);
@@ -152,7 +152,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170987248));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170987248));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText160);
@@ -167,7 +167,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170987215));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170987215));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText161);
@@ -182,7 +182,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170987194));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170987194));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText162);
@@ -197,7 +197,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170987165));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170987165));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText163);
@@ -215,7 +215,7 @@ internal sealed class TransactionRequest2 : CommandBase
                     // This block both looks up the key and builds its failure message from
                     // ReaderMessages.MessageText63, so changing that text changes the key and the
                     // message together.
-                    obj = StringUtil.foz(Param, ReaderMessages.MessageText63);
+                    obj = StringUtil.Get(Param, ReaderMessages.MessageText63);
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText299);
@@ -233,17 +233,17 @@ internal sealed class TransactionRequest2 : CommandBase
                     // These two values decide whether a fresh amount block is built. If neither is
                     // present, a block saved earlier in CardReaderController.currentOperation is
                     // used instead.
-                    object obj2 = StringUtil.foz(Param, StringTable.fns(-1170985486));
-                    object obj3 = StringUtil.foz(Param, StringTable.fns(-1170988543));
+                    object obj2 = StringUtil.Get(Param, StringTable.fns(-1170985486));
+                    object obj3 = StringUtil.Get(Param, StringTable.fns(-1170988543));
                     object obj4;
                     object obj5;
                     string str3;
                     string str4;
                     if (obj2 != null || obj3 != null)
                     {
-                        object obj6 = StringUtil.foz(Param, StringTable.fns(-1170988524));
-                        object obj7 = StringUtil.foz(Param, StringTable.fns(-1170985596));
-                        object obj8 = StringUtil.foz(Param, StringTable.fns(-1170987957));
+                        object obj6 = StringUtil.Get(Param, StringTable.fns(-1170988524));
+                        object obj7 = StringUtil.Get(Param, StringTable.fns(-1170985596));
+                        object obj8 = StringUtil.Get(Param, StringTable.fns(-1170987957));
                         int[] numArray = new int[1];
                         // BuildTransactionData reports why it failed through numArray[0]. The
                         // one-element array acts as an out parameter and starts at 0.
@@ -311,7 +311,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         CardReaderController.currentOperation = string.Empty;
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170987123));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170987123));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText78);
@@ -328,7 +328,7 @@ internal sealed class TransactionRequest2 : CommandBase
 
                     // obj4 is encoded under one of two resource keys, chosen from the reader's
                     // current state and not from the caller.
-                    obj4 = StringUtil.foz(Param, StringTable.fns(-1170985528));
+                    obj4 = StringUtil.Get(Param, StringTable.fns(-1170985528));
                     if (obj4 != null)
                     {
                         str4 = ResourceKeys.LookupText404;
@@ -336,7 +336,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         // or when its value decoded from hex to UTF-8 matches MessageText20 or
                         // MessageText21. Otherwise LookupText404 stays. fck() is called again for
                         // each test.
-                        if (StringUtil.fpa(ErrorLogger.Settings.hdc().fck(), string.Empty) || StringUtil.foz(TlvCodec2.HexToUtf8String(ErrorLogger.Settings.hdc().fck()), ReaderMessages.MessageText20) || StringUtil.foz(TlvCodec2.HexToUtf8String(ErrorLogger.Settings.hdc().fck()), ReaderMessages.MessageText21))
+                        if (StringUtil.SameText(ErrorLogger.Settings.hdc().fck(), string.Empty) || StringUtil.IsEqual(TlvCodec2.HexToUtf8String(ErrorLogger.Settings.hdc().fck()), ReaderMessages.MessageText20) || StringUtil.IsEqual(TlvCodec2.HexToUtf8String(ErrorLogger.Settings.hdc().fck()), ReaderMessages.MessageText21))
                         {
                             str4 = ResourceKeys.LookupText120;
                         }
@@ -353,7 +353,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj5 = StringUtil.foz(Param, StringTable.fns(-1170987106));
+                    obj5 = StringUtil.Get(Param, StringTable.fns(-1170987106));
                     if (obj5 != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj5, ResourceKeys.LookupText107);
@@ -368,7 +368,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170980307));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170980307));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText192);
@@ -383,7 +383,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170980245));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170980245));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText193);
@@ -398,7 +398,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170980207));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170980207));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText194);
@@ -413,7 +413,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170988241));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170988241));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.dst);
@@ -428,7 +428,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170988225));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170988225));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText196);
@@ -443,7 +443,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170988210));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170988210));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText197);
@@ -458,7 +458,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170988194));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170988194));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText223);
@@ -473,7 +473,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170988018));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170988018));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText216);
@@ -488,7 +488,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170987998));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170987998));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText267);
@@ -505,7 +505,7 @@ internal sealed class TransactionRequest2 : CommandBase
 
                     // This block and the next two log an empty message on failure, unlike the
                     // blocks above.
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170988181));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170988181));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText328);
@@ -520,7 +520,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170987952));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170987952));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText445);
@@ -535,7 +535,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, StringTable.fns(-1170987907));
+                    obj = StringUtil.Get(Param, StringTable.fns(-1170987907));
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText446);
@@ -550,7 +550,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         }
                     }
 
-                    obj = StringUtil.foz(Param, FieldKeys.brw);
+                    obj = StringUtil.Get(Param, FieldKeys.brw);
                     if (obj != null)
                     {
                         str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText417);
@@ -568,7 +568,7 @@ internal sealed class TransactionRequest2 : CommandBase
                     // nullable stays null unless the FieldKeys.bou value parses to 0 to 3. When it
                     // stays null, none of the tip or cashback branches below run.
                     AmountInputType? nullable = null;
-                    obj = StringUtil.foz(Param, FieldKeys.bou);
+                    obj = StringUtil.Get(Param, FieldKeys.bou);
                     if (obj != null)
                     {
                         // The value is first encoded as an int and then read back from hex. For
@@ -623,9 +623,9 @@ internal sealed class TransactionRequest2 : CommandBase
                     {
                         // The array form is optional. When it is absent, the single-slot keys
                         // already in Param are used as they stand.
-                        if (StringUtil.hkq(Param, FieldKeys.bos))
+                        if (StringUtil.ContainsKey(Param, FieldKeys.bos))
                         {
-                            obj = StringUtil.foz(Param, FieldKeys.bos);
+                            obj = StringUtil.Get(Param, FieldKeys.bos);
                             // The cast to object[] needs a reference-type array, so a value-type
                             // array such as int[] throws here and is reported by the generic
                             // catch.
@@ -642,20 +642,20 @@ internal sealed class TransactionRequest2 : CommandBase
 
                                 // The old slot entries are cleared first, so a shorter array
                                 // leaves no stale values from an earlier call in the later slots.
-                                StringUtil.hkr(Param, ReaderMessages.MessageText52);
-                                StringUtil.hkr(Param, ReaderMessages.MessageText53);
-                                StringUtil.hkr(Param, ReaderMessages.MessageText54);
+                                StringUtil.RemoveKey(Param, ReaderMessages.MessageText52);
+                                StringUtil.RemoveKey(Param, ReaderMessages.MessageText53);
+                                StringUtil.RemoveKey(Param, ReaderMessages.MessageText54);
                                 // At most three options are used. Elements past index 2 are
                                 // dropped silently. For example, a four-element array fills slots
                                 // 52, 53 and 54 and ignores the last one.
                                 for (int index = 0; index < objArray.Length; ++index)
                                 {
                                     if (index == 0)
-                                        StringUtil.foz(Param, ReaderMessages.MessageText52, objArray[index]);
+                                        StringUtil.Put(Param, ReaderMessages.MessageText52, objArray[index]);
                                     else if (index == 1)
-                                        StringUtil.foz(Param, ReaderMessages.MessageText53, objArray[index]);
+                                        StringUtil.Put(Param, ReaderMessages.MessageText53, objArray[index]);
                                     else if (index == 2)
-                                        StringUtil.foz(Param, ReaderMessages.MessageText54, objArray[index]);
+                                        StringUtil.Put(Param, ReaderMessages.MessageText54, objArray[index]);
                                 }
                             }
                             else
@@ -665,14 +665,14 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                         }
 
-                        obj = StringUtil.foz(Param, ReaderMessages.MessageText52);
+                        obj = StringUtil.Get(Param, ReaderMessages.MessageText52);
                         if (obj != null)
                         {
                             int[] numArray1 = new int[1];
                             // FormatAmountField takes the same two extra settings, MessageText58
                             // and MessageText62, for every slot, and reports why it failed through
                             // the one-element array.
-                            str1 = TlvCodec2.FormatAmountField(obj, ResourceKeys.LookupText348, StringUtil.foz(Param, ReaderMessages.MessageText58), StringUtil.foz(Param, ReaderMessages.MessageText62), numArray1);
+                            str1 = TlvCodec2.FormatAmountField(obj, ResourceKeys.LookupText348, StringUtil.Get(Param, ReaderMessages.MessageText58), StringUtil.Get(Param, ReaderMessages.MessageText62), numArray1);
                             // Codes 2, 4, 5 and 6 each get their own message. Any other failure
                             // falls through to the generic message at the end of the block.
                             if (str1 == null && numArray1[0] == 2)
@@ -710,11 +710,11 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                         }
 
-                        obj = StringUtil.foz(Param, ReaderMessages.MessageText53);
+                        obj = StringUtil.Get(Param, ReaderMessages.MessageText53);
                         if (obj != null)
                         {
                             int[] numArray2 = new int[1];
-                            str1 = TlvCodec2.FormatAmountField(obj, ResourceKeys.LookupText349, StringUtil.foz(Param, ReaderMessages.MessageText58), StringUtil.foz(Param, ReaderMessages.MessageText62), numArray2);
+                            str1 = TlvCodec2.FormatAmountField(obj, ResourceKeys.LookupText349, StringUtil.Get(Param, ReaderMessages.MessageText58), StringUtil.Get(Param, ReaderMessages.MessageText62), numArray2);
                             if (str1 == null && numArray2[0] == 2)
                             {
                                 ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText58 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
@@ -750,11 +750,11 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                         }
 
-                        obj = StringUtil.foz(Param, ReaderMessages.MessageText54);
+                        obj = StringUtil.Get(Param, ReaderMessages.MessageText54);
                         if (obj != null)
                         {
                             int[] numArray3 = new int[1];
-                            str1 = TlvCodec2.FormatAmountField(obj, ResourceKeys.LookupText350, StringUtil.foz(Param, ReaderMessages.MessageText58), StringUtil.foz(Param, ReaderMessages.MessageText62), numArray3);
+                            str1 = TlvCodec2.FormatAmountField(obj, ResourceKeys.LookupText350, StringUtil.Get(Param, ReaderMessages.MessageText58), StringUtil.Get(Param, ReaderMessages.MessageText62), numArray3);
                             if (str1 == null && numArray3[0] == 2)
                             {
                                 ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText58 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
@@ -792,9 +792,9 @@ internal sealed class TransactionRequest2 : CommandBase
                     }
                     else if (nullable.GetValueOrDefault() == AmountInputType.AMOUNT_AND_TIPS_IN_PERCENTAGE & nullable.HasValue)
                     {
-                        if (StringUtil.hkq(Param, FieldKeys.bot))
+                        if (StringUtil.ContainsKey(Param, FieldKeys.bot))
                         {
-                            obj = StringUtil.foz(Param, FieldKeys.bot);
+                            obj = StringUtil.Get(Param, FieldKeys.bot);
                             if (obj.GetType().IsArray)
                             {
                                 object[] objArray = (object[])obj;
@@ -804,18 +804,18 @@ internal sealed class TransactionRequest2 : CommandBase
                                     return;
                                 }
 
-                                StringUtil.hkr(Param, ReaderMessages.MessageText55);
-                                StringUtil.hkr(Param, ReaderMessages.MessageText56);
-                                StringUtil.hkr(Param, ReaderMessages.MessageText57);
+                                StringUtil.RemoveKey(Param, ReaderMessages.MessageText55);
+                                StringUtil.RemoveKey(Param, ReaderMessages.MessageText56);
+                                StringUtil.RemoveKey(Param, ReaderMessages.MessageText57);
                                 // As with fixed tips, only the first three elements are used.
                                 for (int index = 0; index < objArray.Length; ++index)
                                 {
                                     if (index == 0)
-                                        StringUtil.foz(Param, ReaderMessages.MessageText55, objArray[index]);
+                                        StringUtil.Put(Param, ReaderMessages.MessageText55, objArray[index]);
                                     else if (index == 1)
-                                        StringUtil.foz(Param, ReaderMessages.MessageText56, objArray[index]);
+                                        StringUtil.Put(Param, ReaderMessages.MessageText56, objArray[index]);
                                     else if (index == 2)
-                                        StringUtil.foz(Param, ReaderMessages.MessageText57, objArray[index]);
+                                        StringUtil.Put(Param, ReaderMessages.MessageText57, objArray[index]);
                                 }
                             }
                             else
@@ -825,7 +825,7 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                         }
 
-                        obj = StringUtil.foz(Param, ReaderMessages.MessageText55);
+                        obj = StringUtil.Get(Param, ReaderMessages.MessageText55);
                         if (obj != null)
                         {
                             str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText351);
@@ -840,7 +840,7 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                         }
 
-                        obj = StringUtil.foz(Param, ReaderMessages.MessageText56);
+                        obj = StringUtil.Get(Param, ReaderMessages.MessageText56);
                         if (obj != null)
                         {
                             str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText352);
@@ -855,7 +855,7 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                         }
 
-                        obj = StringUtil.foz(Param, ReaderMessages.MessageText57);
+                        obj = StringUtil.Get(Param, ReaderMessages.MessageText57);
                         if (obj != null)
                         {
                             str1 = TlvCodec2.EncodeField(obj, ResourceKeys.LookupText353);
@@ -872,9 +872,9 @@ internal sealed class TransactionRequest2 : CommandBase
                     }
                     else if (nullable.GetValueOrDefault() == AmountInputType.AMOUNT_AND_CASHBACK & nullable.HasValue)
                     {
-                        if (StringUtil.hkq(Param, FieldKeys.bor))
+                        if (StringUtil.ContainsKey(Param, FieldKeys.bor))
                         {
-                            obj = StringUtil.foz(Param, FieldKeys.bor);
+                            obj = StringUtil.Get(Param, FieldKeys.bor);
                             if (obj.GetType().IsArray)
                             {
                                 object[] objArray = (object[])obj;
@@ -884,17 +884,17 @@ internal sealed class TransactionRequest2 : CommandBase
                                     return;
                                 }
 
-                                StringUtil.hkr(Param, ReaderMessages.MessageText49);
-                                StringUtil.hkr(Param, ReaderMessages.MessageText50);
-                                StringUtil.hkr(Param, ReaderMessages.MessageText51);
+                                StringUtil.RemoveKey(Param, ReaderMessages.MessageText49);
+                                StringUtil.RemoveKey(Param, ReaderMessages.MessageText50);
+                                StringUtil.RemoveKey(Param, ReaderMessages.MessageText51);
                                 for (int index = 0; index < objArray.Length; ++index)
                                 {
                                     if (index == 0)
-                                        StringUtil.foz(Param, ReaderMessages.MessageText49, objArray[index]);
+                                        StringUtil.Put(Param, ReaderMessages.MessageText49, objArray[index]);
                                     else if (index == 1)
-                                        StringUtil.foz(Param, ReaderMessages.MessageText50, objArray[index]);
+                                        StringUtil.Put(Param, ReaderMessages.MessageText50, objArray[index]);
                                     else if (index == 2)
-                                        StringUtil.foz(Param, ReaderMessages.MessageText51, objArray[index]);
+                                        StringUtil.Put(Param, ReaderMessages.MessageText51, objArray[index]);
                                 }
                             }
                             else
@@ -904,11 +904,11 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                         }
 
-                        obj = StringUtil.foz(Param, ReaderMessages.MessageText49);
+                        obj = StringUtil.Get(Param, ReaderMessages.MessageText49);
                         if (obj != null)
                         {
                             int[] numArray1 = new int[1];
-                            str1 = TlvCodec2.FormatAmountField(obj, ResourceKeys.LookupText354, StringUtil.foz(Param, ReaderMessages.MessageText58), StringUtil.foz(Param, ReaderMessages.MessageText62), numArray1);
+                            str1 = TlvCodec2.FormatAmountField(obj, ResourceKeys.LookupText354, StringUtil.Get(Param, ReaderMessages.MessageText58), StringUtil.Get(Param, ReaderMessages.MessageText62), numArray1);
                             if (str1 == null && numArray1[0] == 2)
                             {
                                 ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText58 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
@@ -944,11 +944,11 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                         }
 
-                        obj = StringUtil.foz(Param, ReaderMessages.MessageText50);
+                        obj = StringUtil.Get(Param, ReaderMessages.MessageText50);
                         if (obj != null)
                         {
                             int[] numArray2 = new int[1];
-                            str1 = TlvCodec2.FormatAmountField(obj, ResourceKeys.LookupText355, StringUtil.foz(Param, ReaderMessages.MessageText58), StringUtil.foz(Param, ReaderMessages.MessageText62), numArray2);
+                            str1 = TlvCodec2.FormatAmountField(obj, ResourceKeys.LookupText355, StringUtil.Get(Param, ReaderMessages.MessageText58), StringUtil.Get(Param, ReaderMessages.MessageText62), numArray2);
                             if (str1 == null && numArray2[0] == 2)
                             {
                                 ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText58 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);
@@ -984,11 +984,11 @@ internal sealed class TransactionRequest2 : CommandBase
                             }
                         }
 
-                        obj = StringUtil.foz(Param, ReaderMessages.MessageText51);
+                        obj = StringUtil.Get(Param, ReaderMessages.MessageText51);
                         if (obj != null)
                         {
                             int[] numArray3 = new int[1];
-                            str1 = TlvCodec2.FormatAmountField(obj, ResourceKeys.LookupText356, StringUtil.foz(Param, ReaderMessages.MessageText58), StringUtil.foz(Param, ReaderMessages.MessageText62), numArray3);
+                            str1 = TlvCodec2.FormatAmountField(obj, ResourceKeys.LookupText356, StringUtil.Get(Param, ReaderMessages.MessageText58), StringUtil.Get(Param, ReaderMessages.MessageText62), numArray3);
                             if (str1 == null && numArray3[0] == 2)
                             {
                                 ErrorLogger.Log(LogLevel.Error, ReaderMessages.MessageText58 + StringTable.fns(-1170988880) + ReaderMessages.MessageText06);

@@ -177,7 +177,7 @@ internal sealed class UsbHidSession
 		}
 		// An initial write that fails tears the session down and reports the device as
 		// unavailable.
-		bool flag = !this.WriteReports(ByteConverter.btf(StringTable.fns(-1170938383)));
+		bool flag = !this.WriteReports(ByteConverter.HexToBytes(StringTable.fns(-1170938383)));
 		if (flag)
 		{
 			this.isRunning = false;

@@ -48,7 +48,7 @@ namespace Tests.Lorbetix
         [InlineData(38, "01-02-3B-68-00-17", "OnFinalCardResult", "True|0017|3B68|2")]
         public void EachReplyLayoutRaisesItsEvent(byte code, string data, string expected, string value)
         {
-            new ResponseQueue(session).etv(new Frame(code, data.Split('-').Select(b => Convert.ToByte(b, 16)).ToArray()));
+            new ResponseQueue(session).AddFrame(new Frame(code, data.Split('-').Select(b => Convert.ToByte(b, 16)).ToArray()));
             List<string> seen = events.All(500).Select(a => string.Join("|", a.Select(Show))).ToList();
             Assert.True(seen.Contains(value), expected + " " + value + " never came");
         }

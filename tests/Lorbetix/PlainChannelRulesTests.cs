@@ -112,7 +112,7 @@ namespace Tests.Lorbetix
         [InlineData(104, "01", "True")]
         public void EachReplyLayoutRaisesItsEvent(byte code, string data, string expected)
         {
-            new FrameSender2(terminal).hhj(new OutgoingFrame(code, data.Split('-').Select(b => Convert.ToByte(b, 16)).ToArray()));
+            new FrameSender2(terminal).AddFrame(new OutgoingFrame(code, data.Split('-').Select(b => Convert.ToByte(b, 16)).ToArray()));
             List<string> seen = events.All(500).Select(a => string.Join("|", a.Select(Show))).ToList();
             Assert.Contains(expected, seen);
         }

@@ -36,15 +36,15 @@ namespace Tests.Lorbetix
             foreach (var parse in parsers)
             {
                 List<TlvNode> nodes = parse(Bytes(Nested));
-                Assert.Equal(new[] { Rendered("5F2A"), Rendered("DF8101"), Rendered("E1") }, nodes.Select(n => n.afg));
-                Assert.Equal(Rendered("0978"), nodes[0].afi);
-                Assert.Equal(Rendered("81C8"), nodes[1].afh);
-                Assert.Equal(Rendered(LongValue), nodes[1].afi);
-                Assert.False(nodes[1].afj);
+                Assert.Equal(new[] { Rendered("5F2A"), Rendered("DF8101"), Rendered("E1") }, nodes.Select(n => n.Tag));
+                Assert.Equal(Rendered("0978"), nodes[0].ValueHex);
+                Assert.Equal(Rendered("81C8"), nodes[1].Length);
+                Assert.Equal(Rendered(LongValue), nodes[1].ValueHex);
+                Assert.False(nodes[1].IsConstructed);
                 TlvNode template = nodes[2];
-                Assert.True(template.afj);
-                Assert.Equal(new[] { Rendered("5A"), Rendered("9F02") }, template.afk.Select(n => n.afg));
-                Assert.Equal(Rendered("000000001000"), template.afk[1].afi);
+                Assert.True(template.IsConstructed);
+                Assert.Equal(new[] { Rendered("5A"), Rendered("9F02") }, template.Children.Select(n => n.Tag));
+                Assert.Equal(Rendered("000000001000"), template.Children[1].ValueHex);
             }
         }
 
@@ -52,9 +52,9 @@ namespace Tests.Lorbetix
         public void ParseStopsAtAZeroTagCutsAnOverlongValueAndRejectsLengthsAbove24Bits()
         {
             Assert.Single(TlvParser.ParseTlv(Bytes("5A01AA" + "00" + "5A01BB")));
-            Assert.Equal(Rendered("AABB"), TlvParser.ParseTlv(Bytes("5A05AABB"))[0].afi);
+            Assert.Equal(Rendered("AABB"), TlvParser.ParseTlv(Bytes("5A05AABB"))[0].ValueHex);
             List<TlvNode> nodes = TlvParser.ParseTlv(Bytes("5A01AA" + "9F0284010000000102"));
-            Assert.Equal(new[] { Rendered("5A") }, nodes.Select(n => n.afg));
+            Assert.Equal(new[] { Rendered("5A") }, nodes.Select(n => n.Tag));
             Assert.Null(TlvParser.TryDecodeTlv("5A01G0"));
         }
 
@@ -62,11 +62,11 @@ namespace Tests.Lorbetix
         public void TagSearchFindsTopLevelByBinarySearchAndChildrenRecursively()
         {
             List<TlvNode> nodes = TlvParser.ParseTlv(Bytes(Nested));
-            Assert.Equal(Rendered("0978"), TlvParser.FindTagNode(nodes, Rendered("5F2A")).afi);
+            Assert.Equal(Rendered("0978"), TlvParser.FindTagNode(nodes, Rendered("5F2A")).ValueHex);
             TlvNode miss = TlvParser.FindTagNode(nodes, Rendered("9F02"));
-            Assert.Equal(Rendered("9F02"), miss.afg);
-            Assert.Equal(string.Empty, miss.afi);
-            Assert.Equal(Rendered("4761739001010010"), TlvParser.FindTagNodeRecursive(nodes, Rendered("5A").ToLower()).afi);
+            Assert.Equal(Rendered("9F02"), miss.Tag);
+            Assert.Equal(string.Empty, miss.ValueHex);
+            Assert.Equal(Rendered("4761739001010010"), TlvParser.FindTagNodeRecursive(nodes, Rendered("5A").ToLower()).ValueHex);
             Assert.Null(TlvParser.FindTagNodeRecursive(nodes, Rendered("9F03")));
         }
 
@@ -99,10 +99,10 @@ namespace Tests.Lorbetix
             string tlv = TlvCodec2.AppendLengthPrefixed("E1", inner) + TlvCodec2.AppendLengthPrefixed("5A", null);
             Assert.StartsWith("E18201", tlv);
             List<TlvNode> nodes = TlvParser.TryDecodeTlv(tlv);
-            Assert.Equal(new[] { Rendered("5A"), Rendered("E1") }, nodes.Select(n => n.afg));
-            Assert.Equal(string.Empty, nodes[0].afi);
-            Assert.Equal(Rendered("82012C"), nodes[1].afk[1].afh);
-            Assert.Equal(Rendered(string.Concat(Enumerable.Repeat("CD", 300))), TlvParser.FindTagNodeRecursive(nodes, Rendered("DF8101")).afi);
+            Assert.Equal(new[] { Rendered("5A"), Rendered("E1") }, nodes.Select(n => n.Tag));
+            Assert.Equal(string.Empty, nodes[0].ValueHex);
+            Assert.Equal(Rendered("82012C"), nodes[1].Children[1].Length);
+            Assert.Equal(Rendered(string.Concat(Enumerable.Repeat("CD", 300))), TlvParser.FindTagNodeRecursive(nodes, Rendered("DF8101")).ValueHex);
         }
 
         [Fact]
@@ -128,9 +128,9 @@ namespace Tests.Lorbetix
             string tag = StringTable.Get(-1170958871);
             List<TlvNode> nodes = TlvParser.TryDecodeTlv(TlvCodec2.AppendLengthPrefixed(tag, "01"));
             Assert.Single(nodes);
-            Assert.Equal(Rendered(tag), nodes[0].afg);
-            Assert.False(nodes[0].afj);
-            Assert.Equal("01", nodes[0].afi);
+            Assert.Equal(Rendered(tag), nodes[0].Tag);
+            Assert.False(nodes[0].IsConstructed);
+            Assert.Equal("01", nodes[0].ValueHex);
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			EnableAccountSelectionContext context = new EnableAccountSelectionContext();
 			context.Controller = this;
 			context.Success = isSuccess;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991371), StringTable.fns(-1170987579) + context.Success.ToString(), LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991371), StringTable.fns(-1170987579) + context.Success.ToString(), LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			// The thread is started last, so the listener sees a state where the command has
 			// already been cleared.
@@ -28,7 +28,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			DisableAccountSelectionContext context = new DisableAccountSelectionContext();
 			context.Controller = this;
 			context.Success = isSuccess;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991326), StringTable.fns(-1170987579) + context.Success.ToString(), LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991326), StringTable.fns(-1170987579) + context.Success.ToString(), LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
@@ -38,7 +38,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			context.Controller = this;
 			context.Result = result;
 			context.Account = sizeOfAccountList;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991278), string.Concat(new object[]
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991278), string.Concat(new object[]
 			{
 				StringTable.fns(-1170991219),
 				context.Result,
@@ -53,7 +53,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			InputAmountEnableContext context = new InputAmountEnableContext();
 			context.Controller = this;
 			context.Success = isSuccess;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991155), StringTable.fns(-1170987579) + context.Success.ToString(), LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991155), StringTable.fns(-1170987579) + context.Success.ToString(), LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
@@ -62,7 +62,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			DisableInputAmountContext context = new DisableInputAmountContext();
 			context.Controller = this;
 			context.Success = isSuccess;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991129), StringTable.fns(-1170987579) + context.Success.ToString(), LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991129), StringTable.fns(-1170987579) + context.Success.ToString(), LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
@@ -72,7 +72,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			context.Controller = this;
 			context.Result = result;
 			context.PhoneNumber = phone;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170992112), string.Concat(new object[]
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170992112), string.Concat(new object[]
 			{
 				StringTable.fns(-1170992066),
 				context.Result,
@@ -88,7 +88,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			context.Controller = this;
 			context.Success = isSuccess;
 			context.Data = name;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170992032), StringTable.fns(-1170987579) + context.Success.ToString() + StringTable.fns(-1170987607) + context.Data, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170992032), StringTable.fns(-1170987579) + context.Success.ToString() + StringTable.fns(-1170987607) + context.Data, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
@@ -98,7 +98,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			context.Controller = this;
 			context.Success = isTxnSuccess;
 			context.CardNumber = encryptedEmv;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991996), StringTable.fns(-1170987579) + context.Success.ToString() + StringTable.fns(-1170991964) + context.CardNumber, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991996), StringTable.fns(-1170987579) + context.Success.ToString() + StringTable.fns(-1170991964) + context.CardNumber, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
@@ -107,7 +107,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			CapkListContext context = new CapkListContext();
 			context.Controller = this;
 			context.Capks = capkList;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991926), StringTable.fns(-1170991913) + DataConverter.ezf(context.Capks), LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991926), StringTable.fns(-1170991913) + DataConverter.CapkListToString(context.Capks), LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
@@ -116,7 +116,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			CapkDetailContext context = new CapkDetailContext();
 			context.Controller = this;
 			context.Capk = capk;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991880), StringTable.fns(-1170989314) + DataConverter.hix(context.Capk), LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991880), StringTable.fns(-1170989314) + DataConverter.CapkToString(context.Capk), LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
@@ -131,7 +131,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			{
 				// An empty location fails the pending update through the remove-CAPK result with
 				// false. The location callback is never raised in that case.
-				if (DictionaryHelper2.exh(context.Location, string.Empty))
+				if (DictionaryHelper2.TextEquals(context.Location, string.Empty))
 				{
 					this.sendRemoveCapkResultInternal(false);
 					return;
@@ -150,7 +150,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				this.updateCAPKInternal(capk);
 				return;
 			}
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991765), StringTable.fns(-1170989418) + context.Location, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991765), StringTable.fns(-1170989418) + context.Location, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
@@ -167,7 +167,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				this.sendRemoveCapkResultInternal(context.Success);
 				return;
 			}
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991736), StringTable.fns(-1170987579) + context.Success.ToString(), LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991736), StringTable.fns(-1170987579) + context.Success.ToString(), LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
@@ -176,7 +176,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			RemoveCapkContext context = new RemoveCapkContext();
 			context.Controller = this;
 			context.Success = isSuccess;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991699), StringTable.fns(-1170987579) + context.Success.ToString(), LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991699), StringTable.fns(-1170987579) + context.Success.ToString(), LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
@@ -185,7 +185,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			EmvReportListContext context = new EmvReportListContext();
 			context.Controller = this;
 			context.Reports = merchantConfigurationDictionary;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991666), StringTable.fns(-1170983980) + DictionaryHelper2.exh<string, string>(context.Reports), LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991666), StringTable.fns(-1170983980) + DictionaryHelper2.FormatMap<string, string>(context.Reports), LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
@@ -194,7 +194,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			EmvReportContext context = new EmvReportContext();
 			context.Controller = this;
 			context.Report = report;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991634), StringTable.fns(-1170987775) + context.Report, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170991634), StringTable.fns(-1170987775) + context.Report, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
@@ -202,7 +202,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 		{
 			// This only logs and clears the state. No listener callback is raised for a check-card
 			// result.
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994678), string.Concat(new object[]
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994678), string.Concat(new object[]
 			{
 				StringTable.fns(-1170994656),
 				checkCardResult,
@@ -217,18 +217,18 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			context.Controller = this;
 			context.Success = isSuccess;
 			context.Data = resultDictionary;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994614), StringTable.fns(-1170987579) + context.Success.ToString() + StringTable.fns(-1170992430) + DictionaryHelper2.exh<string, string>(context.Data), LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994614), StringTable.fns(-1170987579) + context.Success.ToString() + StringTable.fns(-1170992430) + DictionaryHelper2.FormatMap<string, string>(context.Data), LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
 		internal void bypassAmountEntryInternal(Dictionary<int, string> bundle)
 		{
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994587), StringTable.fns(-1170983980) + DictionaryHelper2.exh<int, string>(bundle), LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994587), StringTable.fns(-1170983980) + DictionaryHelper2.FormatMap<int, string>(bundle), LogCategory.CALLBACK);
 			deviceState.ChangeState();
 		}
 		internal void sendBarcodeInternal(string barcode)
 		{
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994542), StringTable.fns(-1170994484) + barcode, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994542), StringTable.fns(-1170994484) + barcode, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 		}
 		internal void setSRedCardConfigurationInternal(List<string> sredCardConfigurationList)
@@ -237,13 +237,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			context.Controller = this;
 			context.Applications = sredCardConfigurationList;
 			// A null list throws here, before the state is cleared or any thread starts.
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994467), StringTable.fns(-1170994448) + string.Join(StringTable.fns(-1170994430), context.Applications.ToArray()), LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994467), StringTable.fns(-1170994448) + string.Join(StringTable.fns(-1170994430), context.Applications.ToArray()), LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
 		internal void requestAccountTypeInternal()
 		{
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170988668) + FieldKeys.bmk + StringTable.fns(-1170981385), string.Empty, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170988668) + FieldKeys.bmk + StringTable.fns(-1170981385), string.Empty, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			// Requests with no payload raise a controller event directly instead of using a
 			// context object.
@@ -257,7 +257,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			context.FirstValue = ksn;
 			context.SecondValue = atr;
 			context.Length = atrLength;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994406), string.Concat(new object[]
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994406), string.Concat(new object[]
 			{
 				StringTable.fns(-1170987579),
 				context.Success.ToString(),
@@ -276,7 +276,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			PowerOffIccContext context = new PowerOffIccContext();
 			context.Controller = this;
 			context.Success = isSuccess;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994336), StringTable.fns(-1170987579) + context.Success.ToString(), LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994336), StringTable.fns(-1170987579) + context.Success.ToString(), LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
@@ -286,13 +286,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			context.Controller = this;
 			context.Success = isSuccess;
 			context.Data = data;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994300), StringTable.fns(-1170987579) + context.Success.ToString() + StringTable.fns(-1170992430) + DictionaryHelper2.exh<string, object>(context.Data), LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994300), StringTable.fns(-1170987579) + context.Success.ToString() + StringTable.fns(-1170992430) + DictionaryHelper2.FormatMap<string, object>(context.Data), LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
 		internal void requestAmountInternal()
 		{
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994269), string.Empty, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994269), string.Empty, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(this.RaiseRequestAmount)).Start();
 		}
@@ -301,7 +301,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			OtherAmountContext context = new OtherAmountContext();
 			context.Controller = this;
 			context.InputType = inputType;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994226), StringTable.fns(-1170994193) + context.InputType, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994226), StringTable.fns(-1170994193) + context.InputType, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
@@ -310,13 +310,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			PinEntryRequestContext context = new PinEntryRequestContext();
 			context.Controller = this;
 			context.Source = source;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170995191), StringTable.fns(-1170995179) + context.Source, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170995191), StringTable.fns(-1170995179) + context.Source, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
 		internal void requestPinFromPhoneInternal()
 		{
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170995191), string.Empty, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170995191), string.Empty, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(this.RaiseRequestPinFromPhone)).Start();
 		}
@@ -331,31 +331,31 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 				// Chunk n+1 is sent only while the index is below both the chunk count minus one
 				// and the FieldKeys.bnb cap minus one. Otherwise the prompt response is treated as
 				// the end of the transfer.
-				if (deviceState.GetStep() < DeviceState.cyx(deviceState.GetCommandData(), FieldKeys.bnc) - 1 && deviceState.GetStep() < IntegerParser.ParseInt(FieldKeys.bnb) - 1)
+				if (deviceState.GetStep() < DeviceState.GetChunkCount(deviceState.GetCommandData(), FieldKeys.bnc) - 1 && deviceState.GetStep() < IntegerParser.ParseInt(FieldKeys.bnb) - 1)
 				{
 					DisplayProgressContext progressContext = new DisplayProgressContext();
 					progressContext.Parent = context;
 					// The index is advanced before the progress is computed, so the first chunk
 					// sent from here reports a nonzero share.
-					deviceState.cyx(deviceState.GetStep() + 1);
+					deviceState.SetStep(deviceState.GetStep() + 1);
 					// Progress is capped at 80 by the factor 80.0, not 100. For example, index 3
 					// of 10 chunks gives floor(3 / 10 * 80) = 24.
-					progressContext.Progress = Math.Floor((double)deviceState.GetStep() / (double)DeviceState.cyx(deviceState.GetCommandData(), FieldKeys.bnc) * 80.0);
-					Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170995140), StringTable.fns(-1170995092) + progressContext.Progress, LogCategory.CALLBACK);
+					progressContext.Progress = Math.Floor((double)deviceState.GetStep() / (double)DeviceState.GetChunkCount(deviceState.GetCommandData(), FieldKeys.bnc) * 80.0);
+					Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170995140), StringTable.fns(-1170995092) + progressContext.Progress, LogCategory.CALLBACK);
 					// The progress notice runs on its own thread and is not awaited, so listeners
 					// may see it after the next chunk has already gone out.
 					new Thread(new ThreadStart(progressContext.Run)).Start();
 					// This sends the slice for the updated index, together with the index and the
 					// total chunk count. The early return leaves the SEND_DATA state in place so
 					// the next prompt response lands back in this branch.
-					this.sessionManager.SendDataChunk(DeviceState.cyx(deviceState.GetCommandData(), deviceState.GetStep(), FieldKeys.bnc), deviceState.GetStep(), DeviceState.cyx(deviceState.GetCommandData(), FieldKeys.bnc), deviceState.GetCommandParameter());
+					this.sessionManager.SendDataChunk(DeviceState.GetChunk(deviceState.GetCommandData(), deviceState.GetStep(), FieldKeys.bnc), deviceState.GetStep(), DeviceState.GetChunkCount(deviceState.GetCommandData(), FieldKeys.bnc), deviceState.GetCommandParameter());
 					return;
 				}
 				// This runs on the last chunk or at the cap. It closes the SEND_DATA command
 				// before the final prompt result is logged and raised.
 				deviceState.ChangeState();
-				Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170995140), StringTable.fns(-1170995085), LogCategory.CALLBACK);
-				Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170995045), StringTable.fns(-1170987579) + context.Success.ToString() + StringTable.fns(-1170994999) + context.Message, LogCategory.CALLBACK);
+				Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170995140), StringTable.fns(-1170995085), LogCategory.CALLBACK);
+				Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170995045), StringTable.fns(-1170987579) + context.Success.ToString() + StringTable.fns(-1170994999) + context.Message, LogCategory.CALLBACK);
 				new Thread(new ThreadStart(context.Run)).Start();
 				return;
 			}
@@ -368,13 +368,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			OnlineProcessContext context = new OnlineProcessContext();
 			context.Controller = this;
 			context.Tlv = result;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994982), StringTable.fns(-1170987775) + context.Tlv, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994982), StringTable.fns(-1170987775) + context.Tlv, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
 		internal void requestTerminalTimeInternal()
 		{
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994947), string.Empty, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994947), string.Empty, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(this.RaiseRequestTerminalTime)).Start();
 		}
@@ -389,7 +389,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			context.Controller = this;
 			context.Text = text;
 			context.Message = language;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994924), string.Concat(new object[]
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994924), string.Concat(new object[]
 			{
 				StringTable.fns(-1170994891),
 				context.Text,
@@ -407,7 +407,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 		}
 		internal void sendRemoveCardInternal(int timeoutInSeconds)
 		{
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994824), StringTable.fns(-1170994787) + timeoutInSeconds, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994824), StringTable.fns(-1170994787) + timeoutInSeconds, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 		}
 		internal void setContactlessStatusInternal(ContactlessStatus status)
@@ -415,7 +415,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			LedIndicatorContext context = new LedIndicatorContext();
 			context.Controller = this;
 			context.Status = status;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994779), StringTable.fns(-1170994726) + context.Status, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994779), StringTable.fns(-1170994726) + context.Status, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
@@ -424,29 +424,29 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			AudioToneContext context = new AudioToneContext();
 			context.Controller = this;
 			context.Tone = toneType;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994707), StringTable.fns(-1170993663) + context.Tone, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994707), StringTable.fns(-1170993663) + context.Tone, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
 		internal void requestClearDisplayInternal()
 		{
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993634), string.Empty, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993634), string.Empty, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(this.RaiseRequestClearDisplay)).Start();
 		}
 		internal void sendDisplayPinpadTextResultInternal(string result)
 		{
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993602), StringTable.fns(-1170993570) + result, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993602), StringTable.fns(-1170993570) + result, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 		}
 		internal void sendEmvAppSelectionResultInternal(string result)
 		{
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993556), StringTable.fns(-1170987775) + result, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993556), StringTable.fns(-1170987775) + result, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 		}
 		internal void requestFinalConfirmInternal()
 		{
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993521), string.Empty, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993521), string.Empty, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(this.RaiseRequestFinalConfirm)).Start();
 		}
@@ -457,13 +457,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			context.Data = data;
 			// A null dictionary is logged as just the prefix, because adding a null string
 			// contributes nothing.
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170988668) + FieldKeys.bmn + StringTable.fns(-1170981385), StringTable.fns(-1170983980) + (context.Data != null ? DictionaryHelper2.exh<string, string>(context.Data) : null), LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170988668) + FieldKeys.bmn + StringTable.fns(-1170981385), StringTable.fns(-1170983980) + (context.Data != null ? DictionaryHelper2.FormatMap<string, string>(context.Data) : null), LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
 		internal void sendDisplayPinpadTextResultPlainInternal(string result)
 		{
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993489), StringTable.fns(-1170987775) + result, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993489), StringTable.fns(-1170987775) + result, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 		}
 		internal void sendPrintDataRequestInternal(int index, bool isReprint)
@@ -472,7 +472,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			context.Controller = this;
 			context.PrintIndex = index;
 			context.IsReprint = isReprint;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993461), string.Concat(new object[]
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993461), string.Concat(new object[]
 			{
 				StringTable.fns(-1170987843),
 				context.PrintIndex,
@@ -487,7 +487,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			BatteryContext context = new BatteryContext();
 			context.Controller = this;
 			context.Status = status;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993411), StringTable.fns(-1170993406) + context.Status, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993411), StringTable.fns(-1170993406) + context.Status, LogCategory.CALLBACK);
 			// The critical-battery shutdown happens only when the link is CONNECTED, the session
 			// is IDLE and the status is CRITICALLY_LOW. The battery callback on the last line is
 			// raised in every case.
@@ -592,7 +592,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 						return;
 					}
 				}
-				Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993253), string.Concat(new object[]
+				Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993253), string.Concat(new object[]
 				{
 					StringTable.fns(-1170993235),
 					context.ErrorCode,
@@ -604,7 +604,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			}
 			// When the link is not connected, or a command is running, the error is both logged
 			// and delivered to the listener and the error handlers.
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993253), string.Concat(new object[]
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993253), string.Concat(new object[]
 			{
 				StringTable.fns(-1170993235),
 				context.ErrorCode,
@@ -634,7 +634,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			context.Controller = this;
 			context.ErrorCode = errorCode;
 			context.Message = displayMessage;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993253), string.Concat(new object[]
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993253), string.Concat(new object[]
 			{
 				StringTable.fns(-1170993235),
 				context.ErrorCode,
@@ -649,7 +649,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			context.Controller = this;
 			context.ErrorCode = error;
 			context.Message = displayMessage;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993253), string.Concat(new object[]
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993253), string.Concat(new object[]
 			{
 				StringTable.fns(-1170993235),
 				context.ErrorCode,
@@ -666,13 +666,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 		internal void reportUniqueId(bool isSuccess, string message)
 		{
 			deviceState.ChangeState();
-			string text = DataConverter.ezf((object)CommandTokens.alf, ResourceKeys.LookupText382);
-			text += DataConverter.ezf((object)isSuccess, ResourceKeys.LookupText69);
+			string text = DataConverter.EncodeField((object)CommandTokens.alf, ResourceKeys.LookupText382);
+			text += DataConverter.EncodeField((object)isSuccess, ResourceKeys.LookupText69);
 			// The status piece is appended only when DataConverter.ezg accepts the message, and
 			// only when the formatted piece is not null.
-			if (DataConverter.ezg(message))
+			if (DataConverter.HasValue(message))
 			{
-				string text2 = DataConverter.ezf((object)message, ResourceKeys.LookupText436);
+				string text2 = DataConverter.EncodeField((object)message, ResourceKeys.LookupText436);
 				if (text2 != null)
 				{
 					text += text2;
@@ -686,18 +686,18 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 		internal void setTransactionResult(bool success, string message, string status)
 		{
 			deviceState.ChangeState();
-			string text = DataConverter.ezf((object)CommandTokens.alh, ResourceKeys.LookupText382);
-			text += DataConverter.ezf((object)success, ResourceKeys.LookupText69);
+			string text = DataConverter.EncodeField((object)CommandTokens.alh, ResourceKeys.LookupText382);
+			text += DataConverter.EncodeField((object)success, ResourceKeys.LookupText69);
 			// The message piece is not checked with ezg first. It is dropped only when formatting
 			// returns null.
-			string text2 = DataConverter.ezf((object)message, ResourceKeys.LookupText432);
+			string text2 = DataConverter.EncodeField((object)message, ResourceKeys.LookupText432);
 			if (text2 != null)
 			{
 				text += text2;
 			}
-			if (DataConverter.ezg(status))
+			if (DataConverter.HasValue(status))
 			{
-				text2 = DataConverter.ezf((object)status, ResourceKeys.LookupText436);
+				text2 = DataConverter.EncodeField((object)status, ResourceKeys.LookupText436);
 				if (text2 != null)
 				{
 					text += text2;
@@ -711,11 +711,11 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 		internal void setIdleResult(bool isSuccess, string status)
 		{
 			deviceState.ChangeState();
-			string text = DataConverter.ezf((object)CommandTokens.alj, ResourceKeys.LookupText382);
-			text += DataConverter.ezf((object)isSuccess, ResourceKeys.LookupText69);
-			if (DataConverter.ezg(status))
+			string text = DataConverter.EncodeField((object)CommandTokens.alj, ResourceKeys.LookupText382);
+			text += DataConverter.EncodeField((object)isSuccess, ResourceKeys.LookupText69);
+			if (DataConverter.HasValue(status))
 			{
-				string text2 = DataConverter.ezf((object)status, ResourceKeys.LookupText436);
+				string text2 = DataConverter.EncodeField((object)status, ResourceKeys.LookupText436);
 				if (text2 != null)
 				{
 					text += text2;
@@ -729,11 +729,11 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 		internal void setWaitingForCardResult(bool isSuccess, string status)
 		{
 			deviceState.ChangeState();
-			string text = DataConverter.ezf((object)CommandTokens.all, ResourceKeys.LookupText382);
-			text += DataConverter.ezf((object)isSuccess, ResourceKeys.LookupText69);
-			if (DataConverter.ezg(status))
+			string text = DataConverter.EncodeField((object)CommandTokens.all, ResourceKeys.LookupText382);
+			text += DataConverter.EncodeField((object)isSuccess, ResourceKeys.LookupText69);
+			if (DataConverter.HasValue(status))
 			{
-				string text2 = DataConverter.ezf((object)status, ResourceKeys.LookupText436);
+				string text2 = DataConverter.EncodeField((object)status, ResourceKeys.LookupText436);
 				if (text2 != null)
 				{
 					text += text2;
@@ -746,26 +746,26 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 		}
 		internal void reportPrintCancelledInternal()
 		{
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993232), string.Empty, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993232), string.Empty, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(this.RaisePrintCancelled)).Start();
 		}
 		internal void reportPrintEndInternal()
 		{
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993199), string.Empty, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993199), string.Empty, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(this.RaisePrintEnd)).Start();
 		}
 		internal void reportWaitingReprintInternal()
 		{
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993160), string.Empty, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993160), string.Empty, LogCategory.CALLBACK);
 			// Unlike its neighbours, this keeps the pending command state. It only logs and raises
 			// the event.
 			new Thread(new ThreadStart(this.RaiseWaitingReprint)).Start();
 		}
 		internal void reportSessionInitializedInternal()
 		{
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994146), string.Empty, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994146), string.Empty, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(this.RaiseSessionInitialized)).Start();
 		}
@@ -775,7 +775,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			context.Controller = this;
 			context.ErrorCode = error;
 			context.Message = message;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994113), string.Concat(new object[]
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994113), string.Concat(new object[]
 			{
 				StringTable.fns(-1170994106),
 				context.ErrorCode,
@@ -796,7 +796,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			DeviceHereContext context = new DeviceHereContext();
 			context.Controller = this;
 			context.IsHere = isHere;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994058), StringTable.fns(-1170994017) + context.IsHere.ToString(), LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994058), StringTable.fns(-1170994017) + context.IsHere.ToString(), LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
@@ -806,7 +806,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			context.Controller = this;
 			context.Success = isSuccess;
 			context.Data = data;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994002), StringTable.fns(-1170987579) + context.Success.ToString() + StringTable.fns(-1170992430) + DictionaryHelper2.exh<string, string>(context.Data), LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170994002), StringTable.fns(-1170987579) + context.Success.ToString() + StringTable.fns(-1170992430) + DictionaryHelper2.FormatMap<string, string>(context.Data), LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
@@ -816,12 +816,12 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			context.Controller = this;
 			context.Result = status;
 			context.Data = returnObject;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993978), string.Concat(new object[]
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993978), string.Concat(new object[]
 			{
 				StringTable.fns(-1170993924),
 				context.Result,
 				StringTable.fns(-1170992430),
-				DictionaryHelper2.exh<string, object>(context.Data)
+				DictionaryHelper2.FormatMap<string, object>(context.Data)
 			}), LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
@@ -832,7 +832,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			context.Controller = this;
 			context.Success = isSuccess;
 			context.Message = response;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993894), StringTable.fns(-1170987579) + context.Success.ToString() + StringTable.fns(-1170992749) + context.Message, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993894), StringTable.fns(-1170987579) + context.Success.ToString() + StringTable.fns(-1170992749) + context.Message, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
@@ -842,25 +842,25 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			context.Controller = this;
 			context.Result = status;
 			context.Data = returnObject;
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993857), string.Concat(new object[]
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993857), string.Concat(new object[]
 			{
 				StringTable.fns(-1170991438),
 				context.Result,
 				StringTable.fns(-1170992430),
-				DictionaryHelper2.exh<string, object>(context.Data)
+				DictionaryHelper2.FormatMap<string, object>(context.Data)
 			}), LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(context.Run)).Start();
 		}
 		internal void requestStartEmvInternal()
 		{
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993829), string.Empty, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993829), string.Empty, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(this.RaiseRequestStartEmv)).Start();
 		}
 		internal void reportPowerDownInternal()
 		{
-			Logger3.abu(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993817), string.Empty, LogCategory.CALLBACK);
+			Logger3.LogTagged(StringTable.fns(-1170981860) + CommandNames.eum + StringTable.fns(-1170993817), string.Empty, LogCategory.CALLBACK);
 			deviceState.ChangeState();
 			new Thread(new ThreadStart(this.RaisePowerDown)).Start();
 		}

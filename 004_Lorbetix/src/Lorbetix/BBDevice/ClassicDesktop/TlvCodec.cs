@@ -21,25 +21,25 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             {
                 cg tlv = l[i];
                 s = String.Empty;
-                DictionaryHelper.eua(data, tlv.apq.ToUpper(), tlv.aps.ToUpper());
-                DictionaryHelper.eua(data, tlv.apq.ToLower(), tlv.aps.ToUpper());
-                if (tlv.apq.Equals(StringTable.fns(-1170958871), StringComparison.OrdinalIgnoreCase))
+                DictionaryHelper.Put(data, tlv.NodeTag.ToUpper(), tlv.NodeValue.ToUpper());
+                DictionaryHelper.Put(data, tlv.NodeTag.ToLower(), tlv.NodeValue.ToUpper());
+                if (tlv.NodeTag.Equals(StringTable.fns(-1170958871), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170951754);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170958880), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170958880), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170958853);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961920), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961920), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170961893);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961876), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961876), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170961881);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961844), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961844), StringComparison.OrdinalIgnoreCase))
                 {
                     if (FindTag(l, StringTable.fns(-1170961849)) != null)
                     {
@@ -54,153 +54,153 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                         continue;
                     }
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170950532), StringComparison.OrdinalIgnoreCase) || tlv.apq.Equals(StringTable.fns(-1170961784), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170950532), StringComparison.OrdinalIgnoreCase) || tlv.NodeTag.Equals(StringTable.fns(-1170961784), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170977848);
-                    while (tlv.aps.ToUpper().EndsWith(StringTable.fns(-1170961787)))
+                    while (tlv.NodeValue.ToUpper().EndsWith(StringTable.fns(-1170961787)))
                     {
-                        tlv.aps = DictionaryHelper.eua(tlv.aps, 0, tlv.aps.Length - 1);
+                        tlv.NodeValue = DictionaryHelper.Substring(tlv.NodeValue, 0, tlv.NodeValue.Length - 1);
                     }
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961849), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961849), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170961763);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961809), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961809), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170961757);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961718), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961718), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170961723);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961705), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961705), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170961682);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961680), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961680), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170952044);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961653), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961653), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170961662);
-                    DictionaryHelper.eua(data, StringTable.fns(-1170988262), tlv.aps);
+                    DictionaryHelper.Put(data, StringTable.fns(-1170988262), tlv.NodeValue);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961632), StringComparison.OrdinalIgnoreCase) || tlv.apq.Equals(StringTable.fns(-1170961605), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961632), StringComparison.OrdinalIgnoreCase) || tlv.NodeTag.Equals(StringTable.fns(-1170961605), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170978714);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961612), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961612), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170978808);
-                    tlv.aps = DictionaryHelper.eua(tlv.aps, 0, 3);
+                    tlv.NodeValue = DictionaryHelper.Substring(tlv.NodeValue, 0, 3);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961585), StringComparison.OrdinalIgnoreCase) || tlv.apq.Equals(StringTable.fns(-1170961594), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961585), StringComparison.OrdinalIgnoreCase) || tlv.NodeTag.Equals(StringTable.fns(-1170961594), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170978657);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961581), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961581), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170966366);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961558), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961558), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170978677);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961543), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961543), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170961548);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961510), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961510), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170987292);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961495), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961495), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170988194);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961500), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961500), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170966399);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961485), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961485), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170966305);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170961458), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170961458), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170961445);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170952375), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170952375), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170961415);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170962418), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170962418), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170962405);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170962375), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170962375), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170978808);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170962382), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170962382), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170962353);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170962321), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170962321), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170977819);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170962312), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170962312), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170962315);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170950555), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170950555), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170962287);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170962261), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170962261), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170962268);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170962228), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170962228), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170962233);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170962223), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170962223), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170962200);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170962191), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170962191), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170962166);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170962147), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170962147), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170962136);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170962115), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170962115), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170962104);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170962083), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170962083), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170978647);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170962090), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170962090), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170978636);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170962077), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170962077), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170978605);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170962052), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170962052), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170962057);
                 }
-                else if (tlv.apq.Equals(StringTable.fns(-1170962032), StringComparison.OrdinalIgnoreCase))
+                else if (tlv.NodeTag.Equals(StringTable.fns(-1170962032), StringComparison.OrdinalIgnoreCase))
                 {
                     s = StringTable.fns(-1170962005);
                 }
@@ -208,7 +208,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 {
                     continue;
                 }
-                DictionaryHelper.eua(data, s, tlv.aps);
+                DictionaryHelper.Put(data, s, tlv.NodeValue);
             }
             return data;
         }
@@ -222,7 +222,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             for (int i = 0; i < l.Count; i++)
             {
                 cg tlv = l[i];
-                DictionaryHelper.eua(data, tlv.apq.ToUpper(), tlv.aps.ToUpper());
+                DictionaryHelper.Put(data, tlv.NodeTag.ToUpper(), tlv.NodeValue.ToUpper());
             }
             return data;
         }
@@ -313,12 +313,12 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                     Array.Copy(res, index, ntag, 0, ntag.Length);
                     index += ntag.Length;
                     rtlvt = new cg();
-                    rtlvt.apq = BitConverter.ToString(bT).Replace(StringTable.fns(-1170978182), string.Empty);
-                    rtlvt.apr = BitConverter.ToString(bL).Replace(StringTable.fns(-1170978182), string.Empty);
-                    rtlvt.aps = BitConverter.ToString(ntag).Replace(StringTable.fns(-1170978182), string.Empty);
-                    rtlvt.apt = isContructed;
+                    rtlvt.NodeTag = BitConverter.ToString(bT).Replace(StringTable.fns(-1170978182), string.Empty);
+                    rtlvt.NodeLength = BitConverter.ToString(bL).Replace(StringTable.fns(-1170978182), string.Empty);
+                    rtlvt.NodeValue = BitConverter.ToString(ntag).Replace(StringTable.fns(-1170978182), string.Empty);
+                    rtlvt.NodeConstructed = isContructed;
                     if (isContructed)
-                        rtlvt.apu = ParseTlv(ntag);
+                        rtlvt.NodeChildren = ParseTlv(ntag);
                     tlvlist.Add(rtlvt);
 
                 }
@@ -352,7 +352,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
         internal static cg SearchTag(List<cg> tlvs, string a)
         {
             cg rtlvt = new cg();
-            rtlvt.apq = a;
+            rtlvt.NodeTag = a;
             int i = tlvs.BinarySearch(rtlvt);
             if (i >= 0)
             {
@@ -370,13 +370,13 @@ namespace Lorbetix.BBDevice.ClassicDesktop
             for (int i = 0; i < tlvs.Count; i++)
             {
                 cg rtlvt = tlvs[i];
-                if (rtlvt.apq.ToUpper() == a.ToUpper())
+                if (rtlvt.NodeTag.ToUpper() == a.ToUpper())
                 {
                     return rtlvt;
                 }
-                else if (rtlvt.apt)
+                else if (rtlvt.NodeConstructed)
                 {
-                    cg rrtlvt = FindTag(rtlvt.apu, a);
+                    cg rrtlvt = FindTag(rtlvt.NodeChildren, a);
                     if (rrtlvt != null)
                     {
                         return rrtlvt;
