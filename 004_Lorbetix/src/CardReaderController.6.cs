@@ -266,8 +266,8 @@ internal sealed partial class CardReaderController
         }
         else if (Session.CommandCallbacks != null)
         {
-            Session.CommandCallbacks.__n2193ac897680239bc534cec8(true, hex);
-            Session.CommandCallbacks.__n2193ac897680239bc534cec8(fields);
+            Session.CommandCallbacks.OnRawCommandResult(true, hex);
+            Session.CommandCallbacks.OnRawCommandFields(fields);
         }
     }
 

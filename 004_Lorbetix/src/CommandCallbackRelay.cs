@@ -13,12 +13,12 @@ internal sealed class CommandCallbackRelay : ICommandCallbacks
         this.controller = controller;
     }
 
-    void ICommandCallbacks.__n2193ac897680239bc534cec8(bool success, string text)
+    void ICommandCallbacks.OnRawCommandResult(bool success, string text)
     {
         controller.NotifyDeviceListener(success, text);
     }
 
-    void ICommandCallbacks.__n2193ac897680239bc534cec8(Dictionary<string, string> data)
+    void ICommandCallbacks.OnRawCommandFields(Dictionary<string, string> data)
     {
         controller.NotifyDeviceListener(data);
     }

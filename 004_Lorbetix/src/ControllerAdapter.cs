@@ -16,7 +16,7 @@ internal sealed class ControllerAdapter : ICommandCallbacks
     /// <summary>
     /// The success flag and text are passed through unchanged, in their original order.
     /// </summary>
-    void ICommandCallbacks.__n2193ac897680239bc534cec8(bool success, string text)
+    void ICommandCallbacks.OnRawCommandResult(bool success, string text)
     {
         Controller.InvokeInternalFunction1Async(success, text);
     }
@@ -25,7 +25,7 @@ internal sealed class ControllerAdapter : ICommandCallbacks
     /// The dictionary is handed over as the same reference, so the controller sees any later
     /// changes made to it.
     /// </summary>
-    void ICommandCallbacks.__n2193ac897680239bc534cec8(Dictionary<string, string> data)
+    void ICommandCallbacks.OnRawCommandFields(Dictionary<string, string> data)
     {
         Controller.NotifyInternalFunction2Async(data);
     }

@@ -27,25 +27,25 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     {
     }
 
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae()
+    void IBluetoothEvents.OnBluetoothConnected()
     {
         this.Log(StringTable.fns(-1170971415));
         this.Controller.StartWorker();
     }
 
-    void IBluetoothEvents.__n10f1cd21146c19a00a396456()
+    void IBluetoothEvents.OnBluetoothDisconnected()
     {
         this.Log(StringTable.fns(-1170971407));
         this.Controller.ConnectDevice();
     }
 
-    void IBluetoothEvents.__n771b1f8e10e926fe48ddbf9d()
+    void IBluetoothEvents.OnUsbConnected()
     {
         this.Log(StringTable.fns(-1170975331));
         this.Controller.CheckCardPresence();
     }
 
-    void IBluetoothEvents.__n1b60ca3e97a4fd9462187048()
+    void IBluetoothEvents.OnUsbDisconnected()
     {
         this.Log(StringTable.fns(-1170971156));
         this.Controller.StartUsbFallback();
@@ -55,7 +55,7 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     /// This overload differs from the parameterless start-worker event only by its argument, and it
     /// reports the mode instead of starting anything.
     /// </summary>
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(wisepad_pcwd_ver1.CheckCardMode mode)
+    void IBluetoothEvents.OnWaitingForCard(wisepad_pcwd_ver1.CheckCardMode mode)
     {
         this.Log(StringTable.fns(-1170971146));
         this.Controller.ReportCheckCardMode(DataConverter.FromWisepad(mode));
@@ -71,19 +71,19 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     /// Only the card info is converted; the dictionary goes to the controller as the same
     /// reference.
     /// </summary>
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(CardReadInfo info, Dictionary<string, string> data)
+    void IBluetoothEvents.OnCheckCardResult(CardReadInfo info, Dictionary<string, string> data)
     {
         this.Log(StringTable.fns(-1170974494));
         this.Controller.ReportCardResultDetails(DataConverter.FromWisepad(info), data);
     }
 
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(bool value)
+    void IBluetoothEvents.OnCancelCheckCardResult(bool value)
     {
         this.Log(StringTable.fns(-1170974516));
         this.Controller.ReportOnlineFlag(value);
     }
 
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(bool value, Dictionary<string, string> data)
+    void IBluetoothEvents.OnEncryptResult(bool value, Dictionary<string, string> data)
     {
         this.Log(StringTable.fns(-1170973145));
         this.Controller.ReportBoolDetails(value, data);
@@ -98,19 +98,19 @@ internal sealed class ControllerForwarder : IBluetoothEvents
         this.Log(StringTable.fns(-1170975711));
     }
 
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(Dictionary<string, string> data)
+    void IBluetoothEvents.OnDeviceInfo(Dictionary<string, string> data)
     {
         this.Log(StringTable.fns(-1170974462));
         this.Controller.HandleTerminalData(data);
     }
 
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(TrackRecord record, Dictionary<string, string> data)
+    void IBluetoothEvents.OnTransactionResult(TrackRecord record, Dictionary<string, string> data)
     {
         this.Log(StringTable.fns(-1170972733));
         this.Controller.ReportTransactionDetails(DataConverter.FromWisepad(record), data);
     }
 
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(string text)
+    void IBluetoothEvents.OnBatchData(string text)
     {
         this.Log(StringTable.fns(-1170974558));
         this.Controller.ReportDataString(text);
@@ -122,7 +122,7 @@ internal sealed class ControllerForwarder : IBluetoothEvents
         this.Controller.LogDataString(text);
     }
 
-    void IBluetoothEvents.__n771b1f8e10e926fe48ddbf9d(string text)
+    void IBluetoothEvents.OnReversalData(string text)
     {
         this.Log(StringTable.fns(-1170972764));
         this.Controller.ReportStringAsync(text);
@@ -134,61 +134,61 @@ internal sealed class ControllerForwarder : IBluetoothEvents
         this.Controller.ReportBoolAsync(value);
     }
 
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(ChipInfo info, Dictionary<string, string> data)
+    void IBluetoothEvents.OnPinEntryResult(ChipInfo info, Dictionary<string, string> data)
     {
         this.Log(StringTable.fns(-1170972970));
         this.Controller.ReportPinEntry(DataConverter.FromWisepad(info), data);
     }
 
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(EmvRecord record)
+    void IBluetoothEvents.OnPrintResult(EmvRecord record)
     {
         this.Log(StringTable.fns(-1170972820));
         this.Controller.ReportPrintResult(DataConverter.FromWisepad(record));
     }
 
-    void IBluetoothEvents.__n10f1cd21146c19a00a396456(Dictionary<string, string> data)
+    void IBluetoothEvents.OnBatchDataFields(Dictionary<string, string> data)
     {
         this.Log(StringTable.fns(-1170974628));
         this.Controller.ReportDictionary(data);
     }
 
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(TransactionRequest request)
+    void IBluetoothEvents.OnUpdateTerminalSettingResult(TransactionRequest request)
     {
         this.Log(StringTable.fns(-1170972699));
         this.Controller.ReportSettingStatus(DataConverter.FromWisepad(request));
     }
 
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(TransactionRequest request, string text)
+    void IBluetoothEvents.OnReadTerminalSettingResult(TransactionRequest request, string text)
     {
         this.Log(StringTable.fns(-1170972790));
         this.Controller.ReportSettingWithText(DataConverter.FromWisepad(request), text);
     }
 
-    void IBluetoothEvents.__n771b1f8e10e926fe48ddbf9d(bool value)
+    void IBluetoothEvents.OnEnableInputAmountResult(bool value)
     {
         this.Log(StringTable.fns(-1170973169));
         this.Controller.endBtAudioSessionInternal(value);
     }
 
-    void IBluetoothEvents.__n1b60ca3e97a4fd9462187048(bool value)
+    void IBluetoothEvents.OnDisableInputAmountResult(bool value)
     {
         this.Log(StringTable.fns(-1170974392));
         this.Controller.disableInputAmountResultInternal(value);
     }
 
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(PinRecord record, string text)
+    void IBluetoothEvents.OnPhoneNumberResult(PinRecord record, string text)
     {
         this.Log(StringTable.fns(-1170972982));
         this.Controller.sendPhoneEntryResultInternal(DataConverter.FromWisepad(record), text);
     }
 
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(bool value, string text)
+    void IBluetoothEvents.OnEmvCardDataResult(bool value, string text)
     {
         this.Log(StringTable.fns(-1170974336));
         this.Controller.updateCardholderNameResultInternal(value, text);
     }
 
-    void IBluetoothEvents.__n10f1cd21146c19a00a396456(bool value, Dictionary<string, string> data)
+    void IBluetoothEvents.OnInjectSessionKeyResult(bool value, Dictionary<string, string> data)
     {
         this.Log(StringTable.fns(-1170976009));
         this.Controller.sendRKICompletionResultInternal(value, data);
@@ -198,13 +198,13 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     /// Note that this shares a log entry with the single-bool event below, so the log alone cannot
     /// tell the two apart.
     /// </summary>
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(bool value, string first, string second, int length)
+    void IBluetoothEvents.OnPowerOnIccResult(bool value, string first, string second, int length)
     {
         this.Log(StringTable.fns(-1170972887));
         this.Controller.powerOnIccResultInternal(value, first, second, length);
     }
 
-    void IBluetoothEvents.__n9ddeac432c19922dbd6dee91(bool value)
+    void IBluetoothEvents.OnPowerOffIccResult(bool value)
     {
         this.Log(StringTable.fns(-1170972887));
         this.Controller.powerOffIccResultInternal(value);
@@ -214,49 +214,49 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     /// The values here are objects rather than strings, so this lands on a different controller
     /// overload than the string dictionary event.
     /// </summary>
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(bool value, Dictionary<string, object> data)
+    void IBluetoothEvents.OnApduResult(bool value, Dictionary<string, object> data)
     {
         this.Log(StringTable.fns(-1170974567));
         this.Controller.sendApduResultInternal(value, data);
     }
 
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(List<string> items)
+    void IBluetoothEvents.OnRequestSelectApplication(List<string> items)
     {
         this.Log(StringTable.fns(-1170973802));
         this.Controller.setSRedCardConfigurationInternal(items);
     }
 
-    void IBluetoothEvents.__n05533febc89c56c7fd483096()
+    void IBluetoothEvents.OnRequestSetAmount()
     {
         this.Log(StringTable.fns(-1170973716));
         this.Controller.requestAmountInternal();
     }
 
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(CardSummary summary)
+    void IBluetoothEvents.OnRequestDisplayText(CardSummary summary)
     {
         this.Log(StringTable.fns(-1170973855));
         this.Controller.setDisplayTextInternal(DataConverter.FromWisepad(summary));
     }
 
-    void IBluetoothEvents.__n9ddeac432c19922dbd6dee91(string text)
+    void IBluetoothEvents.OnRequestOnlineProcess(string text)
     {
         this.Log(StringTable.fns(-1170975470));
         this.Controller.sendClearDisplayMessageInternal(text);
     }
 
-    void IBluetoothEvents.__n9ddeac432c19922dbd6dee91()
+    void IBluetoothEvents.OnRequestTerminalTime()
     {
         this.Log(StringTable.fns(-1170974700));
         this.Controller.requestTerminalTimeInternal();
     }
 
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(PayloadInfo payload)
+    void IBluetoothEvents.OnBatteryLow(PayloadInfo payload)
     {
         this.Log(StringTable.fns(-1170975437));
         this.Controller.sendBatteryStatusInternal(DataConverter.FromWisepad(payload));
     }
 
-    void IBluetoothEvents.__nc3b0a0c1bd7f7ea0d36eda51()
+    void IBluetoothEvents.OnRequestClearDisplay()
     {
         this.Log(StringTable.fns(-1170974062));
         this.Controller.requestClearDisplayInternal();
@@ -274,7 +274,7 @@ internal sealed class ControllerForwarder : IBluetoothEvents
         this.Controller.sendEmvAppSelectionResultInternal(text);
     }
 
-    void IBluetoothEvents.__n7469bef50cf1c0fd62e5a8a5()
+    void IBluetoothEvents.OnRequestFinalConfirm()
     {
         this.Log(StringTable.fns(-1170973940));
         this.Controller.requestFinalConfirmInternal();
@@ -286,19 +286,19 @@ internal sealed class ControllerForwarder : IBluetoothEvents
         this.Controller.sendDisplayPinpadTextResultPlainInternal(text);
     }
 
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(int count, bool value)
+    void IBluetoothEvents.OnRequestPrintData(int count, bool value)
     {
         this.Log(StringTable.fns(-1170973813));
         this.Controller.sendPrintDataRequestInternal(count, value);
     }
 
-    void IBluetoothEvents.__nf899d7f9c4ee0b840baa9f73()
+    void IBluetoothEvents.OnPrintDataEnd()
     {
         this.Log(StringTable.fns(-1170975282));
         this.Controller.reportPrintEndInternal();
     }
 
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(ReaderState state)
+    void IBluetoothEvents.OnReaderAcknowledgement(ReaderState state)
     {
         this.Log(StringTable.fns(-1170973444));
         if (!this.Controller.ReportSettingAcknowledged(state))
@@ -311,7 +311,7 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     /// The error code and text are added to the log message so that every device error is recorded,
     /// including the one handled specially below.
     /// </summary>
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(DeviceError error, string text)
+    void IBluetoothEvents.OnError(DeviceError error, string text)
     {
         this.Log(StringTable.fns(-1170975252) + error + StringTable.fns(-1170992749) + text);
         // An invalid protocol error leads to a new connection attempt instead of an error report.
@@ -324,7 +324,7 @@ internal sealed class ControllerForwarder : IBluetoothEvents
         this.Controller.reportErrorCommInternal(DataConverter.FromWisepad(error), text);
     }
 
-    void IBluetoothEvents.__n10f1cd21146c19a00a396456(bool value, string text)
+    void IBluetoothEvents.OnEmvCardNumber(bool value, string text)
     {
         this.Log(StringTable.fns(-1170974302));
         this.Controller.updateCardholderNamesInternal(value, text);
@@ -334,7 +334,7 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     /// Each record is converted one by one, keeping the original order. An empty input produces an
     /// empty list that is still forwarded, and a null input throws before anything is forwarded.
     /// </summary>
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(List<CapkRecord> records)
+    void IBluetoothEvents.OnCapkList(List<CapkRecord> records)
     {
         this.Log(StringTable.fns(-1170976154));
         List<CAPK> list = new List<CAPK>();
@@ -345,19 +345,19 @@ internal sealed class ControllerForwarder : IBluetoothEvents
         this.Controller.updateCAPKListInternal(list);
     }
 
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(CapkRecord record)
+    void IBluetoothEvents.OnCapkDetail(CapkRecord record)
     {
         this.Log(StringTable.fns(-1170976163));
         this.Controller.sendCapkDetailInternal(DataConverter.FromWisepad(record));
     }
 
-    void IBluetoothEvents.__n1b60ca3e97a4fd9462187048(string text)
+    void IBluetoothEvents.OnCapkLocation(string text)
     {
         this.Log(StringTable.fns(-1170976127));
         this.Controller.setCapkLocationInternal(text);
     }
 
-    void IBluetoothEvents.__n05533febc89c56c7fd483096(bool value)
+    void IBluetoothEvents.OnUpdateCapkResult(bool value)
     {
         this.Log(StringTable.fns(-1170976084));
         this.Controller.sendUpdateCapkResultInternal(value);
@@ -367,25 +367,25 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     /// Dictionary events on different interface methods reach different controller calls, so
     /// matching them by parameter type alone would send them to the wrong handler.
     /// </summary>
-    void IBluetoothEvents.__n771b1f8e10e926fe48ddbf9d(Dictionary<string, string> data)
+    void IBluetoothEvents.OnEmvReportList(Dictionary<string, string> data)
     {
         this.Log(StringTable.fns(-1170976023));
         this.Controller.setMerchantConfigurationInternal(data);
     }
 
-    void IBluetoothEvents.__n05533febc89c56c7fd483096(string text)
+    void IBluetoothEvents.OnEmvReport(string text)
     {
         this.Log(StringTable.fns(-1170976049));
         this.Controller.sendEmvReportInternal(text);
     }
 
-    void IBluetoothEvents.__nf09860814fb01e2008c377c5()
+    void IBluetoothEvents.OnSessionInitialized()
     {
         this.Log(StringTable.fns(-1170975770));
         this.Controller.reportSessionInitializedInternal();
     }
 
-    void IBluetoothEvents.__n916181db89e131eb3f7b86ae(AuthRecord record, string text)
+    void IBluetoothEvents.OnSessionError(AuthRecord record, string text)
     {
         this.Log(StringTable.fns(-1170976763));
         this.Controller.reportSessionErrorInternal(DataConverter.FromWisepad(record), text);

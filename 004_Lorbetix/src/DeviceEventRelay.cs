@@ -14,12 +14,12 @@ internal sealed class DeviceEventRelay : IDeviceEvents
         this.Controller = controller;
     }
 
-    void IDeviceEvents.__n9c1bcabdb51dcb78547f21f0(bool success, string text)
+    void IDeviceEvents.OnRawCommandResult(bool success, string text)
     {
         Controller.InvokeInternalFunction1Async(success, text);
     }
 
-    void IDeviceEvents.__n9c1bcabdb51dcb78547f21f0(Dictionary<string, string> data)
+    void IDeviceEvents.OnSilentDeviceInfo(Dictionary<string, string> data)
     {
         Controller.NotifyInternalFunction2Async(data);
     }

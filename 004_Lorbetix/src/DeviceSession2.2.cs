@@ -5,17 +5,17 @@
 internal sealed partial class DeviceSession2 {
     private sealed partial class ErrorContext {
         internal void Invoke() {
-            Owner.GetEventSink().__n5349bc14ba191f29c679a80e(Error, Message);
+            Owner.GetEventSink().OnError(Error, Message);
         }
     }
     private sealed partial class OperationContext {
         internal void Invoke() {
-            Owner.GetEventSink().__n5349bc14ba191f29c679a80e(Kind);
+            Owner.GetEventSink().OnWaitingForCard(Kind);
         }
     }
     private sealed partial class ReadOptionsContext {
         internal void Invoke() {
-            Owner.GetEventSink().__n5349bc14ba191f29c679a80e(Request, Options);
+            Owner.GetEventSink().OnCheckCardResult(Request, Options);
         }
     }
     private sealed partial class ToggleOptionsContext {
@@ -25,12 +25,12 @@ internal sealed partial class DeviceSession2 {
     }
     private sealed partial class ToggleContext {
         internal void Invoke() {
-            Owner.GetEventSink().__n5349bc14ba191f29c679a80e(Flag);
+            Owner.GetEventSink().OnCancelCheckCardResult(Flag);
         }
     }
     private sealed partial class CheckedContext {
         internal void Invoke() {
-            Owner.GetEventSink().__n0d68158c2a075bc358cb5f4a(Flag, Options);
+            Owner.GetEventSink().OnEncryptResult(Flag, Options);
         }
     }
     private sealed partial class RequestContext {

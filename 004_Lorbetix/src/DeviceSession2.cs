@@ -626,22 +626,22 @@ internal sealed partial class DeviceSession2 {
     }
     internal void StartDictionaryAsync(Dictionary<string, string> arg0) {
         new Thread(delegate() {
-            this.GetEventSink().__n5349bc14ba191f29c679a80e(arg0);
+            this.GetEventSink().OnDeviceInfo(arg0);
         }).Start();
     }
     internal void StartKeySetListAsync(List<CardData> arg0) {
         new Thread(delegate() {
-            this.GetEventSink().__n5349bc14ba191f29c679a80e(arg0);
+            this.GetEventSink().OnCapkList(arg0);
         }).Start();
     }
     internal void StartKeySetAsync(CardData arg0) {
         new Thread(delegate() {
-            this.GetEventSink().__n5349bc14ba191f29c679a80e(arg0);
+            this.GetEventSink().OnCapkDetail(arg0);
         }).Start();
     }
     internal void StartTextAsync(string arg0) {
         new Thread(delegate() {
-            this.GetEventSink().__n5349bc14ba191f29c679a80e(arg0);
+            this.GetEventSink().OnBatchData(arg0);
         }).Start();
     }
     internal void StartSwitchAsync(bool arg0) {
@@ -651,7 +651,7 @@ internal sealed partial class DeviceSession2 {
     }
     internal void StartLookupAsync(Dictionary<string, string> arg0) {
         new Thread(delegate() {
-            this.GetEventSink().__n0d68158c2a075bc358cb5f4a(arg0);
+            this.GetEventSink().OnDeviceInfoContinued(arg0);
         }).Start();
     }
     internal void StartSecondaryTextAsync(string arg0) {
@@ -661,12 +661,12 @@ internal sealed partial class DeviceSession2 {
     }
     internal void StartRecordAsync(SessionRequest arg0) {
         new Thread(delegate() {
-            this.GetEventSink().__n5349bc14ba191f29c679a80e(arg0);
+            this.GetEventSink().OnTransactionResult(arg0);
         }).Start();
     }
     internal void StartIdentifierAsync(string arg0) {
         new Thread(delegate() {
-            this.GetEventSink().__n082a001ffd6ecaf18f5fe847(arg0);
+            this.GetEventSink().OnReversalData(arg0);
         }).Start();
     }
     internal void StartAuthenticateAsync(string arg0) {
@@ -676,27 +676,27 @@ internal sealed partial class DeviceSession2 {
     }
     internal void StartPropertyAsync(string arg0) {
         new Thread(delegate() {
-            this.GetEventSink().__n239ba9a5cecd46276110264a(arg0);
+            this.GetEventSink().OnRequestOnlineProcess(arg0);
         }).Start();
     }
     internal void StartWriteConfigAsync(bool arg0, string arg1, string arg2, int arg3) {
         new Thread(delegate() {
-            this.GetEventSink().__n5349bc14ba191f29c679a80e(arg0, arg1, arg2, arg3);
+            this.GetEventSink().OnPowerOnIccResult(arg0, arg1, arg2, arg3);
         }).Start();
     }
     internal void StartEnableFlagAsync(bool arg0) {
         new Thread(delegate() {
-            this.GetEventSink().__n082a001ffd6ecaf18f5fe847(arg0);
+            this.GetEventSink().OnPowerOffIccResult(arg0);
         }).Start();
     }
     internal void StartTimedAsync(bool arg0, string arg1, int arg2) {
         new Thread(delegate() {
-            this.GetEventSink().__n5349bc14ba191f29c679a80e(arg0, arg1, arg2);
+            this.GetEventSink().OnApduResult(arg0, arg1, arg2);
         }).Start();
     }
     internal void StartNamedAsync(bool arg0, string arg1) {
         new Thread(delegate() {
-            this.GetEventSink().__n5349bc14ba191f29c679a80e(arg0, arg1);
+            this.GetEventSink().OnApduResultWithoutLength(arg0, arg1);
         }).Start();
     }
     internal void StartSlotAsync(string arg0) {
@@ -706,7 +706,7 @@ internal sealed partial class DeviceSession2 {
     }
     internal void StartPageMapAsync(Dictionary<int, string> arg0) {
         new Thread(delegate() {
-            this.GetEventSink().__n5349bc14ba191f29c679a80e(arg0);
+            this.GetEventSink().OnEmvReportList(arg0);
         }).Start();
     }
     /// <summary>
@@ -718,7 +718,7 @@ internal sealed partial class DeviceSession2 {
     internal void StartVerifiedOrPlainAsync(bool arg0, string arg1) {
         if (!this.verificationEnabled) {
             new Thread(delegate() {
-                this.GetEventSink().__n0d68158c2a075bc358cb5f4a(arg0, arg1);
+                this.GetEventSink().OnEmvCardDataResult(arg0, arg1);
             }).Start();
             return;
         }
@@ -731,7 +731,7 @@ internal sealed partial class DeviceSession2 {
         // A missing field is reported on the caller's thread, not on a new one as in the other
         // branches.
         if (line == null) {
-            this.GetEventSink().__n082a001ffd6ecaf18f5fe847(false, string.Empty);
+            this.GetEventSink().OnEmvCardNumber(false, string.Empty);
             return;
         }
         // Masks both cases of f before trimming, so the trim loop sees only the masked form.
@@ -740,12 +740,12 @@ internal sealed partial class DeviceSession2 {
             line = line.Substring(0, line.Length - 1);
         }
         new Thread(delegate() {
-            this.GetEventSink().__n082a001ffd6ecaf18f5fe847(true, line);
+            this.GetEventSink().OnEmvCardNumber(true, line);
         }).Start();
     }
     internal void StartConditionalAsync(bool arg0, string arg1) {
         new Thread(delegate() {
-            this.GetEventSink().__n082a001ffd6ecaf18f5fe847(arg0, arg1);
+            this.GetEventSink().OnEmvCardNumber(arg0, arg1);
         }).Start();
     }
     internal void StartTimedFlagAsync(bool arg0, string arg1, int arg2) {
@@ -770,27 +770,27 @@ internal sealed partial class DeviceSession2 {
     }
     internal void StartMergeAsync(Dictionary<string, string> arg0) {
         new Thread(delegate() {
-            this.GetEventSink().__n082a001ffd6ecaf18f5fe847(arg0);
+            this.GetEventSink().OnRequestAmountConfirm(arg0);
         }).Start();
     }
     internal void StartStatusAsync(ResultCode arg0) {
         new Thread(delegate() {
-            this.GetEventSink().__n5349bc14ba191f29c679a80e(arg0);
+            this.GetEventSink().OnUpdateTerminalSettingResult(arg0);
         }).Start();
     }
     internal void StartStatusWithDataAsync(ResultCode arg0, string arg1) {
         new Thread(delegate() {
-            this.GetEventSink().__n5349bc14ba191f29c679a80e(arg0, arg1);
+            this.GetEventSink().OnReadTerminalSettingResult(arg0, arg1);
         }).Start();
     }
     internal void StartStatusMapAsync(Dictionary<string, ResultCode> arg0) {
         new Thread(delegate() {
-            this.GetEventSink().__n5349bc14ba191f29c679a80e(arg0);
+            this.GetEventSink().OnUpdateTerminalSettingsResult(arg0);
         }).Start();
     }
     internal void StartObjectMapAsync(Dictionary<string, object> arg0) {
         new Thread(delegate() {
-            this.GetEventSink().__n5349bc14ba191f29c679a80e(arg0);
+            this.GetEventSink().OnReadTerminalSettingsResult(arg0);
         }).Start();
     }
     internal void StartNameListAsync(List<string> arg0) {
@@ -798,7 +798,7 @@ internal sealed partial class DeviceSession2 {
         // answers before the thread has finished.
         itemCount = arg0.Count;
         new Thread(delegate() {
-            this.GetEventSink().__n5349bc14ba191f29c679a80e(arg0);
+            this.GetEventSink().OnRequestSelectApplication(arg0);
         }).Start();
     }
     /// <summary>
@@ -845,12 +845,12 @@ internal sealed partial class DeviceSession2 {
     }
     internal void StartSignAsync(string arg0) {
         new Thread(delegate() {
-            this.GetEventSink().__n7fc2f7653f417e11b478ded3(arg0);
+            this.GetEventSink().OnCapkLocation(arg0);
         }).Start();
     }
     internal void StartVerifyAsync(string arg0) {
         new Thread(delegate() {
-            this.GetEventSink().__n61a128f9aef6cabcb75b58a0(arg0);
+            this.GetEventSink().OnEmvReport(arg0);
         }).Start();
     }
     internal void StartCommitAsync() {
@@ -858,12 +858,12 @@ internal sealed partial class DeviceSession2 {
     }
     internal void StartAuthModeAsync(AuthMode arg0) {
         new Thread(delegate() {
-            this.GetEventSink().__n5349bc14ba191f29c679a80e(arg0);
+            this.GetEventSink().OnReaderAcknowledgement(arg0);
         }).Start();
     }
     internal void StartSetFlagAsync(bool arg0) {
         new Thread(delegate() {
-            this.GetEventSink().__n239ba9a5cecd46276110264a(arg0);
+            this.GetEventSink().OnUpdateCapkResult(arg0);
         }).Start();
     }
     internal void StartErrorAsync(ErrorCode2 arg0, string arg1) {
@@ -1931,9 +1931,9 @@ internal sealed partial class DeviceSession2 {
             this.SetState(ResultCode2.Session);
             this.usbSession.Connect();
         } else if (this.state == ResultCode2.Connected) {
-            this.GetEventSink().__n5349bc14ba191f29c679a80e(ErrorCode2.AlreadyConnected, string.Empty);
+            this.GetEventSink().OnError(ErrorCode2.AlreadyConnected, string.Empty);
         } else if (this.state == ResultCode2.Session) {
-            this.GetEventSink().__n5349bc14ba191f29c679a80e(ErrorCode2.SessionActive, string.Empty);
+            this.GetEventSink().OnError(ErrorCode2.SessionActive, string.Empty);
         }
     }
     internal void HandleSessionRelease() {
@@ -1941,9 +1941,9 @@ internal sealed partial class DeviceSession2 {
             this.SetState(ResultCode2.Idle);
             this.usbSession.Disconnect();
         } else if (this.state == ResultCode2.Connected) {
-            this.GetEventSink().__n5349bc14ba191f29c679a80e(ErrorCode2.AlreadyConnected, string.Empty);
+            this.GetEventSink().OnError(ErrorCode2.AlreadyConnected, string.Empty);
         } else if (this.state == ResultCode2.Idle) {
-            this.GetEventSink().__n5349bc14ba191f29c679a80e(ErrorCode2.NotConnected, string.Empty);
+            this.GetEventSink().OnError(ErrorCode2.NotConnected, string.Empty);
         }
     }
     /// <summary>
@@ -1976,10 +1976,10 @@ internal sealed partial class DeviceSession2 {
         return this.state;
     }
     void ReportEmptyResult() {
-        this.GetEventSink().__n082a001ffd6ecaf18f5fe847(false, string.Empty);
+        this.GetEventSink().OnEmvCardNumber(false, string.Empty);
     }
     void NotifySetup() {
-        this.GetEventSink().__n5349bc14ba191f29c679a80e();
+        this.GetEventSink().OnRequestSetAmount();
     }
     void NotifyRefresh() {
         this.GetEventSink().__n0d68158c2a075bc358cb5f4a();
@@ -1997,7 +1997,7 @@ internal sealed partial class DeviceSession2 {
         this.GetEventSink().__na04f00975d21ec4027013cff();
     }
     void NotifySave() {
-        this.GetEventSink().__n97c39ebd052a5c8abf1c6b9f();
+        this.GetEventSink().OnRequestFinalConfirm();
     }
     private sealed partial class ErrorContext {
         public ErrorCode2 Error;

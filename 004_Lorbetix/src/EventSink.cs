@@ -6,77 +6,77 @@ using System.Collections.Generic;
 /// </summary>
 internal interface EventSink
 {
-    void __n5349bc14ba191f29c679a80e(OperationKind kind);
+    void OnWaitingForCard(OperationKind kind);
 
-    void __n5349bc14ba191f29c679a80e(ReadRequest request, Dictionary<string, string> data);
+    void OnCheckCardResult(ReadRequest request, Dictionary<string, string> data);
 
-    void __n5349bc14ba191f29c679a80e(bool flag);
+    void OnCancelCheckCardResult(bool flag);
 
     void __n5349bc14ba191f29c679a80e(bool flag, Dictionary<string, string> data);
 
     void __n5349bc14ba191f29c679a80e(KeyType2 type, string text);
 
-    void __n5349bc14ba191f29c679a80e(Dictionary<string, string> data);
+    void OnDeviceInfo(Dictionary<string, string> data);
 
-    void __n5349bc14ba191f29c679a80e(List<CardData> records);
+    void OnCapkList(List<CardData> records);
 
-    void __n5349bc14ba191f29c679a80e(CardData record);
+    void OnCapkDetail(CardData record);
 
-    void __n5349bc14ba191f29c679a80e(string text);
+    void OnBatchData(string text);
 
-    void __n5349bc14ba191f29c679a80e(SessionRequest request);
+    void OnTransactionResult(SessionRequest request);
 
-    void __n5349bc14ba191f29c679a80e(bool flag, string first, string second, int number);
+    void OnPowerOnIccResult(bool flag, string first, string second, int number);
 
-    void __n5349bc14ba191f29c679a80e(bool flag, string text, int number);
+    void OnApduResult(bool flag, string text, int number);
 
-    void __n5349bc14ba191f29c679a80e(bool flag, string text);
+    void OnApduResultWithoutLength(bool flag, string text);
 
-    void __n5349bc14ba191f29c679a80e(Dictionary<int, string> data);
+    void OnEmvReportList(Dictionary<int, string> data);
 
     void __n5349bc14ba191f29c679a80e(WriteRequest request, string text, int number);
 
     void __n5349bc14ba191f29c679a80e(WriteRequest request, string text);
 
-    void __n5349bc14ba191f29c679a80e(ResultCode code);
+    void OnUpdateTerminalSettingResult(ResultCode code);
 
-    void __n5349bc14ba191f29c679a80e(ResultCode code, string text);
+    void OnReadTerminalSettingResult(ResultCode code, string text);
 
-    void __n5349bc14ba191f29c679a80e(Dictionary<string, ResultCode> codes);
+    void OnUpdateTerminalSettingsResult(Dictionary<string, ResultCode> codes);
 
-    void __n5349bc14ba191f29c679a80e(Dictionary<string, object> data);
+    void OnReadTerminalSettingsResult(Dictionary<string, object> data);
 
-    void __n5349bc14ba191f29c679a80e(List<string> items);
+    void OnRequestSelectApplication(List<string> items);
 
-    void __n5349bc14ba191f29c679a80e();
+    void OnRequestSetAmount();
 
     void __n5349bc14ba191f29c679a80e(ControlCommand command);
 
-    void __n5349bc14ba191f29c679a80e(AuthMode mode);
+    void OnReaderAcknowledgement(AuthMode mode);
 
-    void __n5349bc14ba191f29c679a80e(ErrorCode2 error, string text);
+    void OnError(ErrorCode2 error, string text);
 
-    void __n0d68158c2a075bc358cb5f4a(bool flag, Dictionary<string, string> data);
+    void OnEncryptResult(bool flag, Dictionary<string, string> data);
 
     void __n0d68158c2a075bc358cb5f4a(bool flag);
 
-    void __n0d68158c2a075bc358cb5f4a(Dictionary<string, string> data);
+    void OnDeviceInfoContinued(Dictionary<string, string> data);
 
     void __n0d68158c2a075bc358cb5f4a(string text);
 
-    void __n0d68158c2a075bc358cb5f4a(bool flag, string text);
+    void OnEmvCardDataResult(bool flag, string text);
 
     void __n0d68158c2a075bc358cb5f4a(bool flag, string text, int number);
 
     void __n0d68158c2a075bc358cb5f4a();
 
-    void __n082a001ffd6ecaf18f5fe847(string text);
+    void OnReversalData(string text);
 
-    void __n082a001ffd6ecaf18f5fe847(bool flag);
+    void OnPowerOffIccResult(bool flag);
 
-    void __n082a001ffd6ecaf18f5fe847(bool flag, string text);
+    void OnEmvCardNumber(bool flag, string text);
 
-    void __n082a001ffd6ecaf18f5fe847(Dictionary<string, string> data);
+    void OnRequestAmountConfirm(Dictionary<string, string> data);
 
     void __ndf5abded11444638c4155ba3(string text);
 
@@ -84,9 +84,9 @@ internal interface EventSink
 
     void __ndf5abded11444638c4155ba3();
 
-    void __n239ba9a5cecd46276110264a(string text);
+    void OnRequestOnlineProcess(string text);
 
-    void __n239ba9a5cecd46276110264a(bool flag);
+    void OnUpdateCapkResult(bool flag);
 
     void __n239ba9a5cecd46276110264a();
 
@@ -96,11 +96,11 @@ internal interface EventSink
 
     void __n97c39ebd052a5c8abf1c6b9f(string text);
 
-    void __n97c39ebd052a5c8abf1c6b9f();
+    void OnRequestFinalConfirm();
 
     void __n918f815e907275d40c259577(string text);
 
-    void __n7fc2f7653f417e11b478ded3(string text);
+    void OnCapkLocation(string text);
 
-    void __n61a128f9aef6cabcb75b58a0(string text);
+    void OnEmvReport(string text);
 }

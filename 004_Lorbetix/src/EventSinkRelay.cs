@@ -19,17 +19,17 @@ internal sealed class EventSinkRelay : EventSink
         this.controller = controller;
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e(OperationKind kind)
+    void EventSink.OnWaitingForCard(OperationKind kind)
     {
         controller.RaiseResult(emvswipeapi_pcwd.CheckCardMode.SWIPE_OR_INSERT);
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e(ReadRequest request, Dictionary<string, string> data)
+    void EventSink.OnCheckCardResult(ReadRequest request, Dictionary<string, string> data)
     {
         controller.RaiseResult((ReaderData)request, data);
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e(bool flag)
+    void EventSink.OnCancelCheckCardResult(bool flag)
     {
         controller.RaiseResult(flag);
     }
@@ -44,47 +44,47 @@ internal sealed class EventSinkRelay : EventSink
         controller.RaiseResult((ReaderSource)type, text);
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e(Dictionary<string, string> data)
+    void EventSink.OnDeviceInfo(Dictionary<string, string> data)
     {
         controller.RaiseResult(data);
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e(List<CardData> records)
+    void EventSink.OnCapkList(List<CardData> records)
     {
         controller.RaiseResult(records);
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e(CardData record)
+    void EventSink.OnCapkDetail(CardData record)
     {
         controller.RaiseResult(record);
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e(string text)
+    void EventSink.OnBatchData(string text)
     {
         controller.RaiseResult(text);
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e(SessionRequest request)
+    void EventSink.OnTransactionResult(SessionRequest request)
     {
         controller.RaiseResult((ReaderEvent)request);
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e(bool flag, string first, string second, int number)
+    void EventSink.OnPowerOnIccResult(bool flag, string first, string second, int number)
     {
         controller.RaiseResult(flag, first, second, number);
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e(bool flag, string text, int number)
+    void EventSink.OnApduResult(bool flag, string text, int number)
     {
         controller.RaiseResult(flag, text, number);
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e(bool flag, string text)
+    void EventSink.OnApduResultWithoutLength(bool flag, string text)
     {
         controller.RaiseResult(flag, text);
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e(Dictionary<int, string> data)
+    void EventSink.OnEmvReportList(Dictionary<int, string> data)
     {
         controller.RaiseResult(data);
     }
@@ -99,32 +99,32 @@ internal sealed class EventSinkRelay : EventSink
         controller.IgnoreEvent((DeviceEventArgs)request, text);
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e(ResultCode code)
+    void EventSink.OnUpdateTerminalSettingResult(ResultCode code)
     {
         controller.RaiseResult(ToResultItem(code));
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e(ResultCode code, string text)
+    void EventSink.OnReadTerminalSettingResult(ResultCode code, string text)
     {
         controller.RaiseResult(ToResultItem(code), text);
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e(Dictionary<string, ResultCode> codes)
+    void EventSink.OnUpdateTerminalSettingsResult(Dictionary<string, ResultCode> codes)
     {
         controller.RaiseResult(codes.ToDictionary(entry => entry.Key, entry => ToResultItem(entry.Value)));
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e(Dictionary<string, object> data)
+    void EventSink.OnReadTerminalSettingsResult(Dictionary<string, object> data)
     {
         controller.RaiseResult(data);
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e(List<string> items)
+    void EventSink.OnRequestSelectApplication(List<string> items)
     {
         controller.RaiseResult(items);
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e()
+    void EventSink.OnRequestSetAmount()
     {
         controller.RaiseResult();
     }
@@ -134,17 +134,17 @@ internal sealed class EventSinkRelay : EventSink
         controller.Dispatch((EventData)command);
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e(AuthMode mode)
+    void EventSink.OnReaderAcknowledgement(AuthMode mode)
     {
         controller.RaiseResult((EmvRecord2)mode);
     }
 
-    void EventSink.__n5349bc14ba191f29c679a80e(ErrorCode2 error, string text)
+    void EventSink.OnError(ErrorCode2 error, string text)
     {
         controller.RaiseResult(DataConverter.ByName<CardData2>(error), text);
     }
 
-    void EventSink.__n0d68158c2a075bc358cb5f4a(bool flag, Dictionary<string, string> data)
+    void EventSink.OnEncryptResult(bool flag, Dictionary<string, string> data)
     {
         controller.RaiseUpdate(flag, data);
     }
@@ -154,7 +154,7 @@ internal sealed class EventSinkRelay : EventSink
         controller.RaiseUpdate(flag);
     }
 
-    void EventSink.__n0d68158c2a075bc358cb5f4a(Dictionary<string, string> data)
+    void EventSink.OnDeviceInfoContinued(Dictionary<string, string> data)
     {
         controller.RaiseUpdate(data);
     }
@@ -164,7 +164,7 @@ internal sealed class EventSinkRelay : EventSink
         controller.RaiseUpdate(text);
     }
 
-    void EventSink.__n0d68158c2a075bc358cb5f4a(bool flag, string text)
+    void EventSink.OnEmvCardDataResult(bool flag, string text)
     {
         controller.RaiseUpdate(flag, text);
     }
@@ -179,22 +179,22 @@ internal sealed class EventSinkRelay : EventSink
         controller.RaiseUpdate();
     }
 
-    void EventSink.__n082a001ffd6ecaf18f5fe847(string text)
+    void EventSink.OnReversalData(string text)
     {
         controller.RaiseStatus(text);
     }
 
-    void EventSink.__n082a001ffd6ecaf18f5fe847(bool flag)
+    void EventSink.OnPowerOffIccResult(bool flag)
     {
         controller.RaiseStatus(flag);
     }
 
-    void EventSink.__n082a001ffd6ecaf18f5fe847(bool flag, string text)
+    void EventSink.OnEmvCardNumber(bool flag, string text)
     {
         controller.RaiseStatus(flag, text);
     }
 
-    void EventSink.__n082a001ffd6ecaf18f5fe847(Dictionary<string, string> data)
+    void EventSink.OnRequestAmountConfirm(Dictionary<string, string> data)
     {
         controller.RaiseStatus(data);
     }
@@ -214,12 +214,12 @@ internal sealed class EventSinkRelay : EventSink
         controller.RaiseReport();
     }
 
-    void EventSink.__n239ba9a5cecd46276110264a(string text)
+    void EventSink.OnRequestOnlineProcess(string text)
     {
         controller.RaiseNotify(text);
     }
 
-    void EventSink.__n239ba9a5cecd46276110264a(bool flag)
+    void EventSink.OnUpdateCapkResult(bool flag)
     {
         controller.RaiseNotify(flag);
     }
@@ -244,7 +244,7 @@ internal sealed class EventSinkRelay : EventSink
         controller.RaiseMessage(text);
     }
 
-    void EventSink.__n97c39ebd052a5c8abf1c6b9f()
+    void EventSink.OnRequestFinalConfirm()
     {
         controller.RaiseMessage();
     }
@@ -254,12 +254,12 @@ internal sealed class EventSinkRelay : EventSink
         controller.RaiseInfo(text);
     }
 
-    void EventSink.__n7fc2f7653f417e11b478ded3(string text)
+    void EventSink.OnCapkLocation(string text)
     {
         controller.RaiseData(text);
     }
 
-    void EventSink.__n61a128f9aef6cabcb75b58a0(string text)
+    void EventSink.OnEmvReport(string text)
     {
         controller.RaiseReply(text);
     }

@@ -6,109 +6,109 @@ using System.Collections.Generic;
 /// </summary>
 internal interface IBluetoothEvents
 {
-    void __n916181db89e131eb3f7b86ae();
+    void OnBluetoothConnected();
 
-    void __n10f1cd21146c19a00a396456();
+    void OnBluetoothDisconnected();
 
-    void __n771b1f8e10e926fe48ddbf9d();
+    void OnUsbConnected();
 
-    void __n1b60ca3e97a4fd9462187048();
+    void OnUsbDisconnected();
 
-    void __n916181db89e131eb3f7b86ae(wisepad_pcwd_ver1.CheckCardMode mode);
+    void OnWaitingForCard(wisepad_pcwd_ver1.CheckCardMode mode);
 
     void __nf35803fcc012470596320b74();
 
-    void __n916181db89e131eb3f7b86ae(CardReadInfo info, Dictionary<string, string> data);
+    void OnCheckCardResult(CardReadInfo info, Dictionary<string, string> data);
 
-    void __n916181db89e131eb3f7b86ae(bool value);
+    void OnCancelCheckCardResult(bool value);
 
-    void __n916181db89e131eb3f7b86ae(bool value, Dictionary<string, string> data);
+    void OnEncryptResult(bool value, Dictionary<string, string> data);
 
     void __n916181db89e131eb3f7b86ae(ErrorInfo error, string text);
 
-    void __n916181db89e131eb3f7b86ae(Dictionary<string, string> data);
+    void OnDeviceInfo(Dictionary<string, string> data);
 
-    void __n916181db89e131eb3f7b86ae(TrackRecord record, Dictionary<string, string> data);
+    void OnTransactionResult(TrackRecord record, Dictionary<string, string> data);
 
-    void __n916181db89e131eb3f7b86ae(string text);
+    void OnBatchData(string text);
 
     void __n10f1cd21146c19a00a396456(string text);
 
-    void __n771b1f8e10e926fe48ddbf9d(string text);
+    void OnReversalData(string text);
 
     void __n10f1cd21146c19a00a396456(bool value);
 
-    void __n916181db89e131eb3f7b86ae(ChipInfo info, Dictionary<string, string> data);
+    void OnPinEntryResult(ChipInfo info, Dictionary<string, string> data);
 
-    void __n916181db89e131eb3f7b86ae(EmvRecord record);
+    void OnPrintResult(EmvRecord record);
 
-    void __n10f1cd21146c19a00a396456(Dictionary<string, string> data);
+    void OnBatchDataFields(Dictionary<string, string> data);
 
-    void __n916181db89e131eb3f7b86ae(TransactionRequest request);
+    void OnUpdateTerminalSettingResult(TransactionRequest request);
 
-    void __n916181db89e131eb3f7b86ae(TransactionRequest request, string text);
+    void OnReadTerminalSettingResult(TransactionRequest request, string text);
 
-    void __n771b1f8e10e926fe48ddbf9d(bool value);
+    void OnEnableInputAmountResult(bool value);
 
-    void __n1b60ca3e97a4fd9462187048(bool value);
+    void OnDisableInputAmountResult(bool value);
 
-    void __n916181db89e131eb3f7b86ae(PinRecord record, string text);
+    void OnPhoneNumberResult(PinRecord record, string text);
 
-    void __n916181db89e131eb3f7b86ae(bool value, string text);
+    void OnEmvCardDataResult(bool value, string text);
 
-    void __n10f1cd21146c19a00a396456(bool value, Dictionary<string, string> data);
+    void OnInjectSessionKeyResult(bool value, Dictionary<string, string> data);
 
-    void __n916181db89e131eb3f7b86ae(bool value, string first, string second, int length);
+    void OnPowerOnIccResult(bool value, string first, string second, int length);
 
-    void __n9ddeac432c19922dbd6dee91(bool value);
+    void OnPowerOffIccResult(bool value);
 
-    void __n916181db89e131eb3f7b86ae(bool value, Dictionary<string, object> data);
+    void OnApduResult(bool value, Dictionary<string, object> data);
 
-    void __n916181db89e131eb3f7b86ae(List<string> items);
+    void OnRequestSelectApplication(List<string> items);
 
-    void __n05533febc89c56c7fd483096();
+    void OnRequestSetAmount();
 
-    void __n916181db89e131eb3f7b86ae(CardSummary summary);
+    void OnRequestDisplayText(CardSummary summary);
 
-    void __n9ddeac432c19922dbd6dee91(string text);
+    void OnRequestOnlineProcess(string text);
 
-    void __n9ddeac432c19922dbd6dee91();
+    void OnRequestTerminalTime();
 
-    void __n916181db89e131eb3f7b86ae(PayloadInfo payload);
+    void OnBatteryLow(PayloadInfo payload);
 
-    void __nc3b0a0c1bd7f7ea0d36eda51();
+    void OnRequestClearDisplay();
 
     void __nc3b0a0c1bd7f7ea0d36eda51(string text);
 
     void __n7469bef50cf1c0fd62e5a8a5(string text);
 
-    void __n7469bef50cf1c0fd62e5a8a5();
+    void OnRequestFinalConfirm();
 
     void __nf35803fcc012470596320b74(string text);
 
-    void __n916181db89e131eb3f7b86ae(int count, bool value);
+    void OnRequestPrintData(int count, bool value);
 
-    void __nf899d7f9c4ee0b840baa9f73();
+    void OnPrintDataEnd();
 
-    void __n916181db89e131eb3f7b86ae(ReaderState state);
+    void OnReaderAcknowledgement(ReaderState state);
 
-    void __n916181db89e131eb3f7b86ae(DeviceError error, string text);
+    void OnError(DeviceError error, string text);
 
-    void __n10f1cd21146c19a00a396456(bool value, string text);
+    void OnEmvCardNumber(bool value, string text);
 
-    void __n916181db89e131eb3f7b86ae(List<CapkRecord> records);
+    void OnCapkList(List<CapkRecord> records);
 
-    void __n916181db89e131eb3f7b86ae(CapkRecord record);
+    void OnCapkDetail(CapkRecord record);
 
-    void __n1b60ca3e97a4fd9462187048(string text);
+    void OnCapkLocation(string text);
 
-    void __n05533febc89c56c7fd483096(bool value);
+    void OnUpdateCapkResult(bool value);
 
-    void __n771b1f8e10e926fe48ddbf9d(Dictionary<string, string> data);
+    void OnEmvReportList(Dictionary<string, string> data);
 
-    void __n05533febc89c56c7fd483096(string text);
+    void OnEmvReport(string text);
 
-    void __nf09860814fb01e2008c377c5();
+    void OnSessionInitialized();
 
-    void __n916181db89e131eb3f7b86ae(AuthRecord record, string text);
+    void OnSessionError(AuthRecord record, string text);
 }

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 /// </summary>
 internal interface ICommandCallbacks
 {
-    void __n2193ac897680239bc534cec8(bool success, string text);
+    void OnRawCommandResult(bool success, string text);
 
-    void __n2193ac897680239bc534cec8(Dictionary<string, string> data);
+    void OnRawCommandFields(Dictionary<string, string> data);
 }

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 /// </summary>
 internal interface IDeviceEvents
 {
-    void __n9c1bcabdb51dcb78547f21f0(bool success, string text);
+    void OnRawCommandResult(bool success, string text);
 
-    void __n9c1bcabdb51dcb78547f21f0(Dictionary<string, string> data);
+    void OnSilentDeviceInfo(Dictionary<string, string> data);
 }

@@ -8,7 +8,7 @@ internal sealed partial class PaymentTerminal
 	{
 		internal void Run()
 		{
-			this.Owner.GetListener().__n916181db89e131eb3f7b86ae(this.Flag, this.Text, this.Suffix, this.Count);
+			this.Owner.GetListener().OnPowerOnIccResult(this.Flag, this.Text, this.Suffix, this.Count);
 		}
 	}
 
@@ -16,7 +16,7 @@ internal sealed partial class PaymentTerminal
 	{
 		internal void Run()
 		{
-			this.Owner.GetListener().__n9ddeac432c19922dbd6dee91(this.Flag);
+			this.Owner.GetListener().OnPowerOffIccResult(this.Flag);
 		}
 	}
 
@@ -24,7 +24,7 @@ internal sealed partial class PaymentTerminal
 	{
 		internal void Run()
 		{
-			this.Owner.GetListener().__n916181db89e131eb3f7b86ae(this.Flag, this.Map);
+			this.Owner.GetListener().OnApduResult(this.Flag, this.Map);
 		}
 	}
 
@@ -36,7 +36,7 @@ internal sealed partial class PaymentTerminal
 		internal void Run()
 		{
 			this.Owner.slotCount = this.List.Count;
-			this.Owner.GetListener().__n916181db89e131eb3f7b86ae(this.List);
+			this.Owner.GetListener().OnRequestSelectApplication(this.List);
 		}
 	}
 
@@ -44,7 +44,7 @@ internal sealed partial class PaymentTerminal
 	{
 		internal void Run()
 		{
-			this.Owner.GetListener().__n9ddeac432c19922dbd6dee91(this.Text);
+			this.Owner.GetListener().OnRequestOnlineProcess(this.Text);
 		}
 	}
 
@@ -52,7 +52,7 @@ internal sealed partial class PaymentTerminal
 	{
 		internal void Run()
 		{
-			this.Owner.GetListener().__n916181db89e131eb3f7b86ae(this.Command);
+			this.Owner.GetListener().OnRequestDisplayText(this.Command);
 		}
 	}
 
@@ -60,7 +60,7 @@ internal sealed partial class PaymentTerminal
 	{
 		internal void Run()
 		{
-			this.Owner.GetListener().__n916181db89e131eb3f7b86ae(this.Payload);
+			this.Owner.GetListener().OnBatteryLow(this.Payload);
 		}
 	}
 }

@@ -1003,7 +1003,7 @@ internal sealed partial class PaymentTerminal
 	internal void BeginCloseLink()
 	{
 		this.ResetSession();
-		new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae()).Start();
+		new Thread(() => this.GetListener().OnBluetoothConnected()).Start();
 	}
 
 	internal void BeginResetLink()
@@ -1013,7 +1013,7 @@ internal sealed partial class PaymentTerminal
 		{
 			this.SetLinkMode(LinkMode.NONE);
 			this.ResetAmounts();
-			this.GetListener().__n10f1cd21146c19a00a396456();
+			this.GetListener().OnBluetoothDisconnected();
 		}).Start();
 	}
 
@@ -1024,7 +1024,7 @@ internal sealed partial class PaymentTerminal
 		{
 			// The listener is notified 300 ms after the session reset.
 			Thread.Sleep(300);
-			this.GetListener().__n771b1f8e10e926fe48ddbf9d();
+			this.GetListener().OnUsbConnected();
 		}).Start();
 	}
 
@@ -1051,7 +1051,7 @@ internal sealed partial class PaymentTerminal
 		{
 			this.SetLinkMode(LinkMode.NONE);
 			this.ResetAmounts();
-			this.GetListener().__n1b60ca3e97a4fd9462187048();
+			this.GetListener().OnUsbDisconnected();
 		}).Start();
 	}
 
@@ -1067,17 +1067,17 @@ internal sealed partial class PaymentTerminal
 
 	internal void StartFqMapRequest(CardReadInfo info, Dictionary<string, string> data)
 	{
-		new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae(info, data)).Start();
+		new Thread(() => this.GetListener().OnCheckCardResult(info, data)).Start();
 	}
 
 	internal void StartBoolRequest(bool flag)
 	{
-		new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae(flag)).Start();
+		new Thread(() => this.GetListener().OnCancelCheckCardResult(flag)).Start();
 	}
 
 	internal void StartBoolMapRequest(bool flag, Dictionary<string, string> data)
 	{
-		new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae(flag, data)).Start();
+		new Thread(() => this.GetListener().OnEncryptResult(flag, data)).Start();
 	}
 
 	internal void StartRsRequest(ErrorInfo info)
@@ -1102,27 +1102,27 @@ internal sealed partial class PaymentTerminal
 			try
 			{
 				DictionaryHelper.Put(data, StringTable.fns(-1170964620), false.ToString());
-				this.GetResultListener().__n9c1bcabdb51dcb78547f21f0(data);
+				this.GetResultListener().OnSilentDeviceInfo(data);
 			}
 			catch (Exception)
 			{
-				this.GetListener().__n916181db89e131eb3f7b86ae(DeviceError.UNKNOWN, string.Empty);
+				this.GetListener().OnError(DeviceError.UNKNOWN, string.Empty);
 			}
 		}
 		else
 		{
-			new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae(data)).Start();
+			new Thread(() => this.GetListener().OnDeviceInfo(data)).Start();
 		}
 	}
 
 	internal void StartOlRequest(TrackRecord record, Dictionary<string, string> data)
 	{
-		new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae(record, data)).Start();
+		new Thread(() => this.GetListener().OnTransactionResult(record, data)).Start();
 	}
 
 	internal void StartTextEvent(string text)
 	{
-		new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae(text)).Start();
+		new Thread(() => this.GetListener().OnBatchData(text)).Start();
 	}
 
 	internal void StartTextRetry(string text)
@@ -1132,7 +1132,7 @@ internal sealed partial class PaymentTerminal
 
 	internal void StartTextSignal(string text)
 	{
-		new Thread(() => this.GetListener().__n771b1f8e10e926fe48ddbf9d(text)).Start();
+		new Thread(() => this.GetListener().OnReversalData(text)).Start();
 	}
 
 	internal void StartBoolNotify(bool flag)
@@ -1142,77 +1142,77 @@ internal sealed partial class PaymentTerminal
 
 	internal void StartMapMessage(ChipInfo info, Dictionary<string, string> data)
 	{
-		new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae(info, data)).Start();
+		new Thread(() => this.GetListener().OnPinEntryResult(info, data)).Start();
 	}
 
 	internal void StartBoolMapNotify(bool flag, Dictionary<string, string> data)
 	{
-		new Thread(() => this.GetListener().__n10f1cd21146c19a00a396456(flag, data)).Start();
+		new Thread(() => this.GetListener().OnInjectSessionKeyResult(flag, data)).Start();
 	}
 
 	internal void StartEgRequest(EmvRecord record)
 	{
-		new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae(record)).Start();
+		new Thread(() => this.GetListener().OnPrintResult(record)).Start();
 	}
 
 	internal void StartCardPayment(Dictionary<string, string> data)
 	{
-		new Thread(() => this.GetListener().__n10f1cd21146c19a00a396456(data)).Start();
+		new Thread(() => this.GetListener().OnBatchDataFields(data)).Start();
 	}
 
 	internal void StartGkRequest(TransactionRequest request)
 	{
-		new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae(request)).Start();
+		new Thread(() => this.GetListener().OnUpdateTerminalSettingResult(request)).Start();
 	}
 
 	internal void StartGkTextRequest(TransactionRequest request, string text)
 	{
-		new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae(request, text)).Start();
+		new Thread(() => this.GetListener().OnReadTerminalSettingResult(request, text)).Start();
 	}
 
 	internal void StartBoolSignal(bool flag)
 	{
-		new Thread(() => this.GetListener().__n771b1f8e10e926fe48ddbf9d(flag)).Start();
+		new Thread(() => this.GetListener().OnEnableInputAmountResult(flag)).Start();
 	}
 
 	internal void StartBoolReport(bool flag)
 	{
-		new Thread(() => this.GetListener().__n1b60ca3e97a4fd9462187048(flag)).Start();
+		new Thread(() => this.GetListener().OnDisableInputAmountResult(flag)).Start();
 	}
 
 	internal void StartPacketListRequest(List<CapkRecord> records)
 	{
-		new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae(records)).Start();
+		new Thread(() => this.GetListener().OnCapkList(records)).Start();
 	}
 
 	internal void StartPacketRequest(CapkRecord record)
 	{
-		new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae(record)).Start();
+		new Thread(() => this.GetListener().OnCapkDetail(record)).Start();
 	}
 
 	internal void StartIdText(string text)
 	{
-		new Thread(() => this.GetListener().__n1b60ca3e97a4fd9462187048(text)).Start();
+		new Thread(() => this.GetListener().OnCapkLocation(text)).Start();
 	}
 
 	internal void StartFlagRequest(bool flag)
 	{
-		new Thread(() => this.GetListener().__n05533febc89c56c7fd483096(flag)).Start();
+		new Thread(() => this.GetListener().OnUpdateCapkResult(flag)).Start();
 	}
 
 	internal void SendConfigRecord(Dictionary<string, string> data)
 	{
-		new Thread(() => this.GetListener().__n771b1f8e10e926fe48ddbf9d(data)).Start();
+		new Thread(() => this.GetListener().OnEmvReportList(data)).Start();
 	}
 
 	internal void StartHcText(string text)
 	{
-		new Thread(() => this.GetListener().__n05533febc89c56c7fd483096(text)).Start();
+		new Thread(() => this.GetListener().OnEmvReport(text)).Start();
 	}
 
 	internal void StartRoTextRequest(PinRecord record, string text)
 	{
-		new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae(record, text)).Start();
+		new Thread(() => this.GetListener().OnPhoneNumberResult(record, text)).Start();
 	}
 
 	/// <summary>
@@ -1224,7 +1224,7 @@ internal sealed partial class PaymentTerminal
 	{
 		if (!DecodeEnabled)
 		{
-			new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae(flag, text)).Start();
+			new Thread(() => this.GetListener().OnEmvCardDataResult(flag, text)).Start();
 			return;
 		}
 
@@ -1232,7 +1232,7 @@ internal sealed partial class PaymentTerminal
 		{
 			if (!flag)
 			{
-				this.GetListener().__n10f1cd21146c19a00a396456(false, string.Empty);
+				this.GetListener().OnEmvCardNumber(false, string.Empty);
 				return;
 			}
 
@@ -1240,7 +1240,7 @@ internal sealed partial class PaymentTerminal
 
 			if (value == null)
 			{
-				this.GetListener().__n10f1cd21146c19a00a396456(false, string.Empty);
+				this.GetListener().OnEmvCardNumber(false, string.Empty);
 				return;
 			}
 
@@ -1253,13 +1253,13 @@ internal sealed partial class PaymentTerminal
 				value = DictionaryHelper.Substring(value, 0, value.Length - 1);
 			}
 
-			this.GetListener().__n10f1cd21146c19a00a396456(true, value);
+			this.GetListener().OnEmvCardNumber(true, value);
 		}).Start();
 	}
 
 	internal void StartBoolTextNotify(bool flag, string text)
 	{
-		new Thread(() => this.GetListener().__n10f1cd21146c19a00a396456(flag, text)).Start();
+		new Thread(() => this.GetListener().OnEmvCardNumber(flag, text)).Start();
 	}
 
 	internal void StartPaymentRequest(bool flag, string text, string suffix, int count)
@@ -1298,7 +1298,7 @@ internal sealed partial class PaymentTerminal
 		new Thread(() =>
 		{
 			this.amountRequested = true;
-			this.GetListener().__n05533febc89c56c7fd483096();
+			this.GetListener().OnRequestSetAmount();
 		}).Start();
 	}
 
@@ -1319,7 +1319,7 @@ internal sealed partial class PaymentTerminal
 
 	internal void StartEventPulse()
 	{
-		new Thread(() => this.GetListener().__n9ddeac432c19922dbd6dee91()).Start();
+		new Thread(() => this.GetListener().OnRequestTerminalTime()).Start();
 	}
 
 	internal void StartPsRequest(PayloadInfo payload)
@@ -1329,7 +1329,7 @@ internal sealed partial class PaymentTerminal
 
 	internal void StartStatusPulse()
 	{
-		new Thread(() => this.GetListener().__nc3b0a0c1bd7f7ea0d36eda51()).Start();
+		new Thread(() => this.GetListener().OnRequestClearDisplay()).Start();
 	}
 
 	internal void StartGqText(string text)
@@ -1344,7 +1344,7 @@ internal sealed partial class PaymentTerminal
 
 	internal void StartStatusCycle()
 	{
-		new Thread(() => this.GetListener().__n7469bef50cf1c0fd62e5a8a5()).Start();
+		new Thread(() => this.GetListener().OnRequestFinalConfirm()).Start();
 	}
 
 	internal void StartHeText(string text)
@@ -1354,17 +1354,17 @@ internal sealed partial class PaymentTerminal
 
 	internal void StartIntBoolRequest(int count, bool flag)
 	{
-		new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae(count, flag)).Start();
+		new Thread(() => this.GetListener().OnRequestPrintData(count, flag)).Start();
 	}
 
 	internal void StartLoopPulse()
 	{
-		new Thread(() => this.GetListener().__nf899d7f9c4ee0b840baa9f73()).Start();
+		new Thread(() => this.GetListener().OnPrintDataEnd()).Start();
 	}
 
 	internal void StartCardModeRequest(wisepad_pcwd_ver1.CheckCardMode mode)
 	{
-		new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae(mode)).Start();
+		new Thread(() => this.GetListener().OnWaitingForCard(mode)).Start();
 	}
 
 	internal void StartLoopCycle()
@@ -1374,22 +1374,22 @@ internal sealed partial class PaymentTerminal
 
 	internal void StartDpRequest(ReaderState state)
 	{
-		new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae(state)).Start();
+		new Thread(() => this.GetListener().OnReaderAcknowledgement(state)).Start();
 	}
 
 	internal void StartResetCycle()
 	{
-		new Thread(() => this.GetListener().__nf09860814fb01e2008c377c5()).Start();
+		new Thread(() => this.GetListener().OnSessionInitialized()).Start();
 	}
 
 	internal void StartOgTextRequest(AuthRecord record, string text)
 	{
-		new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae(record, text)).Start();
+		new Thread(() => this.GetListener().OnSessionError(record, text)).Start();
 	}
 
 	internal void StartErrorRequest(DeviceError error, string text)
 	{
-		new Thread(() => this.GetListener().__n916181db89e131eb3f7b86ae(error, text)).Start();
+		new Thread(() => this.GetListener().OnError(error, text)).Start();
 	}
 
 	/// <summary>
@@ -1402,11 +1402,11 @@ internal sealed partial class PaymentTerminal
 		{
 			if (this.resultListener != null)
 			{
-				this.resultListener.__n9c1bcabdb51dcb78547f21f0(flag, text);
+				this.resultListener.OnRawCommandResult(flag, text);
 				return;
 			}
 
-			this.GetListener().__n916181db89e131eb3f7b86ae(DeviceError.UNKNOWN, string.Empty);
+			this.GetListener().OnError(DeviceError.UNKNOWN, string.Empty);
 		}).Start();
 	}
 
@@ -1419,7 +1419,7 @@ internal sealed partial class PaymentTerminal
 		{
 			if (this.resultListener != null)
 			{
-				this.resultListener.__n9c1bcabdb51dcb78547f21f0(data);
+				this.resultListener.OnSilentDeviceInfo(data);
 			}
 		}).Start();
 	}
@@ -3487,7 +3487,7 @@ internal sealed partial class PaymentTerminal
 			return;
 		}
 
-		this.GetListener().__n916181db89e131eb3f7b86ae(DeviceError.BTV2_ALREADY_STARTED, string.Empty);
+		this.GetListener().OnError(DeviceError.BTV2_ALREADY_STARTED, string.Empty);
 	}
 
 	internal void StopBluetooth()
@@ -3516,13 +3516,13 @@ internal sealed partial class PaymentTerminal
 
 		if (this.linkMode == LinkMode.BLUETOOTH)
 		{
-			this.GetListener().__n916181db89e131eb3f7b86ae(DeviceError.BTV2_ALREADY_STARTED, string.Empty);
+			this.GetListener().OnError(DeviceError.BTV2_ALREADY_STARTED, string.Empty);
 			return;
 		}
 
 		if (this.linkMode == LinkMode.USB)
 		{
-			this.GetListener().__n916181db89e131eb3f7b86ae(DeviceError.USB_ALREADY_STARTED, string.Empty);
+			this.GetListener().OnError(DeviceError.USB_ALREADY_STARTED, string.Empty);
 		}
 	}
 
@@ -3538,13 +3538,13 @@ internal sealed partial class PaymentTerminal
 
 		if (this.linkMode == LinkMode.BLUETOOTH)
 		{
-			this.GetListener().__n916181db89e131eb3f7b86ae(DeviceError.BTV2_ALREADY_STARTED, string.Empty);
+			this.GetListener().OnError(DeviceError.BTV2_ALREADY_STARTED, string.Empty);
 			return;
 		}
 
 		if (this.linkMode == LinkMode.USB)
 		{
-			this.GetListener().__n916181db89e131eb3f7b86ae(DeviceError.USB_ALREADY_STARTED, string.Empty);
+			this.GetListener().OnError(DeviceError.USB_ALREADY_STARTED, string.Empty);
 		}
 	}
 
@@ -3561,13 +3561,13 @@ internal sealed partial class PaymentTerminal
 		// Bluetooth link running.
 		if (this.linkMode == LinkMode.BLUETOOTH)
 		{
-			this.GetListener().__n916181db89e131eb3f7b86ae(DeviceError.BTV2_ALREADY_STARTED, string.Empty);
+			this.GetListener().OnError(DeviceError.BTV2_ALREADY_STARTED, string.Empty);
 			return;
 		}
 
 		if (this.linkMode == LinkMode.NONE)
 		{
-			this.GetListener().__n916181db89e131eb3f7b86ae(DeviceError.COMM_LINK_UNINITIALIZED, string.Empty);
+			this.GetListener().OnError(DeviceError.COMM_LINK_UNINITIALIZED, string.Empty);
 		}
 	}
 

@@ -75,7 +75,7 @@ namespace Tests.Lorbetix
             Listener<IBluetoothEvents> events = new Listener<IBluetoothEvents>();
             PaymentTerminal.GetInstance().SetListener(events.Proxy);
             parse();
-            object[] error = events.Next(500, PlainChannelTests.Events, typeof(DeviceError), typeof(string));
+            object[] error = events.Next(500, PlainChannelTests.Error, typeof(DeviceError), typeof(string));
             return error == null ? string.Empty : error[0] + " " + error[1];
         }
 

@@ -149,13 +149,13 @@ namespace Tests.Lorbetix
             terminal.SendHexBytes("123456000000");     // six decimal pairs
             Assert.Equal(new byte[] { 12, 34, 56, 0, 0, 0 }, ((OutgoingFrame)Sent()).GetData());
             terminal.SendHexBytes("12345");
-            Assert.Equal("INPUT_INVALID_FORMAT", Describe(events.Next(Events, typeof(DeviceError), typeof(string))));
+            Assert.Equal("INPUT_INVALID_FORMAT", Describe(events.Next(Error, typeof(DeviceError), typeof(string))));
             terminal.SendRangeParams(3, 1000, 65535);   // 16-bit big-endian values
             Assert.Equal(new byte[] { 0, 3, 0x03, 0xE8, 0xFF, 0xFF }, ((OutgoingFrame)Sent()).GetData());
             terminal.SetFlag36(true);                   // the flag byte is inverted
             Assert.Equal(new byte[] { 0 }, ((OutgoingFrame)Sent()).GetData());
             Assert.False(terminal.StartTransactionRequest("1.00", null, "12345", global::Lorbetix.ValsaVel.ClassicDesktop.TransactionType.GOODS, null));
-            Assert.Equal("INPUT_INVALID", Describe(events.Next(Events, typeof(DeviceError), typeof(string))));
+            Assert.Equal("INPUT_INVALID", Describe(events.Next(Error, typeof(DeviceError), typeof(string))));
             Assert.Null(Sent(300));
         }
 
@@ -164,11 +164,11 @@ namespace Tests.Lorbetix
         {
             OpenLine();
             Reply(6, 0, 1, (byte)'A', 2, (byte)'B', (byte)'C');
-            Assert.Equal(new List<string> { "A", "BC" }, events.Expect(Events, typeof(List<string>))[0]);
+            Assert.Equal(new List<string> { "A", "BC" }, events.Expect(SelectApplication, typeof(List<string>))[0]);
             terminal.SetSlot(1);
             Assert.Equal(new byte[] { 2 }, ((OutgoingFrame)Sent()).GetData());
             terminal.SetSlot(2);
-            Assert.Equal("INPUT_OUT_OF_RANGE", Describe(events.Next(Events, typeof(DeviceError), typeof(string))));
+            Assert.Equal("INPUT_OUT_OF_RANGE", Describe(events.Next(Error, typeof(DeviceError), typeof(string))));
             Assert.Equal(new byte[] { 0 }, ((OutgoingFrame)Sent()).GetData());   // and the selection is cleared
         }
 

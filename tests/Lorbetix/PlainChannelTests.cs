@@ -18,9 +18,9 @@ namespace Tests.Lorbetix
     /// </summary>
     public abstract class PlainChannel : IDisposable
     {
-        internal const string Events = "__n916181db89e131eb3f7b86ae", BluetoothDown = "__n10f1cd21146c19a00a396456",
-            UsbUp = "__n771b1f8e10e926fe48ddbf9d", UsbDown = "__n1b60ca3e97a4fd9462187048",
-            OnlineProcess = "__n9ddeac432c19922dbd6dee91", FinalConfirm = "__n7469bef50cf1c0fd62e5a8a5";
+        internal const string BluetoothUp = "OnBluetoothConnected", BluetoothDown = "OnBluetoothDisconnected",
+            UsbUp = "OnUsbConnected", UsbDown = "OnUsbDisconnected", Error = "OnError", SelectApplication = "OnRequestSelectApplication",
+            OnlineProcess = "OnRequestOnlineProcess", FinalConfirm = "OnRequestFinalConfirm";
 
         internal readonly Listener<IBluetoothEvents> events = new Listener<IBluetoothEvents>();
         internal readonly PaymentTerminal terminal = PaymentTerminal.GetInstance();
@@ -78,7 +78,7 @@ namespace Tests.Lorbetix
             if (link == "bluetooth")
             {
                 terminal.StartBluetooth(Pty(true));
-                events.Expect(Events);
+                events.Expect(BluetoothUp);
             }
             else
             {
@@ -100,7 +100,7 @@ namespace Tests.Lorbetix
         {
             Environment.SetEnvironmentVariable("LORBETIX_READER_PROTOCOL", "tlv");
             terminal.StartBluetooth(Pty(true));
-            Assert.Equal(DeviceError.INVALID_PROTOCOL, events.Expect(Events, typeof(DeviceError), typeof(string))[0]);
+            Assert.Equal(DeviceError.INVALID_PROTOCOL, events.Expect(Error, typeof(DeviceError), typeof(string))[0]);
         }
     }
 }
