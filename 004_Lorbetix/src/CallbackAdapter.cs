@@ -891,7 +891,7 @@ internal sealed class CallbackAdapter : IDeviceCallbacks {
 	
 	public void onDisconnected () {
 		Trace("Entry");
-		Controller.ConnectDevice();
+		Controller.OnDeviceDisconnected();
 	}
 	
 	public void onDisplayPrompt (EventPayload payload) {

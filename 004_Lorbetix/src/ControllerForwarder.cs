@@ -36,7 +36,7 @@ internal sealed class ControllerForwarder : IBluetoothEvents
     void IBluetoothEvents.OnBluetoothDisconnected()
     {
         this.Log(StringTable.fns(-1170971407));
-        this.Controller.ConnectDevice();
+        this.Controller.OnDeviceDisconnected();
     }
 
     void IBluetoothEvents.OnUsbConnected()

@@ -392,7 +392,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 
         }
 
-        internal void ConnectDevice()
+        internal void OnDeviceDisconnected()
         {
             // When a connect was cancelled, the disconnect log is skipped, because the failure is
             // reported as an error further down instead.
