@@ -1,7 +1,7 @@
 /// <summary>
-/// The audio-jack settings and the audio session flags: foi is the input sample rate, foj the
-/// channel count handed to the resampler, fok and fol the leading and trailing padding in
-/// milliseconds of output, foc is true while an audio session is open.
+/// The audio-jack settings and the audio session flags: the input sample rate, the channel count
+/// handed to the resampler, the leading and trailing padding in milliseconds of output, and whether
+/// an audio session is open.
 /// </summary>
 internal static class AudioConfig
 {

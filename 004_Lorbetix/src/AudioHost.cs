@@ -5,7 +5,7 @@ using System.IO;
 /// The BBDevice engine, the facade's session manager. It owns the CardReaderController, opens its
 /// transport on one channel (USB HID, a Bluetooth port or the audio jack), sends each command
 /// through the controller's builders, and reports through IDeviceCallbacks; a raw command's reply
-/// goes to ICommandCallbacks. Its error reports (fqz, Notify, ReportError, getLog) all reach
+/// goes to ICommandCallbacks. Its error reports (Log, NotifyError, Notify, ReportError, getLog) all reach
 /// IDeviceCallbacks.onLog, or the Logger while no callbacks are set.
 /// </summary>
 internal sealed class AudioHost

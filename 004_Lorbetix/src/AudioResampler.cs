@@ -21,7 +21,7 @@ internal static class AudioResampler
     }
 
     /// <summary>
-    /// Stereo input is mixed down to mono. The output is always mono, so channels (AudioConfig.foj,
+    /// Stereo input is mixed down to mono. The output is always mono, so channels (AudioConfig.ChannelCount,
     /// 1) does not change it.
     /// </summary>
     internal static byte[] afb(byte[] input, double inputRate, bool stereo, int leading, int trailing, int channels)

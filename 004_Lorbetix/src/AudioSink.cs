@@ -13,7 +13,7 @@ using Lorbetix.BBDevice.ClassicDesktop;
 internal sealed class AudioSink
 {
     /// <summary>
-    /// The buffer size the reader is told in its handshakes, per channel as hbw() numbers them:
+    /// The buffer size the reader is told in its handshakes, per channel as GetChannelIndex() numbers them:
     /// USB HID, Bluetooth, audio jack.
     /// </summary>
     internal static readonly int[] BufferSizes = { 1024, 512, 256 };
@@ -127,7 +127,7 @@ internal sealed class AudioSink
     }
 
     /// <summary>
-    /// The index of this transport's channel in alu.
+    /// The index of this transport's channel in BufferSizes.
     /// </summary>
     internal int GetChannelIndex()
     {

@@ -1,6 +1,5 @@
 /// <summary>
-/// The emvswipe name of the hex and text helpers of MessageCodec: btf is HexToBytes or ByteToHex by
-/// its argument, btg is BytesToText and hfb is BytesToHex.
+/// The emvswipe name of the hex and text helpers of MessageCodec.
 /// </summary>
 internal static class ByteConverter
 {

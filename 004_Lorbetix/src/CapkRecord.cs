@@ -1,8 +1,8 @@
 /// <summary>
 /// One CA public key record, as hex strings (the seven fields of the public CAPK). The almelor
-/// code names it CapkEntry with the fields fco-fcu (key type, RID, index, exponent, modulus,
+/// code names it CapkEntry with the Entry fields (key type, RID, index, exponent, modulus,
 /// checksum, expiry date, as TlvCodec2.IsValidKeySet and ComputeKeyDigest show); the wisepad code
-/// (PaymentTerminal) names them eeb-eeh in this class's order.
+/// (PaymentTerminal) names them the Capk fields, in this class's order.
 /// </summary>
 internal sealed class CapkRecord
 {

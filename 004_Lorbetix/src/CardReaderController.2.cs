@@ -86,7 +86,7 @@ internal sealed partial class CardReaderController
             return false;
         }
 
-        // An offline reader is handled by Session.fsc(), and the caller must not send.
+        // An offline reader is handled by Session.ReportNotConnected(), and the caller must not send.
         if (!Session.IsConnected())
         {
             Session.ReportNotConnected();
@@ -373,7 +373,7 @@ internal sealed partial class CardReaderController
     {
         Log(StringTable.fns(-1170953229));
 
-        // The transport is closed and the audio state is finished only when AudioConfig.foc is
+        // The transport is closed and the audio state is finished only when AudioConfig.IsAudioSessionOpen is
         // set; otherwise this call only logs.
         if (AudioConfig.IsAudioSessionOpen)
         {

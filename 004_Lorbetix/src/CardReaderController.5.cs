@@ -1087,7 +1087,7 @@ internal sealed partial class CardReaderController
 
 	/// <summary>
 	/// This method checks the transport and the session directly instead of calling CanSend and
-	/// IsReady. When the session check fails, Session.fsc is called and nothing is sent.
+	/// IsReady. When the session check fails, Session.ReportNotConnected is called and nothing is sent.
 	/// </summary>
 	internal void SendCommandWithData(CommandType type, string data)
 	{

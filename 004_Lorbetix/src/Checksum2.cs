@@ -1,5 +1,5 @@
 /// <summary>
-/// The reader frame check byte: the LRC, every byte XORed together. Compute and aam are one method
+/// The reader frame check byte: the LRC, every byte XORed together. Compute and ComputeLrc are one method
 /// under the names CardReaderController and UsbHidReader use.
 /// </summary>
 internal static class Checksum2

@@ -1,6 +1,6 @@
 /// <summary>
 /// The outcome of building one command field: a result code and the field text (the TLV, or the
-/// error message). bil() reads the code, bil(code) and bil(text) set them, hds() reads the text.
+/// error message).
 /// Success and Failure are the names CardReaderController reads OK and ERROR under.
 /// </summary>
 internal sealed class CommandResponse

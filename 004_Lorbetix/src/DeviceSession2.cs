@@ -228,7 +228,7 @@ internal sealed partial class DeviceSession2 {
         keyPaddingTable.Add(StringTable.fns(-1170933876), 3);
     }
     /// <summary>
-    /// Builds the helper objects after ByteConverter.bte is set, so any helper that reaches the
+    /// Builds the helper objects after ByteConverter.Session is set, so any helper that reaches the
     /// session through ByteConverter during its own construction finds this instance.
     /// </summary>
     internal DeviceSession2(DeviceSession argp) {
@@ -296,7 +296,7 @@ internal sealed partial class DeviceSession2 {
     }
     /// <summary>
     /// Layout is [serial field][time field][transaction code bytes][one mode byte]. Each numeric
-    /// field is text of 12 characters turned into bytes by ByteConverter.btf. An unknown mode
+    /// field is text of 12 characters turned into bytes by ByteConverter.HexToBytes. An unknown mode
     /// writes no bytes at all and returns an empty array.
     /// </summary>
     internal byte[] BuildKeyBlock() {
@@ -377,7 +377,7 @@ internal sealed partial class DeviceSession2 {
             os.WriteByte(2);
         } else if (cardType == CryptoMode.None) {
             // In None mode both amount fields are replaced by 6 zero bytes each, so the amounts
-            // are never sent. The block length still matches the other modes only when btf turns
+            // are never sent. The block length still matches the other modes only when HexToBytes turns
             // 12 characters into 6 bytes.
             os.Write(new byte[6], 0, 6);
             os.Write(new byte[6], 0, 6);
@@ -901,7 +901,7 @@ internal sealed partial class DeviceSession2 {
         string res = FieldTags.aup + TlvDecoder.EncodeLength(s.Length / 2) + s;
         MemoryStream os = new MemoryStream();
         os.WriteByte(16);
-        // Writes res.Length/2 bytes, which assumes btf returns one byte per two hex characters.
+        // Writes res.Length/2 bytes, which assumes HexToBytes returns one byte per two hex characters.
         os.Write(ByteConverter.HexToBytes(res), 0, res.Length/2);
         responseQueue.Reset();
         if (!this.SendFrame(new Frame((byte)100, os.ToArray()))) {

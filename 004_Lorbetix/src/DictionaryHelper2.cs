@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// Null-safe helpers of the BBDevice and wisepad code. exi tells whether two strings are equal.
+/// Null-safe helpers of the BBDevice and wisepad code.
 /// </summary>
 internal static class DictionaryHelper2
 {

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// Gathers the reader's data replies for PaymentTerminal (ReplyBuffer: hhj adds a frame, hhk drops
-/// a partial reply before a new request, dla is the reply's command) and turns each whole reply into
+/// Gathers the reader's data replies for PaymentTerminal (ReplyBuffer: AddFrame adds a frame, Reset
+/// drops a partial reply before a new request, GetCommand is the reply's command) and turns each whole reply into
 /// the event for its command. The reply layouts below are this project's:
 /// - 4 the reader asks for the amount: [1];
 /// - 8 device info: TLV, one entry per field;

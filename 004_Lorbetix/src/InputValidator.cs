@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 /// <summary>
-/// DeviceSession2's input checks: hex text (hkc), a map or key record whose values are all hex
-/// (fnh), and the tags of a tag list (hkd, split as PaymentTerminal splits them).
+/// DeviceSession2's input checks: hex text, a map or key record whose values are all hex,
+/// and the tags of a tag list (split as PaymentTerminal splits them).
 /// </summary>
 internal static class InputValidator
 {

@@ -1,5 +1,5 @@
 /// <summary>
-/// The error and log kinds the reader layer reports through AudioHost.fqz and the device callbacks.
+/// The error and log kinds the reader layer reports through AudioHost.Log and the device callbacks.
 /// The members are those its callers use, in their own spellings. UsbHidReader reports by number:
 /// 2 when a write or a reply check fails (CommError), 3 when the reader is not running
 /// (NotConnected).

@@ -1042,8 +1042,7 @@ internal sealed class MessageCodec {
         return digest;
     }
     /// <summary>
-    /// ByteDecoder is this class under the name the wisepad code uses: fbv is HexToBytes,
-    /// BytesToText or ByteToHex by its argument, and with two bytes gives the bytes of a bare reply
+    /// ByteDecoder is this class under the name the wisepad code uses; BuildReplyPacket, with two bytes, gives the bytes of a bare reply
     /// packet (DerivedKeyProvider), the command byte, then the status byte.
     /// </summary>
     internal static byte[] BuildReplyPacket(byte command, byte status) {

@@ -3,8 +3,8 @@ using System.Windows.Forms;
 using LORBETIX_USB_HID;
 
 /// <summary>
-/// UsbHidSession's device-change hook: bdp() starts listening, bdp(callback) names who hears of a
-/// change, bdq() stops. The usb_hid library's plug events (DeviceListChanged) stand in for the
+/// UsbHidSession's device-change hook: StartListening, SetCallback (who hears of a change) and
+/// StopListening. The usb_hid library's plug events (DeviceListChanged) stand in for the
 /// Windows device-change messages; each reaches the callback as a WM_DEVICECHANGE message.
 /// </summary>
 internal static class NativeBridge

@@ -947,7 +947,7 @@ internal sealed partial class PaymentTerminal
 
 	/// <summary>
 	/// Accepts only a non-empty hex string and sends its bytes after the prefix as command 144.
-	/// Unlike most senders, it does not call frameSender.hhk() first.
+	/// Unlike most senders, it does not call frameSender.Reset() first.
 	/// </summary>
 	internal void SendHexPayload(string payload)
 	{
@@ -1853,7 +1853,7 @@ internal sealed partial class PaymentTerminal
 	}
 
 	/// <summary>
-	/// The input length must be a multiple of 16 hex characters, which is 8 bytes. hhk() has
+	/// The input length must be a multiple of 16 hex characters, which is 8 bytes. Reset() has
 	/// already been called even when the length is rejected. A null data string throws here.
 	/// </summary>
 	internal void SendPagedData(string data)

@@ -1,8 +1,7 @@
 /// <summary>
 /// The base of the USB HID transport: its open, send, idle and acknowledge steps, and the buffers
-/// they share. hbo() is the message being sent and abp() its length; abk collects a reply, abl
-/// counts its bytes and abq() gives the length of the last whole reply; abf (and abn()) tell that
-/// the device is open.
+/// they share: the message being sent and its length, the reply being collected and its length, and
+/// whether the device is open.
 /// </summary>
 internal abstract class ReaderBase
 {

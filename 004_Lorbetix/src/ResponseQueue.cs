@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// Gathers the reader's data replies for DeviceSession2 (ReplyBuffer: etv(Frame) adds a frame, etv()
-/// drops a partial reply before a new request, hid is the reply's command) and turns each whole
+/// Gathers the reader's data replies for DeviceSession2 (ReplyBuffer: AddFrame adds a frame, Reset
+/// drops a partial reply before a new request, GetCommand is the reply's command) and turns each whole
 /// reply into the session's event for its command, in the layouts FrameSender2 lists for the same
 /// commands (4 asks for the amount); 42 (the rest of the device information) is a TLV too, and 104 ends a bulk upload with
 /// [1] when the reader took it. A swipe is decoded by PacketDecoder; a transaction result gives its

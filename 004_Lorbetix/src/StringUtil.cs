@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// Collection and string helpers of the reader layer. KeyValueHelper.aby and DictionaryHelper.eua
-/// are the same helpers under the names other parts use.
+/// Collection and string helpers of the reader layer. KeyValueHelper and DictionaryHelper
+/// hold the same helpers under the names other parts use.
 /// </summary>
 internal static class StringUtil
 {

@@ -2969,7 +2969,7 @@ internal sealed class TlvCodec2 {
     }
 
     /// <summary>
-    /// Lengths are in hex digits: 1, 5, 1 or 3, 20, 2 and 1 bytes. fcs is only checked for hex, so
+    /// Lengths are in hex digits: 1, 5, 1 or 3, 20, 2 and 1 bytes. EntryModulus is only checked for hex, so
     /// it may be any even length but not empty. A null field throws NullReferenceException.
     /// </summary>
     internal static Boolean IsValidKeySet (CapkEntry entry) {
@@ -3074,7 +3074,7 @@ internal sealed class TlvCodec2 {
     }
 
     /// <summary>
-    /// Hashes fcp, fcq, fcs and fcr in that order with SHA-1 and returns 40 hex digits. If the hex
+    /// Hashes EntryRid, EntryIndex, EntryModulus and EntryExponent in that order with SHA-1 and returns 40 hex digits. If the hex
     /// is bad, the plain concatenation is returned instead of a hash.
     /// </summary>
     internal static String ComputeKeyDigest (CapkEntry entry) {

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 
 /// <summary>
 /// One TLV item as the three TLV parsers build it: tag, length and value as uppercase hex, the
-/// constructed flag and the child items. TlvParser names the members afg-afl, TlvDecoder (TlvEntry)
-/// fna-fne and TlvCodec (cg) apq-apu; the latter two are the same members. Items compare by tag, so
+/// constructed flag and the child items. TlvParser uses the fields, TlvDecoder (TlvEntry)
+/// the Entry properties and TlvCodec (cg) the Node properties; the latter two are the same members. Items compare by tag, so
 /// a sorted list can be searched with BinarySearch.
 /// </summary>
 internal sealed class TlvNode : IComparable<TlvNode>
@@ -19,7 +19,7 @@ internal sealed class TlvNode : IComparable<TlvNode>
     /// Marks the item as not found: it keeps its tag and loses length, value and children.
     /// </summary>
     /// <summary>
-    /// The value hex, or null for a node that afl() marked as not found.
+    /// The value hex, or null for a node that MarkNotFound() marked as not found.
     /// </summary>
     internal string Value
     {

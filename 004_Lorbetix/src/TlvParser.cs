@@ -90,7 +90,7 @@ sealed class TlvParser
             else if (baseStructure.Tag.Equals(StringTable.fns(-1170961612), StringComparison.OrdinalIgnoreCase))
             {
                 interestedInKey = StringTable.fns(-1170978808);
-                // Only the first characters of the value, as cut by StringUtil.foz with 0 and 3,
+                // Only the first characters of the value, as cut by StringUtil.Slice with 0 and 3,
                 // are kept under this key.
                 baseStructure.ValueHex = StringUtil.Slice(baseStructure.ValueHex, 0, 3);
             }
@@ -320,7 +320,7 @@ sealed class TlvParser
 
     /// <summary>
     /// Searches only the given sorted list, not its children. On a miss it returns a fresh node
-    /// carrying the tag, after afl() runs on it, and never returns null.
+    /// carrying the tag, after MarkNotFound() runs on it, and never returns null.
     /// </summary>
     internal static TlvNode FindTagNode(List<TlvNode> structures, string tag)
     {

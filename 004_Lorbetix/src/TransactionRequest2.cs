@@ -34,7 +34,7 @@ internal sealed class TransactionRequest2 : CommandBase
                 object obj;
                 string str2 = string.Empty;
                 // The first field is always written and comes before every optional setting. Its
-                // value comes from AudioSink.alu at the index given by MessageBus.hbw(), not from
+                // value comes from AudioSink.BufferSizes at the index given by MessageBus.GetChannelIndex(), not from
                 // Param.
                 str1 = TlvCodec2.EncodeField(AudioSink.BufferSizes[MessageBus.GetChannelIndex()], ResourceKeys.LookupText125);
                 // str2 is the running payload, held as a hex string and turned into bytes only at
@@ -1035,7 +1035,7 @@ internal sealed class TransactionRequest2 : CommandBase
                 // failed build leaves the state from the previous command unchanged.
                 CardReaderController.isCardPresent = false;
                 CardReaderController.Compressed = false;
-                // MessageBus.anj() is called with no argument before the new message is made, and
+                // MessageBus.SendNextQueued() is called with no argument before the new message is made, and
                 // again with the message just after.
                 MessageBus.SendNextQueued();
                 // The send counter restarts for the new message, so retries are counted per

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 
 /// <summary>
 /// A USB HID reader transport. Messages are split into checksummed reports, sent pieces are counted
-/// in pendingAcks, and a background poll reassembles replies into abk.
+/// in pendingAcks, and a background poll reassembles replies into replyBuffer.
 /// </summary>
 sealed class UsbHidReader : ReaderBase
 {
@@ -385,7 +385,7 @@ sealed class UsbHidReader : ReaderBase
                     // Any data resets the idle budget, so multi-packet replies are not cut short.
                     num = 500;
                     // Oversized lengths are rejected before copying, which keeps the indexes
-                    // inside data and abk.
+                    // inside data and replyBuffer.
                     if (len + 6 > data.Length || receivedLength + len > replyBuffer.Length)
                     {
                         receivedLength = 0;
@@ -577,7 +577,7 @@ sealed class UsbHidReader : ReaderBase
 
     /// <summary>
     /// Reads are done under lock(this) so that a poll does not overlap other locked access. The
-    /// loop stops when abn() becomes false.
+    /// loop stops when IsOpen() becomes false.
     /// </summary>
     private async Task PollLoop()
     {

@@ -827,7 +827,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
                 }
 
                 // On a mismatch the cancel flag and last error are set, so that a later
-                // ConnectDevice reports FAIL_TO_START_BT with this message instead of a normal
+                // OnDeviceDisconnected reports FAIL_TO_START_BT with this message instead of a normal
                 // disconnect.
                 DeviceInfoProvider.SetIsCancelled(true);
                 DeviceInfoProvider.SetLastError(StringTable.Get(-1170992351));

@@ -668,7 +668,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			deviceState.ChangeState();
 			string text = DataConverter.EncodeField((object)CommandTokens.alf, ResourceKeys.LookupText382);
 			text += DataConverter.EncodeField((object)isSuccess, ResourceKeys.LookupText69);
-			// The status piece is appended only when DataConverter.ezg accepts the message, and
+			// The status piece is appended only when DataConverter.HasValue accepts the message, and
 			// only when the formatted piece is not null.
 			if (DataConverter.HasValue(message))
 			{
@@ -688,7 +688,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
 			deviceState.ChangeState();
 			string text = DataConverter.EncodeField((object)CommandTokens.alh, ResourceKeys.LookupText382);
 			text += DataConverter.EncodeField((object)success, ResourceKeys.LookupText69);
-			// The message piece is not checked with ezg first. It is dropped only when formatting
+			// The message piece is not checked with HasValue first. It is dropped only when formatting
 			// returns null.
 			string text2 = DataConverter.EncodeField((object)message, ResourceKeys.LookupText432);
 			if (text2 != null)
