@@ -115,21 +115,17 @@ internal sealed class UsbHidSession
 		this.device.Async_mode = false;
 		// An absent device is reported as unavailable, while a device that is present but fails to
 		// open falls through to OpenFailed.
-		bool flag = !usb_hid.USB_HID_Detect(this.vendorId, this.productId);
-		if (flag)
+		if (!usb_hid.USB_HID_Detect(this.vendorId, this.productId))
 		{
 			this.owner.StartErrorAsync(ErrorCode2.DeviceUnavailable, string.Empty);
 		}
 		else
 		{
-			bool flag2 = usb_hid.USB_HID_Detect(this.vendorId, this.productId) && this.device.USB_HID_Dev_Open(this.vendorId, this.productId) == usb_hid.UsbConnectStatus.TARGET_DEVICE_OPENED;
-			if (flag2)
+			if (usb_hid.USB_HID_Detect(this.vendorId, this.productId) && this.device.USB_HID_Dev_Open(this.vendorId, this.productId) == usb_hid.UsbConnectStatus.TARGET_DEVICE_OPENED)
 			{
-				bool loggingEnabled = this.loggingEnabled;
-				if (loggingEnabled)
+				if (this.loggingEnabled)
 				{
-					bool flag3 = !File.Exists(StringTable.fns(-1170938385));
-					if (flag3)
+					if (!File.Exists(StringTable.fns(-1170938385)))
 					{
 						this.logWriter = new StreamWriter(StringTable.fns(-1170938385));
 					}
@@ -177,8 +173,7 @@ internal sealed class UsbHidSession
 		}
 		// An initial write that fails tears the session down and reports the device as
 		// unavailable.
-		bool flag = !this.WriteReports(ByteConverter.HexToBytes(StringTable.fns(-1170938383)));
-		if (flag)
+		if (!this.WriteReports(ByteConverter.HexToBytes(StringTable.fns(-1170938383))))
 		{
 			this.isRunning = false;
 			this.Disconnect();
@@ -204,9 +199,8 @@ internal sealed class UsbHidSession
 	internal bool Enqueue(OutboundMessage message)
 	{
 		// Only one Frame may be awaiting a reply; a second one is refused rather than queued.
-		bool flag = this.pendingFrame != null && message.GetType() == typeof(Frame);
 		bool result;
-		if (flag)
+		if (this.pendingFrame != null && message.GetType() == typeof(Frame))
 		{
 			result = false;
 		}
@@ -235,13 +229,11 @@ internal sealed class UsbHidSession
 			TimeSpan elapsed = DateTime.Now - this.lastWriteTime;
 			// Only the millisecond component is used, so a gap of 1.02 s reads as 20 ms and
 			// triggers a 50 ms wait.
-			bool flag = elapsed.Milliseconds < this.writeIntervalMs;
-			if (flag)
+			if (elapsed.Milliseconds < this.writeIntervalMs)
 			{
 				this.WaitPause(this.writeIntervalMs - elapsed.Milliseconds);
 			}
-			bool flag2 = offset + 58 < data.Length;
-			if (flag2)
+			if (offset + 58 < data.Length)
 			{
 				chunkLength = 58;
 			}
@@ -274,8 +266,7 @@ internal sealed class UsbHidSession
 			this.WriteLog(StringTable.fns(-1170941414) + BitConverter.ToString(report).Replace(StringTable.fns(-1170978182), string.Empty));
 			bool written = this.device.USB_WriteFeatureReport(ref report);
 			this.lastWriteTime = DateTime.Now;
-			bool flag4 = written;
-			if (flag4)
+			if (written)
 			{
 				this.WriteLog(StringTable.fns(-1170941381));
 			}
@@ -299,8 +290,7 @@ internal sealed class UsbHidSession
 			this.SendBytes(bytes);
 			// Only an exact Frame, not a subclass, becomes the pending frame that blocks further
 			// sends.
-			bool flag = message.GetType() == typeof(Frame);
-			if (flag)
+			if (message.GetType() == typeof(Frame))
 			{
 				this.pendingFrame = (message as Frame);
 				this.StartHeartbeatTimer();
@@ -385,8 +375,7 @@ internal sealed class UsbHidSession
 	private void StartHeartbeatTimer()
 	{
 		this.StopHeartbeatTimer();
-		bool flag = this.pendingFrame == null;
-		if (!flag)
+		if (this.pendingFrame != null)
 		{
 			// The timer is armed only when a frame is pending, and it fires after 2 s.
 			this.heartbeatTimer = new System.Timers.Timer(2000.0);
@@ -399,8 +388,7 @@ internal sealed class UsbHidSession
 	{
 		try
 		{
-			bool flag = this.heartbeatTimer != null;
-			if (flag)
+			if (this.heartbeatTimer != null)
 			{
 				this.heartbeatTimer.Elapsed -= new ElapsedEventHandler(this.OnHeartbeatElapsed);
 				this.heartbeatTimer.Enabled = false;
@@ -424,8 +412,7 @@ internal sealed class UsbHidSession
 
 	internal void Disconnect()
 	{
-		bool loggingEnabled = this.loggingEnabled;
-		if (loggingEnabled)
+		if (this.loggingEnabled)
 		{
 			this.logWriter.Close();
 		}
@@ -445,19 +432,16 @@ internal sealed class UsbHidSession
 		catch (Exception)
 		{
 		}
-		bool flag = this.sendThread != null;
-		if (flag)
+		if (this.sendThread != null)
 		{
 			this.sendThread.Join();
 			this.sendThread = null;
 		}
-		bool flag2 = this.auxiliaryThread != null;
-		if (flag2)
+		if (this.auxiliaryThread != null)
 		{
 			this.auxiliaryThread = null;
 		}
-		bool flag3 = this.receiveThread != null;
-		if (flag3)
+		if (this.receiveThread != null)
 		{
 			this.receiveThread.Join();
 			this.receiveThread = null;
@@ -469,8 +453,7 @@ internal sealed class UsbHidSession
 	internal void HandleDeviceMessage(Message m)
 	{
 		this.WriteLog(StringTable.fns(-1170941276));
-		bool flag = !usb_hid.USB_HID_Detect(this.vendorId, this.productId);
-		if (flag)
+		if (!usb_hid.USB_HID_Detect(this.vendorId, this.productId))
 		{
 			this.WriteLog(StringTable.fns(-1170941237));
 			this.Disconnect();
@@ -493,8 +476,7 @@ internal sealed class UsbHidSession
 					Monitor.Wait(this.queueLock);
 				}
 			}
-			bool flag = !this.isRunning;
-            if (flag == false)
+            if (this.isRunning)
 			{
 				OutboundMessage message;
 				lock (this.queueLock)
