@@ -1,8 +1,8 @@
 /// <summary>
 /// The error and log kinds the reader layer reports through AudioHost.Log and the device callbacks.
-/// The members are those its callers use, in their own spellings. UsbHidReader reports by number:
-/// 2 when a write or a reply check fails (CommError), 3 when the reader is not running
-/// (NotConnected).
+/// The members are those its callers use, in their own spellings. UsbHidReader reports CommError when
+/// a write or a reply check fails, NotConnected when the reader is not running, and 16 by number
+/// when its session does not start.
 /// </summary>
 internal enum LogLevel
 {

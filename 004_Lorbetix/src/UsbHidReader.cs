@@ -46,8 +46,8 @@ sealed class UsbHidReader : ReaderBase
     }
 
     /// <summary>
-    /// Sends an opening command and waits up to 1000 ms for it to be acknowledged. Polling starts
-    /// only after a successful send.
+    /// Sends an opening command, a single report that is not waited on (last is false). Polling
+    /// starts only after a successful send.
     /// </summary>
     public bool TryStartSession()
     {
@@ -204,7 +204,7 @@ sealed class UsbHidReader : ReaderBase
         total = GetMessageLength();
         if (!isOpen)
         {
-            host.Log((LogLevel)3, string.Empty);
+            host.Log(LogLevel.NotConnected, string.Empty);
             return false;
         }
 
@@ -256,7 +256,7 @@ sealed class UsbHidReader : ReaderBase
                     LogDebug(StringTable.fns(-1170932220) + TlvCodec2.BytesToHex(payload));
                     if (!hidDevice.USB_WriteData(ref payload))
                     {
-                        host.Log((LogLevel)2, string.Empty);
+                        host.Log(LogLevel.CommError, string.Empty);
                         return false;
                     }
                     pendingAcks++;
@@ -389,7 +389,7 @@ sealed class UsbHidReader : ReaderBase
                     if (len + 6 > data.Length || receivedLength + len > replyBuffer.Length)
                     {
                         receivedLength = 0;
-                        host.Log((LogLevel)2, ErrorMessages.edz);
+                        host.Log(LogLevel.CommError, ErrorMessages.edz);
                         pendingAcks--;
                         return false;
                     }
@@ -398,7 +398,7 @@ sealed class UsbHidReader : ReaderBase
                     if (data[len + 5] != Checksum2.ComputeLrc(remain))
                     {
                         receivedLength = 0;
-                        host.Log((LogLevel)2, ErrorMessages.edz);
+                        host.Log(LogLevel.CommError, ErrorMessages.edz);
                         pendingAcks--;
                         return false;
                     }
@@ -410,7 +410,7 @@ sealed class UsbHidReader : ReaderBase
                     DecodeControlWord(dirrc, out more, out ack, out lastDirection, out additional, out remainCount, out current);
                     if (additional != 0)
                     {
-                        host.Log((LogLevel)2, String.Empty);
+                        host.Log(LogLevel.CommError, String.Empty);
                         pendingAcks--;
                         return false;
                     }
@@ -495,7 +495,7 @@ sealed class UsbHidReader : ReaderBase
                     if (len + 6 > data.Length || receivedLength + len > replyBuffer.Length)
                     {
                         receivedLength = 0;
-                        host.Log((LogLevel)2, ErrorMessages.eea);
+                        host.Log(LogLevel.CommError, ErrorMessages.eea);
                         return false;
                     }
                     remain = new byte[len + 4];
@@ -503,7 +503,7 @@ sealed class UsbHidReader : ReaderBase
                     if (data[len + 5] != Checksum2.ComputeLrc(remain))
                     {
                         receivedLength = 0;
-                        host.Log((LogLevel)2, ErrorMessages.eea);
+                        host.Log(LogLevel.CommError, ErrorMessages.eea);
                         return false;
                     }
                     int current;
@@ -542,7 +542,7 @@ sealed class UsbHidReader : ReaderBase
             else
             {
                 if (System.Text.Encoding.UTF8.GetString(data, 0, data.Length).Replace(StringTable.fns(-1170951369), string.Empty) != string.Empty)
-                    host.Log((LogLevel)2, string.Empty);
+                    host.Log(LogLevel.CommError, string.Empty);
                 hidDevice.USB_HID_Dev_Open(vendorId, productId);
                 pendingAcks = 0;
                 return false;
