@@ -339,7 +339,7 @@ internal sealed class AudioHost
     /// </summary>
     internal void OnSampleRateChanged(AudioStream stream)
     {
-        printLog(string.Concat(stream.hex()));
+        printLog(string.Concat(stream.GetSampleRate()));
     }
 
     /// <summary>

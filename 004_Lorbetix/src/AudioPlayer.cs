@@ -23,7 +23,7 @@ internal sealed class AudioPlayer : IPortWriter
         this.host = host;
         this.sink = sink;
         stream = new AudioStream(this);
-        stream.blc(value1, value2, value3, mode);
+        stream.Configure(value1, value2, value3, mode);
     }
     /// <summary>
     /// A pause longer than this between two PlayBuffer calls, in milliseconds, forces extra leading
@@ -50,7 +50,7 @@ internal sealed class AudioPlayer : IPortWriter
     {
         try
         {
-            stream.ble();
+            stream.Stop();
         }
         catch (Exception)
         {
@@ -62,7 +62,7 @@ internal sealed class AudioPlayer : IPortWriter
     private bool IsActive()
     {
         Log(StringTable.fns(-1170959009));
-        if (stream.heu() == AudioStream.fo.Starting || stream.heu() == AudioStream.fo.Playing || stream.heu() == AudioStream.fo.Paused || stream.heu() == AudioStream.fo.Buffering)
+        if (stream.GetPlaybackState() == AudioStream.fo.Starting || stream.GetPlaybackState() == AudioStream.fo.Playing || stream.GetPlaybackState() == AudioStream.fo.Paused || stream.GetPlaybackState() == AudioStream.fo.Buffering)
         {
             return true;
         }
@@ -80,9 +80,9 @@ internal sealed class AudioPlayer : IPortWriter
             {
                 // blf is called only when the stream is active, so a stream that is already idle
                 // is not touched here.
-                stream.blf();
+                stream.Flush();
             }
-            while (stream.blc())
+            while (stream.HasQueuedSamples())
             {
                 System.Threading.Thread.Sleep(50);
             }
@@ -116,7 +116,7 @@ internal sealed class AudioPlayer : IPortWriter
             trailing *= 4;
         }
         Log(StringTable.fns(-1170958978));
-        byte[] resampled = AudioResampler.afb(buffer, AudioConfig.InputSampleRate, false, leading, trailing, AudioConfig.ChannelCount);
+        byte[] resampled = AudioResampler.Resample(buffer, AudioConfig.InputSampleRate, false, leading, trailing, AudioConfig.ChannelCount);
         // The length is computed at 2 bytes per output sample, plus 50 ms. For example 96000 bytes
         // at 48000 Hz gives 1000 + 50 = 1050 ms. The value is only logged.
         int durationMs = (int)Math.Ceiling(1000.0 * resampled.Length / (outputRate * 2.0)) + 50;
@@ -125,7 +125,7 @@ internal sealed class AudioPlayer : IPortWriter
         // stream queue.
         lock (SyncRoot)
         {
-            stream.blc(resampled);
+            stream.QueueSamples(resampled);
         }
     }
     /// <summary>
@@ -134,8 +134,8 @@ internal sealed class AudioPlayer : IPortWriter
     /// </summary>
     internal void ReconfigureRate()
     {
-        outputRate = stream.hex();
-        AudioResampler.afb(outputRate);
+        outputRate = stream.GetSampleRate();
+        AudioResampler.SetOutputRate(outputRate);
         host.OnSampleRateChanged(stream);
     }
     internal void Finish()

@@ -15,7 +15,7 @@ internal static class AudioResampler
     /// <summary>
     /// Sets the output rate used by every later call.
     /// </summary>
-    internal static void afb(int rate)
+    internal static void SetOutputRate(int rate)
     {
         outputRate = rate;
     }
@@ -24,7 +24,7 @@ internal static class AudioResampler
     /// Stereo input is mixed down to mono. The output is always mono, so channels (AudioConfig.ChannelCount,
     /// 1) does not change it.
     /// </summary>
-    internal static byte[] afb(byte[] input, double inputRate, bool stereo, int leading, int trailing, int channels)
+    internal static byte[] Resample(byte[] input, double inputRate, bool stereo, int leading, int trailing, int channels)
     {
         int rate = outputRate;
         int inRate = (int)Math.Round(inputRate);

@@ -36,13 +36,13 @@ internal sealed class AudioStream
     /// when empty or not a number) and value3 the latency in ms (100 when empty or not a number).
     /// Playback starts with the first queued samples.
     /// </summary>
-    internal void blc(string value1, string value2, string value3, ConnectionMode2 mode)
+    internal void Configure(string value1, string value2, string value3, ConnectionMode2 mode)
     {
         int parsed;
         rate = int.TryParse(value2, out parsed) && parsed > 0 ? parsed : 48000;
         int latency = int.TryParse(value3, out parsed) && parsed > 0 ? parsed : 100;
         this.mode = mode;
-        ble();
+        Stop();
         queue = new BufferedWaveProvider(new WaveFormat(rate, 16, 1));
         queue.BufferDuration = TimeSpan.FromSeconds(60);
         // Only queued samples are returned, so the output writes no silence of its own.
@@ -56,7 +56,7 @@ internal sealed class AudioStream
     /// Queues 16-bit little-endian mono samples at the output rate and starts playback if it is not
     /// running. While the queue is full it waits for room.
     /// </summary>
-    internal void blc(byte[] samples)
+    internal void QueueSamples(byte[] samples)
     {
         if (queue == null)
         {
@@ -74,7 +74,7 @@ internal sealed class AudioStream
     /// <summary>
     /// True while queued samples are still waiting to be played.
     /// </summary>
-    internal bool blc()
+    internal bool HasQueuedSamples()
     {
         return queue != null && queue.BufferedBytes > 0;
     }
@@ -82,7 +82,7 @@ internal sealed class AudioStream
     /// <summary>
     /// Stops the output and drops what is still queued.
     /// </summary>
-    internal void ble()
+    internal void Stop()
     {
         if (player != null)
         {
@@ -98,15 +98,15 @@ internal sealed class AudioStream
     /// Flushes the queue to the output: starts playback if it has not started, so that what is
     /// queued plays out. Queued samples are kept.
     /// </summary>
-    internal void blf()
+    internal void Flush()
     {
-        if (blc())
+        if (HasQueuedSamples())
         {
             Play();
         }
     }
 
-    internal fo heu()
+    internal fo GetPlaybackState()
     {
         if (player == null)
         {
@@ -115,7 +115,7 @@ internal sealed class AudioStream
         switch (player.PlaybackState)
         {
             case PlaybackState.Playing:
-                return blc() ? fo.Playing : fo.Buffering;
+                return HasQueuedSamples() ? fo.Playing : fo.Buffering;
             case PlaybackState.Paused:
                 return fo.Paused;
             default:
@@ -123,7 +123,7 @@ internal sealed class AudioStream
         }
     }
 
-    internal int hex()
+    internal int GetSampleRate()
     {
         return rate;
     }

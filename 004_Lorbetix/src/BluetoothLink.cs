@@ -17,24 +17,24 @@ internal sealed class BluetoothLink : PlainLink
     {
     }
 
-    internal bool bjn(KeyDerivationBase packet)
+    internal bool SendPacket(KeyDerivationBase packet)
     {
         return Send(packet);
     }
 
-    internal void bjn(DerivedKeyProvider reply)
+    internal void OnStatusReply(DerivedKeyProvider reply)
     {
         Answered();
     }
 
     /// <summary>HandleFrame's call for status 240/242; it passes no frames.</summary>
-    internal void bjn(DerivedKeyProvider reply, OutgoingFrame next)
+    internal void OnReadyStatus(DerivedKeyProvider reply, OutgoingFrame next)
     {
         Ready();
     }
 
     /// <summary>Opens the port; a port that does not open reports FAIL_TO_START_BTV2.</summary>
-    internal void bjo(string name)
+    internal void Open(string name)
     {
         try
         {
@@ -53,12 +53,12 @@ internal sealed class BluetoothLink : PlainLink
         Begin();
     }
 
-    internal void bju()
+    internal void OnDataReply()
     {
         Answered();
     }
 
-    internal void bjv()
+    internal void Close()
     {
         if (port != null)
         {
@@ -68,7 +68,7 @@ internal sealed class BluetoothLink : PlainLink
         terminal.BeginResetLink();
     }
 
-    internal byte hep()
+    internal byte GetLastCommand()
     {
         return LastCommand;
     }

@@ -63,7 +63,7 @@ internal sealed partial class CardReaderController
         {
             // Failures on these two channels are reported with their own message, and the method
             // returns before the general error.
-            if (code == Channel.fcv || code == Channel.fcw)
+            if (code == Channel.Default || code == Channel.fcw)
             {
                 Session.Log(LogLevel.CommError, ErrorMessages.edx);
                 return;
@@ -150,7 +150,7 @@ internal sealed partial class CardReaderController
         // Every new message resets the resend counter, so SendCode's limit counts retries of this
         // message only.
         SendCount = 0;
-        CurrentMessage = new CommandMessage(CommandCodes.eid, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+        CurrentMessage = new CommandMessage(CommandCodes.eid, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
         lock (syncLock)
         {
             transport.WriteMessage(CurrentMessage);
@@ -193,7 +193,7 @@ internal sealed partial class CardReaderController
 
         Chunked = false;
         SendCount = 0;
-        CurrentMessage = new CommandMessage(CommandCodes.eid, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+        CurrentMessage = new CommandMessage(CommandCodes.eid, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
         lock (syncLock)
         {
             transport.WriteMessage(CurrentMessage);
@@ -225,7 +225,7 @@ internal sealed partial class CardReaderController
             string data = ResourceKeys.LookupText137 + TlvCodec2.EncodeLength(StringUtil.GetLength(hex) / 2) + hex;
             Chunked = true;
             SendCount = 0;
-            CurrentMessage = new CommandMessage(CommandCodes.eid, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+            CurrentMessage = new CommandMessage(CommandCodes.eid, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             transport.WriteMessage(CurrentMessage);
         }
     }
@@ -263,7 +263,7 @@ internal sealed partial class CardReaderController
             data = data + ResourceKeys.LookupText114 + TlvCodec2.EncodeLength(check.Length / 2) + check;
 
             SendCount = 0;
-            CurrentMessage = new CommandMessage(CommandCodes.eky, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+            CurrentMessage = new CommandMessage(CommandCodes.eky, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             transport.WriteMessage(CurrentMessage);
         }
     }
@@ -301,7 +301,7 @@ internal sealed partial class CardReaderController
         ChunkIndex++;
 
         SendCount = 0;
-        CurrentMessage = new CommandMessage(CommandCodes.eky, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+        CurrentMessage = new CommandMessage(CommandCodes.eky, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
         transport.WriteMessage(CurrentMessage);
     }
 
@@ -342,7 +342,7 @@ internal sealed partial class CardReaderController
             data = data + ResourceKeys.LookupText101 + TlvCodec2.EncodeLength(field.Length / 2) + field;
 
             SendCount = 0;
-            CurrentMessage = new CommandMessage(CommandCodes.eja, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+            CurrentMessage = new CommandMessage(CommandCodes.eja, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             transport.WriteMessage(CurrentMessage);
         }
     }
@@ -364,7 +364,7 @@ internal sealed partial class CardReaderController
             string data = ResourceKeys.LookupText112 + TlvCodec2.EncodeLength(value.Length / 2) + value;
 
             SendCount = 0;
-            CurrentMessage = new CommandMessage(CommandCodes.ekg, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+            CurrentMessage = new CommandMessage(CommandCodes.ekg, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             transport.WriteMessage(CurrentMessage);
         }
     }
@@ -409,7 +409,7 @@ internal sealed partial class CardReaderController
                 data = ResourceKeys.LookupText150 + TlvCodec2.EncodeLength(StringUtil.GetLength(command) / 2) + command;
 
                 SendCount = 0;
-                CurrentMessage = new CommandMessage(CommandCodes.emi, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+                CurrentMessage = new CommandMessage(CommandCodes.emi, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
                 transport.WriteMessage(CurrentMessage);
                 return;
             }
@@ -418,7 +418,7 @@ internal sealed partial class CardReaderController
             data = ResourceKeys.LookupText150 + TlvCodec2.EncodeLength(command.Length / 2) + command;
 
             SendCount = 0;
-            CurrentMessage = new CommandMessage(CommandCodes.emg, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+            CurrentMessage = new CommandMessage(CommandCodes.emg, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             transport.WriteMessage(CurrentMessage);
         }
     }
@@ -453,7 +453,7 @@ internal sealed partial class CardReaderController
             string data = ResourceKeys.LookupText150 + TlvCodec2.EncodeLength(command.Length / 2) + command;
 
             SendCount = 0;
-            CurrentMessage = new CommandMessage(CommandCodes.emg, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+            CurrentMessage = new CommandMessage(CommandCodes.emg, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             transport.WriteMessage(CurrentMessage);
         }
     }
@@ -471,7 +471,7 @@ internal sealed partial class CardReaderController
             string data = ResourceKeys.LookupText150 + TlvCodec2.EncodeLength(StringUtil.GetLength(command) / 2) + command;
 
             SendCount = 0;
-            CurrentMessage = new CommandMessage(CommandCodes.emg, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+            CurrentMessage = new CommandMessage(CommandCodes.emg, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             transport.WriteMessage(CurrentMessage);
         }
     }
@@ -491,7 +491,7 @@ internal sealed partial class CardReaderController
             string data = ResourceKeys.LookupText150 + TlvCodec2.EncodeLength(command.Length / 2) + command;
 
             SendCount = 0;
-            CurrentMessage = new CommandMessage(CommandCodes.emg, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+            CurrentMessage = new CommandMessage(CommandCodes.emg, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             transport.WriteMessage(CurrentMessage);
         }
     }
@@ -741,11 +741,11 @@ internal sealed partial class CardReaderController
             SendCount = 0;
             if (Session.GetLinkKind() == ConnectionState.Usb && AudioHost.GetCurrentSessionMode() == SessionMode.Secure && RequiresAuth)
             {
-                CurrentMessage = new CommandMessage(CommandCodes.eik, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+                CurrentMessage = new CommandMessage(CommandCodes.eik, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             }
             else
             {
-                CurrentMessage = new CommandMessage(CommandCodes.eii, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+                CurrentMessage = new CommandMessage(CommandCodes.eii, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             }
             transport.WriteMessage(CurrentMessage);
         }
@@ -771,7 +771,7 @@ internal sealed partial class CardReaderController
             string data = ResourceKeys.LookupText150 + TlvCodec2.EncodeLength(command.Length / 2) + command;
 
             SendCount = 0;
-            CurrentMessage = new CommandMessage(CommandCodes.emg, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+            CurrentMessage = new CommandMessage(CommandCodes.emg, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             transport.WriteMessage(CurrentMessage);
         }
     }
@@ -817,7 +817,7 @@ internal sealed partial class CardReaderController
             string data = ResourceKeys.LookupText168 + TlvCodec2.EncodeLength(value.Length / 2) + value;
 
             SendCount = 0;
-            CurrentMessage = new CommandMessage(CommandCodes.eig, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+            CurrentMessage = new CommandMessage(CommandCodes.eig, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             transport.WriteMessage(CurrentMessage);
         }
     }
@@ -947,7 +947,7 @@ internal sealed partial class CardReaderController
             }
 
             SendCount = 0;
-            CurrentMessage = new CommandMessage(CommandCodes.ejg, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+            CurrentMessage = new CommandMessage(CommandCodes.ejg, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             transport.WriteMessage(CurrentMessage);
         }
     }
@@ -1072,7 +1072,7 @@ internal sealed partial class CardReaderController
             }
 
             SendCount = 0;
-            CurrentMessage = new CommandMessage(CommandCodes.ela, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+            CurrentMessage = new CommandMessage(CommandCodes.ela, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             transport.WriteMessage(CurrentMessage);
         }
     }
@@ -1139,7 +1139,7 @@ internal sealed partial class CardReaderController
             }
 
             SendCount = 0;
-            CurrentMessage = new CommandMessage(CommandCodes.enc, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+            CurrentMessage = new CommandMessage(CommandCodes.enc, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             transport.WriteMessage(CurrentMessage);
         }
     }
@@ -1173,7 +1173,7 @@ internal sealed partial class CardReaderController
             string data = ResourceKeys.LookupText185 + TlvCodec2.EncodeLength(name.Length / 2) + name;
 
             SendCount = 0;
-            CurrentMessage = new CommandMessage(CommandCodes.ena, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+            CurrentMessage = new CommandMessage(CommandCodes.ena, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             transport.WriteMessage(CurrentMessage);
         }
     }
@@ -1197,13 +1197,13 @@ internal sealed partial class CardReaderController
                 PendingItems = null;
                 string value = StringTable.fns(-1170983963);
                 string data = ResourceKeys.LookupText185 + TlvCodec2.EncodeLength(value.Length / 2) + value;
-                CurrentMessage = new CommandMessage(CommandCodes.emy, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+                CurrentMessage = new CommandMessage(CommandCodes.emy, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             }
             else
             {
                 ResumeFlag = 0;
                 PendingItems = null;
-                CurrentMessage = new CommandMessage(CommandCodes.emy, DefaultFlag, Channel.fcv, null);
+                CurrentMessage = new CommandMessage(CommandCodes.emy, DefaultFlag, Channel.Default, null);
             }
             transport.WriteMessage(CurrentMessage);
         }
@@ -1275,7 +1275,7 @@ internal sealed partial class CardReaderController
             data = data + ResourceKeys.dom + TlvCodec2.EncodeLength(StringUtil.GetLength(tags) / 2) + tags;
 
             SendCount = 0;
-            CurrentMessage = new CommandMessage(CommandCodes.ehj, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+            CurrentMessage = new CommandMessage(CommandCodes.ehj, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             transport.WriteMessage(CurrentMessage);
             // Both flags are reset only after the request has been handed to the transport.
             SkipCheck = false;
@@ -1506,7 +1506,7 @@ internal sealed partial class CardReaderController
             data = data + ResourceKeys.dom + TlvCodec2.EncodeLength(StringUtil.GetLength(tags) / 2) + tags;
 
             SendCount = 0;
-            CurrentMessage = new CommandMessage(CommandCodes.ehj, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+            CurrentMessage = new CommandMessage(CommandCodes.ehj, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             transport.WriteMessage(CurrentMessage);
             SkipCheck = false;
             Aborted = false;
@@ -1565,7 +1565,7 @@ internal sealed partial class CardReaderController
             data = data + ResourceKeys.LookupText347 + TlvCodec2.EncodeLength(StringUtil.GetLength(tag) / 2) + tag;
 
             SendCount = 0;
-            CurrentMessage = new CommandMessage(CommandCodes.ehj, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(data));
+            CurrentMessage = new CommandMessage(CommandCodes.ehj, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(data));
             transport.WriteMessage(CurrentMessage);
             SkipCheck = false;
             Aborted = false;

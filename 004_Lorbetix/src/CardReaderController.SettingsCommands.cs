@@ -329,7 +329,7 @@ internal sealed partial class CardReaderController
 			// SendCount is reset whenever a new CurrentMessage is built, so counting always starts
 			// fresh for each command.
 			SendCount = 0;
-			CurrentMessage = new CommandMessage(CommandCodes.eme, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text5));
+			CurrentMessage = new CommandMessage(CommandCodes.eme, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(text5));
 			transport.WriteMessage(CurrentMessage);
 		}
 	}
@@ -483,7 +483,7 @@ internal sealed partial class CardReaderController
 			// order and its length encoding are kept.
 			text3 = text3 + ResourceKeys.LookupText228 + TlvCodec2.EncodeLength(tlv.Length / 2) + tlv;
 			SendCount = 0;
-			CurrentMessage = new CommandMessage(CommandCodes.eme, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text3));
+			CurrentMessage = new CommandMessage(CommandCodes.eme, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(text3));
 			transport.WriteMessage(CurrentMessage);
 		}
 	}
@@ -519,7 +519,7 @@ internal sealed partial class CardReaderController
 				text = text + ResourceKeys.LookupText228 + TlvCodec2.EncodeLength(tlv.Length / 2) + tlv;
 			}
 			SendCount = 0;
-			CurrentMessage = new CommandMessage(CommandCodes.eme, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text));
+			CurrentMessage = new CommandMessage(CommandCodes.eme, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(text));
 			transport.WriteMessage(CurrentMessage);
 		}
 	}
@@ -702,7 +702,7 @@ internal sealed partial class CardReaderController
 				return;
 			}
 			SendCount = 0;
-			CurrentMessage = new CommandMessage(CommandCodes.eqm, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text3));
+			CurrentMessage = new CommandMessage(CommandCodes.eqm, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(text3));
 			transport.WriteMessage(CurrentMessage);
 		}
 	}
@@ -842,7 +842,7 @@ internal sealed partial class CardReaderController
 			string text2 = data;
 			text = text + ResourceKeys.LookupText114 + TlvCodec2.EncodeLength(text2.Length / 2) + text2;
 			SendCount = 0;
-			CurrentMessage = new CommandMessage(CommandCodes.eky, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text));
+			CurrentMessage = new CommandMessage(CommandCodes.eky, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(text));
 			transport.WriteMessage(CurrentMessage);
 			isInitialized = false;
 		}
@@ -984,7 +984,7 @@ internal sealed partial class CardReaderController
 			}
 			// If values is null, the command is sent with an empty payload.
 			SendCount = 0;
-			CurrentMessage = new CommandMessage(CommandCodes.eov, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text));
+			CurrentMessage = new CommandMessage(CommandCodes.eov, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(text));
 			transport.WriteMessage(CurrentMessage);
 		}
 	}
@@ -1002,7 +1002,7 @@ internal sealed partial class CardReaderController
 				return;
 			}
 			SendCount = 0;
-			CurrentMessage = new CommandMessage(CommandCodes.epk, DefaultFlag, Channel.fcv, null);
+			CurrentMessage = new CommandMessage(CommandCodes.epk, DefaultFlag, Channel.Default, null);
 			transport.WriteMessage(CurrentMessage);
 		}
 	}
@@ -1020,7 +1020,7 @@ internal sealed partial class CardReaderController
 				return;
 			}
 			SendCount = 0;
-			CurrentMessage = new CommandMessage(CommandCodes.erg, DefaultFlag, Channel.fcv, null);
+			CurrentMessage = new CommandMessage(CommandCodes.erg, DefaultFlag, Channel.Default, null);
 			transport.WriteMessage(CurrentMessage);
 		}
 	}
@@ -1041,7 +1041,7 @@ internal sealed partial class CardReaderController
 			string text2 = data;
 			text = text + ResourceKeys.LookupText235 + TlvCodec2.EncodeLength(text2.Length / 2) + text2;
 			SendCount = 0;
-			CurrentMessage = new CommandMessage(CommandCodes.eri, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text));
+			CurrentMessage = new CommandMessage(CommandCodes.eri, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(text));
 			transport.WriteMessage(CurrentMessage);
 		}
 	}
@@ -1062,7 +1062,7 @@ internal sealed partial class CardReaderController
 			string text2 = data;
 			text = text + ResourceKeys.LookupText37 + TlvCodec2.EncodeLength(text2.Length / 2) + text2;
 			SendCount = 0;
-			CurrentMessage = new CommandMessage(CommandCodes.erk, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text));
+			CurrentMessage = new CommandMessage(CommandCodes.erk, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(text));
 			transport.WriteMessage(CurrentMessage);
 		}
 	}
@@ -1164,7 +1164,7 @@ internal sealed partial class CardReaderController
 			// characters.
 			text = text + ResourceKeys.LookupText201 + TlvCodec2.EncodeLength(data.Length / 2) + data;
 			SendCount = 0;
-			CurrentMessage = new CommandMessage(CommandCodes.enk, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text));
+			CurrentMessage = new CommandMessage(CommandCodes.enk, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(text));
 			transport.WriteMessage(CurrentMessage);
 		}
 	}
@@ -1243,7 +1243,7 @@ internal sealed partial class CardReaderController
 			// carries the default value.
 			text2 = text2 + ResourceKeys.LookupText203 + TlvCodec2.EncodeLength(text4.Length / 2) + text4;
 			SendCount = 0;
-			CurrentMessage = new CommandMessage(CommandCodes.enk, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text2));
+			CurrentMessage = new CommandMessage(CommandCodes.enk, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(text2));
 			transport.WriteMessage(CurrentMessage);
 		}
 	}
@@ -1273,7 +1273,7 @@ internal sealed partial class CardReaderController
 				return;
 			}
 			SendCount = 0;
-			CurrentMessage = new CommandMessage(CommandCodes.erm, DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(text));
+			CurrentMessage = new CommandMessage(CommandCodes.erm, DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(text));
 			transport.WriteMessage(CurrentMessage);
 		}
 	}
@@ -1291,7 +1291,7 @@ internal sealed partial class CardReaderController
 				return;
 			}
 			SendCount = 0;
-			CurrentMessage = new CommandMessage(CommandCodes.ero, DefaultFlag, Channel.fcv, null);
+			CurrentMessage = new CommandMessage(CommandCodes.ero, DefaultFlag, Channel.Default, null);
 			transport.WriteMessage(CurrentMessage);
 		}
 	}
@@ -1309,7 +1309,7 @@ internal sealed partial class CardReaderController
 				return;
 			}
 			SendCount = 0;
-			CurrentMessage = new CommandMessage(CommandCodes.esc, DefaultFlag, Channel.fcv, null);
+			CurrentMessage = new CommandMessage(CommandCodes.esc, DefaultFlag, Channel.Default, null);
 			transport.WriteMessage(CurrentMessage);
 		}
 	}

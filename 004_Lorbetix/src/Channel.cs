@@ -6,7 +6,7 @@
 internal static class Channel
 {
     internal static readonly byte Primary = Code(13001);
-    internal static readonly byte fcv = Primary;
+    internal static readonly byte Default = Primary;
     internal static readonly byte PHONE_TO_RDR = Primary;
     internal static readonly byte fcw = Code(13002);
     internal static readonly byte Data = Code(13003);

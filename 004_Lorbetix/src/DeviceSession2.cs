@@ -274,7 +274,7 @@ internal sealed partial class DeviceSession2 {
         // again.
         isAborted = false;
         if (state == ResultCode2.Connected) {
-            return frameSender.aou((OutboundMessage)arg);
+            return frameSender.Send((OutboundMessage)arg);
         } else if (state == ResultCode2.Session) {
             return usbSession.Enqueue((OutboundMessage)arg);
         } else {
@@ -516,13 +516,13 @@ internal sealed partial class DeviceSession2 {
     internal void SendRawByte(byte arg0) {
         // Second argument 0 marks a raw byte, while 240 and 242 are the status and event kinds.
         // ProcessIncomingPacket branches on the same kind values.
-        frameSender.aou((OutboundMessage)new InboundEvent(arg0, 0));
+        frameSender.Send((OutboundMessage)new InboundEvent(arg0, 0));
     }
     internal void SendStatusByte(byte arg0) {
-        frameSender.aou((OutboundMessage)new InboundEvent(arg0, 240));
+        frameSender.Send((OutboundMessage)new InboundEvent(arg0, 240));
     }
     internal void SendEventByte(byte arg0) {
-        frameSender.aou((OutboundMessage)new InboundEvent(arg0, 242));
+        frameSender.Send((OutboundMessage)new InboundEvent(arg0, 242));
     }
     /// <summary>
     /// Drops every packet while aborted. Kinds 240 and 242 only pass their payload on to the
@@ -535,51 +535,51 @@ internal sealed partial class DeviceSession2 {
         if (isAborted) {
             return;
         }
-        if (arg.bdg() == 240 || arg.bdg() == 242) {
+        if (arg.GetStatus() == 240 || arg.GetStatus() == 242) {
             // Forwards the payload byte, not the whole event. This is the single-byte overload of
             // aou, unlike the other branches.
-            frameSender.aou(arg.bdf());
+            frameSender.OnReadyStatus(arg.GetCommand());
             return;
         }
-        if (arg.bdg() == 241) {
-            if (frameSender.hca() == arg.bdf()) {
+        if (arg.GetStatus() == 241) {
+            if (frameSender.GetLastCommand() == arg.GetCommand()) {
                 this.StartErrorAsync(ErrorCode2.Timeout, string.Empty);
                 // The error thread is started before the sender is released. The sink may
                 // therefore get the timeout before or after the next command starts.
-                frameSender.aou(arg);
+                frameSender.OnStatusReply(arg);
             }
-        } else if (arg.bdg() == 243) {
+        } else if (arg.GetStatus() == 243) {
             this.StartErrorAsync(ErrorCode2.DeviceBusy, Messages.efw);
-            frameSender.aou(arg);
-        } else if (arg.bdg() == 244) { /* intentionally do nothing */
-        } else if (arg.bdg() == 245) {
+            frameSender.OnStatusReply(arg);
+        } else if (arg.GetStatus() == 244) { /* intentionally do nothing */
+        } else if (arg.GetStatus() == 245) {
             this.StartAuthModeAsync(AuthMode.Primary);
-            frameSender.aou(arg);
-            if (arg.bdf() == 122) {
+            frameSender.OnStatusReply(arg);
+            if (arg.GetCommand() == 122) {
                 this.StartOperationAsync(OperationKind.Default);
-            } else if (arg.bdf() == 126) {
+            } else if (arg.GetCommand() == 126) {
                 this.StartToggleAsync(true);
-            } else if (arg.bdf() == 104) {
+            } else if (arg.GetCommand() == 104) {
                 // Each successful reply to command 104 sends the next bulk chunk, which chains the
                 // upload until SendNextBulkChunk finds nothing left.
                 SendNextBulkChunk();
             }
-        } else if (arg.bdg() == 246) {
+        } else if (arg.GetStatus() == 246) {
             this.StartAuthModeAsync(AuthMode.Secondary);
-            frameSender.aou(arg);
+            frameSender.OnStatusReply(arg);
         } else {
-            frameSender.aou(arg);
-            if (arg.bdf() == 122) {
+            frameSender.OnStatusReply(arg);
+            if (arg.GetCommand() == 122) {
                 this.StartOperationAsync(OperationKind.Default);
-            } else if (arg.bdf() == 126) {
+            } else if (arg.GetCommand() == 126) {
                 this.StartToggleAsync(true);
-            } else if (arg.bdf() == 104) {
+            } else if (arg.GetCommand() == 104) {
                 SendNextBulkChunk();
             }
         }
     }
     internal bool IsReaderReady() {
-        return frameSender.hbz();
+        return frameSender.IsRunning();
     }
     /// <summary>
     /// A reply for a different command than the queue expects, or one of kind 0, makes the sender
@@ -590,8 +590,8 @@ internal sealed partial class DeviceSession2 {
         if (isAborted) {
             return;
         }
-        if ((responseQueue.GetCommand() != arg.bdf()) || (arg.bdg() == 0)) {
-            this.frameSender.aov();
+        if ((responseQueue.GetCommand() != arg.GetCommand()) || (arg.GetStatus() == 0)) {
+            this.frameSender.Reset();
         }
         this.responseQueue.AddFrame(arg);
     }
@@ -1901,7 +1901,7 @@ internal sealed partial class DeviceSession2 {
         if (!this.SendFrame(new Frame((byte)8, new byte[] { 16 }))) {
             this.StartErrorAsync(ErrorCode2.CommandFailed, string.Empty);
         } else {
-            this.frameSender.aou();
+            this.frameSender.Flush();
         }
     }
     internal string GetVersionString() {
@@ -1913,13 +1913,13 @@ internal sealed partial class DeviceSession2 {
     /// both are running.
     /// </summary>
     internal void EnterReadyState() {
-        this.frameSender.aox();
-        this.powerController.bdx();
+        this.frameSender.Start();
+        this.powerController.PowerOn();
         this.state = ResultCode2.Connected;
     }
     internal void EnterIdleState() {
-        this.frameSender.aoy();
-        this.powerController.bdy();
+        this.frameSender.Stop();
+        this.powerController.PowerOff();
         this.state = ResultCode2.Idle;
     }
     /// <summary>
@@ -1952,7 +1952,7 @@ internal sealed partial class DeviceSession2 {
     /// </summary>
     internal void Abort() {
         this.isAborted = true;
-        this.frameSender.aov();
+        this.frameSender.Reset();
     }
     internal static Dictionary<string, string> ParseKeyValues(string arg0) {
         return TlvDecoder.BuildFieldMap(arg0);

@@ -20,11 +20,11 @@ internal sealed class Frame : OutboundMessage
         return data;
     }
 
-    internal override byte[] cze()
+    internal override byte[] ToWireBytes()
     {
         byte[] body = new byte[data.Length + 2];
-        body[0] = bdf();
-        body[1] = (byte)bdg();
+        body[0] = GetCommand();
+        body[1] = (byte)GetStatus();
         data.CopyTo(body, 2);
         return OutgoingFrame.Wrap(body);
     }

@@ -21,7 +21,7 @@ internal sealed class FrameSender
         this.owner = owner;
     }
 
-    internal bool aou(OutboundMessage message)
+    internal bool Send(OutboundMessage message)
     {
         if (!running)
         {
@@ -29,12 +29,12 @@ internal sealed class FrameSender
         }
         if (message is Frame)
         {
-            lastCommand = message.bdf();
+            lastCommand = message.GetCommand();
         }
-        return AudioJack.Write(message.cze());
+        return AudioJack.Write(message.ToWireBytes());
     }
 
-    internal void aou(InboundEvent reply)
+    internal void OnStatusReply(InboundEvent reply)
     {
         lastCommand = 0;
     }
@@ -43,7 +43,7 @@ internal sealed class FrameSender
     /// Status 240/242 for a command: the reader is ready for more, so a chunked transfer (command 66)
     /// goes on with its next chunk.
     /// </summary>
-    internal void aou(byte command)
+    internal void OnReadyStatus(byte command)
     {
         if (command == 66 && lastCommand == 66)
         {
@@ -52,11 +52,11 @@ internal sealed class FrameSender
     }
 
     /// <summary>Writes to the jack are synchronous, so nothing is left to flush.</summary>
-    internal void aou()
+    internal void Flush()
     {
     }
 
-    internal void aov()
+    internal void Reset()
     {
         lock (received)
         {
@@ -65,25 +65,25 @@ internal sealed class FrameSender
         lastCommand = 0;
     }
 
-    internal void aox()
+    internal void Start()
     {
         running = true;
         AudioJack.Open(Receive);
     }
 
-    internal void aoy()
+    internal void Stop()
     {
         running = false;
         AudioJack.Close();
-        aov();
+        Reset();
     }
 
-    internal bool hbz()
+    internal bool IsRunning()
     {
         return running;
     }
 
-    internal byte hca()
+    internal byte GetLastCommand()
     {
         return lastCommand;
     }

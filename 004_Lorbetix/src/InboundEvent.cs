@@ -8,8 +8,8 @@ internal sealed class InboundEvent : OutboundMessage
     {
     }
 
-    internal override byte[] cze()
+    internal override byte[] ToWireBytes()
     {
-        return OutgoingFrame.Wrap(new byte[] { bdf(), (byte)bdg() });
+        return OutgoingFrame.Wrap(new byte[] { GetCommand(), (byte)GetStatus() });
     }
 }

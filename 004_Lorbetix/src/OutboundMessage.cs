@@ -15,15 +15,15 @@ internal abstract class OutboundMessage
         this.status = status;
     }
 
-    internal byte bdf()
+    internal byte GetCommand()
     {
         return command;
     }
 
-    internal int bdg()
+    internal int GetStatus()
     {
         return status;
     }
 
-    internal abstract byte[] cze();
+    internal abstract byte[] ToWireBytes();
 }

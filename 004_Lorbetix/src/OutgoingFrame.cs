@@ -11,9 +11,9 @@ using System.Collections.Generic;
 /// </summary>
 internal sealed class OutgoingFrame : KeyDerivationBase
 {
-    internal static bool cyk;
+    internal static bool HasDeviceName;
 
-    internal static byte[] cyl;
+    internal static byte[] DeviceName;
 
     private const byte Start = 0x02;
 
@@ -35,7 +35,7 @@ internal sealed class OutgoingFrame : KeyDerivationBase
 
     internal override byte[] DeriveKey()
     {
-        byte[] name = cyk && cyl != null ? cyl : null;
+        byte[] name = HasDeviceName && DeviceName != null ? DeviceName : null;
         List<byte> body = new List<byte> { eex, name == null ? eey : (byte)(eey | 0x80) };
         if (name != null)
         {

@@ -353,12 +353,12 @@ internal sealed partial class PaymentTerminal
 	{
 		if (this.linkMode == LinkMode.BLUETOOTH)
 		{
-			return this.bluetoothLink.bjn(packet);
+			return this.bluetoothLink.SendPacket(packet);
 		}
 
 		if (this.linkMode == LinkMode.USB)
 		{
-			return this.usbLink.awq(packet);
+			return this.usbLink.SendPacket(packet);
 		}
 
 		this.StartErrorRequest(DeviceError.COMM_LINK_UNINITIALIZED, string.Empty);
@@ -393,13 +393,13 @@ internal sealed partial class PaymentTerminal
 
 			if (this.linkMode == LinkMode.BLUETOOTH)
 			{
-				this.bluetoothLink.bjn(null, null);
+				this.bluetoothLink.OnReadyStatus(null, null);
 				return;
 			}
 
 			if (this.linkMode == LinkMode.USB)
 			{
-				this.usbLink.awq(null, null);
+				this.usbLink.OnReadyStatus(null, null);
 				return;
 			}
 		}
@@ -409,7 +409,7 @@ internal sealed partial class PaymentTerminal
 			{
 				// The error is only acted on when the command matches the one the link last sent.
 				// A late reply to an older command falls through without a callback.
-				if (this.bluetoothLink.hep() == frame.eex)
+				if (this.bluetoothLink.GetLastCommand() == frame.eex)
 				{
 					// Command 126 is the one ResetDeviceState sends, and it gets a false result.
 					// For 92, the online-request command, the callback used depends on IsOnline,
@@ -440,11 +440,11 @@ internal sealed partial class PaymentTerminal
 						this.StartErrorRequest(DeviceError.CMD_NOT_AVAILABLE, string.Empty);
 					}
 
-					this.bluetoothLink.bjn(frame);
+					this.bluetoothLink.OnStatusReply(frame);
 					return;
 				}
 			}
-			else if (this.linkMode == LinkMode.USB && this.usbLink.hcb() == frame.eex)
+			else if (this.linkMode == LinkMode.USB && this.usbLink.GetLastCommand() == frame.eex)
 			{
 				if (frame.eex == 126)
 				{
@@ -466,7 +466,7 @@ internal sealed partial class PaymentTerminal
 					this.StartErrorRequest(DeviceError.CMD_NOT_AVAILABLE, string.Empty);
 				}
 
-				this.usbLink.awq(frame);
+				this.usbLink.OnStatusReply(frame);
 				return;
 			}
 		}
@@ -476,13 +476,13 @@ internal sealed partial class PaymentTerminal
 
 			if (this.linkMode == LinkMode.BLUETOOTH)
 			{
-				this.bluetoothLink.bjn(frame);
+				this.bluetoothLink.OnStatusReply(frame);
 				return;
 			}
 
 			if (this.linkMode == LinkMode.USB)
 			{
-				this.usbLink.awq(frame);
+				this.usbLink.OnStatusReply(frame);
 				return;
 			}
 		}
@@ -517,13 +517,13 @@ internal sealed partial class PaymentTerminal
 
 				if (this.linkMode == LinkMode.BLUETOOTH)
 				{
-					this.bluetoothLink.bjn(frame);
+					this.bluetoothLink.OnStatusReply(frame);
 					return;
 				}
 
 				if (this.linkMode == LinkMode.USB)
 				{
-					this.usbLink.awq(frame);
+					this.usbLink.OnStatusReply(frame);
 					return;
 				}
 			}
@@ -533,13 +533,13 @@ internal sealed partial class PaymentTerminal
 
 				if (this.linkMode == LinkMode.BLUETOOTH)
 				{
-					this.bluetoothLink.bjn(frame);
+					this.bluetoothLink.OnStatusReply(frame);
 					return;
 				}
 
 				if (this.linkMode == LinkMode.USB)
 				{
-					this.usbLink.awq(frame);
+					this.usbLink.OnStatusReply(frame);
 					return;
 				}
 			}
@@ -549,7 +549,7 @@ internal sealed partial class PaymentTerminal
 
 				if (this.linkMode == LinkMode.BLUETOOTH)
 				{
-					this.bluetoothLink.bjn(frame);
+					this.bluetoothLink.OnStatusReply(frame);
 					return;
 				}
 			}
@@ -559,7 +559,7 @@ internal sealed partial class PaymentTerminal
 
 				if (this.linkMode == LinkMode.BLUETOOTH)
 				{
-					this.bluetoothLink.bjn(frame);
+					this.bluetoothLink.OnStatusReply(frame);
 					return;
 				}
 			}
@@ -569,11 +569,11 @@ internal sealed partial class PaymentTerminal
 				// for 245 follow. Here the receipt check uses eez() instead of eex.
 				if (this.linkMode == LinkMode.BLUETOOTH)
 				{
-					this.bluetoothLink.bjn(frame);
+					this.bluetoothLink.OnStatusReply(frame);
 				}
 				else if (this.linkMode == LinkMode.USB)
 				{
-					this.usbLink.awq(frame);
+					this.usbLink.OnStatusReply(frame);
 				}
 
 				if (frame.eex == 126)
@@ -612,11 +612,11 @@ internal sealed partial class PaymentTerminal
 		{
 			if (this.linkMode == LinkMode.BLUETOOTH)
 			{
-				this.bluetoothLink.bju();
+				this.bluetoothLink.OnDataReply();
 			}
 			else if (this.linkMode == LinkMode.USB)
 			{
-				this.usbLink.awy();
+				this.usbLink.OnDataReply();
 			}
 		}
 
@@ -3439,8 +3439,8 @@ internal sealed partial class PaymentTerminal
 	internal void ClearDeviceName()
 	{
 		this.deviceName = string.Empty;
-		OutgoingFrame.cyk = false;
-		OutgoingFrame.cyl = null;
+		OutgoingFrame.HasDeviceName = false;
+		OutgoingFrame.DeviceName = null;
 	}
 
 	internal string GetDeviceName()
@@ -3455,8 +3455,8 @@ internal sealed partial class PaymentTerminal
 	internal void SetDeviceName(string name)
 	{
 		this.deviceName = name;
-		OutgoingFrame.cyk = true;
-		OutgoingFrame.cyl = MessageCodec.HexToBytes(this.deviceName);
+		OutgoingFrame.HasDeviceName = true;
+		OutgoingFrame.DeviceName = MessageCodec.HexToBytes(this.deviceName);
 	}
 
 	internal bool HasDeviceNameValue()
@@ -3483,7 +3483,7 @@ internal sealed partial class PaymentTerminal
 		if (this.linkMode == LinkMode.NONE)
 		{
 			this.SetLinkMode(LinkMode.BLUETOOTH);
-			this.bluetoothLink.bjo(name);
+			this.bluetoothLink.Open(name);
 			return;
 		}
 
@@ -3494,7 +3494,7 @@ internal sealed partial class PaymentTerminal
 	{
 		if (this.linkMode == LinkMode.BLUETOOTH)
 		{
-			this.bluetoothLink.bjv();
+			this.bluetoothLink.Close();
 			this.SetLinkMode(LinkMode.NONE);
 			return;
 		}
@@ -3510,7 +3510,7 @@ internal sealed partial class PaymentTerminal
 			// USB clears DeviceId to an empty array. CompareBytes then treats it as equal to any
 			// version, so the version-gated fields are always sent over USB.
 			DeviceId = new byte[0];
-			this.usbLink.awq();
+			this.usbLink.Open();
 			return;
 		}
 
@@ -3532,7 +3532,7 @@ internal sealed partial class PaymentTerminal
 		{
 			this.SetLinkMode(LinkMode.USB);
 			DeviceId = new byte[0];
-			this.usbLink.awr(name);
+			this.usbLink.Open(name);
 			return;
 		}
 
@@ -3552,7 +3552,7 @@ internal sealed partial class PaymentTerminal
 	{
 		if (this.linkMode == LinkMode.USB)
 		{
-			this.usbLink.awz();
+			this.usbLink.Close();
 			this.SetLinkMode(LinkMode.NONE);
 			return;
 		}

@@ -7,12 +7,12 @@ internal sealed class PowerController
     {
     }
 
-    internal void bdx()
+    internal void PowerOn()
     {
         AudioJack.Power(true);
     }
 
-    internal void bdy()
+    internal void PowerOff()
     {
         AudioJack.Power(false);
     }

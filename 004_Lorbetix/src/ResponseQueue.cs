@@ -30,7 +30,7 @@ internal sealed class ResponseQueue : ReplyBuffer
 
     internal void AddFrame(Frame frame)
     {
-        Add(frame.bdf(), frame.bdg(), frame.GetData());
+        Add(frame.GetCommand(), frame.GetStatus(), frame.GetData());
     }
 
     protected override void Dispatch(byte code, byte[] data)

@@ -15,7 +15,7 @@ internal sealed class SessionHandler : MessageHandlerBase
         this.sessionManager = manager;
         // Registration happens inside the constructor, so the manager holds this handler before
         // the caller gets it back.
-        manager.cxw(this);
+        manager.RegisterHandler(this);
     }
 
     internal void SendText(string text)

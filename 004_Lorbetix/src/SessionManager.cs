@@ -6,12 +6,12 @@ internal sealed class SessionManager
 {
     private SessionHandler handler;
 
-    internal void cxw(SessionHandler sessionHandler)
+    internal void RegisterHandler(SessionHandler sessionHandler)
     {
         handler = sessionHandler;
     }
 
-    internal void cxw(byte[] data)
+    internal void DeliverBytes(byte[] data)
     {
         if (handler != null)
         {

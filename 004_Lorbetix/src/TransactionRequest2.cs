@@ -1043,7 +1043,7 @@ internal sealed class TransactionRequest2 : CommandBase
                 CardReaderController.SendCount = 0;
                 // The hex payload becomes the command body here. It is stored as CurrentMessage
                 // before it is queued.
-                CardReaderController.CurrentMessage = new CommandMessage(CommandCodes.ejo, CardReaderController.DefaultFlag, Channel.fcv, TlvCodec2.HexStringToBytes(str2));
+                CardReaderController.CurrentMessage = new CommandMessage(CommandCodes.ejo, CardReaderController.DefaultFlag, Channel.Default, TlvCodec2.HexStringToBytes(str2));
                 MessageBus.WriteMessage(CardReaderController.CurrentMessage);
             }
         }

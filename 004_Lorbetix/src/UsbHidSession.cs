@@ -286,7 +286,7 @@ internal sealed class UsbHidSession
 	{
 		try
 		{
-			byte[] bytes = ((Frame)message).cze();
+			byte[] bytes = ((Frame)message).ToWireBytes();
 			this.SendBytes(bytes);
 			// Only an exact Frame, not a subclass, becomes the pending frame that blocks further
 			// sends.

@@ -25,32 +25,32 @@ internal sealed class UsbLink : PlainLink
     {
     }
 
-    internal bool awq(KeyDerivationBase packet)
+    internal bool SendPacket(KeyDerivationBase packet)
     {
         return Send(packet);
     }
 
-    internal void awq(DerivedKeyProvider reply)
+    internal void OnStatusReply(DerivedKeyProvider reply)
     {
         Answered();
     }
 
     /// <summary>HandleFrame's call for status 240/242; it passes no frames.</summary>
-    internal void awq(DerivedKeyProvider reply, OutgoingFrame next)
+    internal void OnReadyStatus(DerivedKeyProvider reply, OutgoingFrame next)
     {
         Ready();
     }
 
-    internal void awq()
+    internal void Open()
     {
-        awr(string.Empty);
+        Open(string.Empty);
     }
 
     /// <summary>
     /// Opens the first plugged-in pair whose VID and PID the device path names (any pair for an empty
     /// path); none reports FAIL_TO_START_USB.
     /// </summary>
-    internal void awr(string name)
+    internal void Open(string name)
     {
         foreach (string[] pair in Pairs)
         {
@@ -69,12 +69,12 @@ internal sealed class UsbLink : PlainLink
         terminal.StartErrorRequest(DeviceError.FAIL_TO_START_USB, string.Empty);
     }
 
-    internal void awy()
+    internal void OnDataReply()
     {
         Answered();
     }
 
-    internal void awz()
+    internal void Close()
     {
         running = false;
         if (device != null)
@@ -90,7 +90,7 @@ internal sealed class UsbLink : PlainLink
         }
     }
 
-    internal byte hcb()
+    internal byte GetLastCommand()
     {
         return LastCommand;
     }

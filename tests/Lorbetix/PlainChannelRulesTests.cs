@@ -177,11 +177,11 @@ namespace Tests.Lorbetix
         {
             List<byte> replies = new List<byte>();
             LegacyReader reader = new LegacyReader(bytes => { lock (replies) replies.AddRange(bytes); });
-            OutgoingFrame.cyk = true;                   // a device name rides ahead of the payload
-            OutgoingFrame.cyl = new byte[] { 0xAB, 0xCD };
+            OutgoingFrame.HasDeviceName = true;                   // a device name rides ahead of the payload
+            OutgoingFrame.DeviceName = new byte[] { 0xAB, 0xCD };
             byte[] frame = OutgoingFrame.Wrap(new OutgoingFrame(134, new byte[] { 0, 0 }).DeriveKey());
-            OutgoingFrame.cyk = false;
-            OutgoingFrame.cyl = null;
+            OutgoingFrame.HasDeviceName = false;
+            OutgoingFrame.DeviceName = null;
             reader.Receive(frame.Take(4).ToArray());    // a line may cut a frame anywhere
             reader.Receive(frame.Skip(4).ToArray());
             bool invalid;

@@ -22,7 +22,7 @@ namespace Lorbetix.BBDevice.ClassicDesktop
         internal override void OnReceive(byte[] parsedData)
         {
             Log(StringTable.fns(-1170959052) + TlvCodec2.BytesToHex(parsedData));
-            _session.cxw(parsedData);
+            _session.DeliverBytes(parsedData);
         }
 
         internal override void OnReceive()
