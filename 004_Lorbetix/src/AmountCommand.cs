@@ -8,7 +8,7 @@ internal sealed class AmountCommand : CommandBase
     {
     }
 
-    internal void aff(string first, string second, string third)
+    internal void SendAmount(string first, string second, string third)
     {
         SendFields(CommandCodes.AmountValueA, ResourceKeys.LookupText37, first, ResourceKeys.LookupText227, second, ResourceKeys.LookupText96, third);
     }

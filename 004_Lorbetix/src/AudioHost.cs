@@ -155,7 +155,7 @@ internal sealed class AudioHost
     private void Open(ConnectionState kind, JALDAZO.BluetoothPort port)
     {
         link = kind;
-        controller.CreateTransport(kind, new MemoryStream(), new MemoryStream(), new MemoryStream(), Settings.hdc(),
+        controller.CreateTransport(kind, new MemoryStream(), new MemoryStream(), new MemoryStream(), Settings.GetDevice(),
             new CommandOptions(), Settings, false, null, new Dictionary<string, string>(), port, manager);
         controller.StartTransport();
         if (controller.GetConnectionState() != ConnectionState.Connected)

@@ -10,7 +10,7 @@ internal sealed class Binder : CommandBase
     {
     }
 
-    internal void edb(Dictionary<string, object> options)
+    internal void Bind(Dictionary<string, object> options)
     {
         ReaderLock.RunBind(AsText(options));
     }

@@ -9,8 +9,8 @@ using Lorbetix.ValsaVel.ClassicDesktop;
 /// </summary>
 internal static class ByteTables
 {
-    internal static readonly Dictionary<CurrencyCharacter, byte> axx = ByPosition();
-    internal static readonly Dictionary<CurrencyCharacter, byte> axy = ByPosition();
+    internal static readonly Dictionary<CurrencyCharacter, byte> CurrencyCharacterCodes = ByPosition();
+    internal static readonly Dictionary<CurrencyCharacter, byte> CurrencySymbolCodes = ByPosition();
 
     private static Dictionary<CurrencyCharacter, byte> ByPosition()
     {

@@ -6,7 +6,7 @@ internal sealed partial class CardReaderController
     /// <summary>
     /// Whether the last card data went to a PIN pad in BU_PED mode (SendCardData sets it).
     /// </summary>
-    internal static bool bus;
+    internal static bool SentToBuPedPinPad;
 
     /// <summary>
     /// The check-card modes by the byte EncodeByType gives them, from 1 on.

@@ -136,8 +136,8 @@ internal sealed partial class CardReaderController
         }
         data += TlvCodec2.EncodeField(padding, ResourceKeys.LookupText137);
 
-        if (StringUtil.SameText(Session.Settings.hdc().hjj(), StringTable.fns(-1170979393))
-            || StringUtil.SameText(Session.Settings.hdc().hjj(), StringTable.fns(-1170979378)))
+        if (StringUtil.SameText(Session.Settings.GetDevice().GetFirmwareVersion(), StringTable.fns(-1170979393))
+            || StringUtil.SameText(Session.Settings.GetDevice().GetFirmwareVersion(), StringTable.fns(-1170979378)))
         {
             // For the two session values matched here, the transport flag is cleared before the
             // handshake is sent; every other value leaves it as it was.
@@ -185,8 +185,8 @@ internal sealed partial class CardReaderController
         }
         data += TlvCodec2.EncodeField(padding, ResourceKeys.LookupText137);
 
-        if (StringUtil.SameText(Session.Settings.hdc().hjj(), StringTable.fns(-1170979393))
-            || StringUtil.SameText(Session.Settings.hdc().hjj(), StringTable.fns(-1170979378)))
+        if (StringUtil.SameText(Session.Settings.GetDevice().GetFirmwareVersion(), StringTable.fns(-1170979393))
+            || StringUtil.SameText(Session.Settings.GetDevice().GetFirmwareVersion(), StringTable.fns(-1170979378)))
         {
             transport.amq = false;
         }
@@ -434,7 +434,7 @@ internal sealed partial class CardReaderController
     {
         Log(StringTable.fns(-1170954175));
 
-        new Saver(Session, this, transport).fpf();
+        new Saver(Session, this, transport).SaveConfigRecord();
     }
 
     // Requests the reader's version.
@@ -780,21 +780,21 @@ internal sealed partial class CardReaderController
     {
         Log(StringTable.fns(-1170953984));
 
-        new Exporter(Session, this, transport).afd();
+        new Exporter(Session, this, transport).RequestExtendedInfo();
     }
 
     internal void RunImport(Dictionary<string, object> options)
     {
         Log(StringTable.fns(-1170953939));
 
-        new Importer(Session, this, transport).axz(options);
+        new Importer(Session, this, transport).Import(options);
     }
 
     internal void RunRefresh()
     {
         Log(StringTable.fns(-1170953933));
 
-        new Refresher(Session, this, transport).cwq();
+        new Refresher(Session, this, transport).RequestStatus();
     }
 
     internal void RequestLogin()
@@ -826,14 +826,14 @@ internal sealed partial class CardReaderController
     {
         Log(StringTable.fns(-1170953881));
 
-        new Filler(Session, this, transport).bih(options);
+        new Filler(Session, this, transport).Fill(options);
     }
 
     internal void RunBind(Dictionary<string, object> options)
     {
         Log(StringTable.fns(-1170953852));
 
-        new Binder(Session, this, transport).edb(options);
+        new Binder(Session, this, transport).Bind(options);
     }
 
     // Encodes the profile options, including the encryption parameters and data block, and sends them.

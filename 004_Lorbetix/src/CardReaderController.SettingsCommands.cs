@@ -1325,16 +1325,16 @@ internal sealed partial class CardReaderController
 
 	internal void RunLineOperation(string line)
 	{
-		new LineCommand(Session, this, transport).cws(line);
+		new LineCommand(Session, this, transport).DisplayLine(line);
 	}
 
 	internal void RunAmountOperation(string first, string second, string third)
 	{
-		new AmountCommand(Session, this, transport).aff(first, second, third);
+		new AmountCommand(Session, this, transport).SendAmount(first, second, third);
 	}
 
 	internal void RunSignOperation(string first, string second)
 	{
-		new SignCommand(Session, this, transport).fph(first, second);
+		new SignCommand(Session, this, transport).SendSignedValue(first, second);
 	}
 }

@@ -978,10 +978,10 @@ internal sealed partial class CardReaderController {
         }
         // bus is recomputed on every call and is true only for a connected PIN pad in BU_PED mode.
         // It is set before the command is queued.
-        bus = false;
+        SentToBuPedPinPad = false;
         if (Session.getConnectionState () == ConnectionState.PINPAD_CONNECTED &&
             AudioHost.getSessionMode () == SessionMode.BU_PED) {
-          bus = true;
+          SentToBuPedPinPad = true;
         }
         SendCount = 0;
         CurrentMessage = new CommandMessage (CommandCodes.FID_SEND_CARD_DATA,

@@ -5,7 +5,7 @@
 /// </summary>
 internal static class Checksum3
 {
-    internal static byte eew(byte[] data)
+    internal static byte Compute(byte[] data)
     {
         int sum = 0;
         foreach (byte b in data)
@@ -18,8 +18,8 @@ internal static class Checksum3
 
 internal static class ChecksumCalculator
 {
-    internal static byte fbs(byte[] data)
+    internal static byte Compute(byte[] data)
     {
-        return Checksum3.eew(data);
+        return Checksum3.Compute(data);
     }
 }

@@ -5,7 +5,7 @@ internal sealed class ConnectionSettings
 {
     internal readonly DeviceInfo Device = new DeviceInfo();
 
-    internal DeviceInfo hdc()
+    internal DeviceInfo GetDevice()
     {
         return Device;
     }

@@ -159,7 +159,7 @@ internal static class CryptoHelper
         }
         if (singleLengthKey)
         {
-            return SingleDesCrypto.bdh(data, key, iv);
+            return SingleDesCrypto.EncryptCbc(data, key, iv);
         }
         tripleDes.Key = expandedKey;
         return tripleDes.CreateEncryptor().TransformFinalBlock(data, 0, data.Length);

@@ -7,17 +7,17 @@ using System.Security.Cryptography;
 /// </summary>
 internal static class CryptoUtil
 {
-    internal static byte[] axv(byte[] data, byte[] key)
+    internal static byte[] AesEncryptEcb(byte[] data, byte[] key)
     {
         return Encrypt(data, key, CipherMode.ECB);
     }
 
-    internal static string axv(string data, string key)
+    internal static string AesEncryptEcbHex(string data, string key)
     {
         return TlvCodec2.BytesToHex(Encrypt(TlvCodec2.HexStringToBytes(data), TlvCodec2.HexStringToBytes(key), CipherMode.ECB));
     }
 
-    internal static string axw(string data, string key)
+    internal static string AesEncryptCbcHex(string data, string key)
     {
         return TlvCodec2.BytesToHex(Encrypt(TlvCodec2.HexStringToBytes(data), TlvCodec2.HexStringToBytes(key), CipherMode.CBC));
     }

@@ -12,6 +12,6 @@ internal sealed class DerivedKeyProvider : KeyDerivationBase
 
     internal override byte[] DeriveKey()
     {
-        return ByteDecoder.BuildReplyPacket(eex, eey);
+        return ByteDecoder.BuildReplyPacket(Command, Status);
     }
 }

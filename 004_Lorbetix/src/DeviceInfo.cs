@@ -7,12 +7,12 @@ internal sealed class DeviceInfo
     internal string FirmwareVersion = string.Empty;
     internal string Model = string.Empty;
 
-    internal string hjj()
+    internal string GetFirmwareVersion()
     {
         return FirmwareVersion;
     }
 
-    internal string fck()
+    internal string GetModel()
     {
         return Model;
     }

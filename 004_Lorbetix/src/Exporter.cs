@@ -8,7 +8,7 @@ internal sealed class Exporter : CommandBase
     {
     }
 
-    internal void afd()
+    internal void RequestExtendedInfo()
     {
         SendFields(CommandCodes.ExtendedInfo);
     }

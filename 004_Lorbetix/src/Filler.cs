@@ -10,7 +10,7 @@ internal sealed class Filler : CommandBase
     {
     }
 
-    internal void bih(Dictionary<string, object> options)
+    internal void Fill(Dictionary<string, object> options)
     {
         ReaderLock.RunFill(AsText(options));
     }

@@ -304,7 +304,7 @@ internal sealed class FrameParser
 				// The last plaintext byte is a checksum over every byte before it. A mismatch
 				// rejects the whole frame before any field is stored, so no partial data from a
 				// bad frame is kept.
-				if (ChecksumCalculator.fbs(body) != plain[plain.Length - 1])
+				if (ChecksumCalculator.Compute(body) != plain[plain.Length - 1])
 				{
 					terminal.StartErrorRequest(DeviceError.COMM_ERROR, Messages.eft);
 					return;

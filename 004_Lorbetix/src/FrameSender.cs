@@ -99,11 +99,11 @@ internal sealed class FrameSender
             {
                 if (frame is DerivedKeyProvider)
                 {
-                    owner.ProcessIncomingPacket(new InboundEvent(frame.eex, frame.eey));
+                    owner.ProcessIncomingPacket(new InboundEvent(frame.Command, frame.Status));
                 }
                 else
                 {
-                    owner.QueueFrame(new Frame(frame.eex, frame.eey, ((OutgoingFrame)frame).GetData()));
+                    owner.QueueFrame(new Frame(frame.Command, frame.Status, ((OutgoingFrame)frame).GetData()));
                 }
             }
             if (invalid)

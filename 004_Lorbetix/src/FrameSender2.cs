@@ -46,7 +46,7 @@ internal sealed class FrameSender2 : ReplyBuffer
 
     internal void AddFrame(OutgoingFrame frame)
     {
-        Add(frame.eex, frame.eey, frame.GetData());
+        Add(frame.Command, frame.Status, frame.GetData());
     }
 
     protected override void Dispatch(byte code, byte[] data)

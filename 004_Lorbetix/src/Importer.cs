@@ -10,7 +10,7 @@ internal sealed class Importer : CommandBase
     {
     }
 
-    internal void axz(Dictionary<string, object> options)
+    internal void Import(Dictionary<string, object> options)
     {
         ReaderLock.RunImport(AsText(options));
     }

@@ -4,23 +4,23 @@
 /// </summary>
 internal abstract class KeyDerivationBase
 {
-    internal byte eex;
-    internal byte eey;
+    internal byte Command;
+    internal byte Status;
 
     internal KeyDerivationBase(byte command, byte status)
     {
-        this.eex = command;
-        this.eey = status;
+        this.Command = command;
+        this.Status = status;
     }
 
-    internal byte eez()
+    internal byte GetCommand()
     {
-        return eex;
+        return Command;
     }
 
-    internal byte efa()
+    internal byte GetStatus()
     {
-        return eey;
+        return Status;
     }
 
     internal abstract byte[] DeriveKey();

@@ -8,7 +8,7 @@ internal sealed class LineCommand : CommandBase
     {
     }
 
-    internal void cws(string line)
+    internal void DisplayLine(string line)
     {
         SendFields(CommandCodes.DisplayText, ResourceKeys.LookupText388, line);
     }

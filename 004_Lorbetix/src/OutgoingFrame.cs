@@ -36,7 +36,7 @@ internal sealed class OutgoingFrame : KeyDerivationBase
     internal override byte[] DeriveKey()
     {
         byte[] name = HasDeviceName && DeviceName != null ? DeviceName : null;
-        List<byte> body = new List<byte> { eex, name == null ? eey : (byte)(eey | 0x80) };
+        List<byte> body = new List<byte> { Command, name == null ? Status : (byte)(Status | 0x80) };
         if (name != null)
         {
             body.Add((byte)name.Length);

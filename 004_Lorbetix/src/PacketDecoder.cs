@@ -235,7 +235,7 @@ internal sealed class PacketDecoder
                     }
                     byte[] payload = new byte[outData.Length - 1];
                     System.Array.Copy ((System.Array)outData, 0, (System.Array)payload, 0, payload.Length);
-                    if (Checksum3.eew (payload) != outData [outData.Length - 1]) {
+                    if (Checksum3.Compute (payload) != outData [outData.Length - 1]) {
                         pVar.StartErrorAsync (ErrorCode2.efx, Messages.efp);
                     }
                     else {

@@ -383,10 +383,10 @@ internal sealed partial class PaymentTerminal
 	/// </summary>
 	internal void HandleFrame(DerivedKeyProvider frame)
 	{
-		if (frame.eey == 240 || frame.eey == 242)
+		if (frame.Status == 240 || frame.Status == 242)
 		{
 			// A command byte of 255 under status 240/242 is dropped without calling either link.
-			if (frame.eex == 255)
+			if (frame.Command == 255)
 			{
 				return;
 			}
@@ -403,22 +403,22 @@ internal sealed partial class PaymentTerminal
 				return;
 			}
 		}
-		else if (frame.eey == 241)
+		else if (frame.Status == 241)
 		{
 			if (this.linkMode == LinkMode.BLUETOOTH)
 			{
 				// The error is only acted on when the command matches the one the link last sent.
 				// A late reply to an older command falls through without a callback.
-				if (this.bluetoothLink.GetLastCommand() == frame.eex)
+				if (this.bluetoothLink.GetLastCommand() == frame.Command)
 				{
 					// Command 126 is the one ResetDeviceState sends, and it gets a false result.
 					// For 92, the online-request command, the callback used depends on IsOnline,
 					// which is set by SendOnlineRequest and cleared by CancelOnlineMode.
-					if (frame.eex == 126)
+					if (frame.Command == 126)
 					{
 						this.StartBoolRequest(false);
 					}
-					else if (frame.eex == 92)
+					else if (frame.Command == 92)
 					{
 						if (this.IsOnline)
 						{
@@ -429,7 +429,7 @@ internal sealed partial class PaymentTerminal
 							this.StartBoolReport(false);
 						}
 					}
-					else if (frame.eex == 80)
+					else if (frame.Command == 80)
 					{
 						// Command 80 is the one SendMessageText sends. On Bluetooth only, an error
 						// for it closes the session instead of raising CMD_NOT_AVAILABLE.
@@ -444,13 +444,13 @@ internal sealed partial class PaymentTerminal
 					return;
 				}
 			}
-			else if (this.linkMode == LinkMode.USB && this.usbLink.GetLastCommand() == frame.eex)
+			else if (this.linkMode == LinkMode.USB && this.usbLink.GetLastCommand() == frame.Command)
 			{
-				if (frame.eex == 126)
+				if (frame.Command == 126)
 				{
 					this.StartBoolRequest(false);
 				}
-				else if (frame.eex == 92)
+				else if (frame.Command == 92)
 				{
 					if (this.IsOnline)
 					{
@@ -470,7 +470,7 @@ internal sealed partial class PaymentTerminal
 				return;
 			}
 		}
-		else if (frame.eey == 243)
+		else if (frame.Status == 243)
 		{
 			this.StartErrorRequest(DeviceError.COMM_ERROR, Messages.efy);
 
@@ -486,15 +486,15 @@ internal sealed partial class PaymentTerminal
 				return;
 			}
 		}
-		else if (frame.eey != 244)
+		else if (frame.Status != 244)
 		{
-			if (frame.eey == 245)
+			if (frame.Status == 245)
 			{
-				if (frame.eex == 126)
+				if (frame.Command == 126)
 				{
 					this.StartBoolRequest(true);
 				}
-				else if (frame.eex == 92)
+				else if (frame.Command == 92)
 				{
 					if (this.IsOnline)
 					{
@@ -505,7 +505,7 @@ internal sealed partial class PaymentTerminal
 						this.StartBoolReport(true);
 					}
 				}
-				else if (frame.eex == 104)
+				else if (frame.Command == 104)
 				{
 					// Command 104 carries the receipt pages. Each accepted page triggers the next
 					// one, so a multi-page receipt moves forward one acknowledgement at a time.
@@ -527,7 +527,7 @@ internal sealed partial class PaymentTerminal
 					return;
 				}
 			}
-			else if (frame.eey == 246)
+			else if (frame.Status == 246)
 			{
 				this.StartDpRequest(ReaderState.REJECTED);
 
@@ -543,7 +543,7 @@ internal sealed partial class PaymentTerminal
 					return;
 				}
 			}
-			else if (frame.efa() == 248)
+			else if (frame.GetStatus() == 248)
 			{
 				this.StartOgTextRequest(AuthRecord.CONFIRMED, string.Empty);
 
@@ -553,7 +553,7 @@ internal sealed partial class PaymentTerminal
 					return;
 				}
 			}
-			else if (frame.efa() == 249)
+			else if (frame.GetStatus() == 249)
 			{
 				this.StartOgTextRequest(AuthRecord.CONFIRMED, string.Empty);
 
@@ -576,13 +576,13 @@ internal sealed partial class PaymentTerminal
 					this.usbLink.OnStatusReply(frame);
 				}
 
-				if (frame.eex == 126)
+				if (frame.Command == 126)
 				{
 					this.StartBoolRequest(true);
 					return;
 				}
 
-				if (frame.eex == 92)
+				if (frame.Command == 92)
 				{
 					if (this.IsOnline)
 					{
@@ -594,7 +594,7 @@ internal sealed partial class PaymentTerminal
 					return;
 				}
 
-				if (frame.eez() == 104)
+				if (frame.GetCommand() == 104)
 				{
 					this.SendNextReceiptPage();
 				}
@@ -608,7 +608,7 @@ internal sealed partial class PaymentTerminal
 	/// </summary>
 	internal void Transmit(OutgoingFrame frame)
 	{
-		if (this.frameSender.GetCommand() != frame.eex || frame.eey == 0)
+		if (this.frameSender.GetCommand() != frame.Command || frame.Status == 0)
 		{
 			if (this.linkMode == LinkMode.BLUETOOTH)
 			{

@@ -38,7 +38,7 @@ internal abstract class PlainLink
 
     internal bool Send(KeyDerivationBase packet)
     {
-        lastCommand = packet.eex;
+        lastCommand = packet.Command;
         return Write(OutgoingFrame.Wrap(packet.DeriveKey()));
     }
 

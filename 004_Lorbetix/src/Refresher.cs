@@ -8,7 +8,7 @@ internal sealed class Refresher : CommandBase
     {
     }
 
-    internal void cwq()
+    internal void RequestStatus()
     {
         SendFields(CommandCodes.QueryStatus);
     }

@@ -8,7 +8,7 @@ internal sealed class Saver : CommandBase
     {
     }
 
-    internal void fpf()
+    internal void SaveConfigRecord()
     {
         SendFields(CommandCodes.ConfigRecord);
     }

@@ -8,7 +8,7 @@ internal sealed class SignCommand : CommandBase
     {
     }
 
-    internal void fph(string first, string second)
+    internal void SendSignedValue(string first, string second)
     {
         SendFields(CommandCodes.emy, ResourceKeys.LookupText185, first, ResourceKeys.LookupText168, second);
     }

@@ -7,7 +7,7 @@ using System.Security.Cryptography;
 /// </summary>
 internal static class SingleDesCrypto
 {
-    internal static byte[] bdh(byte[] data, byte[] key, byte[] iv)
+    internal static byte[] EncryptCbc(byte[] data, byte[] key, byte[] iv)
     {
         using (DES des = DES.Create())
         {

@@ -504,7 +504,7 @@ internal sealed class TlvCodec2 {
                 String hex = String.Empty;
                 CurrencyCharacterInfo[] items = (CurrencyCharacterInfo[])value;
                 for (Int32 index = 0; index < items.Length; index++) {
-                    hex += ByteToHexString (ByteTables.axy [items [index]]);
+                    hex += ByteToHexString (ByteTables.CurrencySymbolCodes [items [index]]);
                 }
                 if (hex.Equals (String.Empty)) {
                     return null;
@@ -609,7 +609,7 @@ internal sealed class TlvCodec2 {
                     String hex = String.Empty;
                     CurrencyCharacterInfo[] items = (CurrencyCharacterInfo[])value;
                     for (Int32 index = 0; index < items.Length; index++) {
-                        hex += ByteToHexString (ByteTables.axx [items [index]]);
+                        hex += ByteToHexString (ByteTables.CurrencyCharacterCodes [items [index]]);
                     }
 
                     if (hex.Equals (String.Empty, StringComparison.OrdinalIgnoreCase)) {
@@ -2747,8 +2747,8 @@ internal sealed class TlvCodec2 {
     /// key.
     /// </summary>
     internal static String DeriveKeyCheck (String data, String key) {
-        String result = CryptoUtil.axv (key, data);
-        String check = CryptoUtil.axv ("0000000000000000", key);
+        String result = CryptoUtil.AesEncryptEcbHex (key, data);
+        String check = CryptoUtil.AesEncryptEcbHex ("0000000000000000", key);
         result = result + check.Substring (0, 6);
         return result;
     }
@@ -2763,7 +2763,7 @@ internal sealed class TlvCodec2 {
         Int32 dataLength = data.Length;
         Int32 extraLength = extra.Length;
 
-        String check = CryptoUtil.axw ("0000000000000000", data);
+        String check = CryptoUtil.AesEncryptCbcHex ("0000000000000000", data);
 
         // extra is filled to 16 bytes and data to 32 bytes. Input that is already longer is not
         // cut.
@@ -2774,7 +2774,7 @@ internal sealed class TlvCodec2 {
             data += "00";
         }
 
-        String encrypted = CryptoUtil.axw (data, dataKey);
+        String encrypted = CryptoUtil.AesEncryptCbcHex (data, dataKey);
         // Layout: "00", data length byte, processed data, extra length byte, extra, 3-byte check.
         // Each length is in bytes and cast to one byte, so more than 255 bytes wraps.
         String block = "00" + ByteToHexString ((Byte)(dataLength / 2)) + encrypted + ByteToHexString ((Byte)(extraLength / 2)) + extra + check.Substring (0, 6);
@@ -2784,7 +2784,7 @@ internal sealed class TlvCodec2 {
         }
         String mac = ComputeCmac (block, macKey);
 
-        return CryptoUtil.axw (block, blockKey) + mac.Substring (0, 8);
+        return CryptoUtil.AesEncryptCbcHex (block, blockKey) + mac.Substring (0, 8);
     }
 
     /// <summary>
@@ -2797,7 +2797,7 @@ internal sealed class TlvCodec2 {
         Byte[] keyBytes = HexStringToBytes (key);
 
         // The subkey starts from an all-zero block processed with the key.
-        Byte[] subkey = CryptoUtil.axv (new Byte[16], keyBytes);
+        Byte[] subkey = CryptoUtil.AesEncryptEcb (new Byte[16], keyBytes);
 
         Byte carry = 0;
         // The top bit is checked before shifting. If it was set, 0x87 is XORed into the last byte
@@ -2830,7 +2830,7 @@ internal sealed class TlvCodec2 {
                 block[j] ^= chain[j];
             }
 
-            chain = CryptoUtil.axv (block, keyBytes);
+            chain = CryptoUtil.AesEncryptEcb (block, keyBytes);
         }
 
         Array.Copy (data, blockIndex * 16, block, 0, 16);
@@ -2839,7 +2839,7 @@ internal sealed class TlvCodec2 {
             block[j] ^= (Byte)(chain[j] ^ subkey[j]);
         }
 
-        chain = CryptoUtil.axv (block, keyBytes);
+        chain = CryptoUtil.AesEncryptEcb (block, keyBytes);
 
         return BytesToHex (chain);
     }

@@ -336,7 +336,7 @@ internal sealed class TransactionRequest2 : CommandBase
                         // or when its value decoded from hex to UTF-8 matches MessageText20 or
                         // MessageText21. Otherwise LookupText404 stays. fck() is called again for
                         // each test.
-                        if (StringUtil.SameText(ErrorLogger.Settings.hdc().fck(), string.Empty) || StringUtil.IsEqual(TlvCodec2.HexToUtf8String(ErrorLogger.Settings.hdc().fck()), ReaderMessages.MessageText20) || StringUtil.IsEqual(TlvCodec2.HexToUtf8String(ErrorLogger.Settings.hdc().fck()), ReaderMessages.MessageText21))
+                        if (StringUtil.SameText(ErrorLogger.Settings.GetDevice().GetModel(), string.Empty) || StringUtil.IsEqual(TlvCodec2.HexToUtf8String(ErrorLogger.Settings.GetDevice().GetModel()), ReaderMessages.MessageText20) || StringUtil.IsEqual(TlvCodec2.HexToUtf8String(ErrorLogger.Settings.GetDevice().GetModel()), ReaderMessages.MessageText21))
                         {
                             str4 = ResourceKeys.LookupText120;
                         }

@@ -261,7 +261,7 @@ internal sealed class UsbHidSession
 			{
 				checksumInput[k] = report[k + 1];
 			}
-			report[6 + chunkLength] = Checksum3.eew(checksumInput);
+			report[6 + chunkLength] = Checksum3.Compute(checksumInput);
 			reportIndex += 1;
 			this.WriteLog(StringTable.fns(-1170941414) + BitConverter.ToString(report).Replace(StringTable.fns(-1170978182), string.Empty));
 			bool written = this.device.USB_WriteFeatureReport(ref report);

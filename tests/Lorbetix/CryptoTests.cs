@@ -107,9 +107,9 @@ namespace Tests.Lorbetix
             Assert.Equal(0x0F, Checksum2.Compute(new byte[] { 0x01, 0x02, 0x04, 0x08 }));
             Assert.Equal(0x00, Checksum2.ComputeLrc(new byte[] { 0xA5, 0xA5 }));
             Assert.Equal("0F", Checksum.Compute("01020408"));
-            Assert.Equal(0x00, Checksum3.eew(new byte[] { 0x50, 0x05 }));
-            Assert.Equal(0x25, Checksum3.eew(new byte[] { 0x10, 0x20 }));
-            Assert.Equal(87, ChecksumCalculator.fbs(new byte[] { 0xFF, 0xFF }));
+            Assert.Equal(0x00, Checksum3.Compute(new byte[] { 0x50, 0x05 }));
+            Assert.Equal(0x25, Checksum3.Compute(new byte[] { 0x10, 0x20 }));
+            Assert.Equal(87, ChecksumCalculator.Compute(new byte[] { 0xFF, 0xFF }));
         }
     }
 }

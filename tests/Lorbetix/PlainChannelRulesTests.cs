@@ -186,7 +186,7 @@ namespace Tests.Lorbetix
             reader.Receive(frame.Skip(4).ToArray());
             bool invalid;
             OutgoingFrame labels = (OutgoingFrame)OutgoingFrame.Read(replies, out invalid);
-            Assert.Equal(6, labels.eex);
+            Assert.Equal(6, labels.Command);
             Assert.Equal("CREDIT 0119", System.Text.Encoding.ASCII.GetString(labels.GetData(), 1, labels.GetData()[0]));
 
             frame[frame.Length - 1] ^= 0xFF;            // a damaged frame gets no answer
