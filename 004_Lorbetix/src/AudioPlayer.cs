@@ -15,7 +15,7 @@ internal sealed class AudioPlayer : IPortWriter
     private long lastPlayMs;
     private AudioStream stream;
     /// <summary>
-    /// The stream is created before blc runs so that it has its writer in place when it is set up
+    /// The stream is created before Configure runs so that it has its writer in place when it is set up
     /// with the three values and the mode.
     /// </summary>
     internal AudioPlayer(AudioHost host, AudioSink sink, string value1, string value2, string value3, ConnectionMode2 mode)
@@ -69,7 +69,7 @@ internal sealed class AudioPlayer : IPortWriter
         return false;
     }
     /// <summary>
-    /// Waits until blc() reports false, checking every 50 ms. Exceptions are ignored and the result
+    /// Waits until HasQueuedSamples() reports false, checking every 50 ms. Exceptions are ignored and the result
     /// is always 0.
     /// </summary>
     internal override int Drain()
@@ -78,7 +78,7 @@ internal sealed class AudioPlayer : IPortWriter
         {
             if (IsActive())
             {
-                // blf is called only when the stream is active, so a stream that is already idle
+                // Flush is called only when the stream is active, so a stream that is already idle
                 // is not touched here.
                 stream.Flush();
             }

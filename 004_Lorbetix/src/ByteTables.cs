@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Lorbetix.ValsaVel.ClassicDesktop;
 
 /// <summary>
-/// The reader's code for each currency character: axx for the currency-characters field, axy for
+/// The reader's code for each currency character: CurrencyCharacterCodes for the currency-characters field, CurrencySymbolCodes for
 /// the 3-byte currency symbol field. The device's codes are not in the tree; until they are, each
 /// character stands for its position in CurrencyCharacter.
 /// </summary>

@@ -976,7 +976,7 @@ internal sealed partial class CardReaderController {
           Session.getLog (LogLevel.INVALID_FORMAT, string.Empty);
           return;
         }
-        // bus is recomputed on every call and is true only for a connected PIN pad in BU_PED mode.
+        // SentToBuPedPinPad is recomputed on every call and is true only for a connected PIN pad in BU_PED mode.
         // It is set before the command is queued.
         SentToBuPedPinPad = false;
         if (Session.getConnectionState () == ConnectionState.PINPAD_CONNECTED &&

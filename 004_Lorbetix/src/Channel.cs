@@ -1,7 +1,7 @@
 /// <summary>
 /// The channel byte of a reader frame. The codes are hidden like the strings and not in the tree:
 /// each comes through StringTable as the last byte of its hex placeholder, keys from 13001 on,
-/// which keeps them apart. Primary is the outgoing channel, also named fcv and PHONE_TO_RDR.
+/// which keeps them apart. Primary is the outgoing channel, also named Default and PHONE_TO_RDR.
 /// </summary>
 internal static class Channel
 {

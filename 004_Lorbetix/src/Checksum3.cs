@@ -1,6 +1,6 @@
 /// <summary>
 /// The check byte of the HID reports and of the encrypted card data: 85 minus the byte sum,
-/// modulo 256, as UsbHidSession.CalculateChecksum computes it. ChecksumCalculator.fbs is the same
+/// modulo 256, as UsbHidSession.CalculateChecksum computes it. ChecksumCalculator.Compute is the same
 /// check under the wisepad name.
 /// </summary>
 internal static class Checksum3

@@ -1,5 +1,5 @@
 /// <summary>
-/// The settings of the engine's current connection; hdc() gives the reader it reaches.
+/// The settings of the engine's current connection; GetDevice() gives the reader it reaches.
 /// </summary>
 internal sealed class ConnectionSettings
 {

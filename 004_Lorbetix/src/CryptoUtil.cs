@@ -1,8 +1,8 @@
 using System.Security.Cryptography;
 
 /// <summary>
-/// AES for TlvCodec2's key blocks and CMAC: axv encrypts in ECB (the raw block step CMAC needs),
-/// axw in CBC with a zero IV. Input that is not whole 16-byte blocks is filled with zero bytes.
+/// AES for TlvCodec2's key blocks and CMAC: AesEncryptEcb encrypts in ECB (the raw block step CMAC
+/// needs), AesEncryptCbcHex in CBC with a zero IV. Input that is not whole 16-byte blocks is filled with zero bytes.
 /// The string forms take and give hex.
 /// </summary>
 internal static class CryptoUtil

@@ -1,6 +1,6 @@
 /// <summary>
-/// What the engine knows of the connected reader, from its device-info replies: hjj() its
-/// firmware version and fck() its model name, empty until a reply gives them.
+/// What the engine knows of the connected reader, from its device-info replies: its firmware
+/// version and its model name, empty until a reply gives them.
 /// </summary>
 internal sealed class DeviceInfo
 {

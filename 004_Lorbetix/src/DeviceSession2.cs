@@ -536,8 +536,8 @@ internal sealed partial class DeviceSession2 {
             return;
         }
         if (arg.GetStatus() == 240 || arg.GetStatus() == 242) {
-            // Forwards the payload byte, not the whole event. This is the single-byte overload of
-            // aou, unlike the other branches.
+            // Forwards the payload byte, not the whole event. This is the single-byte handler,
+            // OnReadyStatus, unlike the other branches.
             frameSender.OnReadyStatus(arg.GetCommand());
             return;
         }
@@ -583,7 +583,7 @@ internal sealed partial class DeviceSession2 {
     }
     /// <summary>
     /// A reply for a different command than the queue expects, or one of kind 0, makes the sender
-    /// call aov before the frame is queued. Abort calls the same method. Everything is dropped
+    /// call Reset before the frame is queued. Abort calls the same method. Everything is dropped
     /// while aborted.
     /// </summary>
     internal void QueueFrame(Frame arg) {

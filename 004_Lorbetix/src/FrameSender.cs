@@ -3,8 +3,8 @@ using System.Collections.Generic;
 /// <summary>
 /// DeviceSession2's audio link: it writes each message to the audio jack in the wire frame and cuts
 /// the reader's bytes into frames, a bare status to ProcessIncomingPacket and data to QueueFrame.
-/// hca is the command that awaits its answer; a status for it (aou(InboundEvent)) or the start of
-/// its data reply (aov) ends the wait.
+/// GetLastCommand() is the command that awaits its answer; a status for it (OnStatusReply) or the
+/// start of its data reply (Reset) ends the wait.
 /// </summary>
 internal sealed class FrameSender
 {

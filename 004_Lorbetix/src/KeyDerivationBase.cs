@@ -1,6 +1,6 @@
 /// <summary>
-/// Base of the wisepad packets: a command byte (eex) and a status byte (eey), read back by
-/// eez() and efa(). A subclass gives the packet's bytes through DeriveKey().
+/// Base of the wisepad packets: a command byte and a status byte, read back by GetCommand()
+/// and GetStatus(). A subclass gives the packet's bytes through DeriveKey().
 /// </summary>
 internal abstract class KeyDerivationBase
 {

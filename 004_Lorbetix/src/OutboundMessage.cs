@@ -1,6 +1,6 @@
 /// <summary>
-/// What the emvswipe engine's links carry: a command byte (bdf) and a status (bdg). Frame (a
-/// command with data) and InboundEvent (a bare status) build on it; cze gives the message's bytes
+/// What the emvswipe engine's links carry: a command byte and a status. Frame (a command with
+/// data) and InboundEvent (a bare status) build on it; ToWireBytes gives the message's bytes
 /// in the wire frame the wisepad links also use (OutgoingFrame.Wrap).
 /// </summary>
 internal abstract class OutboundMessage

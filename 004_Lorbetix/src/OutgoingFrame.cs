@@ -3,7 +3,7 @@ using System.Collections.Generic;
 /// <summary>
 /// A wisepad frame: the request PaymentTerminal sends (status 0) or a data reply from the reader
 /// (its status byte counts the frames of the same reply still to come). The body is
-/// [command][status][payload]; while a device name is set (cyk), the status byte has bit 0x80 set
+/// [command][status][payload]; while a device name is set (HasDeviceName), the status byte has bit 0x80 set
 /// and [name length][name] comes before the payload. On the wire, over Bluetooth and USB alike, each
 /// body (also a DerivedKeyProvider's bare [command][status]) travels as
 /// [0x02][length hi][length lo][body][Checksum2 of the body]. These layouts are this project's: the

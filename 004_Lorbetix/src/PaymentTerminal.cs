@@ -377,7 +377,7 @@ internal sealed partial class PaymentTerminal
 	}
 
 	/// <summary>
-	/// Dispatches a frame received from the device by its status byte (eey) and command byte (eex).
+	/// Dispatches a frame received from the device by its status byte and command byte.
 	/// Status 240/242 and 241 are routed to the link, 243 is a communication error, 244 is ignored,
 	/// 245 means accepted and 246 means rejected. Anything else falls to the last branch.
 	/// </summary>
@@ -566,7 +566,7 @@ internal sealed partial class PaymentTerminal
 			else
 			{
 				// Any other status is handed to the link first, and the same result callbacks as
-				// for 245 follow. Here the receipt check uses eez() instead of eex.
+				// for 245 follow. Here the receipt check uses GetCommand() instead of Command.
 				if (this.linkMode == LinkMode.BLUETOOTH)
 				{
 					this.bluetoothLink.OnStatusReply(frame);

@@ -1,5 +1,5 @@
 /// <summary>
-/// Powers the reader on the audio jack while DeviceSession2 is ready (bdx) and stops (bdy).
+/// Powers the reader on the audio jack while DeviceSession2 is ready (PowerOn) and stops (PowerOff).
 /// </summary>
 internal sealed class PowerController
 {

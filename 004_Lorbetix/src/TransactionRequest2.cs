@@ -332,9 +332,9 @@ internal sealed class TransactionRequest2 : CommandBase
                     if (obj4 != null)
                     {
                         str4 = ResourceKeys.LookupText404;
-                        // The alternate key LookupText120 is used when fck() equals string.Empty,
+                        // The alternate key LookupText120 is used when GetModel() equals string.Empty,
                         // or when its value decoded from hex to UTF-8 matches MessageText20 or
-                        // MessageText21. Otherwise LookupText404 stays. fck() is called again for
+                        // MessageText21. Otherwise LookupText404 stays. GetModel() is called again for
                         // each test.
                         if (StringUtil.SameText(ErrorLogger.Settings.GetDevice().GetModel(), string.Empty) || StringUtil.IsEqual(TlvCodec2.HexToUtf8String(ErrorLogger.Settings.GetDevice().GetModel()), ReaderMessages.MessageText20) || StringUtil.IsEqual(TlvCodec2.HexToUtf8String(ErrorLogger.Settings.GetDevice().GetModel()), ReaderMessages.MessageText21))
                         {
