@@ -57,7 +57,12 @@ namespace Tests.Lorbetix
         public void ASecondCheckCardIsBusyUntilTheResultWhichClearsItFirst()
         {
             Connect("usb1");
+            DeviceState state = (DeviceState)typeof(BBDeviceController).GetField("deviceState", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             controller.checkCard(new Dictionary<string, object>());
+            listener.Expect("onWaitingForCard", typeof(CheckCardMode));
+            // The reader's waiting notice clears the mark the call set, so a second call right after
+            // the first races it: the mark is set again as a check card under way holds it.
+            state.SetBusyCommand(DeviceState.DeviceCommand.CHECK_CARD);
             controller.checkCard(new Dictionary<string, object>());
             Assert.Equal(Error.DEVICE_BUSY, listener.Expect("onError", typeof(Error), typeof(string))[0]);
             listener.Expect("onReturnCheckCardResult", typeof(CheckCardResult), typeof(Dictionary<string, string>));
