@@ -1,4 +1,4 @@
-// Stand-in for LORBETIX_USB_HID, the outside USB HID library behind 004_Lorbetix's UsbHidReader.
+// Stand-in for LORBETIX_USB_HID, the outside USB HID library behind Lorbetix's UsbHidReader.
 // No real device: each listed (VID, PID) pair is one simulated card reader
 // (SimulatedReaders.LegacyReader, which also speaks TlvReader's protocol, stubs/Reader), made on
 // first open and kept for the whole process.

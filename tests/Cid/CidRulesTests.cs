@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests.Cid
 {
-    // Rules of the caller-ID parsers (003_ruaserver/src/Program.cs) that CidSelfTest does not check.
+    // Rules of the caller-ID parsers (rua_server/src/Program.cs) that CidSelfTest does not check.
     public class CidRulesTests
     {
         static readonly DateTime T0 = new DateTime(2026, 12, 13, 12, 0, 0);

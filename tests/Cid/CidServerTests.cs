@@ -25,7 +25,7 @@ namespace Tests.Cid
         {
             Directory.CreateDirectory(dir);
             var bin = new DirectoryInfo(Bin.TrimEnd('/'));
-            foreach (string file in Directory.GetFiles(Path.Combine(Repo, "003_ruaserver", "bin", bin.Parent.Name, bin.Name)))
+            foreach (string file in Directory.GetFiles(Path.Combine(Repo, "rua_server", "bin", bin.Parent.Name, bin.Name)))
                 File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
             Exe = Path.Combine(dir, "rua_server.exe");
         }

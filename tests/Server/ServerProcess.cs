@@ -53,13 +53,13 @@ namespace Tests.Server
             WaitFor(() => Log().Contains("reader callback OnUsbConnectedCB"), 20000, "server start");
         }
 
-        // The build output of 003_ruaserver for the same configuration as the tests.
+        // The build output of rua_server for the same configuration as the tests.
         private static string BuildDir()
         {
             DirectoryInfo bin = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\'));
             DirectoryInfo root = bin;
             while (!File.Exists(Path.Combine(root.FullName, "Program.slnx"))) root = root.Parent;
-            return Path.Combine(root.FullName, "003_ruaserver", "bin", bin.Parent.Name, bin.Name);
+            return Path.Combine(root.FullName, "rua_server", "bin", bin.Parent.Name, bin.Name);
         }
 
         public void PlugReader()
