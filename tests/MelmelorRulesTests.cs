@@ -58,6 +58,15 @@ namespace Tests
         }
 
         [Fact]
+        public void RUAErrorCodesNameAnErrorWhoseNumberIsTakenAlready()
+        {
+            Assert.Equal("PIN_ENTRY_CANCELLED", RUAErrorCodes.getStringFromErrorDesc(melmelor.ErrorCode.PIN_ENTRY_CANCELLED));
+            Assert.Equal(melmelor.ErrorCode.PIN_ENTRY_CANCELLED, RUAErrorCodes.getErrorDescFromString("PIN_ENTRY_CANCELLED"));
+            Assert.Equal(0x8e0b, RUAErrorCodes.getCodeFromErrorDesc(melmelor.ErrorCode.PIN_ENTRY_CANCELLED));
+            Assert.Equal(melmelor.ErrorCode.CommandCancelledUponReceiptOfACancelWaitCommand, RUAErrorCodes.getErrorDescFromCode(0x8e0b));
+        }
+
+        [Fact]
         public void ResponseMapTurnsSpecialKeysIntoTypedValues()
         {
             var response = Respond(

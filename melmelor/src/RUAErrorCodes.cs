@@ -24,9 +24,9 @@ namespace melmelor
             try
             {
                 ErrorDescToCodeMapping.Add(errorCode, code);
-                codeToErrorDescMapping.Add(code, errorCode);
                 stringtoErrorDescMapping.Add(strValue, errorCode);
                 errorDesctoStringMapping.Add(errorCode, strValue);
+                codeToErrorDescMapping.Add(code, errorCode);
             }
             catch (ArgumentException)
             {
@@ -211,8 +211,8 @@ namespace melmelor
                 roam_addErrorCode(ErrorCode.PIN_TRY_LIMIT_EXCEEDED2, "PIN_TRY_LIMIT_EXCEEDED2", (Int64)0x6984);
                 // 0x8e0B equals the 0x8e0b used for
                 // CommandCancelledUponReceiptOfACancelWaitCommand, so this add fails at the
-                // code-to-value map: PIN_ENTRY_CANCELLED gets a number but no name entries, and
-                // the number still maps back to the earlier value.
+                // code-to-value map, which it reaches last: PIN_ENTRY_CANCELLED gets its number and
+                // name entries, and the number still maps back to the earlier value.
                 roam_addErrorCode(ErrorCode.PIN_ENTRY_CANCELLED, "PIN_ENTRY_CANCELLED", (Int64)0x8e0B);
                 roam_addErrorCode(ErrorCode.StopContactlessInterface, "StopContactlessInterface", (Int64)0x6986);
 
