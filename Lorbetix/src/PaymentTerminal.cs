@@ -555,7 +555,7 @@ internal sealed partial class PaymentTerminal
 			}
 			else if (frame.GetStatus() == 249)
 			{
-				this.StartOgTextRequest(AuthRecord.CONFIRMED, string.Empty);
+				this.StartOgTextRequest(AuthRecord.INVALID_VENDOR_TOKEN, string.Empty);
 
 				if (this.linkMode == LinkMode.BLUETOOTH)
 				{

@@ -82,7 +82,7 @@ namespace Tests.Lorbetix
         [InlineData(126, 126, 245, "ACCEPTED,True")]
         [InlineData(70, 70, 246, "REJECTED")]
         [InlineData(12, 12, 248, "CONFIRMED")]
-        [InlineData(12, 12, 249, "CONFIRMED")]
+        [InlineData(12, 12, 249, "INVALID_VENDOR_TOKEN")]
         [InlineData(126, 126, 0, "True")]              // a status of no meaning is a data reply
         public void HandleFrameActsOnTheStatusForTheCommandSentLast(byte sent, byte command, byte status, string expected)
         {
