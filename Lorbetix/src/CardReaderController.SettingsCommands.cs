@@ -336,7 +336,7 @@ internal sealed partial class CardReaderController
 
 	/// <summary>
 	/// Validates a single TLV and sends it wrapped in a LookupText228 TLV. Only whitelisted tags
-	/// with fixed lengths, and tags in the range 0xDF8500 to 0xDF857F, are accepted.
+	/// with fixed lengths, and tags in the range 0xDF8400 to 0xDF847F, are accepted.
 	/// </summary>
 	internal void SendTlvRecord(string tlv)
 	{
@@ -470,8 +470,8 @@ internal sealed partial class CardReaderController
 					Session.Log(LogLevel.InvalidInput, StringTable.fns(-1170957455));
 					return;
 				}
-				// 14648320 to 14648447 is 0xDF8500 to 0xDF857F, so any 3-byte tag from DF8500 to
-				// DF857F is allowed.
+				// 14648320 to 14648447 is 0xDF8400 to 0xDF847F, so any 3-byte tag from DF8400 to
+				// DF847F is allowed.
 				if (num < 14648320 || num > 14648447)
 				{
 					Session.NotifyError(ErrorCode.TAG_NOT_ALLOWED_TO_ACCESS);
